@@ -1,0 +1,278 @@
+using System;
+using System.Data;
+using Ldcommon;
+using BLL;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Reflection;
+using Oracle.ManagedDataAccess.Client;
+
+namespace Auditreports
+{
+    public partial class Audit : BllDisposable
+    {
+        public DataSet getDailhit(ldclasslibrary loLdcommon, DateTime tdDailstarthitdate, DateTime tdDailendhitdate, String tcFiredfrom, int tnEntiremenu, String tcMenuoption, int tnEntireoperator, String tcOperatorname)
+        {
+            string lcList = string.Empty;
+            string lcWherecond = string.Empty;
+            var dsFilterresult = new DataSet();
+
+            try
+            {
+
+                if (loLdcommon.gcConn.State != ConnectionState.Open)
+                {
+                    loLdcommon.gcErrormessage = CommonMethods.Message(2);
+                    return (null);
+                }
+
+                if (Environment.Is64BitOperatingSystem == true)
+                {
+                    if (!Environment.Is64BitProcess)
+                    {
+                        loLdcommon.gcErrormessage = CommonMethods.Message(206);
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                            loLdcommon.gcConn.Close();
+                        return (null);
+                    }
+                }
+
+
+                if (tdDailendhitdate < tdDailstarthitdate)
+                {
+                    loLdcommon.gcErrormessage = CommonMethods.Message(323837);
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        loLdcommon.gcConn.Close();
+                    return (null);
+                }
+
+
+
+                int entiremenu = 0;
+                DateTime tdenddate = tdDailendhitdate;
+                if (tcFiredfrom.Trim() == "BACK OFFICE")
+                {
+                    entiremenu = 0;
+                }
+                else if (tcFiredfrom.Trim() == "Accounts")
+                {
+                    entiremenu = 1;
+                }
+                else if (tcFiredfrom.Trim() == "RPCustomer")
+                {
+                    entiremenu = 2;
+
+                }
+                else if (tcFiredfrom.Trim() == "Reports")
+                {
+                    entiremenu = 3;
+
+                }
+                else if (tcFiredfrom.Trim() == "Jewellery Calculation")
+                {
+                    entiremenu = 4;
+
+                }
+                else if (tcFiredfrom.Trim() == "RPTrans")
+                {
+                    entiremenu = 5;
+
+                }
+                else if (tcFiredfrom.Trim() == "Setup")
+                {
+                    entiremenu = 6;
+
+                }
+                else if (tcFiredfrom.Trim() == "Manufacturing")
+                {
+                    entiremenu = 7;
+
+                }
+                else if (tcFiredfrom.Trim() == "Silver")
+                {
+                    entiremenu = 8;
+
+                }
+                else if (tcFiredfrom.Trim() == "Platinum")
+                {
+                    entiremenu = 9;
+
+                }
+                else if (tcFiredfrom.Trim() == "Jewellery Process Order")
+                {
+                    entiremenu = 10;
+
+                }
+                else if (tcFiredfrom.Trim() == "Diamond Transaction")
+                {
+                    entiremenu = 11;
+
+                }
+                else if (tcFiredfrom.Trim() == "Memo")
+                {
+                    entiremenu = 12;
+
+                }
+                else if (tcFiredfrom.Trim() == "Lot Printing")
+                {
+                    entiremenu = 13;
+
+                }
+
+                lcWherecond = lcWherecond + "AND AL.P_TRNDATE>='" + tdDailstarthitdate.ToString("dd-MMM-yyyy") + "'";
+                lcWherecond = lcWherecond + " and AL.P_TRNDATE<='" + tdenddate.ToString("dd-MMM-yyyy") + "'";
+                if (tcFiredfrom.Trim() != "ABSTRACT")
+                {
+
+                    lcWherecond = lcWherecond + " AND AL.P_MENU=" + entiremenu + "";
+                }
+                string lcMenuoptionvalue = null;
+                if (tnEntiremenu == 0)
+                {
+                    lcMenuoptionvalue = tcMenuoption.Replace("!", "'");
+                    lcWherecond = lcWherecond + " AND AL.P_MENUOPTION = :menuoption";
+                }
+                string lcOperatorvalue = null;
+                if (tnEntireoperator == 0)
+                {
+                    lcOperatorvalue = tcOperatorname.Replace("!", "'");
+                    lcWherecond = lcWherecond + " AND AL.P_OPER = :operatorname";
+                }
+                dtAuditreport = new DataTable();
+                Thread atsamt = null;
+                atsamt = new Thread(fnAuditreport) { Name = "SQLDA1" };
+                atsamt.Start();
+                Thread.Sleep(5000);
+                dtmenu = new DataTable();
+                Thread tatsamt = null;
+                tatsamt = new Thread(fnmenu) { Name = "SQLDA2" };
+                tatsamt.Start();
+                Thread.Sleep(5000);
+                dtoperator = new DataTable();
+                Thread atsohsp = null;
+                atsohsp = new Thread(fnoperator) { Name = "SQLDA3" };
+                atsohsp.Start();
+                Thread.Sleep(5000);
+                dtopen_summ = new DataTable();
+                Thread atsohjsp = null;
+                atsohjsp = new Thread(fnopen_summ) { Name = "SQLDA4" };
+                atsohjsp.Start();
+                Thread.Sleep(5000);
+                dtclose_summ = new DataTable();
+                Thread atsorsp = null;
+                atsorsp = new Thread(fnclose_summ) { Name = "SQLDA5" };
+                atsorsp.Start();
+                Thread.Sleep(5000);
+                dtTrn_Det = new DataTable();
+                Thread atssrsp = null;
+                atssrsp = new Thread(fnTrn_Det) { Name = "SQLDA6" };
+                atssrsp.Start();
+                Thread.Sleep(5000);
+                DataTable dt = new DataTable();
+
+                string lcSchema = loLdcommon.gnCloudcomputing == 0 ? "oragold." : "";
+                lcList = "SELECT TO_CHAR(ROW_NUMBER() OVER(PARTITION BY 1 ORDER BY 1)) PARTITIONPART,RANGE1, 'SQLDA'||RANGE1 PARTITIONCRITERIA, ";
+                lcList += "(SELECT SUM(1) FROM (SELECT AL.P_TRNNO,AL.P_COUNTER,AL.P_TRNDATE,upper(AL.P_INTYPE) COLUMN1,upper(AL.P_MENU) COLUMN2,upper(AL.P_MENUOPTION) COLUMN3,upper(AL.P_KEYTEXT) COLUMN4,";
+                lcList += "AL.P_KEYVALUE,AL.P_OLDREFNO,AL.P_OLDQTY,AL.P_OLDAMT,AL.P_NEWREFNO,AL.P_NEWQTY,AL.P_NEWAMT,AL.P_DETIAL,AL.P_OPER oper,AL.LAST_UPDATED_TIME,";
+                lcList += "AL.P_INDATE indate,AL.P_MYSYSTEM MACHINE,AL.P_LOGINSHOP,AL.P_IPADDRESS,al.fld_priority ";
+                lcList = lcList + "FROM AUDIT_LOG AL WHERE 1=1 " + lcWherecond + " ";
+                lcList = lcList + ") WHERE 1=1) COUNTNO FROM (SELECT * FROM " + lcSchema;
+                lcList = lcList + "LMVX_partnopart WHERE PARTNO IN (SELECT PARTNO FROM " + lcSchema;
+                if (loLdcommon.gnCloudcomputing == 1)
+                {
+                    lcList += "LMVX_partnopart WHERE 1=0 UNION ALL SELECT PARTNO FROM ";
+                }
+                lcList = lcList + "LMVX_partnopart WHERE 1=1) AND PARTNO IN (SELECT PARTNO FROM " + lcSchema + "LMVX_partnoyear WHERE FINYEAR = '" + loLdcommon.gcFinancialyear + "'";
+                lcList += ")) ORDER BY RANGE1";
+
+                var loAdapter = new OracleDataAdapter(lcList, loLdcommon.gcConn);
+                loAdapter.SelectCommand.BindByName = true;
+                if (tnEntiremenu == 0)
+                    loAdapter.SelectCommand.Parameters.Add("menuoption", OracleDbType.Varchar2).Value = lcMenuoptionvalue;
+                if (tnEntireoperator == 0)
+                    loAdapter.SelectCommand.Parameters.Add("operatorname", OracleDbType.Varchar2).Value = lcOperatorvalue;
+                loLdcommon.moDataadapter = loAdapter;
+                int i = loLdcommon.moDataadapter.Fill(dt);
+
+                while (!((atsamt == null) || ((atsamt != null) && (atsamt.ThreadState == ThreadState.Stopped || atsamt.ThreadState == ThreadState.Unstarted))) || !((tatsamt == null) || ((tatsamt != null) && (tatsamt.ThreadState == ThreadState.Stopped || tatsamt.ThreadState == ThreadState.Unstarted))) || !((atsohsp == null) || ((atsohsp != null) && (atsohsp.ThreadState == ThreadState.Stopped || atsohsp.ThreadState == ThreadState.Unstarted))) || !((atsohjsp == null) || ((atsohjsp != null) && (atsohjsp.ThreadState == ThreadState.Stopped || atsohjsp.ThreadState == ThreadState.Unstarted))) || !((atsorsp == null) || ((atsorsp != null) && (atsorsp.ThreadState == ThreadState.Stopped || atsorsp.ThreadState == ThreadState.Unstarted))) || !((atssrsp == null) || ((atssrsp != null) && (atssrsp.ThreadState == ThreadState.Stopped || atssrsp.ThreadState == ThreadState.Unstarted))))
+                {
+                    if ((!(string.IsNullOrEmpty(loLdcommon.gcErrormessage)) && loLdcommon.gcErrormessage.Substring(0, 2) != "01"))
+                    {
+                        if (atsamt.ThreadState == ThreadState.Running)
+                            atsamt.Abort();
+                        if (tatsamt.ThreadState == ThreadState.Running)
+                            tatsamt.Abort();
+                        if (atsohsp.ThreadState == ThreadState.Running)
+                            atsohsp.Abort();
+                        if (atsohjsp.ThreadState == ThreadState.Running)
+                            atsohjsp.Abort();
+                        if (atsorsp.ThreadState == ThreadState.Running)
+                            atsorsp.Abort();
+                        if (atssrsp.ThreadState == ThreadState.Running)
+                            atssrsp.Abort();
+                        break;
+                    }
+                    Thread.Sleep(5000);
+                }
+                atsamt = null;
+                tatsamt = null;
+                atsohsp = null;
+                atsohjsp = null;
+                atsorsp = null;
+                atssrsp = null;
+                dtAuditreport.TableName = "auditlog";
+                dsFilterresult.Tables.Add(dtAuditreport);
+                dtmenu.TableName = "menu";
+                dsFilterresult.Tables.Add(dtmenu);
+                dtoperator.TableName = "operator";
+                dsFilterresult.Tables.Add(dtoperator);
+                dtopen_summ.TableName = "open_summ";
+                dsFilterresult.Tables.Add(dtopen_summ);
+                dtclose_summ.TableName = "close_summ";
+                dsFilterresult.Tables.Add(dtclose_summ);
+                dtTrn_Det.TableName = "Trn_det";
+                dsFilterresult.Tables.Add(dtTrn_Det);
+
+                DataTable dtprt = new DataTable();
+                dtprt = dt;
+                dtprt.TableName = "Date_ran";
+                dsFilterresult.Tables.Add(dtprt);
+
+                loLdcommon.gcErrormessage = "Records : " + dtAuditreport.Rows.Count.ToString();
+
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+
+                lcList = null;
+                return dsFilterresult;
+
+            }
+            catch (Exception ex)
+            {
+                string sErr = string.Empty;
+                if (Regex.IsMatch(ex.StackTrace, "[.]cs"))
+                {
+                    if (Regex.Match(ex.StackTrace, "[.]cs").Index > 0)
+                        sErr = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":", 0) + 6));
+                }
+                loLdcommon.gcErrormessage = "[Error]:" + ex.Message + Environment.NewLine + "[Method]:" + MethodBase.GetCurrentMethod().Name + "[Description]:" + sErr;
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "01", lcList);
+
+
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    loLdcommon.gcConn.Close();
+
+                return null;
+            }
+            finally
+            {
+                loLdcommon.moDataadapter?.Dispose();
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn?.Dispose();
+                loLdcommon.gcConn = null;
+            }
+        }
+    }
+}

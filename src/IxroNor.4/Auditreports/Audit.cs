@@ -1,0 +1,552 @@
+#pragma warning disable 109
+using Oracle.ManagedDataAccess.Client;
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.Reflection;
+using System.Resources;
+using System.Runtime;
+using System.Runtime.Remoting.Lifetime;
+using System.Runtime.Versioning;
+using System.Text.RegularExpressions;
+namespace Auditreports
+{
+    /// <summary>
+    /// Add your audit log report here
+    /// </summary>
+    public partial class Audit : BLL.BllDisposable
+    {
+        public DataSet getAuditclientbrokerage(Ldcommon.ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode,int tnAcctorOperator,string tcAccountcode,int tnIgnoreacctopname)
+        {
+            string lcSelectstr = string.Empty; DataSet loDataset = new DataSet();
+            try
+            {
+                   if (loLdcommon.gcConn.State != ConnectionState.Open)
+                    {
+                        loLdcommon.gcErrormessage = DLookup(ref dbConnOpen);
+                        return null;
+                    }
+
+                    if (Environment.Is64BitOperatingSystem)
+                    {
+                        switch (loLdcommon.gcFirmnumber)
+                        {
+                            default:
+                                {
+                                    if (!Environment.Is64BitProcess)
+                                    {
+                                        // error message need to show to user
+                                        loLdcommon.gcErrormessage = DLookup(ref x86ErrorMessage);
+                                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                                        {
+                                            loLdcommon.gcConn.Close();
+                                        }
+                                        return null;
+                                    }
+
+                                    break;
+                                }
+
+                        }
+                    }
+                
+                   
+                string lcBranchselectstr = ""; string lcBranchselectstr1 = "";
+                if ((loLdcommon.gcBranchid != null))
+                {
+                    if (loLdcommon.gcBranchid.Substring(0, 1) == DLookup(ref hoid) && loLdcommon.gcBranchid != DLookup(ref Authorizedid))
+                    {
+                        //If it is not HO we need to limit the data only for his branch & family
+                        //If Subbranch is taken then we need to check in Branch master (LDB)
+                        //Otherwise check against the login user code
+                        if (loLdcommon.gnSubho == 1)
+                        {
+                            int i = 1;
+                            lcBranchselectstr += DLookup(ref filterarraycheck);
+                            i = 0;
+                            for (i = 0; i <= (loLdcommon.gaSubbranchho.Length - 1); i++)
+                            {
+                                lcBranchselectstr += DLookup(ref GaaSubbranchho)  + loLdcommon.gaSubbranchho[i] + DLookup(ref filterarray1);
+                                if ((i + 1) <= loLdcommon.gaSubbranchho.Length - 1)
+                                {
+                                    if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
+                                    {
+                                        lcBranchselectstr += DLookup(ref pipeOr);
+                                    }
+                                    else
+                                    {
+                                        lcBranchselectstr += DLookup(ref filterarray2);
+                                        break;
+                                    }
+                                }
+                            }
+                            if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1  || loLdcommon.gnCurDealerfilter == 1)
+                            {
+                                i = 0;
+                                lcBranchselectstr1 += DLookup(ref filterarraycheck);
+                                i = 0;
+                                for (i = 0; i <= (loLdcommon.gaSubbranchcode.Length - 1); i++)
+                                {
+                                    if (loLdcommon.gnFamilyfilter == 1)
+                                    {
+                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                    }
+                                    else if(loLdcommon.gnSubFamilyfilter == 1)
+                                    {
+                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode1)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                    }
+                                    else if (loLdcommon.gnDealerfilter == 1)
+                                    {
+                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode2)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                    }
+                                    else if (loLdcommon.gnCurDealerfilter == 1)
+                                    {
+                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode3) + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                    }
+                                    else if (loLdcommon.gnTeamleaderfilter == 1)
+                                    {
+                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode4)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                    }
+                                    else if (loLdcommon.gnIntroducerfilter == 1)
+                                    {
+                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode5)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                    }
+                                    else
+                                    {
+                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode6)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                    }
+                                    if ((i + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    {
+                                        if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
+                                        {
+                                            lcBranchselectstr1 +=DLookup(ref pipeOr);
+                                        }
+                                        else
+                                        {
+                                            lcBranchselectstr1 += DLookup(ref filterarray2);
+                                            break;
+                                        }
+                                    }
+                                }
+
+                            }
+                        }
+
+                        else
+                        {
+                            lcBranchselectstr = DLookup(ref branchselectstr) + loLdcommon.gcBranchcode + DLookup(ref filterarray1);
+                        }
+                    }
+                }
+                DataTable dtAuditClient = new DataTable();
+                DataTable dtAuditClientDet = new DataTable();
+                DataTable dtUpd = new DataTable();
+                DataTable dtAudclient1 = new DataTable();
+                DataTable dtAudclientbrok = new DataTable();
+
+                string lcExcgcode = string.Empty;
+                string lcBooktypecode = string.Empty;
+                string lcAccode = string.Empty;
+                //Audit log1 options
+                lcAccode = DLookup(ref auditlog1options);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                string lcAcciopname = string.Empty;
+                if (string.IsNullOrWhiteSpace(tcAccountcode) == true)
+                {
+                    glIgnoreAccode = true;
+                }
+                else if (tcAccountcode.IndexOf(DLookup(ref tcComma)) > 0)
+                {
+                    glIgnoreAccode = true;
+                }
+                else
+                {
+                    glIgnoreAccode = false;
+                }
+                if (tnIgnoreacctopname == 0)
+                {
+                    if (tnAcctorOperator == 1)
+                    {
+                        lcAcciopname = DLookup(ref tcAccACToperator) + tcAccountcode.Replace(DLookup(ref nmSpace),DLookup(ref tcAccACToperator1)) + DLookup(ref endStr);
+                    }
+                    else
+                    {
+                        lcAcciopname = DLookup(ref tcAccACToperator2) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator3)) + DLookup(ref endStr);
+                    }
+                }
+                lcSelectstr = DLookup(ref selectreport);
+                lcSelectstr += DLookup(ref sw);
+                lcSelectstr += DLookup(ref swh);
+
+                lcSelectstr += DLookup(ref lcselect1);
+
+                lcSelectstr += DLookup(ref from1);
+                lcSelectstr += DLookup(ref from2);
+                lcSelectstr += DLookup(ref from3);
+                lcSelectstr += DLookup(ref from4);
+                lcSelectstr += DLookup(ref from5);
+                lcSelectstr += DLookup(ref from6);
+                lcSelectstr += DLookup(ref from7);
+                lcSelectstr += DLookup(ref from8);
+                lcSelectstr += DLookup(ref from9);
+                lcSelectstr += DLookup(ref from10);
+                lcSelectstr += DLookup(ref from11);
+                lcSelectstr += DLookup(ref from12);
+                lcSelectstr += DLookup(ref from13); 
+                lcSelectstr += DLookup(ref from14);
+                lcSelectstr += DLookup(ref from15);
+                lcSelectstr += DLookup(ref from16);
+                lcSelectstr += DLookup(ref from17);
+                lcSelectstr += DLookup(ref where3) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref where4);
+                lcSelectstr += DLookup(ref where5);
+                lcSelectstr += DLookup(ref where) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref where6);
+                lcSelectstr += DLookup(ref where7);
+                lcSelectstr += DLookup(ref where8);
+                lcSelectstr += DLookup(ref where9);
+                lcSelectstr += DLookup(ref where10);
+                lcSelectstr += DLookup(ref where11);
+                lcSelectstr += DLookup(ref where12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref where1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref where2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
+                lcSelectstr += " and A.U10GID_U10=1 ";
+                lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
+                lcSelectstr += DLookup(ref sql1);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.Fill(dtAuditClient);
+
+                lcAccode = DLookup(ref auditlog2options);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcAcciopname = string.Empty;
+                if (tnIgnoreacctopname == 0)
+                {
+                    if (tnAcctorOperator == 1)
+                    {
+                        lcAcciopname = DLookup(ref tcAccACToperator4) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator5)) + DLookup(ref endStr);
+                    }
+                    else
+                    {
+                        lcAcciopname = DLookup(ref tcAccACToperator6) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator7)) + DLookup(ref endStr);
+                    }
+                }
+                lcSelectstr = DLookup(ref selectreport);
+                lcSelectstr += DLookup(ref sw);
+                lcSelectstr += DLookup(ref swh);
+                lcSelectstr += DLookup(ref detselect1);
+                lcSelectstr += DLookup(ref detfrom1);
+                lcSelectstr += DLookup(ref from2);
+                lcSelectstr += DLookup(ref detfrom3);
+                lcSelectstr += DLookup(ref cond1);
+                lcSelectstr += DLookup(ref cond2);
+                lcSelectstr += DLookup(ref detfrom6);
+                lcSelectstr += DLookup(ref detfrom7);
+                lcSelectstr += DLookup(ref detfrom8);
+                lcSelectstr += DLookup(ref detfrom9);
+                lcSelectstr += DLookup(ref detfrom10);
+                lcSelectstr += DLookup(ref detfrom11);
+                lcSelectstr += DLookup(ref from12);
+                lcSelectstr += DLookup(ref detfrom13);
+                lcSelectstr += DLookup(ref from14);
+                lcSelectstr += DLookup(ref detfrom15);
+                lcSelectstr += DLookup(ref detfrom16);
+                lcSelectstr += DLookup(ref from17);
+                lcSelectstr += DLookup(ref where3) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref detwhere4);
+                lcSelectstr += DLookup(ref where5);
+                lcSelectstr += DLookup(ref where) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref detwhere6);
+                lcSelectstr += DLookup(ref where7);
+                lcSelectstr += DLookup(ref where8);
+                lcSelectstr += DLookup(ref detwhere9);
+                lcSelectstr += DLookup(ref detwhere10);
+                lcSelectstr += DLookup(ref detwhere11);
+                lcSelectstr += DLookup(ref detwhere12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
+                //Added for Restricting Audit Log Of Operators to LDBO only (Non-LDBO Users Shd not View LDBO's User Operations)
+                if (loLdcommon.glRestrictAuditlogofLDBO == true && glIgnoreAccode == true)
+                {
+                    lcSelectstr += DLookup(ref tcTble);
+                    lcSelectstr += DLookup(ref tscTbleVal);
+                    lcSelectstr += DLookup(ref selectreport);
+                    lcSelectstr += DLookup(ref sw);
+                    lcSelectstr += DLookup(ref swh);
+                    lcSelectstr += DLookup(ref detselect1);
+                    lcSelectstr += DLookup(ref detfrom1);
+                    lcSelectstr += DLookup(ref from2);
+                    lcSelectstr += DLookup(ref detfrom3);
+                    lcSelectstr += DLookup(ref cond1);
+                    lcSelectstr += DLookup(ref cond2);
+                    lcSelectstr += DLookup(ref detfrom6);
+                    lcSelectstr += DLookup(ref detfrom7);
+                    lcSelectstr += DLookup(ref detfrom8);
+                    lcSelectstr += DLookup(ref detfrom9);
+                    lcSelectstr += DLookup(ref detfrom10);
+                    lcSelectstr += DLookup(ref detfrom11);
+                    lcSelectstr += DLookup(ref from12);
+                    lcSelectstr += DLookup(ref tcTblesql1);
+                    lcSelectstr += DLookup(ref from14);
+                    lcSelectstr += DLookup(ref detfrom15);
+                    lcSelectstr += DLookup(ref detfrom16);
+                    lcSelectstr += DLookup(ref from17);
+                    lcSelectstr += DLookup(ref where3) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                    lcSelectstr += DLookup(ref detwhere4);
+                    lcSelectstr += DLookup(ref where5);
+                    lcSelectstr += DLookup(ref where) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                    lcSelectstr += DLookup(ref detwhere6);
+                    lcSelectstr += DLookup(ref where7);
+                    lcSelectstr += DLookup(ref where8);
+                    lcSelectstr += DLookup(ref detwhere9);
+                    lcSelectstr += DLookup(ref detwhere10);
+                    lcSelectstr += DLookup(ref detwhere11);
+                    lcSelectstr += DLookup(ref detwhere12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                    lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
+                    lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                    lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
+                    lcSelectstr += DLookup(ref tcTblesql2);
+
+                }
+                else
+                {
+                    lcSelectstr += " and A.U10GID_U10=1 ";
+                    lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
+                    lcSelectstr += DLookup(ref euorderby);
+                }
+
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.Fill(dtAuditClientDet);
+                if (loLdcommon.glRestrictAuditlogofLDBO == true && glIgnoreAccode == true)
+                {
+                    dtAuditClientDet.DefaultView.Sort = DLookup(ref detsortorder);
+                    dtAuditClientDet = dtAuditClientDet.DefaultView.ToTable();
+                }
+
+                lcAccode = DLookup(ref auditupdoptions);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcAcciopname = string.Empty;
+                if (tnIgnoreacctopname == 0)
+                {
+                    if (tnAcctorOperator == 1)
+                    {
+                        lcAcciopname = DLookup(ref updAccoperator) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator1)) + DLookup(ref endStr);
+                    }
+                    else
+                    {
+                        lcAcciopname = DLookup(ref updAccoperator2) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator3)) + DLookup(ref endStr);
+                    }
+                }
+                lcSelectstr = DLookup(ref selectreport);
+                lcSelectstr += DLookup(ref sw);
+                lcSelectstr += DLookup(ref swh);
+                lcSelectstr += DLookup(ref updselect1);
+                lcSelectstr += DLookup(ref updfrom1);
+                lcSelectstr += DLookup(ref from2);
+                lcSelectstr += DLookup(ref updfrom3);
+                lcSelectstr += DLookup(ref updfrom4);
+                lcSelectstr += DLookup(ref updfrom5);
+                lcSelectstr += DLookup(ref updfrom6);
+                lcSelectstr += DLookup(ref updfrom7);
+                lcSelectstr += DLookup(ref updfrom8);
+                lcSelectstr += DLookup(ref updfrom9);
+                lcSelectstr += DLookup(ref updfrom10);
+                lcSelectstr += DLookup(ref updfrom11);
+                lcSelectstr += DLookup(ref from12);
+                lcSelectstr += DLookup(ref updfrom13);
+                lcSelectstr += DLookup(ref from14);
+                lcSelectstr += DLookup(ref updfrom15);
+                lcSelectstr += DLookup(ref updfrom16);
+                lcSelectstr += DLookup(ref from17);
+                lcSelectstr += DLookup(ref updwhere3) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref updwhere4);
+                lcSelectstr += DLookup(ref where5);
+                lcSelectstr += DLookup(ref where) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref updwhere6);
+                lcSelectstr += DLookup(ref where7);
+                lcSelectstr += DLookup(ref where8);
+                lcSelectstr += DLookup(ref updwhere9);
+                lcSelectstr += DLookup(ref updwhere10);
+                lcSelectstr += DLookup(ref updwhere11);
+                lcSelectstr += DLookup(ref updwhere12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref updwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref updwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + DLookup(ref tcJoin) + lcBranchselectstr + lcBranchselectstr1;
+                lcSelectstr += " and A.U10GID_U10=1 ";
+                lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
+                lcSelectstr += DLookup(ref updsql1);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.Fill(dtUpd);
+
+                lcAccode = DLookup(ref auditaudclient1);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcAcciopname = string.Empty;
+                if (tnIgnoreacctopname == 0)
+                {
+                    if (tnAcctorOperator == 1)
+                    {
+                        lcAcciopname = DLookup(ref AcctopAcCodecond) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref AcctopAcCodecond1)) + DLookup(ref endStr);
+                    }
+                    else
+                    {
+                        lcAcciopname = DLookup(ref acctopCode) + tcAccountcode.Replace(DLookup(ref nmSpace),DLookup(ref Condusercode)) + DLookup(ref endStr);
+                    }
+                }
+                lcSelectstr = DLookup(ref selectreport);
+                lcSelectstr += DLookup(ref sw);
+                lcSelectstr += DLookup(ref swh);
+                lcSelectstr += DLookup(ref cl1select1);
+                lcSelectstr += DLookup(ref cl1from1);
+                lcSelectstr += DLookup(ref from2);
+                lcSelectstr += DLookup(ref cl1from3);
+                lcSelectstr += DLookup(ref cl1from4);
+                lcSelectstr += DLookup(ref cl1from5);
+                lcSelectstr += DLookup(ref cl1from6);
+                lcSelectstr += DLookup(ref cl1from7);
+                lcSelectstr += DLookup(ref cl1from8);
+                lcSelectstr += DLookup(ref cl1from9);
+                lcSelectstr += DLookup(ref tslselectstr1);
+                lcSelectstr += DLookup(ref tslselectstr2);
+                lcSelectstr += DLookup(ref from12);
+                lcSelectstr += DLookup(ref cl1from13);
+                lcSelectstr += DLookup(ref from14);
+                lcSelectstr += DLookup(ref cl1from15);
+                lcSelectstr += DLookup(ref cl1from16);
+                lcSelectstr += DLookup(ref from17);
+                lcSelectstr += DLookup(ref where3) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref cl1where4);
+                lcSelectstr += DLookup(ref where5);
+                lcSelectstr += DLookup(ref where) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref cl1where6);
+                lcSelectstr += DLookup(ref where7);
+                lcSelectstr += DLookup(ref where8);
+                lcSelectstr += DLookup(ref cl1where9);
+                lcSelectstr += DLookup(ref cl1where10);
+                lcSelectstr += DLookup(ref cl1where11);
+                lcSelectstr += DLookup(ref cl1where12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref cl1where1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref cl1where2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + DLookup(ref tcJoin) + lcBranchselectstr + lcBranchselectstr1;
+                lcSelectstr += " and A.U10GID_U10=1 ";
+                lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
+                lcSelectstr += DLookup(ref cl1sql1);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.Fill(dtAudclient1);
+
+                lcAccode = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr) : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr)  : "";
+                lcAcciopname = string.Empty;
+                if (tnIgnoreacctopname == 0)
+                {
+                    if (tnAcctorOperator == 1)
+                    {
+                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin1)) + DLookup(ref endStr);
+                    }
+                    else
+                    {
+                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin2) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin3)) + DLookup(ref endStr);
+                    }
+                }
+
+                lcSelectstr = DLookup(ref selectreport);
+                lcSelectstr += DLookup(ref sw);
+                lcSelectstr += DLookup(ref swh);
+
+                lcSelectstr += DLookup(ref brkselect1);
+
+                lcSelectstr += DLookup(ref brkfrom1);
+                lcSelectstr += DLookup(ref from2);
+                lcSelectstr += DLookup(ref brkfrom3);
+                lcSelectstr += DLookup(ref brkfrom4);
+
+
+                lcSelectstr += DLookup(ref brkfrom5);
+                lcSelectstr += DLookup(ref brkfrom6);
+                lcSelectstr += DLookup(ref brkfrom7);
+                lcSelectstr += DLookup(ref brkfrom8);
+                lcSelectstr += DLookup(ref brkfrom9);
+
+
+                lcSelectstr += DLookup(ref sql2);
+                lcSelectstr += DLookup(ref sql21);
+
+                lcSelectstr += DLookup(ref from12);
+                lcSelectstr += DLookup(ref brkfrom13);
+                lcSelectstr += DLookup(ref from14);
+                lcSelectstr += DLookup(ref brkfrom15);
+                lcSelectstr += DLookup(ref brkfrom16);
+                lcSelectstr += DLookup(ref from17);
+                lcSelectstr += DLookup(ref where3) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref brkwhere4);
+                lcSelectstr += DLookup(ref where5);
+                lcSelectstr += DLookup(ref where) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref brkwhere6);
+                lcSelectstr += DLookup(ref where7);
+                lcSelectstr += DLookup(ref where8);
+                lcSelectstr += DLookup(ref brkwhere9);
+                lcSelectstr += DLookup(ref brkwhere10);
+                lcSelectstr += DLookup(ref brkwhere11);
+                lcSelectstr += DLookup(ref brkwhere12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
+                lcSelectstr += DLookup(ref brkwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref brkwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + DLookup(ref tcJoin) + lcBranchselectstr + lcBranchselectstr1;
+                lcSelectstr += " and A.U10GID_U10=1 ";
+                lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
+                lcSelectstr += DLookup(ref brksql1);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.Fill(dtAudclientbrok);
+
+                dtAuditClient.TableName = DLookup(ref DtClient);
+                loDataset.Tables.Add(dtAuditClient);
+                dtAuditClientDet.TableName = DLookup(ref dtauditclientdet);
+                loDataset.Tables.Add(dtAuditClientDet);
+                dtUpd.TableName = DLookup(ref dtUpd1);
+                loDataset.Tables.Add(dtUpd);
+                dtAudclient1.TableName = DLookup(ref dtaudclient1);
+                loDataset.Tables.Add(dtAudclient1);
+                dtAudclientbrok.TableName = DLookup(ref dtaudclientbrok);
+                loDataset.Tables.Add(dtAudclientbrok);
+                loLdcommon.gcErrormessage = DLookup(ref successlyrespose) + dtAuditClient.Rows.Count;
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+
+                lcSelectstr = null;
+                return loDataset;
+            }
+            catch (Exception ex)
+            {
+                string lcText = string.Empty;
+                if (Regex.IsMatch(ex.StackTrace, DLookup(ref regxpattern)))
+                {
+                    if (Regex.Match(ex.StackTrace, DLookup(ref regxpattern)).Index > 0)
+                    {
+                        lcText = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref filecsstr), 0) + 6));
+                    }
+                }
+                loLdcommon.gcErrormessage = DLookup(ref exceptionerror) + ex.Message + Environment.NewLine + DLookup(ref miletor) + MethodBase.GetCurrentMethod().Name + DLookup(ref linenocond3) + lcText;
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, DLookup(ref filecs), lcSelectstr);
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return null;
+            }
+            finally
+            {
+                loLdcommon.moDataadapter?.Dispose();
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn = null;
+            }
+        }
+
+    }
+}
