@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Auditreports
 {
-    public class Audit : BllDisposable
+    public partial class Audit : BllDisposable
     {
         public DataSet getAuditOffOrderentry(ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, string tcAccountcode, Int32 tnIgnoreacctopname)
         {

@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
 
 namespace Auditreports
 {
-    public class Audit : BLL.BllDisposable
+    public partial class Audit : BLL.BllDisposable
     {
         private static string BuildInParameters(string tcList, string tcPrefix, List<OracleParameter> loParams)
         {

@@ -15,7 +15,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Auditreports
 {
-    public class Audit : BLL.BllDisposable
+    public partial class Audit : BLL.BllDisposable
     {
         /// <summary>
         /// This function is used to get the Audit dataset

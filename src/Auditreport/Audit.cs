@@ -5,7 +5,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Auditreports
 {
-    public class Audit : BLL.BllDisposable
+    public partial class Audit : BLL.BllDisposable
     {
         #region PrivateData
         private bool mbDisableDirectclientloggingOnLDBO;

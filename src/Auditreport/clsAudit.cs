@@ -12,7 +12,7 @@ using DbConnection = System.Data.Common.DbConnection;
 
 namespace Auditreports
 {
-    public class Audit : BllDisposable
+    public partial class Audit : BllDisposable
     {
         private Boolean IsbottomlevelBranchGlobal;
 

@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace Auditreports
 {
-    public class Audit : BLL.BllDisposable
+    public partial class Audit : BLL.BllDisposable
     {
         public DataTable AuditReceiptRequest(Ldcommon.ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, string tcOperator, int tnEntireOperator)
         {

@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 
 namespace Auditreports {
-    public class Audit : BLL.BllDisposable {
+    public partial class Audit : BLL.BllDisposable {
         public void BaseAuditsave(ldclasslibrary loLdcommon, DataTable tblBaseAudit, string tcTablename, String tcFieldname) {
             using (OracleConnection oconsql = new OracleConnection($"Data Source={loLdcommon.gcSqlsource};User Id={loLdcommon.gcUserid}; Password={loLdcommon.gcPassword};"))
             {

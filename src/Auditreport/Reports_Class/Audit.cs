@@ -2,7 +2,7 @@ using System;
 
 namespace Auditreports
 {
-    public class Audit : BLL.BllDisposable
+    public partial class Audit : BLL.BllDisposable
     {
         public System.Data.DataTable AuditBranchmismatch(Ldcommon.ldclasslibrary loLdcommon)
         {

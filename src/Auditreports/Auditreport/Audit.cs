@@ -11,7 +11,7 @@ namespace Auditreports
     /// <summary>
     /// Used to gather audit information from LDAUDIT.
     /// </summary>
-    public class Audit : BllDisposable
+    public partial class Audit : BllDisposable
     {
         private bool IsSOCUser;
 

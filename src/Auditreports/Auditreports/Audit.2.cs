@@ -8,7 +8,7 @@ using Ldcommon;
 
 namespace Auditreports
 {
-    public class Audit : BllDisposable
+    public partial class Audit : BllDisposable
     {
         public DataTable getAuditDelivery(DateTime tdStartdate, DateTime tdEnddate, int tnSelectioncriteria, String tcOperator, ldclasslibrary loLdcommon)
         {

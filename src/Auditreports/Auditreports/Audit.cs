@@ -3,7 +3,7 @@ using Ldcommon;
 
 namespace Auditreports
 {
-    public class Audit : BLL.BllDisposable
+    public partial class Audit : BLL.BllDisposable
     {
         public System.Data.DataSet getAuditPhyCertificate(Ldcommon.ldclasslibrary loLdcommon,
           System.DateTime tdAuditstartdate, System.DateTime tdAuditenddate,

@@ -20,7 +20,7 @@ namespace Auditreports
 
     using oResources;
 
-    public class Audit : BllDisposable
+    public partial class Audit : BllDisposable
     {
 
 

@@ -7,7 +7,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Auditreports
 {
-    public class Audit : BLL.BllDisposable
+    public partial class Audit : BLL.BllDisposable
     {
 
         public void getDailhit_1(Ldcommon.ldclasslibrary loLdcommon, DateTime tdDailstarthitdate, DateTime tdDailendhitdate, string tcFiredfrom, int tnEntiremenu, string tcMenuoption, int tnEntireoperator, string tcOperatorname, int tnAccessedfrom, ref DataTable tblOptshow)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.OleDb;
 using System.Data;
 using System.Text.RegularExpressions;
 using System.Reflection;
@@ -9,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Auditreports
 {
-    public class Audit : BllDisposable
+    public partial class Audit : BllDisposable
     {
        public System.Data.DataTable getAuditLockTable(DateTime tdAuditstartdate, DateTime tdAuditenddate,string tcOperator,Ldcommon.ldclasslibrary loLdcommon)
         {
@@ -154,7 +153,7 @@ namespace Auditreports
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -219,42 +218,43 @@ namespace Auditreports
                                             }
                                         }
                                     }
+                                    if (!strsubbranch.EndsWith(")")) strsubbranch = strsubbranch + " 0 )";
 
                                     if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter ==1 || loLdcommon.gnTeamleaderfilter==1 || loLdcommon.gnIntroducerfilter == 1
                                         || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                     {
                                         i = 0;
-                                        strfamily =strfamily + " AND CMACNTHIST.NBRANCH_ID in (";
+                                        strfamily =strfamily + " AND (1=0";
                                         i = 0;
                                         for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                         {
                                             if (loLdcommon.gnFamilyfilter == 1)
                                             {
-                                                strfamily = strfamily + "CMACNTHIST.CFAMILY_CODE=:fam" + i + ",";
+                                                strfamily = strfamily + " OR CMACNTHIST.CFAMILY_CODE=:fam" + i;
                                             }
                                             else if (loLdcommon.gnSubFamilyfilter == 1)
                                             {
-                                                strfamily = strfamily + "CMACNTHIST.CSUBFAMILY_CODE=:fam" + i + ",";
+                                                strfamily = strfamily + " OR CMACNTHIST.CSUBFAMILY_CODE=:fam" + i;
                                             }
                                             else if (loLdcommon.gnDealerfilter == 1)
                                             {
-                                                strfamily = strfamily + "CMACNTHIST.CDEALER_CODE=:fam" + i + ",";
+                                                strfamily = strfamily + " OR CMACNTHIST.CDEALER_CODE=:fam" + i;
                                             }
                                             else if (loLdcommon.gnCurDealerfilter == 1)
                                             {
-                                                strfamily = strfamily + "CMACNTHIST.CCURDEALERCODE=:fam" + i + ",";
+                                                strfamily = strfamily + " OR CMACNTHIST.CCURDEALERCODE=:fam" + i;
                                             }
                                             else if (loLdcommon.gnTeamleaderfilter == 1)
                                             {
-                                                strfamily = strfamily + "CMACNTHIST.CTEMLEADER_CODE =:fam" + i + ",";
+                                                strfamily = strfamily + " OR CMACNTHIST.CTEMLEADER_CODE =:fam" + i;
                                             }
                                             else if (loLdcommon.gnIntroducerfilter == 1)
                                             {
-                                                strfamily = strfamily + "CMACNTHIST.CINTRODUCER =:fam" + i + ",";
+                                                strfamily = strfamily + " OR CMACNTHIST.CINTRODUCER =:fam" + i;
                                             }
                                             else
                                             {
-                                                strfamily = strfamily + "CMACNTHIST.CRELATIONSHIPMGR_CODE =:fam" + i + ",";
+                                                strfamily = strfamily + " OR CMACNTHIST.CRELATIONSHIPMGR_CODE =:fam" + i;
                                             }
                                             loFilterParams.Add(new OracleParameter("fam" + i, loLdcommon.gaSubbranchcode[i]));
 
@@ -266,16 +266,17 @@ namespace Auditreports
                                                 }
                                                 else
                                                 {
-                                                    strfamily = strfamily + " 0 )";
+                                                    strfamily = strfamily + " )";
                                                     break;
                                                 }
                                             }
                                         }
+                                        if (!strfamily.EndsWith(")")) strfamily = strfamily + " )";
                                     }
                                 }
                                 else
                                 {
-                                    strsubbranch = " AND CMACNTHIST.NBRANCH_ID=:brcode,";
+                                    strsubbranch = " AND CMACNTHIST.NBRANCH_ID=:brcode";
                                     loFilterParams.Add(new OracleParameter("brcode", loLdcommon.gcBranchcode));
                                 }
                             }
@@ -435,7 +436,7 @@ namespace Auditreports
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace Auditreports
 {
-    public class Audit : BLL.BllDisposable
+    public partial class Audit : BLL.BllDisposable
     {
         public DataTable AuditJobbing(DateTime tdStartdate, DateTime tdEnddate, int tnSelectioncriteria, string tcOperator, Ldcommon.ldclasslibrary loLdcommon)
         {

@@ -1,0 +1,34 @@
+// Stand-in for the maker's Ldcommon.ldclasslibrary: the session state a caller hands each report (connection, firm, branch filters, messages).
+using System;
+using System.IO;
+using Oracle.ManagedDataAccess.Client;
+
+namespace Ldcommon
+{
+    public class ldclasslibrary
+    {
+        public OracleConnection gcConn;
+        public OracleDataAdapter moDataadapter;
+        public string gcErrormessage = string.Empty;
+        public string gcFirmnumber = string.Empty;
+        public string gcBranchid;
+        public string gcBranchcode = string.Empty;
+        public string[] gaSubbranchho = new string[0];
+        public string[] gaSubbranchcode = new string[0];
+        public int gnSubho;
+        public int gnFamilyfilter;
+        public int gnSubFamilyfilter;
+        public int gnDealerfilter;
+        public int gnTeamleaderfilter;
+        public int gnIntroducerfilter;
+        public int gnRelationshipfilter;
+        public int gnCurDealerfilter;
+        public bool glRestrictAuditlogofLDBO;
+
+        public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
+        {
+            File.AppendAllText(Path.Combine(AppContext.BaseDirectory, "ErrorLog.txt"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " | " + tcFirmnumber + " | " + tcModule + " | " + tcMethodname
+                + Environment.NewLine + tcMessage + Environment.NewLine + tcStacktrace + Environment.NewLine + tcSqlstatement + Environment.NewLine + Environment.NewLine);
+        }
+    }
+}
