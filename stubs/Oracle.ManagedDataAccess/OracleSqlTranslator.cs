@@ -32,6 +32,7 @@ namespace Oracle.ManagedDataAccess.Client
             Sysdate(laTokens);
             Minus(laTokens);
             QuotedUpperNames(laTokens);
+            laTokens = OuterJoins(laTokens);
             AliasFromSubqueries(laTokens);
             taBinds = Binds(laTokens, tlBindByName);
             var loSql = new StringBuilder();
@@ -193,6 +194,142 @@ namespace Oracle.ManagedDataAccess.Client
                     || loToken.Is("ORDER") || loToken.Is("HAVING") || loToken.Is("SET") || loToken.Is("VALUES") || loToken.Is("ON")))
                     lcClause = loToken.Text.ToUpperInvariant();
             }
+        }
+
+        // Oracle's (+) outer joins: FROM a, b WHERE a.x = b.y(+) becomes FROM a LEFT JOIN b ON (a.x = b.y), one query block at a time.
+        private static List<Token> OuterJoins(List<Token> taTokens)
+        {
+            for (int lnGuard = 0; lnGuard < 100; lnGuard++)
+            {
+                int lnMarker = -1;
+                for (int i = 0; i < taTokens.Count && lnMarker < 0; i++)
+                    if (IsOuterMarker(taTokens, i)) lnMarker = i;
+                if (lnMarker < 0) return taTokens;
+                // The query block holding the marker: the nearest SELECT before it at the same depth.
+                int lnDepth = 0, lnSelect = -1;
+                for (int i = lnMarker - 1; i >= 0; i--)
+                {
+                    if (taTokens[i].Is(")")) lnDepth++;
+                    else if (taTokens[i].Is("(")) { if (lnDepth == 0) break; lnDepth--; }
+                    else if (lnDepth == 0 && taTokens[i].Is("SELECT")) { lnSelect = i; break; }
+                }
+                if (lnSelect < 0 || !RewriteOuterJoins(taTokens, lnSelect, out List<Token> laRewritten))
+                {
+                    // Not a form this stand-in turns into joins: drop the marker.
+                    int lnClose = Closing(taTokens, lnMarker);
+                    taTokens.RemoveRange(lnMarker, lnClose - lnMarker + 1);
+                    continue;
+                }
+                taTokens = laRewritten;
+            }
+            return taTokens;
+        }
+
+        private static bool IsOuterMarker(List<Token> taTokens, int i)
+        {
+            if (!taTokens[i].Is("(")) return false;
+            int lnPlus = Next(taTokens, i);
+            if (lnPlus < 0 || !taTokens[lnPlus].Is("+")) return false;
+            int lnClose = Next(taTokens, lnPlus);
+            return lnClose >= 0 && taTokens[lnClose].Is(")");
+        }
+
+        private static bool RewriteOuterJoins(List<Token> taTokens, int tnSelect, out List<Token> taResult)
+        {
+            taResult = null;
+            int lnFrom = -1, lnWhere = -1, lnEnd = taTokens.Count, lnDepth = 0;
+            for (int i = tnSelect + 1; i < taTokens.Count; i++)
+            {
+                if (taTokens[i].Is("(")) lnDepth++;
+                else if (taTokens[i].Is(")")) { if (lnDepth == 0) { lnEnd = i; break; } lnDepth--; }
+                else if (lnDepth == 0 && taTokens[i].Kind == Kind.Word)
+                {
+                    string lcWord = taTokens[i].Text.ToUpperInvariant();
+                    if (lcWord == "FROM" && lnFrom < 0) lnFrom = i;
+                    else if (lcWord == "WHERE" && lnWhere < 0) lnWhere = i;
+                    else if (lnWhere >= 0 && (lcWord == "GROUP" || lcWord == "ORDER" || lcWord == "HAVING" || lcWord == "UNION" || lcWord == "EXCEPT"
+                        || lcWord == "INTERSECT" || lcWord == "CONNECT" || lcWord == "START")) { lnEnd = i; break; }
+                    else if (lnWhere < 0 && (lcWord == "JOIN" || lcWord == "GROUP" || lcWord == "ORDER" || lcWord == "UNION")) return false;
+                }
+            }
+            if (lnFrom < 0 || lnWhere < 0) return false;
+            // FROM items and their aliases.
+            var laItems = Split(taTokens, lnFrom + 1, lnWhere, ",");
+            var laAliases = new List<string>();
+            foreach (var laItem in laItems)
+            {
+                var laWords = laItem.FindAll(t => t.Kind != Kind.Space && t.Kind != Kind.Comment);
+                if (laWords.Count == 0) return false;
+                laAliases.Add(laWords[laWords.Count - 1].Text.Trim('"').ToUpperInvariant());
+            }
+            // WHERE conjuncts: those with (+) go to the ON clause of the table they mark.
+            var laConjuncts = Split(taTokens, lnWhere + 1, lnEnd, "AND");
+            var laOn = new Dictionary<string, List<string>>();
+            var laKept = new List<string>();
+            foreach (var laConjunct in laConjuncts)
+            {
+                string lcOptional = null;
+                for (int i = 0; i < laConjunct.Count; i++)
+                {
+                    if (!IsOuterMarker(laConjunct, i)) continue;
+                    int lnColumn = Previous(laConjunct, i), lnDot = Previous(laConjunct, lnColumn), lnAlias = Previous(laConjunct, lnDot);
+                    if (lnDot < 0 || !laConjunct[lnDot].Is(".") || lnAlias < 0) return false;
+                    lcOptional = laConjunct[lnAlias].Text.Trim('"').ToUpperInvariant();
+                    int lnClose = Closing(laConjunct, i);
+                    laConjunct.RemoveRange(i, lnClose - i + 1);
+                    i--;
+                }
+                string lcText = Join(laConjunct).Trim();
+                if (lcOptional == null) { laKept.Add(lcText); continue; }
+                if (!laAliases.Contains(lcOptional)) return false;
+                if (!laOn.ContainsKey(lcOptional)) laOn[lcOptional] = new List<string>();
+                laOn[lcOptional].Add(lcText);
+            }
+            var loFrom = new StringBuilder(" ");
+            bool llFirst = true;
+            for (int i = 0; i < laItems.Count; i++)
+            {
+                if (laOn.ContainsKey(laAliases[i])) continue;
+                loFrom.Append(llFirst ? string.Empty : " CROSS JOIN ").Append(Join(laItems[i]).Trim());
+                llFirst = false;
+            }
+            for (int i = 0; i < laItems.Count; i++)
+                if (laOn.ContainsKey(laAliases[i]))
+                    loFrom.Append(" LEFT JOIN ").Append(Join(laItems[i]).Trim()).Append(" ON (").Append(string.Join(" AND ", laOn[laAliases[i]])).Append(")");
+            loFrom.Append(" WHERE ").Append(laKept.Count == 0 ? "1=1" : string.Join(" AND ", laKept)).Append(" ");
+            taResult = new List<Token>(taTokens.GetRange(0, lnFrom + 1));
+            taResult.AddRange(Tokenize(loFrom.ToString()));
+            taResult.AddRange(taTokens.GetRange(lnEnd, taTokens.Count - lnEnd));
+            return true;
+        }
+
+        // Splits tokens [tnStart, tnEnd) at a separator at depth 0; the AND of BETWEEN x AND y does not split.
+        private static List<List<Token>> Split(List<Token> taTokens, int tnStart, int tnEnd, string tcSeparator)
+        {
+            var laParts = new List<List<Token>> { new List<Token>() };
+            int lnDepth = 0;
+            bool llBetween = false;
+            for (int i = tnStart; i < tnEnd; i++)
+            {
+                Token loToken = taTokens[i];
+                if (loToken.Is("(")) lnDepth++;
+                else if (loToken.Is(")")) lnDepth--;
+                else if (lnDepth == 0 && loToken.Is("BETWEEN")) llBetween = true;
+                else if (lnDepth == 0 && loToken.Is(tcSeparator))
+                {
+                    if (llBetween && tcSeparator == "AND") llBetween = false;
+                    else { laParts.Add(new List<Token>()); continue; }
+                }
+                laParts[laParts.Count - 1].Add(new Token(loToken.Kind, loToken.Text));
+            }
+            return laParts;
+        }
+
+        private static string Join(List<Token> taTokens)
+        {
+            var loText = new StringBuilder();
+            foreach (Token loToken in taTokens) loText.Append(loToken.Text);
+            return loText.ToString();
         }
 
         // :name binds become $n: by name, one number a name; by position, one number an occurrence.
