@@ -26,3 +26,11 @@ CREATE TABLE caccount (
 );
 CREATE TABLE superuser (nusr_id numeric, cusername varchar(50));
 CREATE TABLE tauditdetails (cacctcode varchar(20), cvou_no varchar(10), cint_yn varchar(1));
+
+-- AuditUserLogon, AuditUserModification, AuditBranch, Auditdatabase, Auditmenu
+CREATE TABLE IF NOT EXISTS gssusers (firmid numeric, userid numeric, username varchar(50), operatorname varchar(50),
+  firstname varchar(50), middlename varchar(50), lastname varchar(50), displayname varchar(100));
+CREATE TABLE IF NOT EXISTS gssuserlog (firmsid numeric, computersid numeric, username varchar(50), logontimestamp date,
+  clientipaddress varchar(50), clientcomputername varchar(100));
+CREATE TABLE IF NOT EXISTS gssappl_params (firmid numeric, userid numeric, table_name varchar(50), field_name varchar(50), record_id varchar(50),
+  old_value varchar(4000), new_value varchar(4000), operation varchar(20), timestamp date);

@@ -10,6 +10,7 @@ namespace Auditreports
 {
     public partial class Audit : BLL.BllDisposable
     {
+        private bool c7c8c4a383861c1367c439bed6994e657;
         private string RationalizeOperatorname(string tcValue, int tnError, Ldcommon.ldclasslibrary loError)
         {
         
@@ -121,7 +122,7 @@ namespace Auditreports
                 string lcuseridstatement = string.Empty;
                 if (!(tcOperator.Trim() == string.Empty))
                 {
-                    lcuseridstatement = lcuseridstatement + "and upper(Logon.Username) in " + tcOperator.Replace(",", "','") + ") " + Environment.NewLine;
+                    lcuseridstatement = lcuseridstatement + "and upper(Logon.Username) in ('" + tcOperator.Replace(",", "','") + "') " + Environment.NewLine;
                 }
                 else
                 {
@@ -133,27 +134,27 @@ namespace Auditreports
                 strsql += "   from gssusers, gssuserlog Logon" + Environment.NewLine;
                 strsql += "  where gssusers.firmid= Logon.firmsid" + Environment.NewLine;
                 strsql += "  And gssusers.userid = Logon.computersid" + Environment.NewLine;
-                strsql += "  and  ( logontimestamp >=to_date ('" + lcuseridstatement;
-                strsql = strsql + "  and logontimestamp >= to_date ('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh:mi:ss')" + Environment.NewLine;
-                strsql = strsql + "  and logontimestamp <= to_date ('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh:mi:ss')" + Environment.NewLine;
+                strsql += "  and  ( 1=1 " + lcuseridstatement;
+                strsql = strsql + "  and logontimestamp >= to_date ('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
+                strsql = strsql + "  and logontimestamp <= to_date ('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
                 if (loLdcommon.glRestrictAuditlogofLDBO && c7c8c4a383861c1367c439bed6994e657)
                 {
-                    strsql += "   and username in " + Environment.NewLine;
+                    strsql += "   and Logon.username in " + Environment.NewLine;
                     strsql += "   (select username from gssusers where UPPER(operatorname) <> 'LDBO')" + Environment.NewLine;
-                    strsql += " ( select Firstname, Middlename, Lastname, displayname, logon.username, " + Environment.NewLine;
+                    strsql += " ) union ( select Firstname, Middlename, Lastname, displayname, logon.username, " + Environment.NewLine;
                     strsql += "  logon.logontimeStamp, Logon.Clientipaddress, Logon.Clientcomputername, " + Environment.NewLine;
                     strsql += "  Logon.computersid, Logon.Firmsid" + Environment.NewLine;
                     strsql += "   from gssusers, gssuserlog Logon" + Environment.NewLine;
                     strsql += "  where gssusers.firmid= Logon.firmsid" + Environment.NewLine;
                     strsql += "  And gssusers.userid = Logon.computersid" + Environment.NewLine;
-                    strsql = strsql + "  and  (logontimestamp >= To_Date('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh:mi:ss')" + Environment.NewLine;
-                    strsql = strsql + "  and logontimestamp <= To_Date('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh:mi:ss')" + Environment.NewLine;
-                    strsql += ") " + Environment.NewLine;
+                    strsql = strsql + "  and  (logontimestamp >= To_Date('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
+                    strsql = strsql + "  and logontimestamp <= To_Date('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
+                    strsql += ")) " + Environment.NewLine;
                 }
                 else
                 {
                     strsql += ") ";
-                    strsql += "order by FiRMSID asc, TIMESTAMP Asc" + Environment.NewLine;
+                    strsql += "order by FiRMSID asc, logontimestamp Asc" + Environment.NewLine;
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(strsql, loLdcommon.gcConn);
                 int bt = loLdcommon.moDataadapter.Fill(loTable);
@@ -253,8 +254,8 @@ namespace Auditreports
                     strsql += "and GSSAPPL_PARAMS.firmid = gssusers.firmid" + Environment.NewLine;
                     strsql += "and GSSAPPL_PARAMS.userid = gssusers.userid" + Environment.NewLine;
                     strsql += "and GSSAPPL_PARAMS.userid = Logon.computersid" + Environment.NewLine;
-                    strsql = strsql + "and  ((GSSAPPL_PARAMS.timestamp) >= to_date('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh:mi:ss')" + Environment.NewLine;
-                    strsql = strsql + "and (GSSAPPL_PARAMS.timestamp) <= to_date('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh:mi:ss')" + Environment.NewLine;
+                    strsql = strsql + "and  ((GSSAPPL_PARAMS.timestamp) >= to_date('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
+                    strsql = strsql + "and (GSSAPPL_PARAMS.timestamp) <= to_date('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
                     strsql += ") ";
                     strsql += "order by GSSAPPL_PARAMS.timestamp desc" + Environment.NewLine;
                 }
@@ -273,8 +274,8 @@ namespace Auditreports
                     strsql += "and GSSAPPL_PARAMS.firmid = gssusers.firmid" + Environment.NewLine;
                     strsql += "and GSSAPPL_PARAMS.userid = gssusers.userid" + Environment.NewLine;
                     strsql += "and GSSAPPL_PARAMS.userid = Logon.computersid" + Environment.NewLine;
-                    strsql = strsql + "and ((GSSAPPL_PARAMS.timestamp) >= to_date('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh:mi:ss')" + Environment.NewLine;
-                    strsql = strsql + "and (GSSAPPL_PARAMS.timestamp) <= to_date('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh:mi:ss')" + Environment.NewLine;
+                    strsql = strsql + "and ((GSSAPPL_PARAMS.timestamp) >= to_date('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
+                    strsql = strsql + "and (GSSAPPL_PARAMS.timestamp) <= to_date('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
                     strsql += ") ";
                     strsql += "order by GSSAPPL_PARAMS.timestamp desc" + Environment.NewLine;
                 }
