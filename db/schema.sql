@@ -34,3 +34,9 @@ CREATE TABLE IF NOT EXISTS gssuserlog (firmsid numeric, computersid numeric, use
   clientipaddress varchar(50), clientcomputername varchar(100));
 CREATE TABLE IF NOT EXISTS gssappl_params (firmid numeric, userid numeric, table_name varchar(50), field_name varchar(50), record_id varchar(50),
   old_value varchar(4000), new_value varchar(4000), operation varchar(20), timestamp date);
+CREATE TABLE IF NOT EXISTS gne_ucaudituser (auditid numeric, firmnumber numeric, logonid varchar(50), methodname varchar(100));
+CREATE TABLE IF NOT EXISTS gne_ucauditaddoninfo (auditid numeric, accountnumber varchar(20), categorycode varchar(20), quickcode varchar(20),
+  ordernumber varchar(20), companyid varchar(20), contactnumber varchar(20), docrefnumber varchar(20), documentname varchar(100), offnumber varchar(20), messageid varchar(50));
+CREATE TABLE IF NOT EXISTS gne_ucaudittab (auditid numeric, methodname varchar(100), lineagent varchar(100), eventlocation varchar(100), tracenumber varchar(50), eventdatetime date);
+CREATE TABLE IF NOT EXISTS gne_logauditaddoninfo (LIKE gne_ucauditaddoninfo);
+CREATE TABLE IF NOT EXISTS gne_logaudittab (LIKE gne_ucaudittab);

@@ -99,7 +99,7 @@ namespace Auditreports
                 lcSql = lcSql + "documentname,";
                 lcSql = lcSql + "offnumber,";
                 lcSql = lcSql + "messageid,";
-                lcSql = lcSql + "a.methodname, lineagent, eventlocation,tracenumber";
+                lcSql = lcSql + "a.methodname, lineagent, eventlocation,tracenumber,eventdatetime";
                 lcSql = lcSql + " FROM gne_ucaudituser ud,";
                 lcSql = lcSql + " gne_ucauditaddoninfo ua, gne_ucaudittab a";
                 lcSql = lcSql + " WHERE ud.firmnumber =" + loLdcommon.gcFirmnumber + " " + lcWhere;
@@ -123,7 +123,7 @@ namespace Auditreports
                     lcSql = lcSql + "documentname,";
                     lcSql = lcSql + "offnumber,";
                     lcSql = lcSql + "messageid,";
-                    lcSql = lcSql + "a.methodname, lineagent, eventlocation,tracenumber";
+                    lcSql = lcSql + "a.methodname, lineagent, eventlocation,tracenumber,eventdatetime";
                     lcSql = lcSql + " FROM gne_ucaudituser ud,";
                     lcSql = lcSql + " GNE_LOGAUDITADDONINFO ua, GNE_LOGAUDITTAB a";
                     lcSql = lcSql + " WHERE ud.firmnumber =" + loLdcommon.gcFirmnumber + " ";
