@@ -40,3 +40,9 @@ CREATE TABLE IF NOT EXISTS gne_ucauditaddoninfo (auditid numeric, accountnumber 
 CREATE TABLE IF NOT EXISTS gne_ucaudittab (auditid numeric, methodname varchar(100), lineagent varchar(100), eventlocation varchar(100), tracenumber varchar(50), eventdatetime date);
 CREATE TABLE IF NOT EXISTS gne_logauditaddoninfo (LIKE gne_ucauditaddoninfo);
 CREATE TABLE IF NOT EXISTS gne_logaudittab (LIKE gne_ucaudittab);
+CREATE SCHEMA IF NOT EXISTS ldaudit;
+CREATE TABLE IF NOT EXISTS ldaudit.visitmodulelocatoraccessed (adtimestamp date, adfileno numeric, adp1component varchar(100), adeventtype numeric,
+  adp2component varchar(100), adlevelidtype numeric, adlevelid numeric, adadditionalinfo text, isaudit numeric, operator varchar(50), machine varchar(100),
+  refkey varchar(50), justification varchar(200), ipaddress varchar(50), cfflag varchar(1), productversion varchar(20), locatorfilename varchar(200));
+CREATE TABLE IF NOT EXISTS ldaudit.methodblobaccessed (LIKE ldaudit.visitmodulelocatoraccessed);
+CREATE TABLE IF NOT EXISTS userlocator (standardfile varchar(200));
