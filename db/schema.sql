@@ -46,3 +46,10 @@ CREATE TABLE IF NOT EXISTS ldaudit.visitmodulelocatoraccessed (adtimestamp date,
   refkey varchar(50), justification varchar(200), ipaddress varchar(50), cfflag varchar(1), productversion varchar(20), locatorfilename varchar(200));
 CREATE TABLE IF NOT EXISTS ldaudit.methodblobaccessed (LIKE ldaudit.visitmodulelocatoraccessed);
 CREATE TABLE IF NOT EXISTS userlocator (standardfile varchar(200));
+CREATE TABLE IF NOT EXISTS ldb_audit_log (date_time date, operator varchar(50), operation varchar(50), company varchar(100), branch varchar(20),
+  reg_no varchar(20), cus_name varchar(100), leadid varchar(20), cus_address varchar(200), cus_status varchar(20), product_code varchar(20),
+  type varchar(20), cons_ref varchar(20), firm_number varchar(10));
+CREATE TABLE IF NOT EXISTS ldb_effected_staff (user_id varchar(50), effected_staff varchar(100));
+CREATE TABLE IF NOT EXISTS ldb_report (reg_audit_change_date date, reg_audit_change_operator varchar(50), opr_name varchar(100),
+  reg_audit_change_operation varchar(50), firm_name varchar(100), reg_audit_change_branch varchar(20), reg_number varchar(20), name1 varchar(100),
+  leadid varchar(20), address varchar(200), status varchar(20), productissue varchar(20), reg_type varchar(20), reg_fee_ref varchar(20), firm_number varchar(10));

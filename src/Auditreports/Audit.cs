@@ -15,6 +15,7 @@ namespace Auditreports
 {
 	public partial class Audit  : BLL.BllDisposable
 	{		
+		private bool llDboemp;
 		
 		public DataTable AuditBranch(DateTime tdStartdate, DateTime tdEnddate, int tnSelectioncriteria, string tcOperator, ldclasslibrary loLdcommon)
 		{				
@@ -62,10 +63,10 @@ namespace Auditreports
 					if (tcOperator.Trim() != string.Empty)
 					{	
 						laOperators = SplitQuotedList(tcOperator.Replace("ops$corp.example\\","") + "'");
-						lcOperator = lcOperator + "AND op.opr_alias_id IN (SELECT es.USER_ID FROM ldb_effected_Staff es WHERE es.Effected_staff IN(" + string.Join(", ", laOperators.Select((s, n) => ":op" + n.ToString())) + " )) ";
+						lcOperator = lcOperator + "AND al.OPERATOR IN (SELECT es.USER_ID FROM ldb_effected_Staff es WHERE es.Effected_staff IN(" + string.Join(", ", laOperators.Select((s, n) => ":op" + n.ToString())) + " )) ";
 					}
 					else
-						lcOperator = "AND op.opr_alias_id = 'XX999' ";
+						lcOperator = "AND al.OPERATOR = 'XX999' ";
 				}
 				else
 				{
@@ -78,7 +79,7 @@ namespace Auditreports
 						}
 					}
 					else
-						lcOperator = "AND op.opr_alias_id = 'XX999' ";
+						lcOperator = "AND al.OPERATOR = 'XX999' ";
 				}
 				
 		
@@ -95,11 +96,11 @@ namespace Auditreports
 							if (loLdcommon.gnSubho == 1)
 							{
 								int i = 1;
-								lcsubbranch_ho = "AND he.sub_branch IN ( '";
+								lcsubbranch_ho = "AND al.BRANCH IN ( ";
 								i = 0;
 								for(i = 0;i <= (loLdcommon.gaSubbranchho.Length - 1);i++)
 								{
-									lcsubbranch_ho = lcsubbranch_ho + ", '" + loLdcommon.gcBranchcode + "'" ;
+									lcsubbranch_ho = lcsubbranch_ho + "'" + loLdcommon.gaSubbranchho[i] + "'" ;
 									if((i + 1) <= (loLdcommon.gaSubbranchho.Length - 1))
 										{
 										
@@ -115,6 +116,7 @@ namespace Auditreports
 									}
 							
 								} 
+								if (!lcsubbranch_ho.EndsWith(")")) lcsubbranch_ho = lcsubbranch_ho + " )";
 								if(loLdcommon.gnFamilyfilter == 1  || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
 								{
 									i = 0;
@@ -168,7 +170,7 @@ namespace Auditreports
 							}
 							else
 							{
-								lcsubbranch_ho = "AND he.sub_branch = '" + loLdcommon.gcBranchcode + "'";
+								lcsubbranch_ho = "AND al.BRANCH = '" + loLdcommon.gcBranchcode + "'";
 							}
 						}
 					}
@@ -211,7 +213,7 @@ namespace Auditreports
 				lcsql = lcsql + "WHERE re.firm_number = :firmnumber ";
  
 				lcsql = lcsql + "and re.reg_audit_change_date >= TO_DATE('" + tdStartdate.ToString("yyyy/MM/dd") + " 00:00:00" + "','YYYY/MM/DD HH24:MI:SS') ";
-				lcsql = lcsql + "and re.reg_audit_change_date <= TO_DATE('" + tdEnddate.ToString("yyyy/MM/dd") + " 23:59:59" + "'," + "'YYYY/MM/DD HH24:MI:SS') " + lcsubbranch_ho;
+				lcsql = lcsql + "and re.reg_audit_change_date <= TO_DATE('" + tdEnddate.ToString("yyyy/MM/dd") + " 23:59:59" + "'," + "'YYYY/MM/DD HH24:MI:SS') " + lcsubbranch_ho.Replace("al.BRANCH", "re.reg_audit_change_branch");
 			}
 			else
 			{
