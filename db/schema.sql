@@ -26,3 +26,30 @@ CREATE TABLE caccount (
 );
 CREATE TABLE superuser (nusr_id numeric, cusername varchar(50));
 CREATE TABLE tauditdetails (cacctcode varchar(20), cvou_no varchar(10), cint_yn varchar(1));
+
+-- getAuditAccEdit
+CREATE TABLE IF NOT EXISTS br_branch (firmnumber varchar(10), branchcode varchar(10), printname varchar(100));
+CREATE TABLE IF NOT EXISTS ac_dealer (firmnumber varchar(10), intr_id varchar(20), printname varchar(100));
+CREATE TABLE IF NOT EXISTS fn_cust_mast (firmnumber varchar(10), branchcode varchar(10), customerid varchar(20), acctname varchar(100), parentacctcode varchar(20),
+  agent_id varchar(20), cur_cus_id varchar(20), relationshipid varchar(20), cancelled varchar(1), rep_ids varchar(20), subrep_ids varchar(20),
+  branch_id varchar(20), tlead_id varchar(20));
+CREATE TABLE IF NOT EXISTS fn_cust_pers (firmnumber varchar(10), customerid varchar(20), mobileno varchar(20), telephoneno varchar(20), orgordno varchar(20),
+  dralloamt numeric, drintamt numeric, drodintamt numeric, drpenintamt numeric, drwaiveintamt numeric);
+CREATE TABLE IF NOT EXISTS ag_pers_addr (firmnumber varchar(10), customerid varchar(20), setup_id varchar(20), add_type varchar(1), appcaddress varchar(200), locality varchar(100));
+CREATE TABLE IF NOT EXISTS ac_rct_mast (firmnumber varchar(10), customerid varchar(20), rectype varchar(1), rctno varchar(20), orddate date, receipttype varchar(10),
+  adddon_date date, adddon_no varchar(20), status varchar(10), favour varchar(100), postamt numeric, modeofpay varchar(10), payref varchar(20), chqdate date,
+  instrno varchar(20), issuedat varchar(50), adddon_type varchar(10), narration varchar(200), monthlyinc numeric, okfl varchar(1), fundable varchar(1), loggeduser varchar(30));
+CREATE TABLE IF NOT EXISTS vhac_rct_mast (LIKE ac_rct_mast);
+CREATE TABLE IF NOT EXISTS ac_intro_rel (firmnumber varchar(10), customerid varchar(20), recordid varchar(20), introducer_id varchar(20));
+
+-- getAuditOffOrderentry
+CREATE SCHEMA IF NOT EXISTS appacctxn;
+CREATE SCHEMA IF NOT EXISTS sgrdata;
+CREATE TABLE IF NOT EXISTS dba_ar_appmasterview (firmnumber varchar(10), acccode varchar(20), tran_code varchar(20), acctopname varchar(100), pn_ho varchar(10),
+  sup_acctopname varchar(100), hocode varchar(10), mobile_phone varchar(20));
+CREATE TABLE IF NOT EXISTS dba_ar_transview (firmnumber varchar(10), tran_code varchar(20), contract_num varchar(20), postdate date, tran_date date, relcode varchar(20),
+  debitqty numeric, creditqty numeric, dealercode varchar(20), leadercode varchar(20));
+CREATE TABLE IF NOT EXISTS appacctxn.bdbdlmaster (acccode varchar(20), acctopname varchar(100));
+CREATE TABLE IF NOT EXISTS sgrdata.bdhp_srats_dc (firmnumber varchar(10), acccode varchar(20), acctopname varchar(100), pn_ho varchar(10), post_date date,
+  stockcode varchar(20), hocode varchar(10), productname varchar(100), productqty numeric, tran_qty numeric, ref1 varchar(20), account varchar(20),
+  jvpost_flag numeric, save_price numeric, mand_price numeric);

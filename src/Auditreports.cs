@@ -56,7 +56,7 @@ namespace Auditreports
                         {
                             int ix = 1;
 
-                            lcSubbranchpnho += " and Pn_ho in (''";
+                            lcSubbranchpnho += " and a.Pn_ho in (''";
                             ix = 0;
                             for (ix = 0; ix <= loLdcommon.gaSubbranchho.Length -1; ix++)
                             {
@@ -76,6 +76,7 @@ namespace Auditreports
                                 }
 
                             }
+                            if (ix == loLdcommon.gaSubbranchho.Length) lcSubbranchpnho += ")";
 
 
 
@@ -85,7 +86,7 @@ namespace Auditreports
                             {
                                 ix = 0;
 
-                                lcSubbranchhocondition += " and Pn_ho in (''";
+                                lcSubbranchhocondition += " and a.Pn_ho in (''";
                                 ix = 0;
                                 for (ix = 0; ix <= loLdcommon.gaSubbranchcode.Length -1; ix++)
                                 {
@@ -134,6 +135,7 @@ namespace Auditreports
                                         }
                                     }
                                 }
+                                if (ix == loLdcommon.gaSubbranchcode.Length) lcSubbranchhocondition += ")";
 
 
                             }
@@ -141,7 +143,7 @@ namespace Auditreports
                         }
                         else
                         {
-                            lcSubbranchpnho += " and pn_ho = '" + EscapeLiteral(loLdcommon.gcBranchcode) + "'";
+                            lcSubbranchpnho += " and a.pn_ho = '" + EscapeLiteral(loLdcommon.gcBranchcode) + "'";
                         }
 
                     }
@@ -153,7 +155,7 @@ namespace Auditreports
 
                 if (tnIgnoreacctopname == 0)
                 {
-                    lcWhereacctopname = " and a.accontopname like '" + tcAccountcode.Replace("*", "%").Replace("'", "''") + "'";
+                    lcWhereacctopname = " and a.acctopname like '" + tcAccountcode.Replace("*", "%").Replace("'", "''") + "'";
                 }
 
 
@@ -186,6 +188,8 @@ namespace Auditreports
 
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+                for (int lnCursor = 1; lnCursor <= 3; lnCursor++)
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("cursor" + lnCursor, OracleDbType.RefCursor, ParameterDirection.Output));
                 loLdcommon.moDataadapter.Fill(loDataTable_Tran);
 
                 loDataTable_Tran.TableName = "table";

@@ -56,8 +56,24 @@ namespace Oracle.ManagedDataAccess.Client
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
+            List<KeyValuePair<string, string>> laCursors = OracleSqlTranslator.CursorBlock(CommandText);
+            if (laCursors != null) return OpenCursors(laCursors, behavior);
             NpgsqlCommand loCommand = Build(-1);
             return new OracleDataReader(loCommand.ExecuteReader(behavior), loCommand);
+        }
+
+        // A PL/SQL block: every cursor is opened, and the reader is the one of the first RefCursor output parameter, as Fill reads it.
+        private DbDataReader OpenCursors(List<KeyValuePair<string, string>> taCursors, CommandBehavior behavior)
+        {
+            int lnFirst = -1;
+            for (int lnIndex = 0; lnIndex < moParameters.Count && lnFirst < 0; lnIndex++)
+                if (moParameters[lnIndex].OracleDbType == OracleDbType.RefCursor && moParameters[lnIndex].Direction != ParameterDirection.Input) lnFirst = lnIndex;
+            if (lnFirst < 0 || taCursors.Count < moParameters.Count) throw new InvalidOperationException("ORA-01008: not all variables bound");
+            string lcFirst = BindByName ? taCursors.Find(c => OracleParameterCollection.Normalize(c.Key) == OracleParameterCollection.Normalize(moParameters[lnFirst].ParameterName)).Value
+                : taCursors[lnFirst].Value;
+            foreach (KeyValuePair<string, string> loCursor in taCursors)
+                if (loCursor.Value != lcFirst) new OracleCommand(loCursor.Value, Connection).ExecuteNonQuery();
+            return new OracleCommand(lcFirst, Connection).ExecuteReader(behavior);
         }
 
         private NpgsqlCommand Build(int tnArrayIndex)

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public enum OracleDbType { Char, Decimal, Varchar2 }
+    public enum OracleDbType { Char, Decimal, RefCursor, Varchar2 }
 
     public sealed class OracleParameter : DbParameter
     {
@@ -24,6 +24,13 @@ namespace Oracle.ManagedDataAccess.Client
         {
             ParameterName = parameterName;
             OracleDbType = type;
+        }
+
+        public OracleParameter(string parameterName, OracleDbType type, ParameterDirection direction)
+        {
+            ParameterName = parameterName;
+            OracleDbType = type;
+            Direction = direction;
         }
 
         public OracleParameter(string parameterName, OracleDbType type, object value, ParameterDirection direction)

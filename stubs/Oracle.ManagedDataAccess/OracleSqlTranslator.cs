@@ -332,6 +332,30 @@ namespace Oracle.ManagedDataAccess.Client
             return loText.ToString();
         }
 
+        // An anonymous PL/SQL block that OPENs cursors FOR selects and hands them to binds: the select of each bind, in text order.
+        internal static List<KeyValuePair<string, string>> CursorBlock(string tcSql)
+        {
+            List<Token> laTokens = Tokenize(tcSql);
+            int lnFirst = Next(laTokens, -1);
+            if (lnFirst < 0 || !(laTokens[lnFirst].Is("DECLARE") || laTokens[lnFirst].Is("BEGIN"))) return null;
+            var laCursors = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var laBinds = new List<KeyValuePair<string, string>>();
+            foreach (List<Token> laStatement in Split(laTokens, 0, laTokens.Count, ";"))
+            {
+                var laWords = laStatement.FindAll(t => t.Kind != Kind.Space && t.Kind != Kind.Comment);
+                while (laWords.Count > 0 && (laWords[0].Is("DECLARE") || laWords[0].Is("BEGIN"))) laWords.RemoveAt(0);
+                if (laWords.Count > 3 && laWords[0].Is("OPEN") && laWords[2].Is("FOR"))
+                {
+                    string lcSelect = Join(laStatement.GetRange(laStatement.IndexOf(laWords[2]) + 1, laStatement.Count - laStatement.IndexOf(laWords[2]) - 1));
+                    if (laWords[1].Kind == Kind.Bind) laBinds.Add(new KeyValuePair<string, string>(laWords[1].Text, lcSelect));
+                    else laCursors[laWords[1].Text] = lcSelect;
+                }
+                else if (laWords.Count == 3 && laWords[0].Kind == Kind.Bind && laWords[1].Is(":=") && laCursors.ContainsKey(laWords[2].Text))
+                    laBinds.Add(new KeyValuePair<string, string>(laWords[0].Text, laCursors[laWords[2].Text]));
+            }
+            return laBinds;
+        }
+
         // :name binds become $n: by name, one number a name; by position, one number an occurrence.
         private static List<string> Binds(List<Token> taTokens, bool tlBindByName)
         {

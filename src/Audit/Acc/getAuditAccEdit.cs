@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Data;
-using System.ComponentModel.Design;
 using System.Reflection;
 
 namespace Auditreports
@@ -40,10 +39,10 @@ namespace Auditreports
                         if (loLdcommon.gnSubho == 1)
                         {
                             int i = 1;
-                            cSubsql = " (";
+                            cSubsql = " and (";
                             for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                             {
-                                cSubsql = cSubsql + " (c.branchcode='" + SqlText(loLdcommon.gaSubbranchho[i]) + "')";
+                                cSubsql = cSubsql + " (a.branchcode='" + SqlText(loLdcommon.gaSubbranchho[i]) + "')";
                                 if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
                                     if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
@@ -57,19 +56,20 @@ namespace Auditreports
                                     }
                                 }
                             }
+                            if (i == loLdcommon.gaSubbranchho.Length) cSubsql = cSubsql + ")";
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 i = 0;
-                                cSubReschedulesql += " (";
+                                cSubReschedulesql += " and (";
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (c.rep_ids='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubReschedulesql = cSubReschedulesql + " (a.rep_ids='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (c.subrep_ids='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubReschedulesql = cSubReschedulesql + " (a.subrep_ids='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
@@ -77,7 +77,7 @@ namespace Auditreports
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (acagent.cur_cus_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubReschedulesql = cSubReschedulesql + " (a.cur_cus_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
@@ -85,7 +85,7 @@ namespace Auditreports
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (introducer_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubReschedulesql = cSubReschedulesql + " (ac_intro_rel.introducer_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else
                                     {
@@ -104,11 +104,12 @@ namespace Auditreports
                                         }
                                     }
                                 }
+                                if (i == loLdcommon.gaSubbranchcode.Length) cSubReschedulesql = cSubReschedulesql + ")";
                             }
                         }
                         else
                         {
-                            cSubsql = " (c.branchcode='" + SqlText(loLdcommon.gcBranchcode) + "')";
+                            cSubsql = " and (a.branchcode='" + SqlText(loLdcommon.gcBranchcode) + "')";
                         }
                     }
                 }
@@ -161,8 +162,8 @@ namespace Auditreports
                 cStrsql += "status as dimacctcode, favour as issuedfavour,postamt as receiptamt, modeofpay,payref, ";
                 cStrsql += "chqdate as chequedate,instrno,issuedat, ";
                 cStrsql += "adddon_type as jvtype,narration,monthlyinc,okfl,fundable,loggeduser";
-                cStrsql += " from vhac_rct_mast)  b on ";
-                cStrsql += "a.customerid=b.customerid left outer join ac_intro_rel on ";
+                cStrsql += " from vhac_rct_mast)  r on ";
+                cStrsql += "a.customerid=r.customerid left outer join ac_intro_rel on ";
                 cStrsql += " a.firmnumber=ac_intro_rel.firmnumber and a.customerid=ac_intro_rel.customerid and ";
                 cStrsql += " a.relationshipid=ac_intro_rel.recordid  ";
                 cStrsql = cStrsql + " where a.firmnumber='" + SqlText(loLdcommon.gcFirmnumber) + "'" + cAcctsql + cSubsql + cSubReschedulesql;
