@@ -26,3 +26,14 @@ CREATE TABLE caccount (
 );
 CREATE TABLE superuser (nusr_id numeric, cusername varchar(50));
 CREATE TABLE tauditdetails (cacctcode varchar(20), cvou_no varchar(10), cint_yn varchar(1));
+
+-- getAuditclientbrokerage
+-- U10 account master (group 1 = clients), U18 branch master, U09 audit trail (one row a changed field; U09SREF_U09 the master it belongs to:
+-- U10 client, U11 client detail, U05 client exchange registration, U06 client brokerage); LDBO.U09 holds the LDBO login's own operations.
+CREATE TABLE IF NOT EXISTS u10 (u10fir_u10 numeric, u10acd_u10 varchar(20), u10nam_u10 varchar(100), u10gid_u10 numeric, u10sbr_u10 varchar(10),
+  u10fam_u10 varchar(20), u10sfm_u10 varchar(20), u10dlr_u10 varchar(20), u10cdl_u10 varchar(20), u10tld_u10 varchar(20), u10int_u10 varchar(20), u10rmg_u10 varchar(20));
+CREATE TABLE IF NOT EXISTS u18 (u18fir_u18 numeric, u18sbr_u18 varchar(10), u18sbh_u18 varchar(60), u18sub_u18 varchar(10));
+CREATE TABLE IF NOT EXISTS u09 (u09fir_u09 numeric, u09sref_u09 varchar(3), u09acd_u09 varchar(20), u09exc_u09 varchar(10), u09bkt_u09 varchar(10),
+  u09fld_u09 varchar(30), u09old_u09 varchar(100), u09new_u09 varchar(100), u09act_u09 char(1), u09usr_u09 varchar(20), u09dat_u09 date);
+CREATE SCHEMA IF NOT EXISTS ldbo;
+CREATE TABLE IF NOT EXISTS ldbo.u09 (LIKE public.u09);

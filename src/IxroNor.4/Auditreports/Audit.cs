@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Resources;
 using System.Runtime;
-using System.Runtime.Remoting.Lifetime;
 using System.Runtime.Versioning;
 using System.Text.RegularExpressions;
 namespace Auditreports
