@@ -79,6 +79,7 @@ namespace Auditreports
                                     }
                                 }
                             }
+                            if (!lcBranchselectstr.EndsWith(DLookup(ref filterarray2))) lcBranchselectstr += DLookup(ref filterarray2);
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1  || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 i = 0;
@@ -127,7 +128,7 @@ namespace Auditreports
                                         }
                                     }
                                 }
-
+                                if (!lcBranchselectstr1.EndsWith(DLookup(ref filterarray2))) lcBranchselectstr1 += DLookup(ref filterarray2);
                             }
                         }
 
@@ -270,6 +271,8 @@ namespace Auditreports
                 //Added for Restricting Audit Log Of Operators to LDBO only (Non-LDBO Users Shd not View LDBO's User Operations)
                 if (loLdcommon.glRestrictAuditlogofLDBO == true && glIgnoreAccode == true)
                 {
+                    lcSelectstr += " and A.U10GID_U10=1 ";
+                    lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
                     lcSelectstr += DLookup(ref tcTble);
                     lcSelectstr += DLookup(ref tscTbleVal);
                     lcSelectstr += DLookup(ref selectreport);
@@ -307,6 +310,8 @@ namespace Auditreports
                     lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
                     lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
                     lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
+                    lcSelectstr += " and A.U10GID_U10=1 ";
+                    lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
                     lcSelectstr += DLookup(ref tcTblesql2);
 
                 }
