@@ -79,3 +79,13 @@ CREATE TABLE IF NOT EXISTS ldb_effected_staff (user_id varchar(50), effected_sta
 CREATE TABLE IF NOT EXISTS ldb_report (reg_audit_change_date date, reg_audit_change_operator varchar(50), opr_name varchar(100),
   reg_audit_change_operation varchar(50), firm_name varchar(100), reg_audit_change_branch varchar(20), reg_number varchar(20), name1 varchar(100),
   leadid varchar(20), address varchar(200), status varchar(20), productissue varchar(20), reg_type varchar(20), reg_fee_ref varchar(20), firm_number varchar(10));
+-- getAuditclientbrokerage
+-- U10 account master (group 1 = clients), U18 branch master, U09 audit trail (one row a changed field; U09SREF_U09 the master it belongs to:
+-- U10 client, U11 client detail, U05 client exchange registration, U06 client brokerage); LDBO.U09 holds the LDBO login's own operations.
+CREATE TABLE IF NOT EXISTS u10 (u10fir_u10 numeric, u10acd_u10 varchar(20), u10nam_u10 varchar(100), u10gid_u10 numeric, u10sbr_u10 varchar(10),
+  u10fam_u10 varchar(20), u10sfm_u10 varchar(20), u10dlr_u10 varchar(20), u10cdl_u10 varchar(20), u10tld_u10 varchar(20), u10int_u10 varchar(20), u10rmg_u10 varchar(20));
+CREATE TABLE IF NOT EXISTS u18 (u18fir_u18 numeric, u18sbr_u18 varchar(10), u18sbh_u18 varchar(60), u18sub_u18 varchar(10));
+CREATE TABLE IF NOT EXISTS u09 (u09fir_u09 numeric, u09sref_u09 varchar(3), u09acd_u09 varchar(20), u09exc_u09 varchar(10), u09bkt_u09 varchar(10),
+  u09fld_u09 varchar(30), u09old_u09 varchar(100), u09new_u09 varchar(100), u09act_u09 char(1), u09usr_u09 varchar(20), u09dat_u09 date);
+CREATE SCHEMA IF NOT EXISTS ldbo;
+CREATE TABLE IF NOT EXISTS ldbo.u09 (LIKE public.u09);
