@@ -53,3 +53,47 @@ CREATE TABLE IF NOT EXISTS appacctxn.bdbdlmaster (acccode varchar(20), acctopnam
 CREATE TABLE IF NOT EXISTS sgrdata.bdhp_srats_dc (firmnumber varchar(10), acccode varchar(20), acctopname varchar(100), pn_ho varchar(10), post_date date,
   stockcode varchar(20), hocode varchar(10), productname varchar(100), productqty numeric, tran_qty numeric, ref1 varchar(20), account varchar(20),
   jvpost_flag numeric, save_price numeric, mand_price numeric);
+
+-- getAuditDelivery, getAuditTerminalBrok
+CREATE TABLE IF NOT EXISTS t_packet_detail (sight_code varchar(10), sale_nbr varchar(20), packet_nbr varchar(20), receipt_nbr varchar(20), cert_nbr varchar(30),
+  gia_cert_nbr varchar(30), status varchar(10), returned varchar(1), seller_code varchar(30), shape_code varchar(10), shape_color numeric, po_code varchar(10),
+  usda_code varchar(10), wt_code varchar(10), fan_code varchar(10), noble_code varchar(10), pr_char_wt varchar(10), pr_wt numeric, final_et numeric,
+  final_wt varchar(20), final_value varchar(20), workdesk_price varchar(20), av_date varchar(8), s_line numeric, tot_line numeric);
+CREATE TABLE IF NOT EXISTS t_log_match_bill (sight_code varchar(10), sale_nbr varchar(20), process_code varchar(10), seller_code varchar(30), buyer_code varchar(20),
+  quote_nbr varchar(20), tit_nbr varchar(20), sys_date date);
+CREATE TABLE IF NOT EXISTS st_t_log_match_bill (sight_code varchar(10), sale_nbr varchar(20), workdesk_id varchar(20));
+CREATE TABLE IF NOT EXISTS terminal_broker (dbrok_code varchar(30), old_dbrok_code varchar(30), dbrok_name varchar(100), bb_nlc varchar(20), dbrok_acct_ctra varchar(20));
+CREATE TABLE IF NOT EXISTS project (proj_code varchar(20), prato_name varchar(100), creditstamp varchar(20), opti_option varchar(20), prop_name varchar(100),
+  prdep_name varchar(30), prcos_name varchar(30), prreg_name varchar(30));
+CREATE TABLE IF NOT EXISTS opit_item (proj_code varchar(20), enco_code varchar(20));
+CREATE TABLE IF NOT EXISTS exchange (enco_code varchar(20));
+CREATE TABLE IF NOT EXISTS access (access_code varchar(20), unique_id varchar(20));
+CREATE TABLE IF NOT EXISTS access_table (access_code varchar(20), proj_code varchar(20));
+
+-- getAuditPhyCertificate
+CREATE TABLE IF NOT EXISTS ldg_namcod (fcg_sakcod varchar(10), fbr_code varchar(10), fcg_codnum varchar(20), fcg_oprnum varchar(20), fcg_accnar varchar(100),
+  fcg_accar2 varchar(100), fct_acccls varchar(10), flg_phymtc varchar(1), fcg_accopf varchar(10), fdt_accopn date, fdt_dldate date);
+CREATE TABLE IF NOT EXISTS ldg_accopf (fcg_accopf varchar(10));
+CREATE TABLE IF NOT EXISTS generalmaster (fcg_sakcod varchar(10), fbr_code varchar(10), fcg_codnum varchar(20), fcg_oprnum varchar(20), fcg_ctgcod varchar(10),
+  fcg_accopf varchar(10), fcg_fmlyhed varchar(20), fcg_dlrcod varchar(10));
+CREATE TABLE IF NOT EXISTS tbl_operational (fcg_sakcod varchar(10), fcg_codnum varchar(20), fcg_oprnum varchar(20), fcg_oprcod varchar(10), fcg_oprnam varchar(100),
+  fcg_fmlyflg varchar(1), fcg_emailad varchar(100), fcg_reasem varchar(100), fcg_smsmob varchar(20), fcg_rltcod varchar(10), fcn_rnknbr numeric, flg_jntflg varchar(1));
+CREATE TABLE IF NOT EXISTS tbl_category (fcg_oprcod varchar(10), fcg_ctgdes varchar(100));
+CREATE TABLE IF NOT EXISTS dealer (fcg_sakcod varchar(10), fcg_dlrbrn varchar(10), fcg_dlrcod varchar(10), fcg_dlrnam varchar(100));
+CREATE TABLE IF NOT EXISTS branchmaster (fbr_brncod varchar(10), fcg_branchnm varchar(100));
+
+-- getAuditFirmBehaviour
+CREATE SCHEMA IF NOT EXISTS adb;
+CREATE TABLE IF NOT EXISTS audit (firmnumber varchar(10), auditfirmname varchar(100), auditdate date, audittime varchar(10), auditauthor varchar(50),
+  isscheduledvisited varchar(1), ispreviouslyresolved varchar(1), messageforsalesrep varchar(200), problemcomments varchar(200), actiontaken varchar(200),
+  resolutiondate date, resolutiontime varchar(10), resolutionexplanation varchar(200), statedcitiesdelivery numeric, statedcitiespickup numeric, followupdate date,
+  followupauthor varchar(50), currentcitiesdelivery numeric, currentcitiespickup numeric, deliveryschedulestatus varchar(10), deliveryscheduledate date,
+  deliveryscheduletime varchar(10), variancetime varchar(10), pickupschedulestatus varchar(10), pickupscheduledate date, pickupscheduletime varchar(10),
+  availableleave numeric, takenleave numeric, pendingleave numeric, barcodestatus varchar(10), cartoncountstatus varchar(10), shipmentvalidation varchar(10),
+  todaysequence varchar(20), altsequence varchar(20), customersequencelog varchar(200), pickupboxescount numeric, bolstatus varchar(10), doxstatus varchar(10),
+  pkgstatus varchar(10), substatus varchar(10), todaysfmvisit numeric, todaystmvisit numeric, altfmvisit numeric, alttmvisit numeric, varietystatus varchar(10),
+  pieceversusweight varchar(10), timesstatus varchar(10));
+CREATE TABLE IF NOT EXISTS invaccount (firmnumber varchar(10), shiftaccountcode varchar(20), invaccountcode varchar(20), invaccountname varchar(100));
+CREATE TABLE IF NOT EXISTS adb.mergedfirm (firmnumber varchar(10), firmname varchar(100));
+CREATE OR REPLACE FUNCTION get_shiftaccountname(tcFirmnumber varchar, tcShiftaccountcode varchar) RETURNS varchar AS $$
+  SELECT invaccountname FROM invaccount WHERE firmnumber = tcFirmnumber AND invaccountcode = tcShiftaccountcode LIMIT 1 $$ LANGUAGE sql STABLE;

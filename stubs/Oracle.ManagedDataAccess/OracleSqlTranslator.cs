@@ -27,7 +27,7 @@ namespace Oracle.ManagedDataAccess.Client
 
         public static string Translate(string tcSql, bool tlBindByName, out List<string> taBinds)
         {
-            List<Token> laTokens = Tokenize(tcSql);
+            List<Token> laTokens = Decode(Tokenize(tcSql));
             EmptyStringsAsNull(laTokens);
             Sysdate(laTokens);
             Minus(laTokens);
@@ -354,6 +354,27 @@ namespace Oracle.ManagedDataAccess.Client
                     laBinds.Add(new KeyValuePair<string, string>(laWords[0].Text, laCursors[laWords[2].Text]));
             }
             return laBinds;
+        }
+
+        // DECODE(e, s1, r1, ..., default) becomes a CASE: it matches NULL to NULL as Oracle does, and mixes number types, which orafce's decode does not.
+        private static List<Token> Decode(List<Token> taTokens)
+        {
+            for (int i = taTokens.Count - 1; i >= 0; i--)
+            {
+                int lnOpen = Next(taTokens, i);
+                if (!taTokens[i].Is("DECODE") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
+                int lnClose = Closing(taTokens, lnOpen);
+                List<List<Token>> laArgs = Split(taTokens, lnOpen + 1, lnClose, ",");
+                var loCase = new StringBuilder("CASE");
+                string lcExpression = Join(laArgs[0]);
+                for (int lnArg = 1; lnArg + 1 < laArgs.Count; lnArg += 2)
+                    loCase.Append(" WHEN (").Append(lcExpression).Append(") IS NOT DISTINCT FROM (").Append(Join(laArgs[lnArg])).Append(") THEN ").Append(Join(laArgs[lnArg + 1]));
+                if (laArgs.Count % 2 == 0) loCase.Append(" ELSE ").Append(Join(laArgs[laArgs.Count - 1]));
+                loCase.Append(" END");
+                taTokens.RemoveRange(i, lnClose - i + 1);
+                taTokens.InsertRange(i, Tokenize(loCase.ToString()));
+            }
+            return taTokens;
         }
 
         // :name binds become $n: by name, one number a name; by position, one number an occurrence.

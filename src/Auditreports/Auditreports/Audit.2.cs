@@ -35,8 +35,8 @@ namespace Auditreports
                 string conditionCriteria = string.Empty;
                 if (tcOperator.Trim() != string.Empty)
                 {
-                    conditionCriteria = conditionCriteria + "LANGUAGE." + tcOperator.Replace("'", "''") + ",";
-                    conditionCriteria = conditionCriteria + "EXCHANGE_TABLE." + tcOperator.Replace("'", "''") + ") AND ";
+                    conditionCriteria = conditionCriteria + "(d.dbrok_code = '" + tcOperator.Replace("'", "''") + "'";
+                    conditionCriteria = conditionCriteria + " OR d.old_dbrok_code = '" + tcOperator.Replace("'", "''") + "') AND ";
                 }
                 else
                 {
@@ -44,7 +44,7 @@ namespace Auditreports
                 }
 
 
-                lcSqlStatement = lcSqlStatement + "select ap.prato_name into temp tmpAuditproject FROM access a LEFT JOIN access_table b ON a.access_code=b.access_code LEFT JOIN project ap ON b.proj_code=ap.proj_code where a.unique_id=?firmnumber;";
+                string lcBilltosql = "(select ap.prato_name, ap.creditstamp FROM \"ACCESS\" a LEFT JOIN access_table b ON a.access_code=b.access_code LEFT JOIN project ap ON b.proj_code=ap.proj_code where a.unique_id=:firmnumber) bp";
 
                 lcSqlStatement = lcSqlStatement + "SELECT p.prato_name, p.opti_option, p.prop_name, p.prdep_name, p.prcos_name, p.prreg_name, d.dbrok_name, DECODE(m.shape_code,'XXXXXXXX',NULL,m.shape_code) AS shape_code, DECODE(m.shape_color,999,NULL,m.shape_color) AS shape_color, ";
                 lcSqlStatement = lcSqlStatement + "INITCAP(DECODE(m.po_code,'XXXXXXXX',NULL,m.po_code)) AS po_code, INITCAP(DECODE(m.usda_code,'XXXXXXXX',NULL,m.usda_code)) AS usda_code, INITCAP(DECODE(m.wt_code,'XXXXXXXX',NULL,m.wt_code)) AS wt_code, ";
@@ -54,13 +54,13 @@ namespace Auditreports
                 lcSqlStatement = lcSqlStatement + "to_date(substr(a.process_code,1,8),'yyyymmdd') sight_date, substr(a.process_code,9,2) sight_code, ";
                 lcSqlStatement = lcSqlStatement + "m.sale_nbr, m.cert_nbr, m.s_line, m.tot_line, m.packet_nbr, m.STATUS, a.quote_nbr, a.tit_nbr, a.sys_date, ";
                 lcSqlStatement = lcSqlStatement + "bp.prato_name billto_name, bp.creditstamp billto_credit, d.bb_nlc, COALESCE(SUBSTR(d.dbrok_acct_ctra, 0, 3), '') AS dbrok_ctra, COALESCE(m.gia_cert_nbr, m.cert_nbr) as cert_nbr2, m.receipt_nbr ";
-                lcSqlStatement = lcSqlStatement + "FROM tmpAuditproject bp, t_packet_detail m, t_log_match_bill a, terminal_broker d, project p, opit_item o, exchange e ";
+                lcSqlStatement = lcSqlStatement + "FROM " + lcBilltosql + ", t_packet_detail m, t_log_match_bill a, terminal_broker d, project p, opit_item o, exchange e ";
                 lcSqlStatement = lcSqlStatement + "WHERE (a.seller_code=d.dbrok_code OR a.seller_code <> d.dbrok_code And d.old_dbrok_code = a.seller_code) And ";
                 lcSqlStatement = lcSqlStatement + "m.sight_code = a.sight_code AND m.sale_nbr = a.sale_nbr AND m.returned = ' ' AND m.cert_nbr NOT LIKE '%PARCEL%' AND ";
                 lcSqlStatement = lcSqlStatement + "a.buyer_code = p.proj_code AND p.proj_code = o.proj_code AND o.enco_code = e.enco_code AND ";
                 lcSqlStatement = lcSqlStatement + "p.prdep_name <> 'LOOSE' AND p.prdep_name <> 'UNDEFINED' AND m.seller_code=bp.prato_name AND "; 
                 lcSqlStatement = lcSqlStatement + conditionCriteria;
-                lcSqlStatement = lcSqlStatement + "a.buyer_code IN (SELECT y.proj_code FROM access x LEFT JOIN access_table y ON x.access_code = y.access_code WHERE x.unique_id = :firmnumber) AND ";
+                lcSqlStatement = lcSqlStatement + "a.buyer_code IN (SELECT y.proj_code FROM \"ACCESS\" x LEFT JOIN access_table y ON x.access_code = y.access_code WHERE x.unique_id = :firmnumber) AND ";
                 lcSqlStatement = lcSqlStatement + "((TO_DATE(SUBSTR(a.process_code, 1, 8), 'YYYYMMDD') >= TO_DATE('" + tdStartdate.ToString("yyyyMMdd") + "', 'YYYYMMDD') ";
                 lcSqlStatement = lcSqlStatement + "AND TO_DATE(SUBSTR(a.process_code, 1, 8), 'YYYYMMDD') <= TO_DATE('" + tdEnddate.ToString("yyyyMMdd") + "', 'YYYYMMDD')) OR ";
                 lcSqlStatement = lcSqlStatement + "(TO_DATE(m.av_date, 'YYYYMMDD') >= TO_DATE('" + tdStartdate.ToString("yyyyMMdd") + "', 'YYYYMMDD') ";
@@ -68,6 +68,7 @@ namespace Auditreports
                 lcSqlStatement = lcSqlStatement + "ORDER BY prato_name, m.WORKDESK_PRICE";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
 
                 loLdcommon.moDataadapter.Fill(loDataTable);
@@ -97,7 +98,7 @@ namespace Auditreports
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -129,8 +130,8 @@ namespace Auditreports
                 string conditionCriteria = string.Empty;
                 if (tcOperator.Trim() != string.Empty)
                 {
-                    conditionCriteria = conditionCriteria + "LANGUAGE." + tcOperator.Replace("'", "''") + ",";
-                    conditionCriteria = conditionCriteria + "EXCHANGE_TABLE." + tcOperator.Replace("'", "''") + ") AND ";
+                    conditionCriteria = conditionCriteria + "(d.dbrok_code = '" + tcOperator.Replace("'", "''") + "'";
+                    conditionCriteria = conditionCriteria + " OR d.old_dbrok_code = '" + tcOperator.Replace("'", "''") + "') AND ";
                 }
                 else
                 {
@@ -144,7 +145,7 @@ namespace Auditreports
                 lcSqlStatement = lcSqlStatement + "m.sight_code = a.sight_code AND m.sale_nbr = a.sale_nbr AND m.returned = ' ' AND m.cert_nbr NOT LIKE '%PARCEL%' AND ";
                 lcSqlStatement = lcSqlStatement + "a.buyer_code = p.proj_code AND p.prdep_name <> 'LOOSE' AND p.prdep_name <> 'UNDEFINED' AND ";
                 lcSqlStatement = lcSqlStatement + conditionCriteria;
-                lcSqlStatement = lcSqlStatement + "a.buyer_code IN (SELECT y.proj_code FROM access x LEFT JOIN access_table y ON x.access_code = y.access_code WHERE x.unique_id = :firmnumber) AND ";
+                lcSqlStatement = lcSqlStatement + "a.buyer_code IN (SELECT y.proj_code FROM \"ACCESS\" x LEFT JOIN access_table y ON x.access_code = y.access_code WHERE x.unique_id = :firmnumber) AND ";
                 lcSqlStatement = lcSqlStatement + "((TO_DATE(SUBSTR(a.process_code, 1, 8), 'YYYYMMDD') >= TO_DATE('" + tdStartdate.ToString("yyyyMMdd") + "', 'YYYYMMDD') ";
                 lcSqlStatement = lcSqlStatement + "AND TO_DATE(SUBSTR(a.process_code, 1, 8), 'YYYYMMDD') <= TO_DATE('" + tdEnddate.ToString("yyyyMMdd") + "', 'YYYYMMDD')) OR ";
                 lcSqlStatement = lcSqlStatement + "(TO_DATE(m.av_date, 'YYYYMMDD') >= TO_DATE('" + tdStartdate.ToString("yyyyMMdd") + "', 'YYYYMMDD') ";
@@ -183,7 +184,7 @@ namespace Auditreports
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -61,16 +61,17 @@ namespace Auditreports
                                         }
                                         else
                                         {
-                                            cmbranchwisebr = cmbranchwisebr + "-9 )";
+                                            cmbranchwisebr = cmbranchwisebr + "'-9' )";
                                             break;
                                         }
                                     }
 
                                 }
+                                if (k == loLdcommon.gaSubbranchho.Length) cmbranchwisebr = cmbranchwisebr + "'-9' )";
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                 {
                                     k = 0;
-                                    cmsubwisebr = cmsubwisebr + " and flgr_dlrcod IN ( ";
+                                    cmsubwisebr = cmsubwisebr + " and GENERALMASTER.FCG_DLRCOD IN ( ";
                                     for (k = 0; k <= loLdcommon.gaSubbranchcode.Length - 1; k++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
@@ -116,6 +117,7 @@ namespace Auditreports
                                         }
 
                                     }
+                                    if (k == loLdcommon.gaSubbranchcode.Length) cmsubwisebr = cmsubwisebr + "'-9')";
                                 }
                             }
                             else
@@ -172,7 +174,7 @@ namespace Auditreports
                 + "  SELECT NVL (BRANCHMASTER.FCG_BRANCHNM, '')" + "\n";
                 cmdLDE = cmdLDE + "            FCG_BRACHNM," + "\n"; //1                         
                 cmdLDE = cmdLDE
-                + "         NVL (FGR_DLRCOD, '')" + "\n";
+                + "         NVL (GENERALMASTER.FCG_DLRCOD, '')" + "\n";
                 cmdLDE = cmdLDE + "             FGR_DLRCOD," + "\n"; //2      
                 cmdLDE = cmdLDE
                 + "        NVL (DEALER.FCG_DLRNAM, '')" + "\n";
@@ -270,7 +272,7 @@ namespace Auditreports
                 cmdLDE = cmdLDE
                 + "  INNER JOIN BRANCHMASTER ON GENERALMASTER.FBR_CODE = BRANCHMASTER.FBR_BRNCOD" + "\n";
                 cmdLDE = cmdLDE
-                + "   WHERE     LDG_NAMCOD.FCG_SAKCOD = '00'" + tmpcmbr + cmbranchwisebr + cmsubwisebr;
+                + "   WHERE     LDG_NAMCOD.FCG_SAKCOD = :firmno" + tmpcmbr + cmbranchwisebr + cmsubwisebr;
                 cmdLDE = cmdLDE + "  AND (LDG_NAMCOD.FDT_ACCOPN >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "')" + "\n";
                 cmdLDE = cmdLDE + "  AND (LDG_NAMCOD.FDT_ACCOPN <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')" + "\n";
 
@@ -321,7 +323,7 @@ namespace Auditreports
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -11,6 +11,8 @@ namespace Auditreports
 {
     public partial class Audit : BLL.BllDisposable
     {
+        private bool glcheckshiftaccountcode;
+
         public DataSet getAuditFirmBehaviour(ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, int tnOperator, string tcAccountcode)
         {
             string lcSqlCmd = string.Empty;
@@ -115,16 +117,16 @@ namespace Auditreports
 					A.Varietystatus, 	
 					A.Pieceversusweight, 
 					A.Timesstatus 
-					FROM Audit A
+					FROM ""AUDIT"" A
 					INNER JOIN Invaccount B ON B.Firmnumber = A.Firmnumber
 					INNER JOIN Adb.Mergedfirm C ON C.Firmnumber = A.Firmnumber
 					WHERE 1=1";
                 lcSqlCmd += @"
 	                AND A.Firmnumber = :Firmnumber" + lcInvAccCode + "";
                 lcSqlCmd += @"
-                    AND TRUNC(A.Auditdate) " + LdConstant.GT + " TO_DATE('" + tdAuditstartdate.ToString(LdConstant.AppDTF_OracleWhere) + LdConstant.TimeFromDay + "'";
+                    AND TRUNC(A.Auditdate) " + LdConstant.GT + " TO_DATE('" + tdAuditstartdate.ToString(LdConstant.AppDTF_OracleWhere) + LdConstant.TimeFromDay + "', 'DD/MM/YYYY HH24:MI:SS')";
                 lcSqlCmd += @"
-                    AND TRUNC(A.Auditdate) " + LdConstant.LT + " TO_DATE('" + tdAuditenddate.ToString(LdConstant.AppDTF_OracleWhere) + LdConstant.TimeFromDay + "'";
+                    AND TRUNC(A.Auditdate) " + LdConstant.LT + " TO_DATE('" + tdAuditenddate.ToString(LdConstant.AppDTF_OracleWhere) + LdConstant.TimeFromDay + "', 'DD/MM/YYYY HH24:MI:SS')";
                 if (loLdcommon.glRestrictAuditlogofLDBO && glcheckshiftaccountcode)
                 {
                     lcSqlCmd += @"
@@ -182,16 +184,16 @@ namespace Auditreports
 						A.Varietystatus, 	
 						A.Pieceversusweight, 
 						A.Timesstatus
-						FROM Audit A
+						FROM ""AUDIT"" A
 						INNER JOIN Invaccount B ON B.Firmnumber = A.Firmnumber 
 						INNER JOIN Adb.Mergedfirm C ON C.Firmnumber = A.Firmnumber
 						WHERE 1=1";
                     lcSqlCmd += @"
 	                    AND A.Firmnumber = :Firmnumber" + lcInvAccCode + "";
                     lcSqlCmd += @"
-						AND TRUNC(A.Auditdate) " + LdConstant.GT + " TO_DATE('" + tdAuditstartdate.ToString(LdConstant.AppDTF_OracleWhere) + LdConstant.TimeFromDay + "'";
+						AND TRUNC(A.Auditdate) " + LdConstant.GT + " TO_DATE('" + tdAuditstartdate.ToString(LdConstant.AppDTF_OracleWhere) + LdConstant.TimeFromDay + "', 'DD/MM/YYYY HH24:MI:SS')";
                     lcSqlCmd += @"
-						AND TRUNC(A.Auditdate) " + LdConstant.LT + " TO_DATE('" + tdAuditenddate.ToString(LdConstant.AppDTF_OracleWhere) + LdConstant.TimeFromDay + "'";
+						AND TRUNC(A.Auditdate) " + LdConstant.LT + " TO_DATE('" + tdAuditenddate.ToString(LdConstant.AppDTF_OracleWhere) + LdConstant.TimeFromDay + "', 'DD/MM/YYYY HH24:MI:SS')";
                     lcSqlCmd += @"
 						ORDER BY 1, 2, 3";
                 }
