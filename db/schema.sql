@@ -26,3 +26,22 @@ CREATE TABLE caccount (
 );
 CREATE TABLE superuser (nusr_id numeric, cusername varchar(50));
 CREATE TABLE tauditdetails (cacctcode varchar(20), cvou_no varchar(10), cint_yn varchar(1));
+
+-- getAuditDemat, getAuditCashBank
+CREATE TABLE IF NOT EXISTS auditaccountdetailslog (
+  accountnumber varchar(20), ucctype varchar(10), name1 varchar(100), name2 varchar(100), name3 varchar(100),
+  deptype varchar(10), depaccountnumber varchar(20), deptypeandname varchar(40), createdt date,
+  clb1code varchar(20), clb1accountnumber varchar(20), clb2code varchar(20), clb2accountnumber varchar(20), firmcode varchar(10), firmnumber varchar(10),
+  introducercode varchar(20), fmrelcode varchar(20), proccode varchar(20), clcode varchar(20), clsegment varchar(20), shortname varchar(40),
+  contractpersonname varchar(100), contractdesignation varchar(40), contracttype varchar(20), contracttype1 varchar(20), contracttype2 varchar(20),
+  contracttype3 varchar(20), contracttype4 varchar(20), dpid varchar(20), dpname varchar(100), cltype varchar(10),
+  category1 varchar(20), category2 varchar(20), category3 varchar(20), category4 varchar(20), category5 varchar(20),
+  banknameandacno varchar(100), pan varchar(20), con_a varchar(10), con_b varchar(10),
+  inactivefrom date, activefrom date, operation varchar(1), cdt date
+);
+CREATE TABLE IF NOT EXISTS auditaccountdetails (LIKE auditaccountdetailslog);
+CREATE TABLE IF NOT EXISTS gentable (enttyp varchar(10), enttypcd varchar(10), entcd varchar(10), groupname varchar(100), lad numeric);
+CREATE TABLE IF NOT EXISTS irep_customeraccountdetails (
+  accountnumber varchar(20), ucc_familycode varchar(20), finconsubcode varchar(20), ucc_sbcatcode varchar(20), ucc_subfamilycode varchar(20),
+  ucc_dealercode varchar(20), ucc_teamleadercode varchar(20), ucc_branchcode varchar(20)
+);

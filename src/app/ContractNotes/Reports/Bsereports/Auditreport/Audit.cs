@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Data.SqlClient;
 using Oracle.ManagedDataAccess.Client;
 using Initconnect;
 using Ldcommon;
@@ -12,6 +11,8 @@ namespace Auditreports
 {
     public partial class Audit: BLL.BllDisposable
     {
+        // True when the connection is to the LDBO database: with glRestrictAuditlogofLDBO, getAuditDemat also reads the other audit table.
+        public bool IsLdboDatabase { get; set; }
 
         public DataSet getAuditDemat(ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, int tnOperator
                                               , string tcAccountFilter, int tnIgnoreacctopname, int tnAcctorOperator
@@ -76,6 +77,7 @@ namespace Auditreports
                                     }
                                 }
                             }
+                            if (!SubBranch.EndsWith(")")) SubBranch = SubBranch + "'')";
 
                             #endregion
 
@@ -150,11 +152,11 @@ namespace Auditreports
                     {
                         if (tnAcctorOperator == 1)
                         {
-                            lcwhr = " and a.accountnumber in(" + tcAccountFilter.Replace("*", "%") + ") and";
+                            lcwhr = " and a.accountnumber in(" + tcAccountFilter.Replace("*", "%") + ")";
                         }
                         else
                         {
-                            lcwhr = " and a.accountnumber not in(" + tcAccountFilter.Replace("*", "%") + ") and";
+                            lcwhr = " and a.accountnumber not in(" + tcAccountFilter.Replace("*", "%") + ")";
                         }
                     }
 
@@ -227,14 +229,13 @@ namespace Auditreports
                     lcSqlstr = lcSqlstr + " a.con_a = gr2.enttypcd and ";
                     lcSqlstr = lcSqlstr + " a.con_b = gr2.entcd and ";
                     lcSqlstr = lcSqlstr + " gr2.enttyp = 'GR2' and ";
-                    lcSqlstr = lcSqlstr + " gr2.lad = 1, ";
-                    lcSqlstr = lcSqlstr + " irep_customeraccountdetails i ";
+                    lcSqlstr = lcSqlstr + " gr2.lad = 1 left outer join ";
+                    lcSqlstr = lcSqlstr + " irep_customeraccountdetails i on a.accountnumber = i.accountnumber ";
                     lcSqlstr = lcSqlstr + " where ";
-                    lcSqlstr = lcSqlstr + " trim(a.firmnumber)= :firmnumber and ";
-                    lcSqlstr = lcSqlstr + " a.accountnumber = i.accountnumber(+) ";
+                    lcSqlstr = lcSqlstr + " trim(a.firmnumber)= :firmnumber ";
                     lcSqlstr = lcSqlstr + " " + SubBranch.Replace("a.clb1code", "trim(a.clb1code)");
                     lcSqlstr = lcSqlstr + " " + lcwhr + SubBranch.Replace("a.clb1code", "trim(a.clb2code)");
-                    lcSqlstr = lcSqlstr + " (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter;
+                    lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter;
                     lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "'";
                     lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "'";
                     if (loLdcommon.glRestrictAuditlogofLDBO && IsLdboDatabase)
@@ -307,14 +308,13 @@ namespace Auditreports
                         lcSqlstr = lcSqlstr + " a.con_a = gr2.enttypcd and ";
                         lcSqlstr = lcSqlstr + " a.con_b = gr2.entcd and ";
                         lcSqlstr = lcSqlstr + " gr2.enttyp = 'GR2' and ";
-                        lcSqlstr = lcSqlstr + " gr2.lad = 1, ";
-                        lcSqlstr = lcSqlstr + " irep_customeraccountdetails i ";
+                        lcSqlstr = lcSqlstr + " gr2.lad = 1 left outer join ";
+                        lcSqlstr = lcSqlstr + " irep_customeraccountdetails i on a.accountnumber = i.accountnumber ";
                         lcSqlstr = lcSqlstr + " where ";
-                        lcSqlstr = lcSqlstr + " trim(a.firmnumber)= :firmnumber and ";
-                        lcSqlstr = lcSqlstr + " a.accountnumber = i.accountnumber(+) ";
+                        lcSqlstr = lcSqlstr + " trim(a.firmnumber)= :firmnumber ";
                         lcSqlstr = lcSqlstr + " " + SubBranch.Replace("a.clb1code", "trim(a.clb1code)");
                         lcSqlstr = lcSqlstr + " " + lcwhr + SubBranch.Replace("a.clb1code", "trim(a.clb2code)");
-                        lcSqlstr = lcSqlstr + " (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter;
+                        lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter;
                         lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "'";
                         lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "'";
                     }
@@ -331,11 +331,11 @@ namespace Auditreports
                     {
                         if (tnAcctorOperator == 1)
                         {
-                            lcwhr = " and a.accountnumber in(" + tcAccountFilter.Replace("*", "%") + ") and";
+                            lcwhr = " and a.accountnumber in(" + tcAccountFilter.Replace("*", "%") + ")";
                         }
                         else
                         {
-                            lcwhr = " and a.accountnumber not in(" + tcAccountFilter.Replace("*", "%") + ") and";
+                            lcwhr = " and a.accountnumber not in(" + tcAccountFilter.Replace("*", "%") + ")";
                         }
                     }
                     lcSqlstr = "select  gr5.groupname gdepput, ";
@@ -404,11 +404,11 @@ namespace Auditreports
                     lcSqlstr = lcSqlstr + " a.con_a =  gr2.enttypcd and  ";
                     lcSqlstr = lcSqlstr + " a.con_b =  gr2.entcd and ";
                     lcSqlstr = lcSqlstr + " gr2.enttyp = " + "'" + "GR2" + "'" + " and ";
-                    lcSqlstr = lcSqlstr + " gr2.lad = 1, irep_customeraccountdetails i ";
+                    lcSqlstr = lcSqlstr + " gr2.lad = 1 left outer join irep_customeraccountdetails i on a.accountnumber = i.accountnumber ";
                     lcSqlstr = lcSqlstr + " where ";
-                    lcSqlstr = lcSqlstr + " trim(a.firmnumber) = :firmnumber and ";
-                    lcSqlstr = lcSqlstr + " a.accountnumber = i.accountnumber(+) " + lcwhr;
-                    lcSqlstr = lcSqlstr + " (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch;
+                    lcSqlstr = lcSqlstr + " trim(a.firmnumber) = :firmnumber ";
+                    lcSqlstr = lcSqlstr + " " + lcwhr;
+                    lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch;
                     lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "'";
                     lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "'";
                     if (loLdcommon.glRestrictAuditlogofLDBO && IsLdboDatabase)
@@ -479,11 +479,11 @@ namespace Auditreports
                         lcSqlstr = lcSqlstr + " a.con_a =  gr2.enttypcd and  ";
                         lcSqlstr = lcSqlstr + " a.con_b =  gr2.entcd and ";
                         lcSqlstr = lcSqlstr + " gr2.enttyp = " + "'" + "GR2" + "'" + " and ";
-                        lcSqlstr = lcSqlstr + " gr2.lad = 1, irep_customeraccountdetails i ";
+                        lcSqlstr = lcSqlstr + " gr2.lad = 1 left outer join irep_customeraccountdetails i on a.accountnumber = i.accountnumber ";
                         lcSqlstr = lcSqlstr + " where ";
-                        lcSqlstr = lcSqlstr + " trim(a.firmnumber) = :firmnumber and ";
-                        lcSqlstr = lcSqlstr + " a.accountnumber = i.accountnumber(+) " + lcwhr;
-                        lcSqlstr = lcSqlstr + " (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch;
+                        lcSqlstr = lcSqlstr + " trim(a.firmnumber) = :firmnumber ";
+                        lcSqlstr = lcSqlstr + " " + lcwhr;
+                        lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch;
                         lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "'";
                         lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "'";
                     }
