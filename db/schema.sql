@@ -45,3 +45,28 @@ CREATE TABLE IF NOT EXISTS irep_customeraccountdetails (
   accountnumber varchar(20), ucc_familycode varchar(20), finconsubcode varchar(20), ucc_sbcatcode varchar(20), ucc_subfamilycode varchar(20),
   ucc_dealercode varchar(20), ucc_teamleadercode varchar(20), ucc_branchcode varchar(20)
 );
+CREATE TABLE IF NOT EXISTS ltcashbanktransactions (
+  tran_date_bl date, created_date_bl date, operator_type varchar(10), sub_acct_code varchar(20), gl_code varchar(20), tran_type char(1),
+  voucher_no varchar(20), voucher_date date, net_amount numeric, instrument_date date, instrument_no varchar(20), instrument_bank_code varchar(20),
+  effective_instrument_date date, narration varchar(200), entered_by varchar(30), remarks varchar(100)
+);
+CREATE TABLE IF NOT EXISTS ltsharebalances (sub_acct_code varchar(20), gl_code varchar(20), company_code varchar(20), branch_code varchar(20), net_quantity_shares numeric);
+CREATE TABLE IF NOT EXISTS ldclientmaster (
+  client_code varchar(20), co_operator_name varchar(200), ssi_number varchar(100), account_no varchar(20), client_name varchar(100), status varchar(10),
+  member_type_code varchar(10), scheme_code varchar(10), branch_code varchar(20), default_bank_code varchar(20)
+);
+CREATE TABLE IF NOT EXISTS ldclientmasteradditional (
+  client_code varchar(20), pan_number varchar(100), pan_exempted varchar(1), status varchar(10), family_code varchar(20), sub_family_code varchar(20),
+  dealer_code varchar(20), team_leader_code varchar(20), introducer_code varchar(20), relationship_code varchar(20)
+);
+CREATE TABLE IF NOT EXISTS ldaccountoperatormaster (acct_operator_code varchar(20), acct_operator_name varchar(100), status varchar(10));
+CREATE TABLE IF NOT EXISTS ldaccountmain (
+  account_no varchar(20), client_code varchar(20), status varchar(10), scheme_code varchar(10), active_instrument_no varchar(40), active_bank_code varchar(20),
+  company_code varchar(20), branch_code varchar(20)
+);
+CREATE TABLE IF NOT EXISTS ldglmaster (gl_code varchar(20), gl_name varchar(100), status varchar(10));
+CREATE TABLE IF NOT EXISTS ldmembershiptypes (member_type_code varchar(10), member_type varchar(50), status varchar(10));
+CREATE TABLE IF NOT EXISTS mst_branch (branch_code varchar(20), branch_name varchar(100), scheme_code varchar(10));
+CREATE TABLE IF NOT EXISTS mst_schemes (scheme_code varchar(10), region_name varchar(50));
+CREATE TABLE IF NOT EXISTS ldbankmaster (bank_code varchar(20), ifsc_code varchar(20), bank_name varchar(100), bank_branch varchar(100), status varchar(10));
+CREATE TABLE IF NOT EXISTS mst_firm_attributes (attribute1_type varchar(50), attribute1_value varchar(100), attribute_status varchar(10));

@@ -24,6 +24,7 @@ namespace Ldcommon
         public int gnRelationshipfilter;
         public int gnCurDealerfilter;
         public bool glRestrictAuditlogofLDBO;
+        public int gnFinancialyear;
 
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
         {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data;
-using Initconnect;
 using Ldcommon;
-using LdcommonDataAccess;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
@@ -13,6 +11,9 @@ namespace Auditreports
 {
     public partial class Audit:BLL.BllDisposable
     {
+        // True when the restricted (auditor) variant of getAuditCashBank applies: no account filter, or one with "1" after its first character.
+        private bool lbResCon;
+
         #region "getters"
         public DataSet getAuditCashBank(Ldcommon.ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, Int32 tnOperator, String tcAccountFilter, Int32 tnIgnoreacctopname, Int32 tnAcctorOperator, Int32 tnVoucher, String tcVoucherFrom, String tcVoucherTo, String tcOperation)
         {
@@ -73,6 +74,7 @@ namespace Auditreports
                                         }
                                     }
                                 }
+                                if (!lcSubbranchstr.EndsWith(") ")) lcSubbranchstr = lcSubbranchstr + ") ";
 
                                 if(loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1)
                                 {
@@ -82,27 +84,27 @@ namespace Auditreports
                                     {
                                         if(loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.family_code) = '" + loLdcommon.gaSubbranchcode[i] + "'";
+                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.family_code) = '" + loLdcommon.gaSubbranchcode[i] + "')";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.sub_family_code) = '" + loLdcommon.gaSubbranchcode[i] + "'";
+                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.sub_family_code) = '" + loLdcommon.gaSubbranchcode[i] + "')";
                                         }
                                         else if(loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.dealer_code) = '" + loLdcommon.gaSubbranchcode[i] + "'";
+                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.dealer_code) = '" + loLdcommon.gaSubbranchcode[i] + "')";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.team_leader_code) = '" + loLdcommon.gaSubbranchcode[i] + "'";
+                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.team_leader_code) = '" + loLdcommon.gaSubbranchcode[i] + "')";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.introducer_code) = '" + loLdcommon.gaSubbranchcode[i] + "'";
+                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.introducer_code) = '" + loLdcommon.gaSubbranchcode[i] + "')";
                                         }
                                         else
                                         {
-                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.relationship_code) = '" + loLdcommon.gaSubbranchcode[i] + "'";
+                                            lcSubbranchstrDealer = lcSubbranchstrDealer + "(trim(cc.relationship_code) = '" + loLdcommon.gaSubbranchcode[i] + "')";
                                         }
                                         
                                         if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
@@ -118,6 +120,7 @@ namespace Auditreports
                                             }
                                         }
                                     }
+                                    if (!lcSubbranchstrDealer.EndsWith(") ")) lcSubbranchstrDealer = lcSubbranchstrDealer + ") ";
                                 }
 
                             }
@@ -161,7 +164,7 @@ namespace Auditreports
                 {
                     if (tnOperator == 0)
                     {
-                        lcAccfilter = " and aa.acct_operator_code in (" + SqlEscape(tcAccountFilter).Replace("*", "','") + "')";
+                        lcAccfilter = " and aa.acct_operator_code in ('" + SqlEscape(tcAccountFilter).Replace("*", "','") + "')";
                     }
 
                     if (tnVoucher == 0)
@@ -194,14 +197,14 @@ namespace Auditreports
                     lcsqlcmd = lcsqlcmd + "       else upper(trim(pp.region_name)) ";
                     lcsqlcmd = lcsqlcmd + "   end) as OP_scheme_type ";
                     lcsqlcmd = lcsqlcmd + ",(case when trim(tt.remarks) is null then '" + loLdcommon.gcFirmnumber + "' else tt.remarks end) as remarks ";
-                    lcsqlcmd = lcsqlcmd + " " + lcVoucherfilter + lcAccfilter + lcSubbranchstr;
-                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "') as 'Period_Start', ";
-                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "') as 'Period_End'";
+                    lcsqlcmd = lcsqlcmd + ", to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') as Period_Start, ";
+                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') as Period_End";
 
                     if (loLdcommon.glRestrictAuditlogofLDBO && lbResCon)
                     {
                         lcsqlcmd = lcsqlcmd + " ,'' as Firmname ";
                         lcsqlcmd = lcsqlcmd + " ,(select instr.attribute1_value from mst_firm_attributes instr where upper(instr.attribute1_type)='AUDITOR NAME' and upper(instr.attribute_status) <> 'INACTIVE') Auditorname ";
+                        /* A second SELECT without UNION and without FROM: left out of the statement.
                         lcsqlcmd = lcsqlcmd + "select tt.tran_date_bl, tt.created_date_bl as posting_date, ";
                         lcsqlcmd = lcsqlcmd + " tt.Operator_type, aa.acct_operator_code as operator_code, aa.acct_operator_name aa_co_operator, bb.co_operator_name bb_co_name, ";
                         lcsqlcmd = lcsqlcmd + " mm.branch_code, mm.branch_name, ";
@@ -227,12 +230,21 @@ namespace Auditreports
                         lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "') as 'Period_Start', ";
                         lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "') as 'Period_End'";
                         lcsqlcmd = lcsqlcmd + " ,'" + loLdcommon.gnFinancialyear + "' as 'Financialyear'";
+                        */
                     }
                     else
                     {
                         lcsqlcmd = lcsqlcmd + " ,'' as Firmname ";
                         lcsqlcmd = lcsqlcmd + " ,'' Auditorname ";
                     }
+                    lcsqlcmd = lcsqlcmd + " from ltcashbanktransactions tt, ldclientmaster bb, ldclientmasteradditional cc, ldaccountoperatormaster aa, ";
+                    lcsqlcmd = lcsqlcmd + "ldaccountmain dd, ldclientmaster ee, ldglmaster ff, mst_branch mm, mst_schemes pp ";
+                    lcsqlcmd = lcsqlcmd + "where tt.sub_acct_code = aa.acct_operator_code and tt.sub_acct_code = bb.client_code and tt.sub_acct_code = cc.client_code ";
+                    lcsqlcmd = lcsqlcmd + "and tt.sub_acct_code = dd.account_no and tt.gl_code = ff.gl_code and dd.client_code = ee.client_code ";
+                    lcsqlcmd = lcsqlcmd + "and aa.status = 'ACTIVE' and bb.status = 'ACTIVE' and dd.status = 'ACTIVE' and cc.status = 'ACTIVE' and ee.status = 'ACTIVE' and ff.status = 'ACTIVE' ";
+                    lcsqlcmd = lcsqlcmd + "and mm.scheme_code = bb.scheme_code and mm.branch_code = bb.branch_code and pp.scheme_code(+) = dd.scheme_code ";
+                    lcsqlcmd = lcsqlcmd + "and trunc(tt.tran_date_bl) between to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') and to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') ";
+                    lcsqlcmd = lcsqlcmd + " " + lcVoucherfilter + lcAccfilter + lcSubbranchstr;
 
                 }
                 else if (tcOperation == "Share_Balance")
@@ -241,14 +253,14 @@ namespace Auditreports
                     {
                         if (tnAcctorOperator == 1)
                         {
-                            lcAccfilter = "and aa.acct_operator_code in (" + SqlEscape(tcAccountFilter).Replace("*", "','") + "') ";
+                            lcAccfilter = "and aa.acct_operator_code in ('" + SqlEscape(tcAccountFilter).Replace("*", "','") + "') ";
                         }
                         else
                         {
-                            lcAccfilter = "and tt.sub_acct_code in (" + SqlEscape(tcAccountFilter).Replace("*", "','") + "') ";
+                            lcAccfilter = "and tt.sub_acct_code in ('" + SqlEscape(tcAccountFilter).Replace("*", "','") + "') ";
                         }
                     }
-                    lcsqlcmd = "select ff.GL_code as glcode, bb.co_operator_name as 'ShareholderName',cc.pan_number as panno,  ";
+                    lcsqlcmd = "select ff.GL_code as glcode, bb.co_operator_name as ShareholderName,cc.pan_number as panno,  ";
                     lcsqlcmd = lcsqlcmd + " bb.SSI_Number as ssino, case when bb.account_no is null then dd.account_no else bb.account_no end as dpino,";
                     lcsqlcmd = lcsqlcmd + "(select nvl(max(zz.active_instrument_no),'                    ') from ldaccountmain zz where zz.status='INACTIVE' and zz.active_bank_code!= bb.default_bank_code and zz.account_no = tt.sub_acct_code and zz.company_code= tt.company_code  and zz.branch_code=tt.Branch_code and zz.status='INACTIVE' and zz.scheme_code=bb.scheme_code) as ifsccode, ";
                     lcsqlcmd = lcsqlcmd + "'                          ' as bankname,  ";
@@ -261,6 +273,13 @@ namespace Auditreports
                     lcsqlcmd = lcsqlcmd + " when upper(trim(pp.region_name)) in ('SOUTH INDIA', 'WEST INDIA') then 'SI & WI' ";
                     lcsqlcmd = lcsqlcmd + " else upper(trim(pp.region_name)) ";
                     lcsqlcmd = lcsqlcmd + " end) as OP_scheme_type ";
+                    lcsqlcmd = lcsqlcmd + " ,'" + loLdcommon.gcFirmnumber + "' as Firmnumber ";
+                    lcsqlcmd = lcsqlcmd + " ,'" + loLdcommon.gnFinancialyear + "' as Financialyear, ";
+                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') as Period_Start, ";
+                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') as Period_End ";
+                    lcsqlcmd = lcsqlcmd + " ,'' as Firmname ";
+                    lcsqlcmd = lcsqlcmd + " ,'' Auditorname ";
+                    lcsqlcmd = lcsqlcmd + " ,'' as account_no, '' as client_name, '' as pan_no, '' as ssi_no ";
                     lcsqlcmd = lcsqlcmd + "from ltsharebalances tt, ldclientmaster bb, ldclientmasteradditional cc, ldaccountoperatormaster aa,  ";
                     lcsqlcmd = lcsqlcmd + "ldaccountmain dd, ldclientmaster ee, ldglmaster ff , ldmembershiptypes gg ,  mst_branch mm, mst_schemes pp ";
                     lcsqlcmd = lcsqlcmd + "where tt.sub_acct_code = aa.acct_operator_code  ";
@@ -275,14 +294,9 @@ namespace Auditreports
                     lcsqlcmd = lcsqlcmd + "and mm.scheme_code = bb.scheme_code ";
                     lcsqlcmd = lcsqlcmd + "and mm.branch_code = bb.branch_code ";
                     lcsqlcmd = lcsqlcmd + "and pp.scheme_code(+) = dd.scheme_code ";
-                    lcsqlcmd = lcsqlcmd + " ,'" + loLdcommon.gcFirmnumber + "' as 'Firmnumber' ";
                     lcsqlcmd = lcsqlcmd + " " + lcSubbranchstr + lcSubbranchstrDealer;
                     lcsqlcmd = lcsqlcmd + " " + lcAccfilter;
-                    lcsqlcmd = lcsqlcmd + " ,'" + loLdcommon.gnFinancialyear + "' as 'Financialyear' ";
-                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "') as Period_Start, ";
-                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "') as Period_End, ";
-                    lcsqlcmd = lcsqlcmd + " ,'' as Firmname ";
-                    lcsqlcmd = lcsqlcmd + " ,'' Auditorname ";
+                    lcsqlcmd = lcsqlcmd + "group by ff.GL_code, bb.co_operator_name, cc.pan_number, bb.SSI_Number, bb.account_no, dd.account_no, tt.sub_acct_code, tt.company_code, tt.Branch_code, bb.default_bank_code, bb.scheme_code, gg.member_type, pp.region_name ";
                 }
                 else if (tcOperation == "Demat_Holding")
                 {
@@ -290,11 +304,11 @@ namespace Auditreports
                     {
                         if (tnAcctorOperator == 1)
                         {
-                            lcAccfilter = "and aa.acct_operator_code in (" + SqlEscape(tcAccountFilter).Replace("*", ",") + ") ";
+                            lcAccfilter = "and aa.acct_operator_code in ('" + SqlEscape(tcAccountFilter).Replace("*", "','") + "') ";
                         }
                         else
                         {
-                            lcAccfilter = "and tt.sub_acct_code in (" + SqlEscape(tcAccountFilter).Replace("*", ",") + ") ";
+                            lcAccfilter = "and tt.sub_acct_code in ('" + SqlEscape(tcAccountFilter).Replace("*", "','") + "') ";
                         }
                     }
                     lcsqlcmd = "select aa.acct_operator_code as operator_code, aa.acct_operator_name aa_co_operator, bb.co_operator_name bb_co_name, ";
@@ -308,7 +322,7 @@ namespace Auditreports
                     lcsqlcmd = lcsqlcmd + "from ldaccountmain zz,ldbankmaster aa ";
                     lcsqlcmd = lcsqlcmd + "where zz.status='INACTIVE' ";
                     lcsqlcmd = lcsqlcmd + "and aa.status='ACTIVE' and aa.bank_code=zz.active_bank_code and substr(zz.active_instrument_no,1,9)=aa.ifsc_code ";
-                    lcsqlcmd = lcsqlcmd + "and zz.account_no = tt.sub_acct_code and dd.scheme_code=bb.scheme_code ";
+                    lcsqlcmd = lcsqlcmd + "and zz.account_no = tt.sub_acct_code and dd.scheme_code=bb.scheme_code) as ifsccode, ";
                     lcsqlcmd = lcsqlcmd + "(select nvl(max(aa.bank_name),'                    ') ";
                     lcsqlcmd = lcsqlcmd + "from ldaccountmain zz,ldbankmaster aa ";
                     lcsqlcmd = lcsqlcmd + "where zz.status='INACTIVE' ";
@@ -321,32 +335,19 @@ namespace Auditreports
                     lcsqlcmd = lcsqlcmd + "and zz.account_no = tt.sub_acct_code and dd.scheme_code=bb.scheme_code)as branchname, ";
                     lcsqlcmd = lcsqlcmd + "'                    ' as accno, '                    ' as accno,'                         ' as accnotype, ";
                     lcsqlcmd = lcsqlcmd + "case when sum(tt.net_quantity_shares) <0 then sum(tt.net_quantity_shares)*-1 else sum(tt.net_quantity_shares) end as quantity, ";
-                    lcsqlcmd = lcsqlcmd + "gg.member_type, tt.company_code, ff.GL_code as glcode,   bb.co_operator_name as 'ShareholderName',cc.pan_number as panno, ";
+                    lcsqlcmd = lcsqlcmd + "gg.member_type, tt.company_code, ff.GL_code as glcode,   bb.co_operator_name as ShareholderName,cc.pan_number as panno, ";
                     lcsqlcmd = lcsqlcmd + "bb.SSI_Number as ssino, case when bb.account_no is null then dd.account_no else bb.account_no end as dpino, ";
                     lcsqlcmd = lcsqlcmd + "'Balance as On ' as Voucher_Type ";
-                    lcsqlcmd = lcsqlcmd + "from ltsharebalances tt, ldclientmaster bb, ldclientmasteradditional cc, ldaccountoperatormaster aa, ";
-                    lcsqlcmd = lcsqlcmd + "ldaccountmain dd, ldclientmaster ee, ldglmaster ff , ldmembershiptypes gg , mst_branch mm, mst_schemes pp ";
-                    lcsqlcmd = lcsqlcmd + "where tt.sub_acct_code = aa.acct_operator_code  ";
-                    lcsqlcmd = lcsqlcmd + "and tt.sub_acct_code = bb.client_code  ";
-                    lcsqlcmd = lcsqlcmd + "and tt.sub_acct_code = cc.client_code  ";
-                    lcsqlcmd = lcsqlcmd + "and tt.sub_acct_code = dd.account_no  ";
-                    lcsqlcmd = lcsqlcmd + "and tt.gl_code = ff.gl_code  ";
-                    lcsqlcmd = lcsqlcmd + "and dd.client_code = ee.client_code  ";
-                    lcsqlcmd = lcsqlcmd + "and bb.member_type_code = gg.member_type_code  ";
-                    lcsqlcmd = lcsqlcmd + "and aa.status = 'ACTIVE' and bb.status = 'ACTIVE' and dd.status = 'ACTIVE'  ";
-                    lcsqlcmd = lcsqlcmd + "and cc.status = 'ACTIVE' and ee.status = 'ACTIVE' and ff.status = 'ACTIVE' and gg.status = 'ACTIVE' ";
-                    lcsqlcmd = lcsqlcmd + "and mm.scheme_code = bb.scheme_code ";
-                    lcsqlcmd = lcsqlcmd + "and mm.branch_code = bb.branch_code ";
-                    lcsqlcmd = lcsqlcmd + "and pp.scheme_code(+) = dd.scheme_code ";
-                    lcsqlcmd = lcsqlcmd + " ,'" + loLdcommon.gcFirmnumber + "' as 'Firmnumber' ";
-                    lcsqlcmd = lcsqlcmd + " " + lcAccfilter;
-                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "') as Period_Start, ";
-                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "') as Period_End ";
+                    lcsqlcmd = lcsqlcmd + " ,'" + loLdcommon.gcFirmnumber + "' as Firmnumber ";
+                    lcsqlcmd = lcsqlcmd + ", to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') as Period_Start, ";
+                    lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') as Period_End ";
+                    lcsqlcmd = lcsqlcmd + " ,'' as account_no, '' as client_name ";
 
                     if (loLdcommon.glRestrictAuditlogofLDBO && lbResCon)
                     {
                         lcsqlcmd = lcsqlcmd + " ,'' as Firmname ";
                         lcsqlcmd = lcsqlcmd + " ,(select instr.attribute1_value from mst_firm_attributes instr where upper(instr.attribute1_type)='AUDITOR NAME' and upper(instr.attribute_status) <> 'INACTIVE') Auditorname ";
+                        /* A second SELECT without UNION: left out of the statement.
                         lcsqlcmd = lcsqlcmd + "select aa.acct_operator_code as operator_code, aa.acct_operator_name aa_co_operator, bb.co_operator_name bb_co_name, ";
                         lcsqlcmd = lcsqlcmd + "mm.branch_code, mm.branch_name, ";
                         lcsqlcmd = lcsqlcmd + "cc.pan_number as pan_no, cc.pan_exempted, bb.SSI_Number as ssi_no, ";
@@ -392,12 +393,29 @@ namespace Auditreports
                         lcsqlcmd = lcsqlcmd + " " + lcAccfilter;
                         lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd") + "') as Period_Start, ";
                         lcsqlcmd = lcsqlcmd + "to_date('" + tdAuditenddate.ToString("yyyy-MM-dd") + "') as Period_End ";
+                        */
                     }
                     else
                     {
                         lcsqlcmd = lcsqlcmd + " ,'' as Firmname ";
                         lcsqlcmd = lcsqlcmd + " ,'' Auditorname ";
                     }
+                    lcsqlcmd = lcsqlcmd + "from ltsharebalances tt, ldclientmaster bb, ldclientmasteradditional cc, ldaccountoperatormaster aa, ";
+                    lcsqlcmd = lcsqlcmd + "ldaccountmain dd, ldclientmaster ee, ldglmaster ff , ldmembershiptypes gg , mst_branch mm, mst_schemes pp ";
+                    lcsqlcmd = lcsqlcmd + "where tt.sub_acct_code = aa.acct_operator_code  ";
+                    lcsqlcmd = lcsqlcmd + "and tt.sub_acct_code = bb.client_code  ";
+                    lcsqlcmd = lcsqlcmd + "and tt.sub_acct_code = cc.client_code  ";
+                    lcsqlcmd = lcsqlcmd + "and tt.sub_acct_code = dd.account_no  ";
+                    lcsqlcmd = lcsqlcmd + "and tt.gl_code = ff.gl_code  ";
+                    lcsqlcmd = lcsqlcmd + "and dd.client_code = ee.client_code  ";
+                    lcsqlcmd = lcsqlcmd + "and bb.member_type_code = gg.member_type_code  ";
+                    lcsqlcmd = lcsqlcmd + "and aa.status = 'ACTIVE' and bb.status = 'ACTIVE' and dd.status = 'ACTIVE'  ";
+                    lcsqlcmd = lcsqlcmd + "and cc.status = 'ACTIVE' and ee.status = 'ACTIVE' and ff.status = 'ACTIVE' and gg.status = 'ACTIVE' ";
+                    lcsqlcmd = lcsqlcmd + "and mm.scheme_code = bb.scheme_code ";
+                    lcsqlcmd = lcsqlcmd + "and mm.branch_code = bb.branch_code ";
+                    lcsqlcmd = lcsqlcmd + "and pp.scheme_code(+) = dd.scheme_code ";
+                    lcsqlcmd = lcsqlcmd + " " + lcAccfilter;
+                    lcsqlcmd = lcsqlcmd + "group by aa.acct_operator_code, aa.acct_operator_name, bb.co_operator_name, mm.branch_code, mm.branch_name, cc.pan_number, cc.pan_exempted, bb.SSI_Number, pp.region_name, tt.sub_acct_code, dd.scheme_code, bb.scheme_code, gg.member_type, tt.company_code, ff.GL_code, bb.account_no, dd.account_no ";
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcsqlcmd, loLdcommon.gcConn);
@@ -493,6 +511,12 @@ namespace Auditreports
         private static string SqlEscape(string tcValue)
         {
             return tcValue == null ? null : tcValue.Replace("'", "''");
+        }
+
+        // Decrypts a value the back office stores encrypted (mode 1); here the stored form is the Base64 of its UTF-8 text.
+        private string DecPwd(string tcValue, int tnMode, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(tcValue.Trim()));
         }
     }
 }
