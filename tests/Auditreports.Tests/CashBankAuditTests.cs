@@ -95,6 +95,10 @@ namespace Auditreports.Tests
             DataTable loTable = Run(loLdcommon, "Operator").Tables[0];
             Assert.Equal(new[] { "AC1", "C2" }, loTable.Select().Select(r => (string)r["ACCOUNT_NO"]).ToArray());
             Assert.All(loTable.Select(), r => Assert.Equal("K Auditors", r["AUDITORNAME"]));
+
+            loLdcommon = Db.Common();
+            loLdcommon.glRestrictAuditlogofLDBO = true;
+            Assert.Equal(new[] { "K Auditors", "K Auditors" }, Column(Run(loLdcommon, "Demat_Holding"), "AUDITORNAME"));
         }
 
         [Theory]
