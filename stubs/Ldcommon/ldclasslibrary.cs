@@ -25,6 +25,7 @@ namespace Ldcommon
         public int gnCurDealerfilter;
         public bool glRestrictAuditlogofLDBO;
         public string gsSqldateformat = "MM/dd/yyyy";
+        public int gnFinancialyear;
 
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
         {
