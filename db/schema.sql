@@ -26,3 +26,22 @@ CREATE TABLE caccount (
 );
 CREATE TABLE superuser (nusr_id numeric, cusername varchar(50));
 CREATE TABLE tauditdetails (cacctcode varchar(20), cvou_no varchar(10), cint_yn varchar(1));
+
+-- getAuditFatcaGuardianpoa
+CREATE SCHEMA IF NOT EXISTS lpaa;
+CREATE TABLE IF NOT EXISTS lpaa.amendedbps (
+  bpid varchar(20), reqcode varchar(20), name varchar(100), poa varchar(100), poa1 varchar(100), poa2 varchar(100), poa3 varchar(100), poacc varchar(100),
+  custlang varchar(10), source_reference varchar(20), postdate date, createdon date, createdby varchar(30), onashear10per varchar(1),
+  source_module varchar(30), artifact_id varchar(20), process_id varchar(20), poststatus numeric
+);
+CREATE TABLE IF NOT EXISTS lpaa.ldacctholderprofiles (
+  bpid varchar(20), name1 varchar(100), name2 varchar(100), langkey varchar(10), crtimestmp_dt date, uptimestmp_dt date, usrstamp varchar(30),
+  flagstmp varchar(1), onashear10per varchar(1), non_individualind numeric, legalentityind numeric
+);
+CREATE TABLE IF NOT EXISTS lpaa.ldaddress (
+  bpid varchar(20), poa varchar(100), poa1 varchar(100), poa2 varchar(100), poa3 varchar(100), poa4 varchar(100), validtodate date
+);
+CREATE TABLE IF NOT EXISTS lpaa.ldag (
+  bpid varchar(20), firmnumber varchar(10), bpname varchar(100), bpnameextended varchar(200), branchid varchar(20), familyid varchar(20),
+  subfamilyid varchar(20), dealerid varchar(20), curdealercode varchar(20), teamleaderid varchar(20), introducerid varchar(20), agentcode varchar(20)
+);

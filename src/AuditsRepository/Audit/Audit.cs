@@ -96,6 +96,7 @@ namespace Auditreports
                                             }
                                         }
                                     }
+                                    if (!lcBranchidstr.EndsWith(")")) lcBranchidstr = lcBranchidstr + ")";
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1  // Family
@@ -155,6 +156,7 @@ namespace Auditreports
                                                 }
                                             }
                                         }
+                                        if (!lcFamilyidstr.EndsWith(")")) lcFamilyidstr = lcFamilyidstr + ")";
                                     }
 
                                 }
