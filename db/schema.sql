@@ -45,3 +45,65 @@ CREATE TABLE IF NOT EXISTS lpaa.ldag (
   bpid varchar(20), firmnumber varchar(10), bpname varchar(100), bpnameextended varchar(200), branchid varchar(20), familyid varchar(20),
   subfamilyid varchar(20), dealerid varchar(20), curdealercode varchar(20), teamleaderid varchar(20), introducerid varchar(20), agentcode varchar(20)
 );
+
+-- AuditJobbing, getAuditJobbingDevice
+CREATE TABLE IF NOT EXISTS jobhisty (
+  jobnumb varchar, jobwork varchar, docnumb varchar, nhorextra numeric, woffee numeric, wvaluabl numeric, wdisb numeric, estvalue numeric,
+  fact numeric, dact numeric, rate numeric, outlayl numeric, devoper varchar, oprusr varchar, oprusrend varchar, outlay numeric,
+  estwoffe numeric, estoutlay numeric, estdisb numeric, factual numeric, le1desc varchar, le2desc varchar, le3desc varchar, le4desc varchar,
+  le5desc varchar, le6desc varchar, le7desc varchar, le8desc varchar, le9desc varchar, in1desc varchar, in2desc varchar, in3desc varchar,
+  in4desc varchar, in5desc varchar, in6desc varchar, in7desc varchar, in8desc varchar, in9desc varchar, franback varchar, firmnumb numeric,
+  joblead varchar, in1font varchar, in2font varchar, in3font varchar, in4font varchar, in5font varchar, in6font varchar, in7font varchar,
+  in8font varchar, in9font varchar, le1font varchar, le2font varchar, le3font varchar, le4font varchar, le5font varchar, le6font varchar,
+  le7font varchar, le8font varchar, le9font varchar, invnumb varchar, deptcode varchar, le9 varchar, in9 varchar, le9lmin numeric,
+  nhorextraafterdisb numeric, audjobresc varchar, exchrate numeric, currencyused varchar, accountused varchar, whoprintedexpense varchar,
+  contsauage varchar, contpaysd varchar, code_jt_prepay varchar, addcharges numeric, contspartner varchar, ben1desc varchar, ben2desc varchar,
+  ben3desc varchar, ben4desc varchar, ben5desc varchar, ben6desc varchar, ben7desc varchar, ben8desc varchar, ben9desc varchar,
+  contsorigpart varchar, contsreviwer varchar, wexpense numeric, contclass varchar, client varchar, contshouse varchar, cposition2 varchar,
+  clienenclieninit varchar, clienencliencode varchar, le1amt numeric, le2amt numeric, le3amt numeric, le4amt numeric, le5amt numeric,
+  le6amt numeric, le7amt numeric, le8amt numeric, le9amt numeric, in1amt numeric, in2amt numeric, in3amt numeric, in4amt numeric,
+  in5amt numeric, in6amt numeric, in7amt numeric, in8amt numeric, in9amt numeric, ben1amt numeric, ben2amt numeric, ben3amt numeric,
+  ben4amt numeric, ben5amt numeric, ben6amt numeric, ben7amt numeric, ben8amt numeric, ben9amt numeric, postdate date, jobfileno varchar,
+  jobdevsp varchar, region varchar
+);
+CREATE TABLE IF NOT EXISTS job (
+  jobopen date, jobfileno varchar, in1desc varchar, in2desc varchar, in3desc varchar, in4desc varchar, in5desc varchar, in6desc varchar,
+  in7desc varchar, in8desc varchar, in9desc varchar, le1desc varchar, le2desc varchar, le3desc varchar, le4desc varchar, le5desc varchar,
+  le6desc varchar, le7desc varchar, le8desc varchar, le9desc varchar, jobtype varchar, le9 varchar, in9 varchar, jobdisbamt numeric,
+  jobfeeamt numeric, ben1desc varchar, ben2desc varchar, ben3desc varchar, ben4desc varchar, ben5desc varchar, ben6desc varchar,
+  ben7desc varchar, ben8desc varchar, ben9desc varchar, jobdevsp varchar, jobauthby varchar, jobactidate date, jobtransdt date,
+  reppartner varchar, jobbillmeth varchar, le1amt numeric, le2amt numeric, le3amt numeric, le4amt numeric, le5amt numeric, le6amt numeric,
+  le7amt numeric, le8amt numeric, le9amt numeric, in1amt numeric, in2amt numeric, in3amt numeric, in4amt numeric, in5amt numeric,
+  in6amt numeric, in7amt numeric, in8amt numeric, in9amt numeric, ben1amt numeric, ben2amt numeric, ben3amt numeric, ben4amt numeric,
+  ben5amt numeric, ben6amt numeric, ben7amt numeric, ben8amt numeric, ben9amt numeric, jobnumb varchar, status varchar, firmnumb numeric
+);
+CREATE TABLE IF NOT EXISTS jobbudg (
+  jobtotalbudg numeric, jobtotalact numeric, jobearnbv numeric, jobnumb varchar
+);
+CREATE TABLE IF NOT EXISTS invoice (
+  invdate date, invexpo varchar, invinputby varchar, invnumb varchar
+);
+CREATE TABLE IF NOT EXISTS jobget (
+  jobmissbi varchar, jobmissbe varchar, sourcecur varchar, jobsource varchar, recruiter varchar, jobnumb varchar
+);
+CREATE TABLE IF NOT EXISTS joblist (
+  listcode varchar, jobnumb varchar, firmnumb numeric
+);
+CREATE TABLE IF NOT EXISTS infolist (
+  infordesc varchar, infocode varchar, infotype varchar
+);
+CREATE TABLE IF NOT EXISTS inforlist (
+  infocode varchar, infotype varchar, firmnumb numeric
+);
+CREATE TABLE IF NOT EXISTS infor (
+  infordesc varchar, infocode varchar, infotype varchar, firmnumb numeric, infortext varchar
+);
+CREATE TABLE IF NOT EXISTS invamt (
+  invisbill numeric, invibill numeric, invsbill numeric, invtbill numeric, invnumb varchar, invtype varchar
+);
+CREATE TABLE IF NOT EXISTS staffmember (
+  staffname varchar, activecode varchar, firmnumb numeric
+);
+CREATE TABLE IF NOT EXISTS client (
+  claecode varchar, claencod varchar, claeinit varchar, clainame varchar
+);

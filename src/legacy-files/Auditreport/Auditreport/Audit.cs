@@ -33,13 +33,13 @@ namespace Auditreports
                 string lcOperator = string.Empty;
                 if (!(tcOperator.Trim() == string.Empty))
                 {
-                    lcOperator += " AND JOBHISTY.DEVOPER IN (";
-                    lcOperator += tcOperator.Replace("'", "");
-                    lcOperator += "'))";
+                    lcOperator += " AND (JOBHISTY.DEVOPER IN ('";
+                    lcOperator += tcOperator.Replace("'", "").Replace(",", "','");
+                    lcOperator += "')";
 
-                    lcOperator += " OR (JOBHISTY.OPRUSR IN(";
-                    lcOperator += tcOperator.Replace("'", "");
-                    lcOperator += ")))";
+                    lcOperator += " OR JOBHISTY.OPRUSR IN('";
+                    lcOperator += tcOperator.Replace("'", "").Replace(",", "','");
+                    lcOperator += "')) ";
                 }
                 else
                 {
@@ -174,13 +174,13 @@ namespace Auditreports
                 string lcOperator = string.Empty;
                 if (!(tcOperator.Trim() == string.Empty))
                 {
-                    lcOperator += " AND JOBHISTY.DEVOPER IN (";
-                    lcOperator += tcOperator.Replace("'", "");
-                    lcOperator += "'))";
+                    lcOperator += " AND (JOBHISTY.DEVOPER IN ('";
+                    lcOperator += tcOperator.Replace("'", "").Replace(",", "','");
+                    lcOperator += "')";
 
-                    lcOperator += " OR (JOBHISTY.OPRUSR IN(";
-                    lcOperator += tcOperator.Replace("'", "");
-                    lcOperator += ")))";
+                    lcOperator += " OR JOBHISTY.OPRUSR IN('";
+                    lcOperator += tcOperator.Replace("'", "").Replace(",", "','");
+                    lcOperator += "')) ";
                 }
                 else
                 {
@@ -240,12 +240,12 @@ namespace Auditreports
                 lSql += "INNER JOIN inforlist ON joblist.listcode = inforlist.infocode AND infolist.infotype = inforlist.infotype AND joblist.firmnumb = inforlist.firmnumb ";
                 lSql += "INNER JOIN INVAMT invamti ON jobhisty.invnumb = invamti.INVNUMB AND invamti.INVTYPE = 'INVI' ";
                 lSql += "INNER JOIN INVAMT invamts ON jobhisty.invnumb = invamts.INVNUMB AND invamts.INVTYPE = 'INVS' ";
-                lSql = lSql + "INNER JOIN INVAMT invamtt ON jobhisty.invnumb = invamtt.INVNUMB AND invamtt.INVTYPE = 'INVT' " + lcOperator;
+                lSql = lSql + "INNER JOIN INVAMT invamtt ON jobhisty.invnumb = invamtt.INVNUMB AND invamtt.INVTYPE = 'INVT' ";
                 lSql = lSql + " WHERE jobhisty.firmnumb = " + loLdcommon.gcFirmnumber + " ";
                 lSql = lSql + " AND ((jobhisty.POSTDATE BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS')";
                 lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS'))";
                 lSql = lSql + " OR (invoice.invdate BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS')";
-                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS'))) ";
+                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS'))) " + lcOperator;
                 lSql += " AND JOB.STATUS <> 'DEA' ORDER BY jobhisty.Jobfileno";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lSql, loLdcommon.gcConn);
