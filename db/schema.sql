@@ -107,3 +107,40 @@ CREATE TABLE IF NOT EXISTS staffmember (
 CREATE TABLE IF NOT EXISTS client (
   claecode varchar, claencod varchar, claeinit varchar, clainame varchar
 );
+
+-- getAuditTransaction
+CREATE SCHEMA IF NOT EXISTS ldbo;
+CREATE TABLE IF NOT EXISTS ldbo.vwbereportjournal (
+  account1 varchar, account2 varchar, product2 varchar, trantype varchar, statementtype varchar, statementno varchar, transactiontype varchar,
+  qobsettdate date, qobdatecode varchar, transactionno numeric, loaddate date, loadtime varchar, loaduser varchar, tradedate date,
+  qtytype1 varchar, qtytype2 varchar, bookcode varchar, borl varchar, qty1 numeric, qty2 numeric, tradeno varchar, orderno varchar,
+  tradetype varchar, tradeprice numeric, tradecomm1 numeric, tradeacindqty numeric, tradesettqty numeric, tradeexecrate numeric,
+  tradeprateavgflag varchar, tradesettflag varchar, orderdate date, ordereffdate date, orderdurtype varchar, orderduration varchar,
+  lvovr varchar, dividnadjustment numeric, dividnamount numeric, tranbrokerage numeric, exerciseprice numeric, setradvisor varchar,
+  reference1 varchar, reference2 varchar, changemktrate numeric, transactionutype varchar, mclcalculation numeric, amount1 numeric,
+  amount2 numeric, direction varchar, ordertype varchar, lvorderlinkedto varchar, lvordertuin varchar, orderflag varchar, orderstop numeric,
+  orderlimit numeric, lvopenclose varchar, lvallornone varchar, ordermkttype varchar, orderstatus varchar, orderrejectreason varchar,
+  orderuser varchar, bountyamount numeric, anothercurrencyrate numeric, sourcecurrencyrate numeric, icallconract varchar, orgcntcost numeric,
+  destcurrencyrate numeric, pljdate date, plijustno varchar, payplijustno varchar, countrycode varchar, confiparentacc varchar,
+  langidentifier varchar, exchange varchar, fxrate numeric, product1 varchar, firmnumber varchar, broker1 varchar, broker2 varchar,
+  logcode varchar, agencytrade varchar, lvnseq numeric, accountname varchar, open_qty1 numeric, open_qty2 numeric, open_amt numeric,
+  openprice numeric, tradetime varchar, accountopenswitch varchar, linkstatementtype1 varchar, linkstatementtype2 varchar,
+  linkstatementno1 varchar, linkstatementno2 varchar
+);
+CREATE TABLE IF NOT EXISTS ldbo.cebroker (brokercode varchar, brokername varchar);
+CREATE TABLE IF NOT EXISTS ldbo.beprodinfotrn (
+  transactionno numeric, tradeext1fill varchar, tradeext2fill varchar, tradeext3fill varchar, actualtradeno varchar, actualprodcode numeric,
+  bourseprodcode numeric, scid varchar
+);
+CREATE TABLE IF NOT EXISTS ldbo.beprodinfo (productcode varchar, productdesc2 varchar);
+CREATE TABLE IF NOT EXISTS ldbo.beaccountopen (account varchar, statementtype varchar, statementno varchar);
+CREATE TABLE IF NOT EXISTS ldbo.censgeneraldatatrn (recordid numeric, recordtype varchar, extfilename varchar, xmlval xml);
+CREATE TABLE IF NOT EXISTS ldbo.vwbetransitlink (
+  exchange varchar, product varchar, account1 varchar, account2 varchar, statementtype varchar, statementno varchar, transactionno numeric,
+  direction varchar, qty1 numeric, qty2 numeric
+);
+CREATE TABLE IF NOT EXISTS ldbo.cecontrol (set_special_code varchar);
+CREATE TABLE IF NOT EXISTS ldbo.beaccountreport (account varchar, limittype varchar, hierarchylevel varchar, hierarchydata varchar);
+CREATE TABLE IF NOT EXISTS ldbo.beusersecurity (dimension varchar, aduser varchar);
+-- Oracle's EXTRACTVALUE(XMLType, XPath): the text of the one node the path selects
+CREATE OR REPLACE FUNCTION public.extractvalue(xml, text) RETURNS text AS $$ SELECT (xpath($2 || '/text()', $1))[1]::text $$ LANGUAGE sql IMMUTABLE;

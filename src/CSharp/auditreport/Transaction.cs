@@ -13,6 +13,8 @@ namespace Auditreports
 
 	public partial class Audit : BllDisposable
 	{
+		private bool mlBroadAccountfilter;
+
 		public DataSet getAuditTransaction( ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, int tnOperator, string tcAccountFilter ,int tnIgnoreacctopname, int tnAcctorOperator, string tcExchangefilter ,string tcBooktypefilter, string tcSettlementfilter, string tcOperation)
 		{
 			string loSql = string.Empty;
@@ -48,7 +50,7 @@ namespace Auditreports
 							{
 								//Gets all the branches of LD 
 								int lnI = 1;
-								lcBranchcond = " ( ";
+								lcBranchcond = " and ( t1.brokercode in ( ";
 								for (lnI = 0 ; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
 								{
 									lcBranchcond = lcBranchcond + "'" + (loLdcommon.gaSubbranchho[lnI] ?? string.Empty).Replace("'", "''") + "' ";
@@ -56,15 +58,16 @@ namespace Auditreports
 									{
 										if (loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
 										{
-											lcBranchcond = lcBranchcond + " in ( ";
+											lcBranchcond = lcBranchcond + " , ";
 										}
 										else
 										{
-											lcBranchcond = lcBranchcond + "'') )";
+											lcBranchcond = lcBranchcond + ", '') )";
 											break; // Exit For
 										}
 									}
 								}
+								if (!lcBranchcond.EndsWith(")")) lcBranchcond = lcBranchcond + ") )";
 
 								//Gets agents of selected branches
 								if ( loLdcommon.gnFamilyfilter == 1 ||  loLdcommon.gnSubFamilyfilter == 1 ||  loLdcommon.gnDealerfilter == 1 ||  loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1)
@@ -120,7 +123,7 @@ namespace Auditreports
 							}
 							else
 							{
-								lcBranchcond = " ((t1.brokercode in ('" + (loLdcommon.gcBranchcode ?? string.Empty).Replace("'", "''") + "' ";
+								lcBranchcond = " and ((t1.brokercode in ('" + (loLdcommon.gcBranchcode ?? string.Empty).Replace("'", "''") + "'))) ";
 							}
 						}
 					}
@@ -147,13 +150,13 @@ namespace Auditreports
 				{
 					if (tnAcctorOperator == 1) {
 						lcAccountFilter = @" and ( open_qty1 != 0 or open_qty2 != 0 or open_amt != 0) and ( " +
-						                  tcAccountFilter.Replace("'", "''") + @" ) ";
+						                  tcAccountFilter + @" ) ";
 						lcAccountFilter = lcAccountFilter +
-						                  @" and exists ( select 1 from ldbo.beaccountreport where account = t1.account1 and limittype = 'E' " +
-						                  tcAccountFilter.Replace("'", "''") + " ) ";
+						                  @" and exists ( select 1 from ldbo.beaccountreport where account = t1.account1 and limittype = 'E' and ( " +
+						                  tcAccountFilter + " ) ) ";
 					} else {
 						lcAccountFilter = @" and exists ( select 1 from ldbo.beaccountreport where account = t1.account1 and limittype = 'E' and ( " + 
-						                  tcAccountFilter.Replace("'", "''") + @" ) ";
+						                  tcAccountFilter + @" ) ) ";
 					}
 				}
 
@@ -197,13 +200,13 @@ namespace Auditreports
 						null else p2.productdesc2 end as productdesc2,
 						openprice, t1.fxrate,
 						loadtime, tradetime, t1.product1, t1.product2, accountopenswitch, linkstatementtype1, linkstatementtype2, linkstatementno1,	linkstatementno2,
-						(0-(select   nvl(sum(case when t1.direction ='Q' then t1.qty1 else t1.qty2 end),0)
+						(0-(select   nvl(sum(case when direction ='Q' then qty1 else qty2 end),0)
 							from ldbo.vwbetransitlink
 							where exchange = t1.exchange
 							and product = t1.product1
 							and account1 = t1.account1 
 							and account2 = t1.account2
-							and statementtype ||statementno = Opentran
+							and statementtype ||';'||statementno = (select o.statementtype||';'||o.statementno from ldbo.beaccountopen o where o.account=t1.account1)
 							and transactionno = 0
 							)) portfoliobal,
 						(select set_special_code from ldbo.cecontrol) defset
@@ -255,7 +258,7 @@ namespace Auditreports
 
 				if (loLdcommon.glRestrictAuditlogofLDBO && mlBroadAccountfilter)
 				{
-					loAccount.DefaultView.Sort = "Audit Sequcence";
+					loAccount.DefaultView.Sort = "TRADEDATE";
 					loAccount = loAccount.DefaultView.ToTable();
 				}
 
