@@ -27,6 +27,68 @@ CREATE TABLE caccount (
 CREATE TABLE superuser (nusr_id numeric, cusername varchar(50));
 CREATE TABLE tauditdetails (cacctcode varchar(20), cvou_no varchar(10), cint_yn varchar(1));
 
+-- getAuditAccEdit
+CREATE TABLE IF NOT EXISTS br_branch (firmnumber varchar(10), branchcode varchar(10), printname varchar(100));
+CREATE TABLE IF NOT EXISTS ac_dealer (firmnumber varchar(10), intr_id varchar(20), printname varchar(100));
+CREATE TABLE IF NOT EXISTS fn_cust_mast (firmnumber varchar(10), branchcode varchar(10), customerid varchar(20), acctname varchar(100), parentacctcode varchar(20),
+  agent_id varchar(20), cur_cus_id varchar(20), relationshipid varchar(20), cancelled varchar(1), rep_ids varchar(20), subrep_ids varchar(20),
+  branch_id varchar(20), tlead_id varchar(20));
+CREATE TABLE IF NOT EXISTS fn_cust_pers (firmnumber varchar(10), customerid varchar(20), mobileno varchar(20), telephoneno varchar(20), orgordno varchar(20),
+  dralloamt numeric, drintamt numeric, drodintamt numeric, drpenintamt numeric, drwaiveintamt numeric);
+CREATE TABLE IF NOT EXISTS ag_pers_addr (firmnumber varchar(10), customerid varchar(20), setup_id varchar(20), add_type varchar(1), appcaddress varchar(200), locality varchar(100));
+CREATE TABLE IF NOT EXISTS ac_rct_mast (firmnumber varchar(10), customerid varchar(20), rectype varchar(1), rctno varchar(20), orddate date, receipttype varchar(10),
+  adddon_date date, adddon_no varchar(20), status varchar(10), favour varchar(100), postamt numeric, modeofpay varchar(10), payref varchar(20), chqdate date,
+  instrno varchar(20), issuedat varchar(50), adddon_type varchar(10), narration varchar(200), monthlyinc numeric, okfl varchar(1), fundable varchar(1), loggeduser varchar(30));
+CREATE TABLE IF NOT EXISTS vhac_rct_mast (LIKE ac_rct_mast);
+CREATE TABLE IF NOT EXISTS ac_intro_rel (firmnumber varchar(10), customerid varchar(20), recordid varchar(20), introducer_id varchar(20));
+
+-- getAuditOffOrderentry
+CREATE SCHEMA IF NOT EXISTS appacctxn;
+CREATE SCHEMA IF NOT EXISTS sgrdata;
+CREATE TABLE IF NOT EXISTS dba_ar_appmasterview (firmnumber varchar(10), acccode varchar(20), tran_code varchar(20), acctopname varchar(100), pn_ho varchar(10),
+  sup_acctopname varchar(100), hocode varchar(10), mobile_phone varchar(20));
+CREATE TABLE IF NOT EXISTS dba_ar_transview (firmnumber varchar(10), tran_code varchar(20), contract_num varchar(20), postdate date, tran_date date, relcode varchar(20),
+  debitqty numeric, creditqty numeric, dealercode varchar(20), leadercode varchar(20));
+CREATE TABLE IF NOT EXISTS appacctxn.bdbdlmaster (acccode varchar(20), acctopname varchar(100));
+CREATE TABLE IF NOT EXISTS sgrdata.bdhp_srats_dc (firmnumber varchar(10), acccode varchar(20), acctopname varchar(100), pn_ho varchar(10), post_date date,
+  stockcode varchar(20), hocode varchar(10), productname varchar(100), productqty numeric, tran_qty numeric, ref1 varchar(20), account varchar(20),
+  jvpost_flag numeric, save_price numeric, mand_price numeric);
+-- AuditUserLogon, AuditUserModification, AuditBranch, Auditdatabase, Auditmenu
+CREATE TABLE IF NOT EXISTS gssusers (firmid numeric, userid numeric, username varchar(50), operatorname varchar(50),
+  firstname varchar(50), middlename varchar(50), lastname varchar(50), displayname varchar(100));
+CREATE TABLE IF NOT EXISTS gssuserlog (firmsid numeric, computersid numeric, username varchar(50), logontimestamp date,
+  clientipaddress varchar(50), clientcomputername varchar(100));
+CREATE TABLE IF NOT EXISTS gssappl_params (firmid numeric, userid numeric, table_name varchar(50), field_name varchar(50), record_id varchar(50),
+  old_value varchar(4000), new_value varchar(4000), operation varchar(20), timestamp date);
+CREATE TABLE IF NOT EXISTS gne_ucaudituser (auditid numeric, firmnumber numeric, logonid varchar(50), methodname varchar(100));
+CREATE TABLE IF NOT EXISTS gne_ucauditaddoninfo (auditid numeric, accountnumber varchar(20), categorycode varchar(20), quickcode varchar(20),
+  ordernumber varchar(20), companyid varchar(20), contactnumber varchar(20), docrefnumber varchar(20), documentname varchar(100), offnumber varchar(20), messageid varchar(50));
+CREATE TABLE IF NOT EXISTS gne_ucaudittab (auditid numeric, methodname varchar(100), lineagent varchar(100), eventlocation varchar(100), tracenumber varchar(50), eventdatetime date);
+CREATE TABLE IF NOT EXISTS gne_logauditaddoninfo (LIKE gne_ucauditaddoninfo);
+CREATE TABLE IF NOT EXISTS gne_logaudittab (LIKE gne_ucaudittab);
+CREATE SCHEMA IF NOT EXISTS ldaudit;
+CREATE TABLE IF NOT EXISTS ldaudit.visitmodulelocatoraccessed (adtimestamp date, adfileno numeric, adp1component varchar(100), adeventtype numeric,
+  adp2component varchar(100), adlevelidtype numeric, adlevelid numeric, adadditionalinfo text, isaudit numeric, operator varchar(50), machine varchar(100),
+  refkey varchar(50), justification varchar(200), ipaddress varchar(50), cfflag varchar(1), productversion varchar(20), locatorfilename varchar(200));
+CREATE TABLE IF NOT EXISTS ldaudit.methodblobaccessed (LIKE ldaudit.visitmodulelocatoraccessed);
+CREATE TABLE IF NOT EXISTS userlocator (standardfile varchar(200));
+CREATE TABLE IF NOT EXISTS ldb_audit_log (date_time date, operator varchar(50), operation varchar(50), company varchar(100), branch varchar(20),
+  reg_no varchar(20), cus_name varchar(100), leadid varchar(20), cus_address varchar(200), cus_status varchar(20), product_code varchar(20),
+  type varchar(20), cons_ref varchar(20), firm_number varchar(10));
+CREATE TABLE IF NOT EXISTS ldb_effected_staff (user_id varchar(50), effected_staff varchar(100));
+CREATE TABLE IF NOT EXISTS ldb_report (reg_audit_change_date date, reg_audit_change_operator varchar(50), opr_name varchar(100),
+  reg_audit_change_operation varchar(50), firm_name varchar(100), reg_audit_change_branch varchar(20), reg_number varchar(20), name1 varchar(100),
+  leadid varchar(20), address varchar(200), status varchar(20), productissue varchar(20), reg_type varchar(20), reg_fee_ref varchar(20), firm_number varchar(10));
+-- getAuditclientbrokerage
+-- U10 account master (group 1 = clients), U18 branch master, U09 audit trail (one row a changed field; U09SREF_U09 the master it belongs to:
+-- U10 client, U11 client detail, U05 client exchange registration, U06 client brokerage); LDBO.U09 holds the LDBO login's own operations.
+CREATE TABLE IF NOT EXISTS u10 (u10fir_u10 numeric, u10acd_u10 varchar(20), u10nam_u10 varchar(100), u10gid_u10 numeric, u10sbr_u10 varchar(10),
+  u10fam_u10 varchar(20), u10sfm_u10 varchar(20), u10dlr_u10 varchar(20), u10cdl_u10 varchar(20), u10tld_u10 varchar(20), u10int_u10 varchar(20), u10rmg_u10 varchar(20));
+CREATE TABLE IF NOT EXISTS u18 (u18fir_u18 numeric, u18sbr_u18 varchar(10), u18sbh_u18 varchar(60), u18sub_u18 varchar(10));
+CREATE TABLE IF NOT EXISTS u09 (u09fir_u09 numeric, u09sref_u09 varchar(3), u09acd_u09 varchar(20), u09exc_u09 varchar(10), u09bkt_u09 varchar(10),
+  u09fld_u09 varchar(30), u09old_u09 varchar(100), u09new_u09 varchar(100), u09act_u09 char(1), u09usr_u09 varchar(20), u09dat_u09 date);
+CREATE SCHEMA IF NOT EXISTS ldbo;
+CREATE TABLE IF NOT EXISTS ldbo.u09 (LIKE public.u09);
 -- getAuditFatcaGuardianpoa
 CREATE SCHEMA IF NOT EXISTS lpaa;
 CREATE TABLE IF NOT EXISTS lpaa.amendedbps (
