@@ -293,3 +293,18 @@ CREATE TABLE IF NOT EXISTS ldbo.beaccountreport (account varchar, limittype varc
 CREATE TABLE IF NOT EXISTS ldbo.beusersecurity (dimension varchar, aduser varchar);
 -- Oracle's EXTRACTVALUE(XMLType, XPath): the text of the one node the path selects
 CREATE OR REPLACE FUNCTION public.extractvalue(xml, text) RETURNS text AS $$ SELECT (xpath($2 || '/text()', $1))[1]::text $$ LANGUAGE sql IMMUTABLE;
+
+-- AuditBranchmismatch, getAuditCollateralDtls, getAuditClientDpAccounts, getAuditSegActive
+CREATE SCHEMA IF NOT EXISTS rmdox;
+CREATE SCHEMA IF NOT EXISTS rmhub;
+CREATE SCHEMA IF NOT EXISTS mintdox;
+CREATE TABLE IF NOT EXISTS rmdox.mtgr (grrcpt_no varchar(30), grrcpt_date date, grcustcode varchar(20), grcustcode_adj varchar(20), grremacode numeric,
+  grformcode varchar(20), veamt numeric, current_flag varchar(1));
+CREATE TABLE IF NOT EXISTS rmdox.mtform (formcode varchar(20), formname varchar(100), xdockflag varchar(1));
+CREATE TABLE IF NOT EXISTS rmdox.tbmode (mode_code varchar(20), category varchar(1));
+CREATE TABLE IF NOT EXISTS rmdox.mtcust (custcode varchar(20), custname varchar(100));
+CREATE TABLE IF NOT EXISTS rmhub.mtgr (LIKE rmdox.mtgr);
+CREATE TABLE IF NOT EXISTS rmhub.mtform (LIKE rmdox.mtform);
+CREATE TABLE IF NOT EXISTS rmhub.tbmode (LIKE rmdox.tbmode);
+CREATE TABLE IF NOT EXISTS rmhub.mtcust (LIKE rmdox.mtcust);
+CREATE TABLE IF NOT EXISTS mintdox.launch_excl_mst (branch_code varchar(20), migration varchar(1));

@@ -26,6 +26,8 @@ namespace Ldcommon
         public bool glRestrictAuditlogofLDBO;
         public string gsSqldateformat = "MM/dd/yyyy";
         public int gnFinancialyear;
+        public string gcString19 = string.Empty;
+        public string gcString26 = string.Empty;
 
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
         {

@@ -30,30 +30,30 @@ namespace Auditreports
                 StrSQL = StrSQL + " D.CUSTNAME AS Booking_Branchname,nvl(a.grremacode, 0)  As mtcr," + Environment.NewLine;
                 StrSQL = StrSQL + "  (select FORMNAME  from RMDOX.MTFORM WHERE FORMCODE=A.GRFORMCODE ) AS Document_Term" + Environment.NewLine;
                 StrSQL = StrSQL + " from rmdox.mtgr a" + Environment.NewLine;
-                StrSQL = StrSQL + "  inner join (SELECT grcustcode FROM rmdox.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 ,substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + "  inner join (SELECT grcustcode FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + "   IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' " + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode) y on y.grcustcode=a.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt FROM rmdox.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 ,substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode,grcustcode_adj) x on y.grcustcode=x.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " LEFT join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_BM FROM rmdox.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " LEFT join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_BM FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
-                StrSQL = StrSQL + "   and if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1)) is null" + Environment.NewLine;
+                StrSQL = StrSQL + "   and CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END is null" + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode, grcustcode_adj ) x1 on x.grcustcode=x1.grcustcode and x.grcustcode_adj=x1.grcustcode_adj" + Environment.NewLine;
 
-                StrSQL = StrSQL + " left join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_Exclude FROM rmdox.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " left join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_Exclude FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
-                StrSQL = StrSQL + "   and grcustcode in (select branch_code from mintdox.LAUNCH_EXCL_MST where  MIGRATION='Y') and if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1)) is null" + Environment.NewLine;
+                StrSQL = StrSQL + "   and grcustcode in (select branch_code from mintdox.LAUNCH_EXCL_MST where  MIGRATION='Y') and CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END is null" + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode, grcustcode_adj ) x3 on x.grcustcode=x3.grcustcode and x.grcustcode_adj=x3.grcustcode_adj" + Environment.NewLine;
 
-                StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Wallet_adjustaed FROM rmdox.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Wallet_adjustaed FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + "  = 'UDVC' and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode,grcustcode_adj) x4 on y.grcustcode=x4.grcustcode" + Environment.NewLine;
 
 
-                StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Adjustaed FROM rmdox.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1)) in ('IFAM', 'ICAM', 'IFAD') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
+                StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Adjustaed FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END in ('IFAM', 'ICAM', 'IFAD') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode,grcustcode_adj) x6 on y.grcustcode=x6.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " INNER join (SELECT grcustcode_adj, SUM(veamt) amt FROM rmdox.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))=" + Environment.NewLine;
+                StrSQL = StrSQL + " INNER join (SELECT grcustcode_adj, SUM(veamt) amt FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END=" + Environment.NewLine;
                 StrSQL = StrSQL + "  'UDVC' and current_flag = 'Y' and nvl(veamt,0)>0 GROUP BY grcustcode_adj) x5 on  x4.grcustcode_adj=x5.grcustcode_adj" + Environment.NewLine;
                 StrSQL = StrSQL + " INNER join (select custcode, custname from rmdox.Mtcust)d on d.custcode=y.grcustcode where 1=1" + Environment.NewLine;
                 StrSQL = StrSQL + " and (x.Booking_amt+nvl(X1.Booking_amt_BM,0)) +nvl(x4.Wallet_adjustaed,0)-nvl(x6.Adjustaed,0)+nvl(x5.amt,0) +nvl(x3.Booking_amt_Exclude,0)= 0" + Environment.NewLine;
@@ -73,30 +73,30 @@ namespace Auditreports
                 StrSQL = StrSQL + " D.CUSTNAME AS Booking_Branchname,nvl(a.grremacode, 0) As mtcr," + Environment.NewLine;
                 StrSQL = StrSQL + " (select FORMNAME from RMHUB.MTFORM WHERE FORMCODE=A.GRFORMCODE ) AS Document_Term" + Environment.NewLine;
                 StrSQL = StrSQL + " from rmhub.mtgr a" + Environment.NewLine;
-                StrSQL = StrSQL + " inner join (SELECT grcustcode FROM rmhub.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " inner join (SELECT grcustcode FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y'" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode) y on y.grcustcode=a.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt FROM rmhub.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode,grcustcode_adj) x on y.grcustcode=x.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " left join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_Exclude FROM rmhub.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " left join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_Exclude FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
-                StrSQL = StrSQL + " and grcustcode in (select branch_code from mintdox.LAUNCH_EXCL_MST where  MIGRATION='Y') and if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0, substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1)) is null" + Environment.NewLine;
+                StrSQL = StrSQL + " and grcustcode in (select branch_code from mintdox.LAUNCH_EXCL_MST where  MIGRATION='Y') and CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END is null" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode, grcustcode_adj ) x3 on x.grcustcode=x3.grcustcode and x.grcustcode_adj=x3.grcustcode_adj" + Environment.NewLine;
-                StrSQL = StrSQL + " LEFT join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_BM FROM rmhub.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 "
-                 + " , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " LEFT join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_BM FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 "
+                 + "  THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
-                StrSQL = StrSQL + " and if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1)) is null" + Environment.NewLine;
+                StrSQL = StrSQL + " and CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END is null" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode, grcustcode_adj ) x1 on x.grcustcode=x1.grcustcode and x.grcustcode_adj=x1.grcustcode_adj" + Environment.NewLine;
-                StrSQL = StrSQL + " INNER join(SELECT grcustcode, grcustcode_adj, SUM(veamt) Wallet_adjustaed FROM rmhub.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 ,"
-                 + " substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1)) = 'UDVC' and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
+                StrSQL = StrSQL + " INNER join(SELECT grcustcode, grcustcode_adj, SUM(veamt) Wallet_adjustaed FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN"
+                 + " substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END = 'UDVC' and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode,grcustcode_adj) x4 on y.grcustcode=x4.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " INNER join (SELECT grcustcode,grcustcode_adj, SUM(veamt) Adjustaed FROM rmhub.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , "
-                 + " substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " INNER join (SELECT grcustcode,grcustcode_adj, SUM(veamt) Adjustaed FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN "
+                 + " substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " in ('IFAM', 'ICAM', 'IFAD') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode,grcustcode_adj) x6 on  y.grcustcode=x6.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " INNER join (SELECT grcustcode_adj, SUM(veamt) amt FROM rmhub.mtgr WHERE if(instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 , "
-                 + " substr(grrcpt_no,1,length(grrcpt_no)-6) , substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1))" + Environment.NewLine;
+                StrSQL = StrSQL + " INNER join (SELECT grcustcode_adj, SUM(veamt) amt FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN "
+                 + " substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " = 'UDVC' and current_flag = 'Y' and nvl(veamt,0) > 0" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode_adj) x5 on x4.grcustcode_adj=x5.grcustcode_adj" + Environment.NewLine;
                 StrSQL = StrSQL + " INNER join (select custcode, custname from rmhub.Mtcust)d on d.custcode=y.grcustcode where 1=1" + Environment.NewLine;
@@ -142,7 +142,7 @@ namespace Auditreports
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
