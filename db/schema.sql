@@ -308,3 +308,15 @@ CREATE TABLE IF NOT EXISTS rmhub.mtform (LIKE rmdox.mtform);
 CREATE TABLE IF NOT EXISTS rmhub.tbmode (LIKE rmdox.tbmode);
 CREATE TABLE IF NOT EXISTS rmhub.mtcust (LIKE rmdox.mtcust);
 CREATE TABLE IF NOT EXISTS mintdox.launch_excl_mst (branch_code varchar(20), migration varchar(1));
+CREATE TABLE IF NOT EXISTS ldacct (firmnumber varchar(10), firmacctno varchar(20), accountnumber varchar(20), folder varchar(20), operatornumber varchar(20),
+  localaccountnum varchar(20), state varchar(10), fullname varchar(100), branchid varchar(10), firstadate date, last_act_date date);
+CREATE TABLE IF NOT EXISTS ldacctco (firmacctno varchar(20), collateraltype numeric);
+CREATE TABLE IF NOT EXISTS ldacctdoc (firmacctno varchar(20), val_to_date date);
+CREATE TABLE IF NOT EXISTS lddomain (firmacctno varchar(20), domainname varchar(50), subdomainname varchar(50));
+CREATE TABLE IF NOT EXISTS pt_pays (firmnumber varchar(10), accountnumber varchar(20), payreceivertype varchar(1), paycode numeric, paystatus varchar(2), posamt numeric);
+CREATE TABLE IF NOT EXISTS sa_log (sa_table_orig_val varchar(50), sa_field_orig_val varchar(50), sa_orig_value varchar(50), sa_record_focus varchar(20),
+  sa_scrname varchar(50), sa_first_addition varchar(1), sa_adate date);
+CREATE TABLE IF NOT EXISTS facility (facilityid varchar(10), firmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS codetable (subfacilityid varchar(10), firmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS agent (dealerid varchar(10), teamleaderid varchar(10), introducerid varchar(10), firmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS relationship (relationship varchar(10), firmnumber varchar(10));

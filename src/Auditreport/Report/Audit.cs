@@ -55,7 +55,7 @@ namespace Auditreports
                             {
                                 //Select all subho's filtered branches
                                 int i = 1;
-                                xBranchfilter = " tr.branchid in (";
+                                xBranchfilter = " and ta.branchid in (";
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
                                     xBranchfilter = xBranchfilter + ":subbranchho" + i.ToString();
@@ -73,11 +73,12 @@ namespace Auditreports
                                         }
                                     }
                                 }
+                                if (!xBranchfilter.EndsWith(")")) xBranchfilter += ")";
                                 //If Faclity, Subfacility, Dealer, Teamleader, Introducer, Relationship Filters are On
                                 if ((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1) || (loLdcommon.gnDealerfilter == 1) || (loLdcommon.gnTeamleaderfilter == 1) || (loLdcommon.gnIntroducerfilter == 1) || (loLdcommon.gnRelationshipfilter == 1))
                                 {
                                     i = 0;
-                                    xTransfilter += " tr.branchid in (";
+                                    xTransfilter += " and ta.branchid in (";
                                     for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
                                         string xCodeparam = "subbranchcode" + i.ToString();
@@ -110,20 +111,21 @@ namespace Auditreports
                                         {
                                             if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                             {
-                                                xTransfilter += ", ";//If Next Element is not the last Element of the Array
+                                                xTransfilter += "), ";//If Next Element is not the last Element of the Array
                                             }
                                             else
                                             {
-                                                xTransfilter += ")";//If Next Element is the last Element of the Array
+                                                xTransfilter += "))";//If Next Element is the last Element of the Array
                                                 break;
                                             }
                                         }
                                     }
+                                    if (!xTransfilter.EndsWith(")")) xTransfilter += "))";
                                 }
                             }
                             else
                             {
-                                xBranchfilter = " tr.branchid = :branchcode";
+                                xBranchfilter = " and ta.branchid = :branchcode";
                                 loFilterparams.Add(new OracleParameter("branchcode", loLdcommon.gcBranchcode));
                             }
                         }
@@ -142,10 +144,10 @@ namespace Auditreports
 						acctoperatorfilter = "and ta.operatornumber like :accountcode";
 					}
 				}
-				itsCommand = "select distinct decode(nvl(trim((select tp.domainname from LDDOMAIN tp where tp.firmacctno LIKE FIRMACCTNO)),''), '', '', '-' || ";
-                itsCommand += "           (select tp.domainname from LDDOMAIN tp where tp.firmacctno LIKE FIRMACCTNO) || '.') ";
-                itsCommand += "   ||decode(nvl(trim((select tp.subdomainname from LDDOMAIN tp where tp.firmacctno LIKE FIRMACCTNO)),'-'),";
-                itsCommand += "         '', '',(select tp.subdomainname from LDDOMAIN tp where tp.firmacctno LIKE FIRMACCTNO) || '.') domain,ta.accountnumber as accountnumber, ta.folder as pool, ";
+				itsCommand = "select distinct decode(nvl(trim((select tp.domainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno)),''), '', '', '-' || ";
+                itsCommand += "           (select tp.domainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno) || '.') ";
+                itsCommand += "   ||decode(nvl(trim((select tp.subdomainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno)),'-'),";
+                itsCommand += "         '', '',(select tp.subdomainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno) || '.') domain,ta.accountnumber as accountnumber, ta.folder as pool, ";
 				itsCommand += "       (case when ta.operatornumber = '' then null else ta.operatornumber end)as operatornumber, (case when ta.localaccountnum = '' then null else ta.localaccountnum end)as localaccountnum, ";
 				itsCommand += "       to_char(firstadate, 'dd-Mon-yyyy') first_note_date, ta.state,(select tadom.domainname from LDDomain tadom where tadom.firmacctno=ta.firmacctno) domainname,";
 				itsCommand += "       (select tadom.subdomainname from LDDomain tadom where tadom.firmacctno=ta.firmacctno) subdomainname,(case when tad.val_to_date is null then 'Active' else 'Pledged' end) pledgestatus, ";
@@ -154,9 +156,9 @@ namespace Auditreports
 				itsCommand += "(select to_date(max(sa_orig_value), 'dd-Mon-yyyy') from sa_log where sa_table_orig_val like 'LD_ACCT_DOC%' and sa_field_orig_val = 'DOC_SENT_DATE' and sa_record_focus = ta.accountnumber) as initial_doc_date, ";
 				itsCommand += "(select to_date(max(sa_orig_value), 'dd-Mon-yyyy') from sa_log where sa_table_orig_val like 'LD_ACCT_DOC%' and sa_field_orig_val = 'FOLLOWUP_DATE' and sa_record_focus = ta.accountnumber) as subsequent_doc_date, ";
 				itsCommand += "       (case when lower(ta.fullname) like 'system 3 conversion%' then 'Import' else (select to_char(min(tsa.sa_adate), 'dd-Mon-yyyy') from sa_log tsa where tsa.sa_scrname = :sc_scrname and tsa.sa_first_addition = 'Y' and tsa.sa_record_focus = ta.accountnumber) end) as data_entry_user ";
-				itsCommand += "	from ldacct ta left outer join ldacctco tc on ta.firmacctno = tc.firmacctno, ";
-				itsCommand += "	     ldacctdoc tad ";
-				itsCommand = itsCommand + " where ta.firmacctno = tad.firmacctno(+) and ta.firmnumber = :firmnumber";
+				itsCommand += "	from ldacct ta left outer join ldacctco tc on ta.firmacctno = tc.firmacctno ";
+				itsCommand += "	     left outer join ldacctdoc tad on ta.firmacctno = tad.firmacctno ";
+				itsCommand = itsCommand + " where ta.firmnumber = :firmnumber";
 				itsCommand = itsCommand + " " + acctoperatorfilter + xBranchfilter + xTransfilter;
 				itsCommand += " and tc.firmacctno is not null";
 				itsCommand = itsCommand + " and tc.collateraltype = " + tnCollType.ToString();
@@ -166,6 +168,7 @@ namespace Auditreports
 				OracleCommand loCommand = new OracleCommand(itsCommand, loLdcommon.gcConn);
 				loCommand.BindByName = true;
 				loCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
+				loCommand.Parameters.Add("sc_scrname", "LD_ACCT");
 				foreach (OracleParameter loFilterparam in loFilterparams)
 				{
 					loCommand.Parameters.Add(loFilterparam);
