@@ -320,3 +320,39 @@ CREATE TABLE IF NOT EXISTS facility (facilityid varchar(10), firmnumber varchar(
 CREATE TABLE IF NOT EXISTS codetable (subfacilityid varchar(10), firmnumber varchar(10));
 CREATE TABLE IF NOT EXISTS agent (dealerid varchar(10), teamleaderid varchar(10), introducerid varchar(10), firmnumber varchar(10));
 CREATE TABLE IF NOT EXISTS relationship (relationship varchar(10), firmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS v_auditreport (
+  firmnumber varchar(10), phandle varchar(20), csettlbank varchar(20), csellcode varchar(20), cacctcode varchar(20), ttdate date, caccttype varchar(10),
+  cclicode varchar(20), cacctname varchar(100), opendt date, cstatcode varchar(10), csubbrcode varchar(10), cbrcode varchar(10), crelmgr varchar(20),
+  chomebrcode varchar(10), ddatedocloading date, cagenauth varchar(20), crmsperson varchar(20), cgroupcode varchar(20), frmsho varchar(10),
+  csuptype varchar(10), sup1 varchar(20), sup2 varchar(20), sup3 varchar(20), cclitype varchar(10), expnewcl varchar(10), nexptot numeric,
+  cforceclose varchar(10), exchbrkg varchar(20), cauthrsnby varchar(20), saudittype varchar(10), guardian1 varchar(100), guardian2 varchar(100),
+  guardian3 varchar(100), bgparent varchar(10), settlbank varchar(20), cauthpers varchar(100), bactchk varchar(10), bnomsgcr varchar(10),
+  bnomsgtype varchar(10), bfno varchar(10), bfnosms varchar(10), bfnomail varchar(10), exchsetupdt date, exchstopdt date, oloading varchar(10),
+  crelationship varchar(20), cnriorganization varchar(100), cnchildof varchar(100), cnresident varchar(10), cnpurpose varchar(100),
+  cnsource varchar(100), cnincometype varchar(20), cnincomebracket varchar(20), cuser varchar(50), ldocloading varchar(10),
+  bissttapproved varchar(10), bissttexproved varchar(10), ddateauthorized date, bismartorder varchar(10), bequityterm varchar(10),
+  bcashtransfer varchar(10), bninternetallwd varchar(10), bnisttallwd varchar(10), sup1cltcode varchar(20), sup2cltcode varchar(20),
+  sup3cltcode varchar(20), nlockcode numeric, clbranchcode varchar(10), larqandiduploaded varchar(10), lisstanding varchar(10),
+  brelintsubmt varchar(10), ntaggingacct numeric, craceairspskip varchar(10), cdpid varchar(20), nacctstatus numeric, nklaccttype numeric,
+  lemailnotify varchar(10), lisicc varchar(10)
+);
+CREATE TABLE IF NOT EXISTS v_auditreportldbo (LIKE v_auditreport);
+CREATE TABLE IF NOT EXISTS clientacctmobile (phandle varchar(20), cmobile varchar(20), cprimary varchar(1));
+CREATE TABLE IF NOT EXISTS picture (cclicode varchar(20), cpicture bytea);
+CREATE TABLE IF NOT EXISTS bankbranch (cbranchid varchar(20), cbranchname varchar(100));
+ALTER TABLE exchange ADD COLUMN IF NOT EXISTS cexchcode numeric;
+ALTER TABLE exchange ADD COLUMN IF NOT EXISTS cexchname varchar(100);
+CREATE TABLE IF NOT EXISTS v_clientacctemail (phandle varchar(20), cemail varchar(100), cprimary varchar(1));
+CREATE TABLE IF NOT EXISTS v_clientacctclientregulator (cclicode varchar(20), cregulators varchar(50), cregulatorref varchar(50), bregulated varchar(10), nsequence numeric);
+CREATE TABLE IF NOT EXISTS clientacct (cclicode varchar(20), phandle varchar(20));
+CREATE TABLE IF NOT EXISTS clientacctemployee (phandle varchar(20), ccompname varchar(100));
+CREATE TABLE IF NOT EXISTS clientacctfatca (cclicode varchar(20), carstatus varchar(20));
+CREATE TABLE IF NOT EXISTS clientacctdocobt (cclicode varchar(20), csource varchar(50), cplace varchar(50));
+CREATE TABLE IF NOT EXISTS clientacctworkinfo (cclicode varchar(20), cindusdesc varchar(100));
+CREATE TABLE IF NOT EXISTS clientacctrisk (cclicode varchar(20), crisk varchar(20), frisk varchar(20), lclose numeric);
+CREATE TABLE IF NOT EXISTS v_clientacctmarital (phandle varchar(20), cmstatus varchar(20), nsequence numeric);
+CREATE TABLE IF NOT EXISTS clientacctstayinfo (cclicode varchar(20), cforworkpermit varchar(50), cdtofarrival varchar(20), nvisalength numeric,
+  dvisaexpirydate date, clocofregistration varchar(100));
+CREATE TABLE IF NOT EXISTS v_clientauthorizedperson (cclicode varchar(20), cname1 varchar(100), cnameholder varchar(100), cauthtype varchar(1),
+  nclientno numeric, nsequence numeric, firmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS center_crmreportview (cclicode varchar(20));

@@ -69,6 +69,7 @@ namespace Auditreports
                                         }
                                     }
                                 }
+                                if (!lcsubbranchshoname.EndsWith("))")) lcsubbranchshoname += "))";
                                 //Multiple filter
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || 
                                     loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1||
@@ -121,6 +122,7 @@ namespace Auditreports
                                             }
                                         }                                  
                                     }
+                                    if (!lcsubbranchcode.EndsWith("))")) lcsubbranchcode += "))";
                                 }
                             }
                             else
@@ -177,12 +179,12 @@ namespace Auditreports
                 "a.cuser, a.ldocloading, a.bissttapproved, a.bissttexproved, a.dDateAuthorized, a.bISmartOrder, a.bequityterm, a.bcashtransfer, a.bninternetallwd, a.bnisttallwd, " +
                 "a.sup1cltcode, a.sup2cltcode, a.sup3cltcode, a.nlockcode, a.clbranchcode, a.lARQAndIDUploaded, a.lisstanding, a.brelintsubmt, a.ntaggingacct, a.craceairspskip, " +
                 "a.cdpid, a.nacctstatus, a.nklaccttype, a.lemailnotify, a.lisicc, b.cmobile, c.cpicture, d.abkbranch, e.cemail, f.nrsnby, f.srsnby, f.brsnby, g.ccompname, h.carstatus, " +
-                "i.csource, j.cplace, k.cindusdesc, l.crisk, m.frisk, m.cometorisk, n.cmstatus, o.cforworkpermit, o.cdtofarrival, o.nvisalength, o.dvisaexpirydate, o.clocofregistration, p.cfullname, " +
+                "i.csource, j.cplace, k.cindusdesc, l.crisk, l.frisk, m.cometorisk, n.cmstatus, o.cforworkpermit, o.cdtofarrival, o.nvisalength, o.dvisaexpirydate, o.clocofregistration, p.cfullname, " +
                 "p.cjointacctholdername AS cjointacctholdername1, q.cfullname AS cfullname1, q.cjointacctholdername AS cjointacctholdername2, r.cfullname AS cfullname2, r.cjointacctholdername AS cjointacctholdername3 " +
                 "FROM v_auditreport a " +
                 "LEFT OUTER JOIN (SELECT phandle, cmobile FROM clientacctmobile WHERE cprimary = '1') b ON a.phandle = b.phandle " +
                 "LEFT OUTER JOIN picture c ON a.cclicode = c.cclicode " +
-                "LEFT OUTER JOIN (SELECT cbranchid AS ccode, cbranchname AS abkbranch FROM bankbranch UNION SELECT CAST(cexchcode AS VARCHAR2) AS ccode, cexchname AS abkbranch FROM exchange) d " +
+                "LEFT OUTER JOIN (SELECT cbranchid AS ccode, cbranchname AS abkbranch FROM bankbranch UNION SELECT CAST(cexchcode AS VARCHAR2(20)) AS ccode, cexchname AS abkbranch FROM exchange) d " +
                 "ON a.csettlbank = d.ccode " +
                 "LEFT OUTER JOIN (SELECT phandle, cemail FROM v_clientacctemail WHERE cprimary = '1') e ON a.phandle = e.phandle " +
                 "LEFT OUTER JOIN (SELECT cclicode, cregulators AS crsnby, cregulatorref AS srsnby, bregulated AS brsnby, nsequence AS nrsnby FROM v_clientacctclientregulator WHERE nsequence = 1) f " +
@@ -216,12 +218,12 @@ namespace Auditreports
                                "a.cuser, a.ldocloading, a.bissttapproved, a.bissttexproved, a.dDateAuthorized, a.bISmartOrder, a.bequityterm, a.bcashtransfer, a.bninternetallwd, a.bnisttallwd, " +
                                "a.sup1cltcode, a.sup2cltcode, a.sup3cltcode, a.nlockcode, a.clbranchcode, a.lARQAndIDUploaded, a.lisstanding, a.brelintsubmt, a.ntaggingacct, a.craceairspskip, " +
                                "a.cdpid, a.nacctstatus, a.nklaccttype, a.lemailnotify, a.lisicc, b.cmobile, c.cpicture, d.abkbranch, e.cemail, f.nrsnby, f.srsnby, f.brsnby, g.ccompname, h.carstatus, " +
-                               "i.csource, j.cplace, k.cindusdesc, l.crisk, m.frisk, m.cometorisk, n.cmstatus, o.cforworkpermit, o.cdtofarrival, o.nvisalength, o.dvisaexpirydate, o.clocofregistration, p.cfullname, " +
+                               "i.csource, j.cplace, k.cindusdesc, l.crisk, l.frisk, m.cometorisk, n.cmstatus, o.cforworkpermit, o.cdtofarrival, o.nvisalength, o.dvisaexpirydate, o.clocofregistration, p.cfullname, " +
                                "p.cjointacctholdername AS cjointacctholdername1, q.cfullname AS cfullname1, q.cjointacctholdername AS cjointacctholdername2, r.cfullname AS cfullname2, r.cjointacctholdername AS cjointacctholdername3 " +
                                "FROM v_auditreportldbo a " +
                                "LEFT OUTER JOIN (SELECT phandle, cmobile FROM clientacctmobile WHERE cprimary = '1') b ON a.phandle = b.phandle " +
                                "LEFT OUTER JOIN picture c ON a.cclicode = c.cclicode " +
-                               "LEFT OUTER JOIN (SELECT cbranchid AS ccode, cbranchname AS abkbranch FROM bankbranch UNION SELECT CAST(cexchcode AS VARCHAR2) AS ccode, cexchname AS abkbranch FROM exchange) d " +
+                               "LEFT OUTER JOIN (SELECT cbranchid AS ccode, cbranchname AS abkbranch FROM bankbranch UNION SELECT CAST(cexchcode AS VARCHAR2(20)) AS ccode, cexchname AS abkbranch FROM exchange) d " +
                                "ON a.csettlbank = d.ccode " +
                                "LEFT OUTER JOIN (SELECT phandle, cemail FROM v_clientacctemail WHERE cprimary = '1') e ON a.phandle = e.phandle " +
                                "LEFT OUTER JOIN (SELECT cclicode, cregulators AS crsnby, cregulatorref AS srsnby, bregulated AS brsnby, nsequence AS nrsnby FROM v_clientacctclientregulator WHERE nsequence = 1) f " +
