@@ -356,3 +356,18 @@ CREATE TABLE IF NOT EXISTS clientacctstayinfo (cclicode varchar(20), cforworkper
 CREATE TABLE IF NOT EXISTS v_clientauthorizedperson (cclicode varchar(20), cname1 varchar(100), cnameholder varchar(100), cauthtype varchar(1),
   nclientno numeric, nsequence numeric, firmnumber varchar(10));
 CREATE TABLE IF NOT EXISTS center_crmreportview (cclicode varchar(20));
+CREATE SCHEMA IF NOT EXISTS apps;
+CREATE SCHEMA IF NOT EXISTS fxbo;
+CREATE TABLE IF NOT EXISTS apps.gl_code_combinations (code_combination_id numeric, segment1 varchar(20), segment2 varchar(20), segment3 varchar(20), segment4 varchar(20));
+CREATE TABLE IF NOT EXISTS apps.zenvivex_glsegment_mst (firm_ledgerno varchar(20), lgcomp varchar(10));
+CREATE TABLE IF NOT EXISTS apps.gl_account_type (segment_value varchar(20), segment_type varchar(10), account_type varchar(50));
+CREATE TABLE IF NOT EXISTS fxbo.fxuser (username numeric, name varchar(100), akacodes varchar(20));
+CREATE TABLE IF NOT EXISTS apps.xxrclc_branch_excel_upload (branchcode varchar(50), firm_number varchar(10));
+CREATE TABLE IF NOT EXISTS apps.zenvivex_company (branchcode varchar(50), companycode varchar(20), branchid varchar(10));
+CREATE TABLE IF NOT EXISTS gl_all_daily_balances (code_combination_id numeric, user_je_source_name varchar(20), effective_date varchar(10), entered_dr numeric,
+  entered_cr numeric, attribute3 varchar(20));
+CREATE TABLE IF NOT EXISTS apps.valbeno_transreport_mst_prev (licenceno varchar(20), grvno varchar(20), transcode varchar(10), tradedate date, commencementdate date,
+  comments varchar(100), agentcode numeric);
+CREATE TABLE IF NOT EXISTS apps.valbeno_userdtl (agentcode numeric, username varchar(50), name varchar(100));
+-- Oracle's TO_CHAR of a character value returns it (TO_CHAR(TO_CHAR(u.username) || ...))
+CREATE OR REPLACE FUNCTION public.to_char(text) RETURNS text AS $$ SELECT $1 $$ LANGUAGE sql IMMUTABLE;

@@ -61,7 +61,7 @@ namespace Auditreports
                             if (loLdcommon.gnSubho ==1)
                             {
                                 int lni;
-                                lcStringfilter = " WHERE co.branchid IN (";
+                                lcStringfilter = " AND co.branchid IN (";
                                 for (lni = 0; (lni <= (loLdcommon.gaSubbranchho.Length - 1)); lni++)
                                 {
                                     
@@ -70,7 +70,7 @@ namespace Auditreports
                                         {
                                             if (loLdcommon.gaSubbranchho[lni + 1].Trim() != string.Empty)
                                             {
-                                                lcStringfilter = lcStringfilter + "'' ";
+                                                lcStringfilter = lcStringfilter + " ";
                                             }
                                             else
                                             {
@@ -82,13 +82,14 @@ namespace Auditreports
                                     
                                     
                                 }
+                                if (!lcStringfilter.EndsWith(") ")) lcStringfilter = lcStringfilter + "'') ";
 
                                 if (loLdcommon.gnFamilyfilter==1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter==1 
                                     || loLdcommon.gnTeamleaderfilter==1 || loLdcommon.gnIntroducerfilter==1 || loLdcommon.gnRelationshipfilter==1
                                     || loLdcommon.gnCurDealerfilter == 1)
                                 {
                                     
-                                    lcStringfilterattb =  lcStringfilterattb + " WHERE co.branchid IN (";
+                                    lcStringfilterattb =  lcStringfilterattb + " AND co.branchid IN (";
                                     for (lni = 0; (lni <= (loLdcommon.gaSubbranchcode.Length - 1)); lni++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
@@ -124,7 +125,7 @@ namespace Auditreports
                                         {
                                             if (loLdcommon.gaSubbranchcode[lni + 1].Trim() != string.Empty)
                                             {
-                                                lcStringfilterattb = lcStringfilterattb + "'' ";
+                                                lcStringfilterattb = lcStringfilterattb + " ";
                                             }
                                             else
                                             {
@@ -135,11 +136,12 @@ namespace Auditreports
 
 
                                     }
+                                    if (!lcStringfilterattb.EndsWith(") ")) lcStringfilterattb = lcStringfilterattb + "'') ";
                                 }
                             }
                             else 
                             {
-                                lcStringfilter = " AND co.branchid = '" + EscapeSqlText(loLdcommon.gcBranchcode) + "',";
+                                lcStringfilter = " AND co.branchid = '" + EscapeSqlText(loLdcommon.gcBranchcode) + "'";
                             }
                         }
 
@@ -165,24 +167,24 @@ namespace Auditreports
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lsAccountcodeFilter = " WHERE CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN co.branchcode || '@' || co.companycode || '@' || ACC.acctgroup END IN ('" + EscapeSqlText(tcAccountcode).Replace("|", @"','") + @"') ";
+                        lsAccountcodeFilter = " AND CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN co.branchcode || '@' || co.companycode || '@' || ACC.acctcode END IN ('" + EscapeSqlText(tcAccountcode).Replace("|", @"','") + @"') ";
                     }
                     else
                     {
-                        lsAccountcodeFilter = " WHERE CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN co.branchcode || '@' || co.companycode || '@' || U.username  END IN  ('" + EscapeSqlText(tcAccountcode).Replace("|", @"','") + "') ";
+                        lsAccountcodeFilter = " AND CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN co.branchcode || '@' || co.companycode || '@' || U.username  END IN  ('" + EscapeSqlText(tcAccountcode).Replace("|", @"','") + "') ";
                     }
                 }
 
                 lsSQL = @"SELECT b.Branchcode || '@' || co.companycode || '@' || TO_CHAR(U.username) as segment," ;
                 lsSQL += "	CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN  TO_CHAR(TO_CHAR(u.username) || '[' ||u.NAME) || ']'END AS accountname," ;
-                lsSQL += "	 gcu.segment1;  " ;
+                lsSQL += "	 gcu.segment1  " ;
                 lsSQL += " FROM apps.gl_code_combinations gcu " ;
                 lsSQL += " INNER JOIN apps.zenvivex_glsegment_mst rg ON gcu.segment1 = rg.firm_ledgerno " ;
                 lsSQL += " LEFT JOIN  " ;
                 lsSQL += " ( " ;
                 lsSQL += " 	SELECT " ;
                 lsSQL += " 		  seg " ;
-                lsSQL += " 		, CASE WHEN segment2 = 'BO' THEN acctcode WHEN segment2 = 'FX' THEN acctcode END AS acctcode  " ;
+                lsSQL += " 		, CASE WHEN segment_type = 'BO' THEN acctcode WHEN segment_type = 'FX' THEN acctcode END AS acctcode  " ;
                 lsSQL += " 		, gact.account_type " ;
                 lsSQL += " 	FROM " ;
                 lsSQL += " 	( " ;
@@ -193,11 +195,11 @@ namespace Auditreports
                 lsSQL += " 		SELECT 'segment4' seg, segment4 acctcode FROM apps.gl_code_combinations WHERE segment4 IS NOT NULL AND segment4 <> ' ' GROUP BY segment4 " ;
                 lsSQL += " 	) SEQ " ;
                 lsSQL += " 		left join apps.gl_account_type gact on SEQ.acctcode=gact.segment_value and gact.segment_type=case when seg='segment2' THEN 'BO'WHEN seg='segment3' THEN 'FX' WHEN seg='segment4' THEN 'LD' end " ;
-                lsSQL += " 		left JOIN fxbo.fxuser fc ON SEQ.seq = 'segment2' AND SEQ.acctcode = TO_CHAR(fc.username) where acctcode= " +"'" + " '" +" or acctcode is not null" ;
+                lsSQL += " 		left JOIN fxbo.fxuser fc ON SEQ.seg = 'segment2' AND SEQ.acctcode = TO_CHAR(fc.username) where acctcode= " +"'" + " '" +" or acctcode is not null" ;
                 lsSQL += "        and case when lower(account_type)='fundingaccount' and (akacodes='BROKER' or akacodes is null) then (1) when lower(account_type)<>'fundingaccount'  then (1) else 0 end =1" ;
                 lsSQL += " 	GROUP BY " ;
                 lsSQL += " 		 seg " ;
-                lsSQL += " 		, CASE WHEN segment2 = 'BO' THEN acctcode WHEN segment2 = 'FX' THEN acctcode	END " ;
+                lsSQL += " 		, CASE WHEN segment_type = 'BO' THEN acctcode WHEN segment_type = 'FX' THEN acctcode	END " ;
                 lsSQL += " 		, gact.account_type " ;
                 lsSQL += " ) ACC " ;
                 lsSQL += " 	ON gcu.segment2 = ACC.acctcode " ;
@@ -219,11 +221,11 @@ namespace Auditreports
                 lsSQL += "   and lg.transcode LIKE '14%' AND lg.comments='FOREIGN CURRENCY ENTRY' " ;
                 lsSQL += " LEFT JOIN fxbo.fxuser u ON case when regexp_like(TO_CHAR(lg.AGENTCODE),'^[[:digit:]]+$') then lg.AGENTCODE else 0 end = U.username " ;
 
-                lsSQL = lsSQL + " AND b.FIRM_NUMBER=:firmnumber ";
+                lsSQL = lsSQL + " WHERE b.FIRM_NUMBER=:firmnumber ";
                 lsSQL += @" AND trd.user_je_source_name IN ('LD', 'FX', 'BO') ";
                 lsSQL += " AND trd.effective_date BETWEEN " + "'" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "' " ;
                 lsSQL += " AND " + "'" + tdAuditenddate.ToString("dd-MMM-yyyy") + "' " ;
-                lsSQL = lsSQL + @" GROUP BY " + lsAccountcodeFilter + lcStringfilter + lcStringfilterattb;
+                lsSQL = lsSQL + lsAccountcodeFilter + lcStringfilter + lcStringfilterattb + @" GROUP BY b.Branchcode, co.companycode, U.username, trd.user_je_source_name, u.NAME, gcu.segment1";
 
 
                 if (loLdcommon.glRestrictAuditlogofLDBO && IsbottomlevelBranchGlobal)
@@ -232,14 +234,14 @@ namespace Auditreports
                     lsSQL += " " ;
                     lsSQL += @"SELECT b.Branchcode || '@' || co.companycode || '@' || TO_CHAR(U.username) as segment," ;
                     lsSQL += "	CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN  TO_CHAR(TO_CHAR(u.username) || '[' ||u.NAME) || ']'END AS accountname," ;
-                    lsSQL += "	 gcu.segment1;  " ;
+                    lsSQL += "	 gcu.segment1  " ;
                     lsSQL += " FROM apps.gl_code_combinations gcu " ;
                     lsSQL += " INNER JOIN apps.zenvivex_glsegment_mst rg ON gcu.segment1 = rg.firm_ledgerno " ;
                     lsSQL += " LEFT JOIN  " ;
                     lsSQL += " ( " ;
                     lsSQL += " 	SELECT " ;
                     lsSQL += " 		  seg " ;
-                    lsSQL += " 		, CASE WHEN segment2 = 'BO' THEN acctcode WHEN segment2 = 'FX' THEN acctcode END AS acctcode  " ;
+                    lsSQL += " 		, CASE WHEN segment_type = 'BO' THEN acctcode WHEN segment_type = 'FX' THEN acctcode END AS acctcode  " ;
                     lsSQL += " 		, gact.account_type " ;
                     lsSQL += " 	FROM " ;
                     lsSQL += " 	( " ;
@@ -250,11 +252,11 @@ namespace Auditreports
                     lsSQL += " 		SELECT 'segment4' seg, segment4 acctcode FROM apps.gl_code_combinations WHERE segment4 IS NOT NULL AND segment4 <> ' ' GROUP BY segment4 " ;
                     lsSQL += " 	) SEQ " ;
                     lsSQL += " 		left join apps.gl_account_type gact on SEQ.acctcode=gact.segment_value and gact.segment_type=case when seg='segment2' THEN 'BO'WHEN seg='segment3' THEN 'FX' WHEN seg='segment4' THEN 'LD' end " ;
-                    lsSQL += " 		left JOIN fxbo.fxuser fc ON SEQ.seq = 'segment2' AND SEQ.acctcode = TO_CHAR(fc.username) where acctcode= " +"'" + " '" +" or acctcode is not null" ;
+                    lsSQL += " 		left JOIN fxbo.fxuser fc ON SEQ.seg = 'segment2' AND SEQ.acctcode = TO_CHAR(fc.username) where acctcode= " +"'" + " '" +" or acctcode is not null" ;
                     lsSQL += "        and case when lower(account_type)='fundingaccount' and (akacodes='BROKER' or akacodes is null) then (1) when lower(account_type)<>'fundingaccount'  then (1) else 0 end =1" ;
                     lsSQL += " 	GROUP BY " ;
                     lsSQL += " 		 seg " ;
-                    lsSQL += " 		, CASE WHEN segment2 = 'BO' THEN acctcode WHEN segment2 = 'FX' THEN acctcode	END " ;
+                    lsSQL += " 		, CASE WHEN segment_type = 'BO' THEN acctcode WHEN segment_type = 'FX' THEN acctcode	END " ;
                     lsSQL += " 		, gact.account_type " ;
                     lsSQL += " ) ACC " ;
                     lsSQL += " 	ON gcu.segment2 = ACC.acctcode " ;
@@ -276,11 +278,11 @@ namespace Auditreports
                     lsSQL += "   and lg.transcode LIKE '14%' AND lg.comments='FOREIGN CURRENCY ENTRY' " ;
                     lsSQL += " LEFT JOIN apps.valbeno_userdtl u ON TO_CHAR(lg.AGENTCODE) = TO_CHAR(u.agentcode) " ;
 
-                    lsSQL = lsSQL + " AND b.FIRM_NUMBER=:firmnumber ";
+                    lsSQL = lsSQL + " WHERE b.FIRM_NUMBER=:firmnumber ";
                     lsSQL += @" AND trd.user_je_source_name IN ('LD', 'FX', 'BO') ";
                     lsSQL += " AND trd.effective_date BETWEEN " + "'" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "' " ;
                     lsSQL += " AND " + "'" + tdAuditenddate.ToString("dd-MMM-yyyy") + "' " ;
-                    lsSQL = lsSQL + @" GROUP BY " + lsAccountcodeFilter + lcStringfilter + lcStringfilterattb;
+                    lsSQL = lsSQL + lsAccountcodeFilter + lcStringfilter + lcStringfilterattb + @" GROUP BY b.Branchcode, co.companycode, U.username, trd.user_je_source_name, u.NAME, gcu.segment1";
                     lsSQL += " ORDER BY 1";
 
 

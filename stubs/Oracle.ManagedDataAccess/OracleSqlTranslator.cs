@@ -31,6 +31,7 @@ namespace Oracle.ManagedDataAccess.Client
             EmptyStringsAsNull(laTokens);
             Sysdate(laTokens);
             Minus(laTokens);
+            RrYearMasks(laTokens);
             QuotedUpperNames(laTokens);
             laTokens = OuterJoins(laTokens);
             AliasFromSubqueries(laTokens);
@@ -375,6 +376,25 @@ namespace Oracle.ManagedDataAccess.Client
                 taTokens.InsertRange(i, Tokenize(loCase.ToString()));
             }
             return taTokens;
+        }
+
+        // TO_DATE(x, '...RR...'): PostgreSQL has no RR; its YY also takes a two-digit year to the nearest century (00-69 -> 20xx, Oracle's RR 00-49).
+        private static void RrYearMasks(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnOpen = Next(taTokens, i);
+                if (!taTokens[i].Is("TO_DATE") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
+                int lnDepth = 0;
+                bool llMask = false;
+                for (int j = lnOpen + 1; j < Closing(taTokens, lnOpen); j++)
+                {
+                    if (taTokens[j].Is("(")) lnDepth++;
+                    else if (taTokens[j].Is(")")) lnDepth--;
+                    else if (lnDepth == 0 && taTokens[j].Is(",")) llMask = true;
+                    else if (lnDepth == 0 && llMask && taTokens[j].Kind == Kind.String) taTokens[j].Text = taTokens[j].Text.Replace("RR", "YY").Replace("rr", "yy");
+                }
+            }
         }
 
         // :name binds become $n: by name, one number a name; by position, one number an occurrence.
