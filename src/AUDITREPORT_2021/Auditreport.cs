@@ -6,7 +6,6 @@ using System.Globalization;
 using Ldcommon;
 using System.Reflection;
 
-using System.Data.SqlClient;
 using Microsoft.VisualBasic;
 using Oracle.ManagedDataAccess.Client;
 using System.Text.RegularExpressions;
@@ -79,9 +78,9 @@ namespace Auditreports
                 sqlstr = sqlstr + " NVL(dealer.dealername,' ')Dealername,NVL(dealer.dealercode,' ') dealercode,NVL(dealer.tradingname,' ')tradingname,NVL(tradingname.tradingname,' ') tradingname,NVL(high.username,' ')high_username,";
                 sqlstr = sqlstr + " A.ACCOUNTTYPE CAblockType, A.BLOCKDELPERSONID I_BLOCKED_ID, A.COMPANIES COMPANIES,A.BLOCKDELPERSONNAME I_BLOCKED_NAME,A.BLOCK_DELPERSON_I AS BLOCK_DELPERSON_I,NVL(A.BLOCK_DELDATE_I,'') AS BLOCK_DELDATE_I, A.BLOCKDELPERSONNO I_BLOCKED_NO, A.Blockdeldate,";
                 sqlstr = sqlstr + " (CASE WHEN A.BLOCKDELDATE IS NULL THEN 'N' ELSE 'Y' END) CABLOCKED, A.BLOCKLOGINNAME, A.BLOCKREASONID I_BLOCKREASONID, A.BLOCKREASONCODE I_BLOCKREASONCODE, A.BLOCKREASON I_BLOCKREASONDESC,";
-                sqlstr = sqlstr + " NVL(B.PERSONID,'') I_H_BLOCKED_ID, NVL(B.PERSONNAME,'') I_H_BLOCKED_NAME, NVL(B.PERSONNO,'') I_H_BLOCKED_NO, NVL(B.BLOCKDATE,'') I_H_BLOCKDATE, NVL(B.BLOCKFLAG,'') I_H_BLOCKED,";
-                sqlstr = sqlstr + " NVL(B.ENTEREDNAME,'') I_H_BLOCKED_ENTEREDNAME, NVL(B.BLOCKTIMES,0) I_H_BLOCKTIMES, NVL(B.CUMULATIVEPOS,0) I_H_CUMPOS,NVL(B.BLOCKRESTRICTID,0) I_H_BLOCKRESTRICTID, NVL(B.BLOCKRESTRICTCODE,0) I_H_BLOCKRESTRICTCODE,";
-                sqlstr = sqlstr + " NVL(B.BLOCKRESTRICTDESC,'') I_H_BLOCKRESTRICTDESC, NVL(B.UNBLOCKFIRSTDATE,'') I_H_UNBLOCKFIRSTDATE, NVL(B.UNBLOCKSECONDDATE,'') I_H_UNBLOCKSECONDDATE,";
+                sqlstr = sqlstr + " NVL(B.B_PERSONID,'') I_H_BLOCKED_ID, NVL(B.B_PERSONNAME,'') I_H_BLOCKED_NAME, NVL(B.B_PERSONNO,'') I_H_BLOCKED_NO, NVL(B.B_STATUSDATE,'') I_H_BLOCKDATE, NVL(B.B_BLOCKED,'') I_H_BLOCKED,";
+                sqlstr = sqlstr + " NVL(B.B_BLOCKED_ENTEREDNAME,'') I_H_BLOCKED_ENTEREDNAME, NVL(B.B_BLOCKTIMES,0) I_H_BLOCKTIMES, NVL(B.B_CUMPOS,0) I_H_CUMPOS,NVL(B.B_BLOCKRESTRICTID,0) I_H_BLOCKRESTRICTID, NVL(B.B_BLOCKRESTRICTCODE,0) I_H_BLOCKRESTRICTCODE,";
+                sqlstr = sqlstr + " NVL(B.B_BLOCKRESTRICTDESC,'') I_H_BLOCKRESTRICTDESC, NVL(B.B_UNBLOCKFIRSTDATE,'') I_H_UNBLOCKFIRSTDATE, NVL(B.B_UNBLOCKSECONDDATE,'') I_H_UNBLOCKSECONDDATE,";
                 sqlstr = sqlstr + " NVL(A.HRTACCOUNTANT,' ')HRTACCOUNTANT,";
                 sqlstr = sqlstr + " A.HRTOPERATOR HRTOPERATOR, A.HRTOPERATORNAME HRTOPERATORNAME, CAST (A.ACTIVESTATUS as number (1,0)) ACTIVE_STATUS, to_char(A.ACTIVEDATE,'YYYY-MM-DD HH24:MI:SS') ACTIVE_DATE, A.DEALERCODE ,high.highlypersonid,high.highlypersonno";
                 sqlstr = sqlstr + ", case when (high.highlypersonid=5) then 'Yes' else 'No ' end as highlypersondesc";
@@ -112,7 +111,7 @@ namespace Auditreports
                 sqlstr = sqlstr + " DLYTRANSSTATUSDATE F_DLYTRANSSTATUSDATE,";
                 sqlstr = sqlstr + " DLYTRANSSTATUSBY F_DLYTRANSSTATUSBY,";
                 sqlstr = sqlstr + " DLYTRANSSTATUSBYNAME F_DLYTRANSSTATUSBYNAME,";
-                sqlstr = sqlstr + " DLYTRASTATUSCHANGEDATE F_DLYTRASTATUSCHANGEDATE FROM Xv6HRTFIRSTOPEN) A ON A.HRTNO =HAUD.HRTNO";
+                sqlstr = sqlstr + " DLYTRASTATUSCHANGEDATE F_DLYTRASTATUSCHANGEDATE FROM Xv6HRTFIRSTOPEN) F ON F.HRTNO = A.HRTNO";
                 sqlstr = sqlstr + " LEFT OUTER JOIN";
                 sqlstr = sqlstr + "  (";
                 sqlstr = sqlstr + "SELECT DEL_HRTNO, DELCOUNT, ";
@@ -134,7 +133,7 @@ namespace Auditreports
                 sqlstr = sqlstr + " FROM Xv6HRTBLOCK)";
                 sqlstr = sqlstr + " B ON A.HRTNO = B.B_PERSONNAME";
 
-                sqlstr = sqlstr + " WHERE A.firmnumber = " + loLdcommon.gcFirmnumber + " ";
+                sqlstr = sqlstr + " WHERE A.firmnumber = '" + loLdcommon.gcFirmnumber + "' ";
                 sqlstr = sqlstr + " and BLOCKLOGINDATE between to_date('" + tdAuditstartdate.ToString("yyyy-MM-dd 00:00:00") + "','YYYY-MM-DD HH24:MI:SS') ";
                 sqlstr = sqlstr + " and to_date('" + tdAuditenddate.ToString("yyyy-MM-dd 23:59:59") + "','YYYY-MM-DD HH24:MI:SS') " + lcOperatorstr;
                 sqlstr = sqlstr + " ORDER BY BLOCKLOGINDATE DESC";
@@ -257,6 +256,7 @@ namespace Auditreports
                                         }
                                     }
                                 }
+                                if (!lcbranchwhere.EndsWith(") ")) lcbranchwhere = lcbranchwhere + " ) ";
                                 // condition to add new branchwise filters in SQL query
                                 if ((loLdcommon.gnFamilyfilter == 1) | (loLdcommon.gnSubFamilyfilter == 1) | (loLdcommon.gnDealerfilter == 1) | (loLdcommon.gnTeamleaderfilter == 1) | (loLdcommon.gnIntroducerfilter == 1) | (loLdcommon.gnRelationshipfilter == 1))
                                 {
@@ -306,6 +306,7 @@ namespace Auditreports
                                             }
                                         }
                                     }
+                                    if (!lcallbranchwhere.EndsWith(")")) lcallbranchwhere = lcallbranchwhere + " )";
                                 }
                             }
                             else
@@ -358,7 +359,7 @@ namespace Auditreports
                 sqlstr = sqlstr + " (SELECT HRTNO ,TO_DATE(TO_CHAR(OPERATIONDATE, 'YYYY-MM-DD') || ' ' || OPERATIONHOUR || ':' || OPERATIONMIN,'YYYY-MM-DD HH24:MI:SS') STARTTIME";
                 sqlstr = sqlstr + ",FORMTYPE FROM Xv6TRANSACTION WHERE TRANTYPE=1)  GROUP BY HRTNO,FORMTYPE)WHERE FORMTYPE IN (7,10))FORMGENERATE";
                 sqlstr = sqlstr + " INNER JOIN (SELECT * FROM XV6HRT ) HRT ON  FORMGENERATE.HRTNO = hrt.HRTNO";
-                sqlstr = sqlstr + " INNER JOIN (SELECT * FROM XV6NICMEMBER) NICMEMBERS ON ((HRT.NICNUMBER1 = NICMEMBERS.NICNO)			AND (NICMEMBERS.FIRMNUMBER = " + loLdcommon.gcFirmnumber + "    ))";
+                sqlstr = sqlstr + " INNER JOIN (SELECT * FROM XV6NICMEMBER) NICMEMBERS ON ((HRT.NICNUMBER1 = NICMEMBERS.NICNO)			AND (NICMEMBERS.FIRMNUMBER = '" + loLdcommon.gcFirmnumber + "'    ))";
                 sqlstr = sqlstr + " LEFT OUTER JOIN XV6BRANCH BRANCH ON (HRT.BRANCHCODE = BRANCH.BRANCHCODE)";
                 sqlstr = sqlstr + " WHERE FORMGENERATE.FORMDATE BETWEEN to_date('" + tdHrtBlockStartdate.ToString("yyyy-MM-dd 00:00:00") + "','YYYY-MM-DD HH24:MI:SS') ";
                 sqlstr = sqlstr + " and to_date('" + tdHrtBlockEnddate.ToString("yyyy-MM-dd 23:59:59") + "','YYYY-MM-DD HH24:MI:SS') ";

@@ -61,10 +61,11 @@ namespace Auditreports
                                             continue;
                                         }
 
-                                        lcCommand = lcCommand + "' '" + ")";
+                                        lcCommand = lcCommand + ",' '" + ")";
                                         break;
                                     }
                                 }
+                                if (!lcCommand.EndsWith(")")) lcCommand = lcCommand + ")";
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1)
                                 {
@@ -107,16 +108,16 @@ namespace Auditreports
 
                                             if (loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                             {
-                                                lcFilter = lcFilter + " " + ",";
+                                                lcFilter = lcFilter + " " + "or";
                                             }
                                             else
                                             {
-                                                lcFilter = lcFilter + "' '" + ")";
+                                                lcFilter = lcFilter + ")";
                                                 break;
                                             }
                                         }
                                     }
-
+                                    if (!lcFilter.EndsWith(")")) lcFilter = lcFilter + ")";
                                 }
                             }
                             else
@@ -326,7 +327,7 @@ namespace Auditreports
                           " LEFT OUTER JOIN dealtype j ON a.dealtype = j.dealtype " +
                           " LEFT OUTER JOIN firm_broker k ON a.firmnumber=k.firmnumber and a.BROKERNUMBERBATCH = k.BROKERNUMBER " +
                           " LEFT OUTER JOIN MarketStatus m ON a.trademethod = m.Marketstatusid";
-                lcSqlstring = lcSqlstring + " WHERE " + tcOperators;
+                lcSqlstring = lcSqlstring + " WHERE (1=1 " + tcOperators;
                 lcSqlstring = lcSqlstring + " and a.FIRMNUMBER='" + loLdcommon.gcFirmnumber + "'";
                 lcSqlstring = lcSqlstring + " and trunc(a.TXNDATE) between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
                 lcSqlstring = lcSqlstring + " and '" + tdEnddate.ToString("dd-MMM-yyyy") +

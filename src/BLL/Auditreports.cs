@@ -43,9 +43,9 @@ namespace Auditreports {
                         if (!IsOracleName(tcFieldname))
                             throw new ArgumentException("Invalid field name.", nameof(tcFieldname));
 
-                        sqlQuery = $"begin insert into " + tcTablename + " (urloaduniq)";
-                        sqlQuery = sqlQuery + " select :input_urloaduniq from dual ";
-                        sqlQuery = sqlQuery + $" on (source.client_id = :input_clientid and " + tcFieldname + " =0" + ")  ";
+                        sqlQuery = $"begin merge into " + tcTablename + " t using";
+                        sqlQuery = sqlQuery + " (select :input_urloaduniq urloaduniq, :input_clientid client_id from dual) source ";
+                        sqlQuery = sqlQuery + $" on (t.urloaduniq = source.urloaduniq and source.client_id = :input_clientid and " + tcFieldname + " =0" + ")  ";
 
                         if (tcTablename.Trim() == "gendashes" || tcTablename.Trim() == "genaudit")
                         {
@@ -53,15 +53,15 @@ namespace Auditreports {
                             sqlQuery += $" when not matched then insert (pcode,urloaduniq,gareaname)";
                             sqlQuery += $" values (:input_pcode,:input_urloaduniq,:input_areaname)";
                         }
-                        sqlQuery += $" end;";
+                        sqlQuery += $"; end;";
                         
                         ocmd.CommandText = sqlQuery;
                         ocmd.CommandType = CommandType.Text;
                         ocmd.BindByName = true;
                         ocmd.ArrayBindCount = Convert.ToInt32(lcurloaduniq.Count());
-                        oriareaname.Value = lcpcode.ToArray();
+                        oriareaname.Value = lceareaname.ToArray();
                         oriurloaduniq.Value=lcurloaduniq.ToArray();
-                        oripcode.Value = lceareaname.ToArray();
+                        oripcode.Value = lcpcode.ToArray();
 
                         ocmd.Parameters.Clear();
                         ocmd.Parameters.Add(oriurloaduniq);
@@ -122,6 +122,12 @@ namespace Auditreports {
             return tcName != null && Regex.IsMatch(tcName.Trim(), @"^[A-Za-z][A-Za-z0-9_$#]*(\.[A-Za-z][A-Za-z0-9_$#]*)?$");
         }
 
+        // The ON and WHEN clauses of BaseAuditInsert's MERGE statements: an upload (urloaduniq) takes the area of its source row.
+        private const string MergeGenaudit = " on (t.urloaduniq = s.urloaduniq) when matched then update set t.gareaname = s.eareaname, t.areaid = s.eareaid, t.areaname = s.eareaname"
+            + " when not matched then insert (pcode,urloaduniq,gareaname,areaid,areaname) values (s.pcode,s.urloaduniq,s.eareaname,s.eareaid,s.eareaname)";
+        private const string MergeGendashes = " on (t.urloaduniq = s.urloaduniq) when matched then update set t.gareaname = s.eareaname"
+            + " when not matched then insert (pcode,urloaduniq,gareaname) values (s.pcode,s.urloaduniq,s.eareaname)";
+
         public void BaseAuditInsert(ldclasslibrary loLdcommon,int tnIndicator)
         {
             using (OracleConnection oconsql = new OracleConnection($"Data Source={loLdcommon.gcSqlsource};User Id={loLdcommon.gcUserid}; Password={loLdcommon.gcPassword};"))
@@ -144,21 +150,25 @@ namespace Auditreports {
                                 sqlQuery = $" merge into genaudit t";
                                 sqlQuery += $" using (select pcode,urloaduniq,gareaname,b.eareaid,b.eareaname,b.customer from gendashes a"
                                     + $" inner join geoareas b on a.gareaname =b.eareaname) s ";
+                                sqlQuery += MergeGenaudit;
                                 break;
                             case 2:
                                 sqlQuery = $" merge into gendashes t";
                                 sqlQuery += $" using (select pcode,urloaduniq,gareaname,b.eareaid,b.eareaname,b.customer from gendashes a"
                                     + $" inner join geoareas b on a.gareaname =b.eareaname) s";
+                                sqlQuery += MergeGendashes;
                                 break;
                             case 3:
                                 sqlQuery = $" merge into genaudit t";
                                 sqlQuery += $" using (select a.pcode,urloaduniq,gareaname,b.eareaid,b.eareaname,b.customer from genaudit a"
                                     + $" inner join geoareas b on a.pcode=b.customer ) s";
+                                sqlQuery += MergeGenaudit;
                                 break;
                             case 4:
                                 sqlQuery = $" merge into gendashes t";
                                 sqlQuery += $" using (select a.pcode,urloaduniq,gareaname,b.eareaid,b.eareaname,b.customer from gendashes a"
                                     + $" inner join geoareas b on a.pcode=b.customer ) s";
+                                sqlQuery += MergeGendashes;
                                 break;
                             case 5:
                                 sqlQuery = $" insert into genaudit";

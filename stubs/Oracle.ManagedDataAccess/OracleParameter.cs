@@ -44,6 +44,7 @@ namespace Oracle.ManagedDataAccess.Client
         public override bool SourceColumnNullMapping { get; set; }
         public override object Value { get; set; }
         public override void ResetDbType() => DbType = DbType.String;
+        public void Dispose() { }
     }
 
     public sealed class OracleParameterCollection : DbParameterCollection

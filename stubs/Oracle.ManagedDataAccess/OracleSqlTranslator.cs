@@ -34,6 +34,11 @@ namespace Oracle.ManagedDataAccess.Client
             QuotedUpperNames(laTokens);
             laTokens = OuterJoins(laTokens);
             AliasFromSubqueries(laTokens);
+            laTokens = AnonymousBlock(laTokens);
+            laTokens = Listagg(laTokens);
+            MergeSetTargets(laTokens);
+            NameFunction(laTokens);
+            CastNumber(laTokens);
             taBinds = Binds(laTokens, tlBindByName);
             var loSql = new StringBuilder();
             foreach (Token loToken in laTokens) loSql.Append(loToken.Text);
@@ -330,6 +335,98 @@ namespace Oracle.ManagedDataAccess.Client
             var loText = new StringBuilder();
             foreach (Token loToken in taTokens) loText.Append(loToken.Text);
             return loText.ToString();
+        }
+
+        // An anonymous block around one statement, begin <statement>; end; runs as the statement.
+        private static List<Token> AnonymousBlock(List<Token> taTokens)
+        {
+            int lnBegin = Next(taTokens, -1), lnLast = Previous(taTokens, taTokens.Count);
+            if (lnBegin < 0 || !taTokens[lnBegin].Is("BEGIN")) return taTokens;
+            if (taTokens[lnLast].Is(";")) lnLast = Previous(taTokens, lnLast);
+            if (lnLast < 0 || !taTokens[lnLast].Is("END")) return taTokens;
+            int lnEnd = Previous(taTokens, lnLast);
+            if (lnEnd >= 0 && taTokens[lnEnd].Is(";")) lnEnd--;
+            return taTokens.GetRange(lnBegin + 1, lnEnd - lnBegin);
+        }
+
+        // LISTAGG(x, sep) WITHIN GROUP (ORDER BY ...) becomes string_agg((x)::text, sep ORDER BY ...).
+        private static List<Token> Listagg(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnOpen = Next(taTokens, i);
+                if (!taTokens[i].Is("LISTAGG") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
+                int lnClose = Closing(taTokens, lnOpen), lnWithin = Next(taTokens, lnClose);
+                int lnGroup = lnWithin < 0 ? -1 : Next(taTokens, lnWithin), lnOrder = lnGroup < 0 ? -1 : Next(taTokens, lnGroup);
+                if (lnOrder < 0 || !taTokens[lnWithin].Is("WITHIN") || !taTokens[lnGroup].Is("GROUP") || !taTokens[lnOrder].Is("(")) continue;
+                int lnOrderClose = Closing(taTokens, lnOrder), lnComma = -1, lnDepth = 0;
+                for (int j = lnOpen + 1; j < lnClose; j++)
+                {
+                    if (taTokens[j].Is("(")) lnDepth++;
+                    else if (taTokens[j].Is(")")) lnDepth--;
+                    else if (lnDepth == 0 && taTokens[j].Is(",")) lnComma = j;
+                }
+                int lnExprEnd = lnComma < 0 ? lnClose : lnComma;
+                string lcText = "string_agg((" + Join(taTokens.GetRange(lnOpen + 1, lnExprEnd - lnOpen - 1)) + ")::text, "
+                    + (lnComma < 0 ? "''" : Join(taTokens.GetRange(lnComma + 1, lnClose - lnComma - 1))) + " "
+                    + Join(taTokens.GetRange(lnOrder + 1, lnOrderClose - lnOrder - 1)) + ")";
+                taTokens.RemoveRange(i, lnOrderClose - i + 1);
+                taTokens.InsertRange(i, Tokenize(lcText));
+            }
+            return taTokens;
+        }
+
+        // MERGE ... UPDATE SET t.col = ...: PostgreSQL takes the target column without its table.
+        private static void MergeSetTargets(List<Token> taTokens)
+        {
+            int lnMerge = Next(taTokens, -1);
+            if (lnMerge < 0 || !taTokens[lnMerge].Is("MERGE")) return;
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnSet = Next(taTokens, i);
+                if (!taTokens[i].Is("UPDATE") || lnSet < 0 || !taTokens[lnSet].Is("SET")) continue;
+                int lnDepth = 0;
+                for (int j = lnSet; j < taTokens.Count; j++)
+                {
+                    if (taTokens[j].Is("(")) lnDepth++;
+                    else if (taTokens[j].Is(")")) lnDepth--;
+                    else if (lnDepth == 0 && (taTokens[j].Is("WHEN") || taTokens[j].Is("WHERE") || taTokens[j].Is("DELETE"))) break;
+                    else if (lnDepth == 0 && (taTokens[j].Is("SET") || taTokens[j].Is(",")))
+                    {
+                        int lnTable = Next(taTokens, j), lnDot = lnTable < 0 ? -1 : Next(taTokens, lnTable), lnColumn = lnDot < 0 ? -1 : Next(taTokens, lnDot);
+                        int lnEquals = lnColumn < 0 ? -1 : Next(taTokens, lnColumn);
+                        if (lnEquals >= 0 && taTokens[lnTable].Kind == Kind.Word && taTokens[lnDot].Is(".") && taTokens[lnEquals].Is("="))
+                        {
+                            taTokens[lnTable].Text = string.Empty;
+                            taTokens[lnDot].Text = string.Empty;
+                        }
+                    }
+                }
+            }
+        }
+
+        // name(x) is a cast to the type name in PostgreSQL: the call goes to the database function public.name.
+        private static void NameFunction(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnPrevious = Previous(taTokens, i), lnNext = Next(taTokens, i);
+                if (taTokens[i].Kind == Kind.Word && taTokens[i].Is("NAME") && lnNext >= 0 && taTokens[lnNext].Is("(")
+                    && !(lnPrevious >= 0 && taTokens[lnPrevious].Is(".")))
+                    taTokens[i].Text = "public.name";
+            }
+        }
+
+        // CAST(x AS NUMBER(p,s)): NUMBER is numeric.
+        private static void CastNumber(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnPrevious = Previous(taTokens, i), lnNext = Next(taTokens, i);
+                if (taTokens[i].Kind == Kind.Word && taTokens[i].Is("NUMBER") && lnPrevious >= 0 && taTokens[lnPrevious].Is("AS")
+                    && lnNext >= 0 && (taTokens[lnNext].Is("(") || taTokens[lnNext].Is(")")))
+                    taTokens[i].Text = "numeric";
+            }
         }
 
         // :name binds become $n: by name, one number a name; by position, one number an occurrence.
