@@ -126,3 +126,6 @@ CREATE OR REPLACE FUNCTION overridden(text) RETURNS text AS $$ SELECT CASE WHEN 
 CREATE OR REPLACE FUNCTION status(text) RETURNS text AS $$ SELECT CASE WHEN upper($1) IN ('A', '1') THEN 'Active' ELSE 'Inactive' END $$ LANGUAGE sql IMMUTABLE STRICT;
 -- Oracle's TO_CHAR(character): the text itself
 CREATE OR REPLACE FUNCTION public.to_char(text) RETURNS text AS $$ SELECT $1 $$ LANGUAGE sql IMMUTABLE;
+-- Oracle's REPLACE: a NULL (or '') replacement removes the search string; a NULL search string leaves the text as it is
+CREATE OR REPLACE FUNCTION public.replace(text, text, text) RETURNS text AS $$
+  SELECT CASE WHEN $2 IS NULL THEN $1 ELSE pg_catalog.replace($1, $2, coalesce($3, '')) END $$ LANGUAGE sql IMMUTABLE;

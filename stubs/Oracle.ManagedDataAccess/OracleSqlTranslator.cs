@@ -188,7 +188,7 @@ namespace Oracle.ManagedDataAccess.Client
                         int lnClose = Closing(taTokens, i), lnAfter = Next(taTokens, lnClose);
                         bool llAliased = lnAfter >= 0 && (taTokens[lnAfter].Kind == Kind.Quoted
                             || (taTokens[lnAfter].Kind == Kind.Word && !maClauseWords.Contains(taTokens[lnAfter].Text)));
-                        if (!llAliased) taTokens[lnClose].Text = ") sq_" + (++lnAlias);
+                        if (!llAliased) taTokens[lnClose].Text = ") sq_" + (++lnAlias) + " ";
                     }
                     laClause.Push(lcClause);
                     lcClause = string.Empty;
