@@ -39,6 +39,7 @@ namespace Oracle.ManagedDataAccess.Client
             MergeSetTargets(laTokens);
             NameFunction(laTokens);
             CastNumber(laTokens);
+            LikeBackslash(laTokens);
             taBinds = Binds(laTokens, tlBindByName);
             var loSql = new StringBuilder();
             foreach (Token loToken in laTokens) loSql.Append(loToken.Text);
@@ -426,6 +427,18 @@ namespace Oracle.ManagedDataAccess.Client
                 if (taTokens[i].Kind == Kind.Word && taTokens[i].Is("NUMBER") && lnPrevious >= 0 && taTokens[lnPrevious].Is("AS")
                     && lnNext >= 0 && (taTokens[lnNext].Is("(") || taTokens[lnNext].Is(")")))
                     taTokens[i].Text = "numeric";
+            }
+        }
+
+        // A backslash in a LIKE pattern is a plain character in Oracle (no ESCAPE clause), an escape in PostgreSQL.
+        private static void LikeBackslash(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnPattern = Next(taTokens, i), lnAfter = lnPattern < 0 ? -1 : Next(taTokens, lnPattern);
+                if (taTokens[i].Is("LIKE") && lnPattern >= 0 && taTokens[lnPattern].Kind == Kind.String && taTokens[lnPattern].Text.Contains("\\")
+                    && !(lnAfter >= 0 && taTokens[lnAfter].Is("ESCAPE")))
+                    taTokens[lnPattern].Text += " ESCAPE ''";
             }
         }
 

@@ -35,7 +35,7 @@ namespace Auditreports.Tests
                 "INSERT INTO xv6transaction VALUES ('H1', '2026-03-05', 9, 30, 7, 1), ('H1', '2026-03-06', 10, 0, 7, 1), ('H2', '2026-03-07', 8, 15, 10, 1), ('H3', '2026-03-07', 8, 15, 3, 1)",
                 "INSERT INTO xv6hrt VALUES ('H1', 'ANNA', 'Acc One', 'R', 'N1', 'BR1'), ('H2', 'BOB', 'Acc Two', 'R', 'N2', 'BR2'), ('H3', 'CARL', 'Acc Three', 'R', 'N3', 'BR1')",
                 "INSERT INTO xv6nicmember (nicno, firmnumber, forename, surname) VALUES ('N1', '1', 'Jo', 'Smith'), ('N2', '1', 'Al', 'Jones'), ('N3', '1', 'Cy', 'Brown')",
-                "INSERT INTO xv6branch VALUES ('BR1', 'BAL1', 'K1'), ('BR2', 'BAL2', 'K2')");
+                "INSERT INTO xv6branch VALUES ('BR1', 'BAL1', 'HO\\K1'), ('BR2', 'BAL2', 'HO\\K2')");
         }
 
         public void Dispose()
@@ -120,7 +120,7 @@ namespace Auditreports.Tests
             var loLdcommon = Db.Common();
             loLdcommon.gcBranchid = tcBranchid;
             loLdcommon.gnSubho = 1;
-            loLdcommon.gaSubbranchho = new[] { "K1" };
+            loLdcommon.gaSubbranchho = new[] { "HO\\K1\\" };
             DataSet loSet = new Audit().getHrtEntryAudit(loLdcommon, From, To, tnAcctorOperator, tcAccount, tnIgnore);
 
             Assert.Equal(new[] { tcExpected }, loSet.Tables[0].Select().Select(r => (string)r["HRTNO"]).Distinct());
