@@ -26,6 +26,9 @@ namespace Ldcommon
         public bool glRestrictAuditlogofLDBO;
         public string gsSqldateformat = "MM/dd/yyyy";
         public int gnFinancialyear;
+        public string gcSqlsource = string.Empty;
+        public string gcUserid = string.Empty;
+        public string gcPassword = string.Empty;
 
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
         {
