@@ -24,6 +24,9 @@ namespace Ldcommon
         public int gnRelationshipfilter;
         public int gnCurDealerfilter;
         public bool glRestrictAuditlogofLDBO;
+        public int gnCloudcomputing;
+        public string gcFinancialyear = string.Empty;
+        public string gcPassword = string.Empty;
 
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
         {

@@ -19,7 +19,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar =string.Empty;
-                lcparavar = lcparavar + (" Entry Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
 
                 if (tcFiredfrom.Trim() != "Z")
                 {
@@ -97,7 +97,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Entry Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
@@ -113,10 +113,10 @@ namespace Auditreports
 
                 string lcTablename = "Listoftransaction";
                 lcSqlStatement= "select Head,Mnth, dt as dt, Accesscount , screenname, cast(To_Char(Mnth/100) as integer) FyYear,";
-                lcSqlStatement = lcSqlStatement + " Month, Year, operator_name, Firm_nm from ( s";
+                lcSqlStatement = lcSqlStatement + " Month, Year, operator_name, Firm_nm from ( Select screenname Head, Mnth, Yearmth dt, count(*) Accesscount, screenname, Month, Year, operator_name, firm_nm from (";
                 lcSqlStatement = lcSqlStatement + " Select  Yearmth, Mnth, Screenno, screenname, operatorname as operator_name, firm_name as firm_nm,";
                 lcSqlStatement = lcSqlStatement + " Lower(TO_CHAR(YEARMTH)) Month,Lower(TO_CHAR(YEARMTH)) year,yyyymm from " + lcTablename + " Where " + lcparavar + ")";
-                lcSqlStatement = lcSqlStatement + (" from " + (loLdcommon.gnCloudcomputing == 0 ? "ms_" : ""));
+                lcSqlStatement = lcSqlStatement + (" where Screenno in (select Screenno from " + (loLdcommon.gnCloudcomputing == 0 ? "ms_" : ""));
                 lcSqlStatement = lcSqlStatement + ("ldmslreport " + (loLdcommon.gnCloudcomputing == 0 ? "ms_" : ""));
                 if (loLdcommon.gnCloudcomputing == 1)
                 {
@@ -124,7 +124,7 @@ namespace Auditreports
                 }
                 lcSqlStatement = lcSqlStatement + ("listoftransaction, " + (loLdcommon.gnCloudcomputing == 0 ? "ms_" : "") + "ldmslreport_" + loLdcommon.gcFinancialyear + " Where ");
                 lcSqlStatement = lcSqlStatement + " ScreenNo>0";
-                lcSqlStatement = lcSqlStatement + ")) Group By Yearmth) ) order by dt ";
+                lcSqlStatement = lcSqlStatement + ") Group By Yearmth, Mnth, screenname, Month, Year, operator_name, firm_nm) order by dt ";
                 Oracle.ManagedDataAccess.Client.OracleDataAdapter moDataadapteracc = loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn.ConnectionString + "Password=" + loLdcommon.gcPassword + "");
                 try
                 {
@@ -168,7 +168,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Entry Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
@@ -184,11 +184,11 @@ namespace Auditreports
                 
 
                 string lcTablename = "Listoftransaction";
-                lcSqlStatement = "select ir.operator_id Head, ir.screenno Accesscount, ";
-                lcSqlStatement = lcSqlStatement + " Month, Year, operator_name, Firm_nm from ( s";
-                lcSqlStatement  =lcSqlStatement + " yearmth FyYear,q.Accesscount ,yearmth Month, yearmth Year, operator_name, screenno,screenno dt, q.screenname,null Mnth from ";
-                lcSqlStatement = lcSqlStatement + "(Select  Screenno,screenname,Firm_Name firm_nm,operatorname,operatorname operator_name from " + lcTablename + " Where " + lcparavar + ")";
-                lcSqlStatement = lcSqlStatement + (" from " + (loLdcommon.gnCloudcomputing == 0 ? "ms_" : ""));
+                lcSqlStatement = "select ir.operator_id Head, ir.Accesscount, ";
+                lcSqlStatement = lcSqlStatement + " Month, Year, operator_name, Firm_nm from ( select";
+                lcSqlStatement  =lcSqlStatement + " yearmth FyYear,q.Accesscount ,yearmth Month, yearmth Year, operator_name, screenno,screenno dt, q.screenname,null Mnth, operator_id, firm_nm from ";
+                lcSqlStatement = lcSqlStatement + "(Select  Screenno,screenname,Firm_Name firm_nm,operatorname,operatorname operator_name, operator_id, yearmth, count(*) Accesscount from " + lcTablename + " Where " + lcparavar + "";
+                lcSqlStatement = lcSqlStatement + (" and Screenno in (select Screenno from " + (loLdcommon.gnCloudcomputing == 0 ? "ms_" : ""));
                 lcSqlStatement = lcSqlStatement + ("ldmslreport " + (loLdcommon.gnCloudcomputing == 0 ? "ms_" : ""));
                 if (loLdcommon.gnCloudcomputing == 1)
                 {
@@ -196,8 +196,8 @@ namespace Auditreports
                 }
                 lcSqlStatement = lcSqlStatement + ("listoftransaction, " + (loLdcommon.gnCloudcomputing == 0 ? "ms_" : "") + "ldmslreport_" + loLdcommon.gcFinancialyear + " Where ");
                 lcSqlStatement = lcSqlStatement + " ScreenNo>0";
-                lcSqlStatement = lcSqlStatement + " ) ) Group By screenno, screenname,";
-                lcSqlStatement = lcSqlStatement + "  firm_name, operatorname ) q ) ir group by ir.yearmth,ir.screenno,q.screenname";
+                lcSqlStatement = lcSqlStatement + " ) Group By screenno, screenname,";
+                lcSqlStatement = lcSqlStatement + "  firm_name, operatorname, operator_id, yearmth ) q ) ir";
                 Oracle.ManagedDataAccess.Client.OracleDataAdapter moDataadapteropt = loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn.ConnectionString + "Password=" + loLdcommon.gcPassword + "");
                 try
                 {
