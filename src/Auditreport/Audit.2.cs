@@ -11,6 +11,13 @@ namespace Auditreports
 {
     public partial class Audit : BllDisposable
     {
+        private DataTable dtAuditreport, dtmenu, dtoperator, dtopen_summ, dtclose_summ, dtTrn_Det;
+        // getDailhit's arguments, set before it starts its workers
+        private ldclasslibrary moLdcommon;
+        private DateTime mdDailstarthitdate, mdDailendhitdate;
+        private string mcFiredfrom, mcMenuoption, mcOperatorname, mcWherecond, mcMenuoptionvalue, mcOperatorvalue;
+        private int mnEntiremenu, mnEntireoperator, mnAccessedfrom;
+
         public DataSet getDailhit(ldclasslibrary loLdcommon, DateTime tdDailstarthitdate, DateTime tdDailendhitdate, String tcFiredfrom, int tnEntiremenu, String tcMenuoption, int tnEntireoperator, String tcOperatorname)
         {
             string lcList = string.Empty;
@@ -138,6 +145,18 @@ namespace Auditreports
                     lcOperatorvalue = tcOperatorname.Replace("!", "'");
                     lcWherecond = lcWherecond + " AND AL.P_OPER = :operatorname";
                 }
+                moLdcommon = loLdcommon;
+                mdDailstarthitdate = tdDailstarthitdate;
+                mdDailendhitdate = tdDailendhitdate;
+                mcFiredfrom = tcFiredfrom;
+                mnEntiremenu = tnEntiremenu;
+                mcMenuoption = tcMenuoption;
+                mnEntireoperator = tnEntireoperator;
+                mcOperatorname = tcOperatorname;
+                mnAccessedfrom = entiremenu;
+                mcWherecond = lcWherecond;
+                mcMenuoptionvalue = lcMenuoptionvalue;
+                mcOperatorvalue = lcOperatorvalue;
                 dtAuditreport = new DataTable();
                 Thread atsamt = null;
                 atsamt = new Thread(fnAuditreport) { Name = "SQLDA1" };
@@ -272,6 +291,58 @@ namespace Auditreports
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn?.Dispose();
                 loLdcommon.gcConn = null;
+            }
+        }
+
+        private void fnAuditreport()
+        {
+            getDailhit_1(moLdcommon, mdDailstarthitdate, mdDailendhitdate, mcFiredfrom, mnEntiremenu, mcMenuoption, mnEntireoperator, mcOperatorname, mnAccessedfrom, ref dtAuditreport);
+        }
+
+        private void fnmenu()
+        {
+            getDailhit_2(moLdcommon, mdDailstarthitdate, mdDailendhitdate, mcFiredfrom, mnEntiremenu, mcMenuoption, mnEntireoperator, mcOperatorname, mnAccessedfrom, ref dtmenu);
+        }
+
+        private void fnoperator()
+        {
+            getDailhit_3(moLdcommon, mdDailstarthitdate, mdDailendhitdate, mcFiredfrom, mnEntiremenu, mcMenuoption, mnEntireoperator, mcOperatorname, mnAccessedfrom, ref dtoperator);
+        }
+
+        private void fnopen_summ()
+        {
+            fnDailhitfill("SELECT upper(AL.P_MENUOPTION) COLUMN3,COUNT(1) COUNTNO,SUM(AL.P_OLDQTY) P_OLDQTY,SUM(AL.P_OLDAMT) P_OLDAMT ", "GROUP BY upper(AL.P_MENUOPTION) ORDER BY 1", dtopen_summ);
+        }
+
+        private void fnclose_summ()
+        {
+            fnDailhitfill("SELECT upper(AL.P_MENUOPTION) COLUMN3,COUNT(1) COUNTNO,SUM(AL.P_NEWQTY) P_NEWQTY,SUM(AL.P_NEWAMT) P_NEWAMT ", "GROUP BY upper(AL.P_MENUOPTION) ORDER BY 1", dtclose_summ);
+        }
+
+        private void fnTrn_Det()
+        {
+            fnDailhitfill("SELECT AL.P_TRNNO,AL.P_COUNTER,AL.P_TRNDATE,upper(AL.P_INTYPE) COLUMN1,AL.P_KEYVALUE,AL.P_OLDAMT,AL.P_NEWAMT,AL.P_DETIAL,AL.P_OPER oper ", "ORDER BY AL.P_TRNNO,AL.P_COUNTER", dtTrn_Det);
+        }
+
+        // One worker's AUDIT_LOG query under getDailhit's filter, on its own connection as in getDailhit_1.
+        private void fnDailhitfill(string lcSelect, string lcOrder, DataTable dtResult)
+        {
+            string lcList = lcSelect + "FROM AUDIT_LOG AL WHERE 1=1 " + mcWherecond + " " + lcOrder;
+            try
+            {
+                var loAdapter = new OracleDataAdapter(lcList, moLdcommon.gcConn.ConnectionString + "Password=" + moLdcommon.gcPassword + "");
+                loAdapter.SelectCommand.BindByName = true;
+                if (mnEntiremenu == 0)
+                    loAdapter.SelectCommand.Parameters.Add("menuoption", OracleDbType.Varchar2).Value = mcMenuoptionvalue;
+                if (mnEntireoperator == 0)
+                    loAdapter.SelectCommand.Parameters.Add("operatorname", OracleDbType.Varchar2).Value = mcOperatorvalue;
+                loAdapter.Fill(dtResult);
+                loAdapter.Dispose();
+            }
+            catch (Exception ex)
+            {
+                moLdcommon.gcErrormessage = "[Error]:" + ex.Message + Environment.NewLine + "[Method]:" + MethodBase.GetCurrentMethod().Name;
+                moLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, moLdcommon.gcErrormessage, moLdcommon.gcFirmnumber, "01", lcList);
             }
         }
     }
