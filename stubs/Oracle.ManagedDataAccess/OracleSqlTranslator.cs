@@ -28,12 +28,15 @@ namespace Oracle.ManagedDataAccess.Client
         public static string Translate(string tcSql, bool tlBindByName, out List<string> taBinds)
         {
             List<Token> laTokens = Tokenize(tcSql);
+            ReplaceWithEmptyString(laTokens);
             EmptyStringsAsNull(laTokens);
             Sysdate(laTokens);
             Minus(laTokens);
             QuotedUpperNames(laTokens);
             laTokens = OuterJoins(laTokens);
             AliasFromSubqueries(laTokens);
+            AsBeforeYearMonthAliases(laTokens);
+            CastTextAsInteger(laTokens);
             taBinds = Binds(laTokens, tlBindByName);
             var loSql = new StringBuilder();
             foreach (Token loToken in laTokens) loSql.Append(loToken.Text);
@@ -330,6 +333,45 @@ namespace Oracle.ManagedDataAccess.Client
             var loText = new StringBuilder();
             foreach (Token loToken in taTokens) loText.Append(loToken.Text);
             return loText.ToString();
+        }
+
+        // Oracle takes YEAR and MONTH as bare column aliases ("yearmth Month"); PostgreSQL only after AS.
+        private static void AsBeforeYearMonthAliases(List<Token> taTokens)
+        {
+            var laNotAfter = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "SELECT", "DISTINCT", "AS", "BY", "AND", "OR", "WHERE", "ON", "WHEN", "THEN", "ELSE", "NOT", "FROM", "SET", "ALL" };
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                if (!taTokens[i].Is("YEAR") && !taTokens[i].Is("MONTH")) continue;
+                int lnPrevious = Previous(taTokens, i);
+                if (lnPrevious >= 0 && (taTokens[lnPrevious].Is(")") || (taTokens[lnPrevious].Kind == Kind.Word && !laNotAfter.Contains(taTokens[lnPrevious].Text))))
+                    taTokens[i].Text = "AS " + taTokens[i].Text;
+            }
+        }
+
+        // Oracle's CAST(text AS INTEGER) takes a decimal text ('2024.01') and rounds; PostgreSQL goes through numeric for that.
+        private static void CastTextAsInteger(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnOpen = Next(taTokens, i);
+                if (!taTokens[i].Is("CAST") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
+                int lnClose = Closing(taTokens, lnOpen), lnType = Previous(taTokens, lnClose), lnAs = Previous(taTokens, lnType);
+                if (!taTokens[lnType].Is("INTEGER") || !taTokens[lnAs].Is("AS")) continue;
+                taTokens[lnType].Text = "numeric";
+                taTokens[lnClose].Text = ")::integer";
+            }
+        }
+
+        // Oracle's REPLACE(s, x, '') removes x; as NULL, PostgreSQL's replace would give NULL: that '' stays a string (runs before EmptyStringsAsNull).
+        private static void ReplaceWithEmptyString(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnOpen = Next(taTokens, i);
+                if (!taTokens[i].Is("REPLACE") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
+                int lnClose = Closing(taTokens, lnOpen), lnLast = Previous(taTokens, lnClose), lnComma = Previous(taTokens, lnLast);
+                if (taTokens[lnLast].Kind == Kind.String && taTokens[lnLast].Text == "''" && taTokens[lnComma].Is(",")) taTokens[lnLast].Text = "''::text";
+            }
         }
 
         // :name binds become $n: by name, one number a name; by position, one number an occurrence.
