@@ -28,6 +28,8 @@ namespace Ldcommon
         public int gnFinancialyear;
         public string gcSqlsource = string.Empty;
         public string gcUserid = string.Empty;
+        public int gnCloudcomputing;
+        public string gcFinancialyear = string.Empty;
         public string gcPassword = string.Empty;
 
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
