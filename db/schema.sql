@@ -26,3 +26,20 @@ CREATE TABLE caccount (
 );
 CREATE TABLE superuser (nusr_id numeric, cusername varchar(50));
 CREATE TABLE tauditdetails (cacctcode varchar(20), cvou_no varchar(10), cint_yn varchar(1));
+
+-- AuditReceiptRequest, getAuditJournal, getAuditOpeningBal, getAuditHavala
+CREATE TABLE IF NOT EXISTS property_lists (codename varchar(30), codevalue varchar(30), codevaluee varchar(30));
+CREATE TABLE IF NOT EXISTS jtvoucher (
+  trandate date, trantime varchar(10), tranbasecode varchar(10), trancode varchar(20), vouchercode varchar(20), voucherno varchar(20), modname varchar(50),
+  narration varchar(200), dracctcode varchar(20), cracctcode varchar(20), baseamount numeric, reversal numeric, revflag numeric, excfirmcode numeric,
+  branchid varchar(20), famcode varchar(20), subfamcode varchar(20), dealercode varchar(20), teamleadercode varchar(20), introauthcode varchar(20),
+  relationshipcode varchar(20), break_opt varchar(20)
+);
+CREATE TABLE IF NOT EXISTS onlacttran (bascode varchar(10), vouchercode varchar(20));
+CREATE TABLE IF NOT EXISTS houvertran (
+  trandate date, trantime varchar(10), trancode varchar(20), vouchercode varchar(20), tagcode varchar(10), modname varchar(50), empcode varchar(20),
+  branchcode varchar(20), acctcode varchar(20), acctopname varchar(100), bankname varchar(100), narration varchar(200), debit numeric, open numeric,
+  close numeric, nex numeric, lfeamount numeric, baseamount numeric, reversal numeric, revflag numeric, excfirmcode numeric, vername varchar(50),
+  break_opt varchar(20)
+);
+CREATE TABLE IF NOT EXISTS appvariable (modname varchar(50), oper_flg varchar(1));
