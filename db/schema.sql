@@ -43,3 +43,17 @@ CREATE TABLE IF NOT EXISTS houvertran (
   break_opt varchar(20)
 );
 CREATE TABLE IF NOT EXISTS appvariable (modname varchar(50), oper_flg varchar(1));
+CREATE TABLE IF NOT EXISTS auditmaster (
+  auditdate date, recorddate date, branch_recorddate date, recordnumber numeric, branch_recordnumber numeric, activitycode numeric, dataorigin numeric,
+  financialyear numeric, screencode numeric, activity varchar(200), operatorip varchar(50), operatorid varchar(50), devicename varchar(100),
+  operatoripwan varchar(50), operatorcode varchar(20), firmnumber varchar(10), branchcode varchar(20), departmentunitcode varchar(20),
+  screenname varchar(100), serverip varchar(50), productname varchar(100), productversion varchar(50), productvendor varchar(100), proxiedip varchar(50)
+);
+CREATE TABLE IF NOT EXISTS operatormaster (code varchar(20), operatorname varchar(100));
+CREATE TABLE IF NOT EXISTS auditnaturemaster (code numeric, usage varchar(50), shortdescription varchar(100), osname varchar(50));
+CREATE TABLE IF NOT EXISTS usermaster (globalidtag varchar(50));
+CREATE TABLE IF NOT EXISTS screenmaster (code numeric, metadata varchar(200));
+CREATE SCHEMA IF NOT EXISTS system;
+-- The voucher number as the unit shows it: unit code / branch voucher number (the firm's number where there is none).
+CREATE OR REPLACE FUNCTION system.mt_dg_voucherno_with_unit(tcFirmnumber varchar, tnRecordnumber numeric, tdRecorddate date, tnBranchrecordnumber numeric, tcUnitcode varchar)
+RETURNS varchar AS $$ SELECT concat_ws('/', tcUnitcode, COALESCE(tnBranchrecordnumber, tnRecordnumber)) $$ LANGUAGE sql STABLE;

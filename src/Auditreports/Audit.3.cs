@@ -51,24 +51,24 @@ namespace Auditreports
                                 {
                                     if (tcOperation == "CLAIM")
                                     {
-                                        lcBranchWhere = " M.BRANCHCODE=:BRANCHCODE";
-                                        lcBranchWhere = lcBranchWhere + " UNION ALL SELECT :BRANCHCODE";
+                                        lcBranchWhere = lcBranchWhere + " M.BRANCHCODE=:BRANCHCODE" + lnSubbranchhocnt;
                                     }
                                     else if (tcOperation == "WEBSERVICE")
                                     {
-                                        lcBranchWhere = lcBranchWhere + " B.BRANCHCODE=:BRANCHCODE|";
+                                        lcBranchWhere = lcBranchWhere + " M.BRANCHCODE=:BRANCHCODE" + lnSubbranchhocnt;
                                     }
                                     else
                                     {
-                                        lcBranchWhere = lcBranchWhere + " M.BRANCHCODE IN (SELECT :BRANCHCODE|";
+                                        lcBranchWhere = lcBranchWhere + " M.BRANCHCODE=:BRANCHCODE" + lnSubbranchhocnt;
                                     }
                                     if (lnSubbranchhocnt + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[lnSubbranchhocnt + 1].Trim() != string.Empty)
-                                            lcBranchWhere += " UNION ALL SELECT";
-                                        else { lcBranchWhere += " FROM DUAL) "; break; }
+                                            lcBranchWhere += " OR";
+                                        else { lcBranchWhere += ") "; break; }
                                     }
                                 }
+                                if (!lcBranchWhere.EndsWith(") ")) lcBranchWhere += ") ";
 
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1)
@@ -115,12 +115,12 @@ namespace Auditreports
                             {
                                 if (tcOperation == "CLAIM")
                                 {
-                                    lcBranchWhere = " AND M.BRANCHCODE=:BRANCHCODE";
-                                    lcBranchWhere = lcBranchWhere + " OR M.BRANCHCODE IN (SELECT :BRANCHCODE FROM DUAL)";
+                                    lcBranchWhere = " AND (M.BRANCHCODE=:BRANCHCODE";
+                                    lcBranchWhere = lcBranchWhere + " OR M.BRANCHCODE IN (SELECT :BRANCHCODE FROM DUAL))";
                                 }
                                 else if (tcOperation == "WEBSERVICE")
                                 {
-                                    lcBranchWhere = " AND B.BRANCHCODE=:BRANCHCODE";
+                                    lcBranchWhere = " AND M.BRANCHCODE=:BRANCHCODE";
                                 }
                                 else
                                 {
@@ -159,9 +159,9 @@ namespace Auditreports
                     lcSqlQuery = @"SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MM:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip from (
                                                     SELECT M.AUDITDATE, NVL(M.BRANCH_RECORDNUMBER,M.RECORDNUMBER) RECORDNUMBER, AM.USAGE, NVL(M.BRANCH_RECORDDATE,M.RECORDDATE) RECORDDATE, A.OPERATORNAME OPERATOR,
-                                                    M.ACTIVITY,AM.Shortdescription, M.OPERATORIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname
-                                                    FROM USERMASTER U, OPERATORMASTER O, AUDITNATUREMASTER AM,( OPERATORMASTER A RIGHT OUTER  JOIN AUDITMASTER M ON M.OPERATORCODE=A.CODE) LEFT OUTER JOIN  
-                                                    SCREENMASTER S ON M.SCREENCODE=S.CODE WHERE M.OPERATORID=U.GLOBALIDTAG(+) AND M.ACTIVITYCODE=AM.CODE AND M.FIRMNUMBER=:FIRMNUMBER" + lcOperatorcode + @"
+                                                    M.ACTIVITY,AM.Shortdescription, M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname
+                                                    FROM AUDITNATUREMASTER AM,( OPERATORMASTER A RIGHT OUTER  JOIN AUDITMASTER M ON M.OPERATORCODE=A.CODE) LEFT OUTER JOIN  
+                                                    SCREENMASTER S ON M.SCREENCODE=S.CODE LEFT OUTER JOIN USERMASTER U ON M.OPERATORID=U.GLOBALIDTAG WHERE M.ACTIVITYCODE=AM.CODE AND M.FIRMNUMBER=:FIRMNUMBER" + lcOperatorcode + @"
                                                     AND M.AUDITDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"') AND M.AUDITDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')" + lcBranchWhere;
                     if (loLdcommon.glRestrictAuditlogofLDBO && llResult)
                     {
@@ -171,9 +171,9 @@ namespace Auditreports
                         lcSqlQuery += @"SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MM:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip from (
                                                     SELECT M.AUDITDATE, NVL(M.BRANCH_RECORDNUMBER,M.RECORDNUMBER) RECORDNUMBER, AM.USAGE, NVL(M.BRANCH_RECORDDATE,M.RECORDDATE) RECORDDATE, A.OPERATORNAME OPERATOR,
-                                                    M.ACTIVITY,AM.Shortdescription, M.OPERATORIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname
-                                                    FROM USERMASTER U, OPERATORMASTER O, AUDITNATUREMASTER AM,( OPERATORMASTER A RIGHT OUTER  JOIN AUDITMASTER M ON M.OPERATORCODE=A.CODE) LEFT OUTER JOIN  
-                                                    SCREENMASTER S ON M.SCREENCODE=S.CODE WHERE M.OPERATORID=U.GLOBALIDTAG(+) AND M.ACTIVITYCODE=AM.CODE(+) AND M.FIRMNUMBER=:FIRMNUMBER" + lcOperatorcode + @"
+                                                    M.ACTIVITY,AM.Shortdescription, M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname
+                                                    FROM ( OPERATORMASTER A RIGHT OUTER  JOIN AUDITMASTER M ON M.OPERATORCODE=A.CODE) LEFT OUTER JOIN  
+                                                    SCREENMASTER S ON M.SCREENCODE=S.CODE LEFT OUTER JOIN USERMASTER U ON M.OPERATORID=U.GLOBALIDTAG LEFT OUTER JOIN AUDITNATUREMASTER AM ON M.ACTIVITYCODE=AM.CODE WHERE M.FIRMNUMBER=:FIRMNUMBER" + lcOperatorcode + @"
                                                     AND M.AUDITDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"') AND M.AUDITDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')" + lcBranchWhere;
                         lcSqlQuery += @"
                                                     AND NVL(M.DATAORIGIN,0)=2)
@@ -229,10 +229,10 @@ namespace Auditreports
                     lcSqlQuery = @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MM:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip from (
                                                     SELECT M.AUDITDATE, NVL(M.BRANCH_RECORDNUMBER,M.RECORDNUMBER) RECORDNUMBER, AM.USAGE, NVL(M.BRANCH_RECORDDATE,M.RECORDDATE) RECORDDATE, A.OPERATORNAME OPERATOR,
-                                                    M.ACTIVITY,AM.Shortdescription, M.OPERATORIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname,
+                                                    M.ACTIVITY,AM.Shortdescription, M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname,
                                                     M.BRANCHCODE, M.DATAORIGIN, M.FINANCIALYEAR
-                                                    FROM USERMASTER U, OPERATORMASTER O, AUDITNATUREMASTER AM,( OPERATORMASTER A RIGHT OUTER  JOIN AUDITMASTER M ON M.OPERATORCODE=A.CODE) LEFT OUTER JOIN  
-                                                    SCREENMASTER S ON M.SCREENCODE=S.CODE WHERE M.OPERATORID=U.GLOBALIDTAG(+) AND M.ACTIVITYCODE=AM.CODE AND M.FIRMNUMBER=:FIRMNUMBER" + lcOperatorcode;
+                                                    FROM AUDITNATUREMASTER AM,( OPERATORMASTER A RIGHT OUTER  JOIN AUDITMASTER M ON M.OPERATORCODE=A.CODE) LEFT OUTER JOIN  
+                                                    SCREENMASTER S ON M.SCREENCODE=S.CODE LEFT OUTER JOIN USERMASTER U ON M.OPERATORID=U.GLOBALIDTAG WHERE M.ACTIVITYCODE=AM.CODE AND M.FIRMNUMBER=:FIRMNUMBER" + lcOperatorcode;
                     lcSqlQuery = lcSqlQuery + " AND NVL(M.RECORDNUMBER,0)>0" + lcVouchercode + lcVoucherdatecode + lcSortingcode;
                     lcSqlQuery = lcSqlQuery + @"
                                     ) M WHERE 1=1" + lcBranchWhere;
@@ -265,7 +265,7 @@ namespace Auditreports
                                                   A.OPERATORNAME OPERATOR,
                                                   M.ACTIVITY,
                                                   AM.Shortdescription ,
-                                                  M.OPERATORIP,
+                                                  M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP,
                                                   M.OPERATORID,
                                                   M.ACTIVITYCODE,
                                                   S.METADATA MENU,
@@ -274,14 +274,12 @@ namespace Auditreports
                                                   m. operatoripwan operatorip,
                                                   AM.OSNAME osname,
                                                   (Select substr(SYSTEM.MT_DG_VOUCHERNO_WITH_UNIT( M.FIRMNUMBER, M.RECORDNUMBER, M.RECORDDATE, M.BRANCH_RECORDNUMBER, M.DEPARTMENTUNITCODE ),1,50 ) from dual) ADDITIONALINFO
-                                           FROM   USERMASTER U ,
-                                                  OPERATORMASTER O ,
-                                                  AUDITNATUREMASTER AM ,
+                                           FROM   AUDITNATUREMASTER AM ,
                                                   (OPERATORMASTER A RIGHT OUTER JOIN
                                                   AUDITMASTER M ON M.OPERATORCODE = A.CODE)
                                                   LEFT OUTER JOIN SCREENMASTER S ON M.SCREENCODE = S.CODE
-                                           WHERE  M.OPERATORID     = U.GLOBALIDTAG (+)
-                                              AND  M.ACTIVITYCODE  = AM.CODE
+                                           LEFT OUTER JOIN USERMASTER U ON M.OPERATORID = U.GLOBALIDTAG
+                                           WHERE  M.ACTIVITYCODE  = AM.CODE
                                               AND  M.FIRMNUMBER = :FIRMNUMBER
                                            AND  NVL(M.DATAORIGIN,0)        IN (0,2)
                                               " + lcBranchWhere + lcOperatorcode + lcVouchercode + @"
@@ -309,7 +307,7 @@ namespace Auditreports
                                                   A.OPERATORNAME OPERATOR,
                                                   M.ACTIVITY,
                                                   AM.Shortdescription ,
-                                                  M.OPERATORIP,
+                                                  M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP,
                                                   M.OPERATORID,
                                                   M.ACTIVITYCODE,
                                                   S.METADATA MENU,
@@ -318,15 +316,12 @@ namespace Auditreports
                                                   m. operatoripwan operatorip,
                                                   AM.OSNAME osname,
                                                   (Select substr(SYSTEM.MT_DG_VOUCHERNO_WITH_UNIT( M.FIRMNUMBER, M.RECORDNUMBER, M.RECORDDATE, M.BRANCH_RECORDNUMBER, M.DEPARTMENTUNITCODE ),1,50 ) from dual) ADDITIONALINFO
-                                           FROM   USERMASTER U ,
-                                                  OPERATORMASTER O ,
-                                                  AUDITNATUREMASTER AM ,
-                                                  (OPERATORMASTER A RIGHT OUTER JOIN
+                                           FROM   (OPERATORMASTER A RIGHT OUTER JOIN
                                                   AUDITMASTER M ON M.OPERATORCODE = A.CODE)
                                                   LEFT OUTER JOIN SCREENMASTER S ON M.SCREENCODE = S.CODE
-                                           WHERE  M.OPERATORID     = U.GLOBALIDTAG (+)
-                                              AND  M.ACTIVITYCODE  = AM.CODE(+)
-                                              AND  M.FIRMNUMBER = :FIRMNUMBER
+                                           LEFT OUTER JOIN USERMASTER U ON M.OPERATORID = U.GLOBALIDTAG
+                                           LEFT OUTER JOIN AUDITNATUREMASTER AM ON M.ACTIVITYCODE = AM.CODE
+                                           WHERE  M.FIRMNUMBER = :FIRMNUMBER
                                            AND  NVL(M.DATAORIGIN,0)        IN (0,2)
                                               " + lcBranchWhere + lcOperatorcode + lcVouchercode + @"
                                            AND  M.AUDITDATE                 >= TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"')
@@ -345,6 +340,9 @@ namespace Auditreports
                     laParameters.Add(new OracleParameter("FIRMNUMBER", loLdcommon.gcFirmnumber));
                 if (lcSqlQuery.Contains(":BRANCHCODE"))
                     laParameters.Add(new OracleParameter("BRANCHCODE", loLdcommon.gcBranchcode));
+                for (int lnSubbranchhocnt = 0; lnSubbranchhocnt <= loLdcommon.gaSubbranchho.Length - 1; lnSubbranchhocnt++)
+                    if (lcSqlQuery.Contains(":BRANCHCODE" + lnSubbranchhocnt))
+                        laParameters.Add(new OracleParameter("BRANCHCODE" + lnSubbranchhocnt, loLdcommon.gaSubbranchho[lnSubbranchhocnt]));
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlQuery, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 loLdcommon.moDataadapter.SelectCommand.Parameters.AddRange(laParameters.ToArray());
@@ -448,6 +446,19 @@ namespace Auditreports
                 taParameters.Add(new OracleParameter("OPERATORCODE" + lnCode, laCodes[lnCode]));
             }
             return lcBindNames;
+        }
+
+        // DecryptText: the audit text is stored as Base64 of its UTF-8 bytes (mode 1); text that is not Base64 gives "", so the caller keeps the original.
+        private string DecryptText(string tcText, int tnMode, ldclasslibrary loLdcommon)
+        {
+            try
+            {
+                return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(tcText));
+            }
+            catch (FormatException)
+            {
+                return string.Empty;
+            }
         }
     }
 }

@@ -24,6 +24,9 @@ namespace Ldcommon
         public int gnRelationshipfilter;
         public int gnCurDealerfilter;
         public bool glRestrictAuditlogofLDBO;
+        public int gnFinancialyear;
+        public string gcUserid = string.Empty;
+        public string gcLoginipaddress = string.Empty;
 
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
         {

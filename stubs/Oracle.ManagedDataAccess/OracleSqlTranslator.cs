@@ -34,6 +34,8 @@ namespace Oracle.ManagedDataAccess.Client
             QuotedUpperNames(laTokens);
             laTokens = OuterJoins(laTokens);
             AliasFromSubqueries(laTokens);
+            Rownum(laTokens);
+            ToDateMonthNames(laTokens);
             taBinds = Binds(laTokens, tlBindByName);
             var loSql = new StringBuilder();
             foreach (Token loToken in laTokens) loSql.Append(loToken.Text);
@@ -330,6 +332,33 @@ namespace Oracle.ManagedDataAccess.Client
             var loText = new StringBuilder();
             foreach (Token loToken in taTokens) loText.Append(loToken.Text);
             return loText.ToString();
+        }
+
+        // ROWNUM in a select list numbers the rows as they come: row_number() over ().
+        private static void Rownum(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnPrevious = Previous(taTokens, i);
+                if (taTokens[i].Is("ROWNUM") && !(lnPrevious >= 0 && taTokens[lnPrevious].Is("."))) taTokens[i].Text = "row_number() over ()";
+            }
+        }
+
+        // Oracle's TO_DATE reads a month name where the mask says MM (it tries MON next): TO_DATE('01-Jan-2026','DD-MM-YYYY').
+        private static void ToDateMonthNames(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                if (!taTokens[i].Is("TO_DATE")) continue;
+                int lnOpen = Next(taTokens, i), lnValue = lnOpen < 0 ? -1 : Next(taTokens, lnOpen);
+                int lnComma = lnValue < 0 ? -1 : Next(taTokens, lnValue), lnMask = lnComma < 0 ? -1 : Next(taTokens, lnComma);
+                if (lnMask < 0 || !taTokens[lnOpen].Is("(") || taTokens[lnValue].Kind != Kind.String || !taTokens[lnComma].Is(",")
+                    || taTokens[lnMask].Kind != Kind.String) continue;
+                string lcMask = taTokens[lnMask].Text.ToUpperInvariant();
+                bool llMonthName = false;
+                foreach (char c in taTokens[lnValue].Text) llMonthName |= char.IsLetter(c);
+                if (llMonthName && lcMask.Contains("MM") && !lcMask.Contains("MON")) taTokens[lnMask].Text = lcMask.Replace("MM", "MON");
+            }
         }
 
         // :name binds become $n: by name, one number a name; by position, one number an occurrence.
