@@ -57,3 +57,24 @@ CREATE SCHEMA IF NOT EXISTS system;
 -- The voucher number as the unit shows it: unit code / branch voucher number (the firm's number where there is none).
 CREATE OR REPLACE FUNCTION system.mt_dg_voucherno_with_unit(tcFirmnumber varchar, tnRecordnumber numeric, tdRecorddate date, tnBranchrecordnumber numeric, tcUnitcode varchar)
 RETURNS varchar AS $$ SELECT concat_ws('/', tcUnitcode, COALESCE(tnBranchrecordnumber, tnRecordnumber)) $$ LANGUAGE sql STABLE;
+CREATE TABLE IF NOT EXISTS receipt (
+  rt_trntype varchar(2), rt_firmnumber varchar(10), rt_transdate date, rt_posted numeric, prt_transdate date, prt_tick_code varchar(20),
+  prt_narration varchar(200), prt_bookno varchar(20), prt_amt numeric, prt_locnum numeric, prt_userid varchar(20), operator_id varchar(20), numvalue numeric,
+  payment_analysis varchar(10), cash_dtl numeric, chq_dtl numeric, eft_dtl numeric, local_dtl numeric, frn_dtl numeric, dep_dtl numeric, adv_dtl numeric
+);
+CREATE TABLE IF NOT EXISTS audit_master (
+  firmnumber varchar(10), am_funtion varchar(10), am_var_value varchar(20), am_coa_level1_id varchar(10), am_coa_level2_id varchar(10),
+  am_coa_level3_id varchar(10), am_coa_level4_id varchar(10), am_coa_level4_digitlength numeric, am_coa_level5_digitlength numeric
+);
+CREATE TABLE IF NOT EXISTS coa (
+  coa_level1_id varchar(10), coa_level2_id varchar(10), coa_level3_id varchar(10), coa_level4_id varchar(10), coa_dtl_code numeric, costcenter_yn numeric,
+  coa_dtl_source_code varchar(10), coa_level4_code varchar(20), coa_source_code varchar(20)
+);
+-- Oracle's DECODE with seven search/result pairs (orafce's stops at eight arguments).
+CREATE OR REPLACE FUNCTION public.decode(text, text, anyelement, text, anyelement, text, anyelement, text, anyelement, text, anyelement, text, anyelement, text, anyelement)
+RETURNS anyelement AS $$ SELECT CASE $1 WHEN $2 THEN $3 WHEN $4 THEN $5 WHEN $6 THEN $7 WHEN $8 THEN $9 WHEN $10 THEN $11 WHEN $12 THEN $13 WHEN $14 THEN $15 END $$ LANGUAGE sql IMMUTABLE;
+-- Oracle's LPAD takes a number to pad and a NUMBER length (coa codes, audit_master digit lengths).
+CREATE OR REPLACE FUNCTION public.lpad(numeric, numeric, text) RETURNS text AS $$ SELECT pg_catalog.lpad($1::text, $2::int, $3) $$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION public.lpad(text, numeric, text) RETURNS text AS $$ SELECT pg_catalog.lpad($1, $2::int, $3) $$ LANGUAGE sql IMMUTABLE;
+-- Oracle's DECODE of a NUMBER against an integer literal (orafce's anyelement wants one type).
+CREATE OR REPLACE FUNCTION public.decode(numeric, numeric, text, text) RETURNS text AS $$ SELECT CASE WHEN $1 = $2 THEN $3 ELSE $4 END $$ LANGUAGE sql IMMUTABLE;

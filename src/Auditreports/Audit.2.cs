@@ -85,7 +85,7 @@ namespace Auditreports
                 lcSelectsql += " AND coa_level3_id = A.am_COA_level3_id ";
                 lcSelectsql += " AND coa_level4_id = A.am_COA_level4_id ";
                 lcSelectsql += " AND coa_dtl_code = 0),'')) coa_dtl_source_code, ";
-                lcSelectsql += " A.prt_amt,A.prt_locnum,A.prt_bookno ";
+                lcSelectsql += " A.prt_amt,A.prt_locnum,A.prt_bookno,A.PRT_USERID,A.numValue,A.operator_id ";
                 lcSelectsql += "from ( ";
                 lcSelectsql += "Select * from( ";
                 lcSelectsql += "SELECT N.am_COA_level1_id, ";
@@ -115,8 +115,12 @@ namespace Auditreports
                 lcSelectsql += "AND a.am_coa_level3_id = c.coa_level3_id(+) ";
                 lcSelectsql += "AND a.am_coa_level4_id = c.coa_level4_id(+) ";
                 lcSelectsql += "AND c.coa_dtl_code = 0 ";
-                lcSelectsql += "ORDER BY PRT_LOCNUM, PRT_BOOKNO , trn_date) f) ";
+                lcSelectsql += "ORDER BY PRT_LOCNUM, PRT_BOOKNO , trn_date) a) f) b, coa c1, coa c2, coa c3, coa c4 ";
                 lcSelectsql += "WHERE SrcRow between 1 and 1 ";
+                lcSelectsql += "AND b.am_COA_level1_id = c1.coa_level1_id(+) AND b.am_COA_level2_id = c1.coa_level2_id(+) AND b.am_COA_level3_id = c1.coa_level3_id(+) AND b.am_COA_level4_id = c1.coa_level4_id(+) AND b.Coa_dtl_code = c1.coa_dtl_code(+) ";
+                lcSelectsql += "AND b.am_COA_level1_id = c2.coa_level1_id(+) AND b.am_COA_level2_id = c2.coa_level2_id(+) AND b.am_COA_level3_id = c2.coa_level3_id(+) AND b.am_COA_level4_id = c2.coa_level4_id(+) AND TO_NUMBER(b.coa_dtl_source_code) = c2.coa_dtl_code(+) ";
+                lcSelectsql += "AND b.Coa_level1_id = c3.coa_level1_id(+) AND b.Coa_level2_id = c3.coa_level2_id(+) AND b.Coa_level3_id = c3.coa_level3_id(+) AND b.Coa_level4_id = c3.coa_level4_id(+) AND b.Coa_dtl_code = c3.coa_dtl_code(+) ";
+                lcSelectsql += "AND b.Coa_level1_id = c4.coa_level1_id(+) AND b.Coa_level2_id = c4.coa_level2_id(+) AND b.Coa_level3_id = c4.coa_level3_id(+) AND b.Coa_level4_id = c4.coa_level4_id(+) AND TO_NUMBER(b.coa_dtl_source_code) = c4.coa_dtl_code(+) ";
                 lcSelectsql += $"{lcOperatorsql}";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectsql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
