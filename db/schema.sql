@@ -418,3 +418,49 @@ CREATE TABLE IF NOT EXISTS screens (screenno numeric, menu numeric);
 CREATE TABLE IF NOT EXISTS ms_ldmslreport (screenno numeric, tablename varchar(100));
 -- The year's report table of gcFinancialyear 2024: the SQL names none of its columns, it is only cross-joined.
 CREATE TABLE IF NOT EXISTS ms_ldmslreport_2024 ();
+-- AuditReceiptRequest, getAuditJournal, getAuditOpeningBal, getAuditHavala
+CREATE TABLE IF NOT EXISTS property_lists (codename varchar(30), codevalue varchar(30), codevaluee varchar(30));
+CREATE TABLE IF NOT EXISTS jtvoucher (
+  trandate date, trantime varchar(10), tranbasecode varchar(10), trancode varchar(20), vouchercode varchar(20), voucherno varchar(20), modname varchar(50),
+  narration varchar(200), dracctcode varchar(20), cracctcode varchar(20), baseamount numeric, reversal numeric, revflag numeric, excfirmcode numeric,
+  branchid varchar(20), famcode varchar(20), subfamcode varchar(20), dealercode varchar(20), teamleadercode varchar(20), introauthcode varchar(20),
+  relationshipcode varchar(20), break_opt varchar(20)
+);
+CREATE TABLE IF NOT EXISTS onlacttran (bascode varchar(10), vouchercode varchar(20));
+CREATE TABLE IF NOT EXISTS houvertran (
+  trandate date, trantime varchar(10), trancode varchar(20), vouchercode varchar(20), tagcode varchar(10), modname varchar(50), empcode varchar(20),
+  branchcode varchar(20), acctcode varchar(20), acctopname varchar(100), bankname varchar(100), narration varchar(200), debit numeric, open numeric,
+  close numeric, nex numeric, lfeamount numeric, baseamount numeric, reversal numeric, revflag numeric, excfirmcode numeric, vername varchar(50),
+  break_opt varchar(20)
+);
+CREATE TABLE IF NOT EXISTS appvariable (modname varchar(50), oper_flg varchar(1));
+CREATE TABLE IF NOT EXISTS auditmaster (
+  auditdate date, recorddate date, branch_recorddate date, recordnumber numeric, branch_recordnumber numeric, activitycode numeric, dataorigin numeric,
+  financialyear numeric, screencode numeric, activity varchar(200), operatorip varchar(50), operatorid varchar(50), devicename varchar(100),
+  operatoripwan varchar(50), operatorcode varchar(20), firmnumber varchar(10), branchcode varchar(20), departmentunitcode varchar(20),
+  screenname varchar(100), serverip varchar(50), productname varchar(100), productversion varchar(50), productvendor varchar(100), proxiedip varchar(50)
+);
+CREATE TABLE IF NOT EXISTS operatormaster (code varchar(20), operatorname varchar(100));
+CREATE TABLE IF NOT EXISTS auditnaturemaster (code numeric, usage varchar(50), shortdescription varchar(100), osname varchar(50));
+CREATE TABLE IF NOT EXISTS usermaster (globalidtag varchar(50));
+CREATE TABLE IF NOT EXISTS screenmaster (code numeric, metadata varchar(200));
+CREATE SCHEMA IF NOT EXISTS system;
+-- The voucher number as the unit shows it: unit code / branch voucher number (the firm's number where there is none).
+CREATE OR REPLACE FUNCTION system.mt_dg_voucherno_with_unit(tcFirmnumber varchar, tnRecordnumber numeric, tdRecorddate date, tnBranchrecordnumber numeric, tcUnitcode varchar)
+RETURNS varchar AS $$ SELECT concat_ws('/', tcUnitcode, COALESCE(tnBranchrecordnumber, tnRecordnumber)) $$ LANGUAGE sql STABLE;
+CREATE TABLE IF NOT EXISTS receipt (
+  rt_trntype varchar(2), rt_firmnumber varchar(10), rt_transdate date, rt_posted numeric, prt_transdate date, prt_tick_code varchar(20),
+  prt_narration varchar(200), prt_bookno varchar(20), prt_amt numeric, prt_locnum numeric, prt_userid varchar(20), operator_id varchar(20), numvalue numeric,
+  payment_analysis varchar(10), cash_dtl numeric, chq_dtl numeric, eft_dtl numeric, local_dtl numeric, frn_dtl numeric, dep_dtl numeric, adv_dtl numeric
+);
+CREATE TABLE IF NOT EXISTS audit_master (
+  firmnumber varchar(10), am_funtion varchar(10), am_var_value varchar(20), am_coa_level1_id varchar(10), am_coa_level2_id varchar(10),
+  am_coa_level3_id varchar(10), am_coa_level4_id varchar(10), am_coa_level4_digitlength numeric, am_coa_level5_digitlength numeric
+);
+CREATE TABLE IF NOT EXISTS coa (
+  coa_level1_id varchar(10), coa_level2_id varchar(10), coa_level3_id varchar(10), coa_level4_id varchar(10), coa_dtl_code numeric, costcenter_yn numeric,
+  coa_dtl_source_code varchar(10), coa_level4_code varchar(20), coa_source_code varchar(20)
+);
+-- Oracle's LPAD takes a number to pad and a NUMBER length (coa codes, audit_master digit lengths).
+CREATE OR REPLACE FUNCTION public.lpad(numeric, numeric, text) RETURNS text AS $$ SELECT pg_catalog.lpad($1::text, $2::int, $3) $$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION public.lpad(text, numeric, text) RETURNS text AS $$ SELECT pg_catalog.lpad($1, $2::int, $3) $$ LANGUAGE sql IMMUTABLE;

@@ -31,6 +31,7 @@ namespace Ldcommon
         public int gnCloudcomputing;
         public string gcFinancialyear = string.Empty;
         public string gcPassword = string.Empty;
+        public string gcLoginipaddress = string.Empty;
 
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
         {
