@@ -4,10 +4,7 @@ using System;
 using System.Data;
 using System.Text.RegularExpressions;
 using Ldcommon;
-using remotedata;
 using BLL;
-using DataAccess;
-using GeneraLedger;
 using Oracle.ManagedDataAccess;
 using Oracle.ManagedDataAccess.Client;
 #endregion
@@ -165,11 +162,11 @@ namespace Auditreports
 
                 sqlstring = string.Empty;
 
-                sqlstring += $"Select Capgrp, ";
-                sqlstring += $"       Transcode As Transaction, ";
+                sqlstring += $"Select Glben.Capgrp, ";
+                sqlstring += $"       Gltradecode.Description As Transaction, ";
                 sqlstring += $"       Benname, ";
                 sqlstring += $"       Corrflag As Vat, ";
-                sqlstring += $"       Nvl(Nacecoll,'Risque Divers') As Nacecoll, ";
+                sqlstring += $"       Nvl(Nv_Nacecode.Description,'Risque Divers') As Nacecoll, ";
                 sqlstring += $"       Iden As Siret, ";
                 sqlstring += $"       Phone As Phone1, ";
                 sqlstring += $"       Phone2, ";
@@ -320,7 +317,7 @@ namespace Auditreports
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
                 ((IDisposable)loLdcommon.gcConn).Dispose();
@@ -381,25 +378,25 @@ namespace Auditreports
                 sqlstring += $"Vat as Vat, ";
                 sqlstring += $"Address1, ";
                 sqlstring += $"Address2, ";
-                sqlstring += $"     Case When Iden <> '' Then ";
-                sqlstring += $"     Piece Else 'Risque Divers' End as Yellow_Piece,  ";
+                sqlstring += $"     Case When Iden IS NOT NULL Then ";
+                sqlstring += $"     Yellow_Piece Else 'Risque Divers' End as Yellow_Piece,  ";
                 sqlstring += $"Siret as Siret, ";
-                sqlstring += $"Phone as Phone1, ";
+                sqlstring += $"Phone1 as Phone1, ";
                 sqlstring += $"Phone2 as Phone2, ";
                 sqlstring += $"Fax as Fax, ";
                 sqlstring += $"(START_TOTAL + Where_Total) as Where_Total ";
-                sqlstring += $"From (Select Glarly.CapGrp,  ";
-                sqlstring += $"      Glarly.CorrName,  ";
-                sqlstring += $"      Glarly.Corriretcode,  ";
+                sqlstring += $"From (Select Glacpy.CapGrp,  ";
+                sqlstring += $"      Glacpy.CorrName,  ";
+                sqlstring += $"      Glacpy.Corriretcode,  ";
                 sqlstring += $"      Corrflag as Vat,  ";
-                sqlstring += $"    Glarly.Corraname as Address1, ";
-                sqlstring += $"    Glarly.Correname as Address2, ";
-                sqlstring += $"    Glarly.Nacecoll As Yellow_Piece,  ";
-                sqlstring += $"    Glarly.Corriden as Iden,   ";
-                sqlstring += $"    Iden As Siret, ";
-                sqlstring += $"    Glarly.Corrphone as Phone1,  ";
-                sqlstring += $"    Glarly.Corrfax as Phone2,  ";
-                sqlstring += $"    Glarly.Corrtelex as Fax,  ";
+                sqlstring += $"    Glacpy.Corraname as Address1, ";
+                sqlstring += $"    Glacpy.Correname as Address2, ";
+                sqlstring += $"    Glacpy.Nacecoll As Yellow_Piece,  ";
+                sqlstring += $"    Glacpy.Corriden as Iden,   ";
+                sqlstring += $"    Glacpy.Corriden As Siret, ";
+                sqlstring += $"    Glacpy.Corrphone as Phone1,  ";
+                sqlstring += $"    Glacpy.Corrfax as Phone2,  ";
+                sqlstring += $"    Glacpy.Corrtelex as Fax,  ";
                 sqlstring += $"    (select COUNT(*) from glmov where Glmov.glcode = Glacpy.GlCode and Glmov.ldfirmnumber = Glacpy.ldfirmnumber) As Where_Total,  ";
                 sqlstring += $"    (select count(*) from glmov_aux where Glmov_Aux.glcode = Glacpy.GlCode and Glmov_Aux.ldfirmnumber = Glacpy.ldfirmnumber) As START_TOTAL  ";
                 sqlstring += $" FROM Glacpy, Gltypecopy where Glacpy.glbook = Gltypecopy.Book And Glacpy.Gltypenum = Gltypecopy.Gltypenum And Gltypecopy.LdFirmNumber = Glacpy.LdFirmNumber And Glacpy.ldfirmnumber = :tcFirmnumber ";
@@ -444,7 +441,7 @@ namespace Auditreports
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
                 ((IDisposable)loLdcommon.gcConn).Dispose();

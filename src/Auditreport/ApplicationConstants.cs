@@ -1,0 +1,10 @@
+// ApplicationConstants: the fixed strings getAuditStateDetails and getAuditBenMaster (Audit.3.cs) use.
+namespace Auditreports
+{
+    public static class ApplicationConstants
+    {
+        public const string SPACE = " ";
+        public const string BLANKSTRING = "";
+        public const string IN_LINE = ":line";
+    }
+}
