@@ -41,7 +41,7 @@ namespace Auditreports
                             {
                                 int Index = 1;
 
-                                lcbranchquery = " ({INDLAUDITVW}.\"bo_branchid\" in (";
+                                lcbranchquery = " AND (INDLAUDITVW.\"bo_branchid\" in (";
                                 for (Index = 0; Index <= loLdcommon.gaSubbranchho.Length - 1; Index++)
                                 {
                                     lcbranchquery = lcbranchquery + " '" + loLdcommon.gaSubbranchho[Index] + "' ";
@@ -54,17 +54,18 @@ namespace Auditreports
                                         }
                                         else
                                         {
-                                            lcbranchquery = lcbranchquery + " ,";
+                                            lcbranchquery = lcbranchquery + " ))";
                                             break;
                                         }
                                     }
                                 }
+                                if (!lcbranchquery.EndsWith(")")) lcbranchquery = lcbranchquery + " ))";
 
                                 //Filter
                                 if ((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1) || (loLdcommon.gnDealerfilter == 1) || (loLdcommon.gnTeamleaderfilter == 1) || (loLdcommon.gnIntroducerfilter == 1) || (loLdcommon.gnRelationshipfilter == 1))
                                 {
                                     Index = 0;
-                                    lcfilterquery = lcfilterquery + " ({INDLAUDITVW}.\"bo_branchid\" in (";
+                                    lcfilterquery = lcfilterquery + " AND (INDLAUDITVW.\"bo_branchid\" in (";
                                     for (Index = 0; Index <= loLdcommon.gaSubbranchcode.Length - 1; Index++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
@@ -88,16 +89,17 @@ namespace Auditreports
                                             }
                                             else
                                             {
-                                                lcfilterquery = lcfilterquery + " ,";
+                                                lcfilterquery = lcfilterquery + " ))";
                                                 break;
                                             }
                                         }
                                     }
+                                    if (!lcfilterquery.EndsWith(")")) lcfilterquery = lcfilterquery + " ))";
                                 }
                             }
                             else
                             {
-                                lcbranchquery = " ({INDLAUDITVW}.\"bo_branchid\" in ( '" + loLdcommon.gcBranchcode + "' ";
+                                lcbranchquery = " AND (INDLAUDITVW.\"bo_branchid\" in ( '" + loLdcommon.gcBranchcode + "' ))";
                             }
                         }
                     }
@@ -161,9 +163,9 @@ namespace Auditreports
                 lcquery = lcquery + "\"summarytransaction\", ";
                 lcquery = lcquery + "\"LastRefreshedOn\", ";
                 lcquery = lcquery + "\"FinancialYear\"  ";
-                lcquery = lcquery + "FROM {INDLAUDITVW} WHERE 1 = 1 " + lcacctop + lcbranchquery + lcfilterquery;
-                lcquery = lcquery + " AND {INDLAUDITVW}.\"aud_compcode_ac\" IS NOT NULL ";
-                lcquery = lcquery + " and (\"aud_currentaccountsubtype_vc\") in ('" + loLdcommon.gcFirmnumber + "' ";
+                lcquery = lcquery + "FROM INDLAUDITVW WHERE 1 = 1 " + lcacctop + lcbranchquery + lcfilterquery;
+                lcquery = lcquery + " AND INDLAUDITVW.\"aud_compcode_ac\" IS NOT NULL ";
+                lcquery = lcquery + " and (\"aud_currentaccountsubtype_vc\") in ('" + loLdcommon.gcFirmnumber + "') ";
                 lcquery = lcquery + " and \"aud_fromdate_dt\" ='" + tdAuditstartdate.ToString("yyyy-MM-dd") + "'";
                 lcquery = lcquery + " AND \"aud_todate_dt\" ='" + tdAuditenddate.ToString("yyyy-MM-dd") + "'";
 
@@ -194,15 +196,19 @@ namespace Auditreports
                     lcquery = lcquery + "\"bm_safekeepingpledgecredit_num\", \"bm_purchasesales_bl\", ";
                     lcquery = lcquery + "\"bm_purchasesalesrevoke_bl\", \"bm_purchasecustomer_num\", ";
                     lcquery = lcquery + "\"bm_purchasecustomerrev_num\", ";
+                    lcquery = lcquery + "\"bm_purchaseadjustment_num\", \"bm_debit_num\", ";
+                    lcquery = lcquery + "\"bm_credit_num\", \"bm_bonusshare_num\", ";
+                    lcquery = lcquery + "\"bm_rightshare_num\", \"bm_debiteffect_num\", ";
+                    lcquery = lcquery + "\"bm_creditseffect_num\", \"bm_balance_num\", ";
                     lcquery = lcquery + "\"bm_bosbalance_num\", ";
                     lcquery = lcquery + "\"bm_summarytrans_bl\", ";
                     lcquery = lcquery + "\"enddate\", ";
                     lcquery = lcquery + "\"summarytransaction\", ";
                     lcquery = lcquery + "\"LastRefreshedOn\", ";
                     lcquery = lcquery + "\"FinancialYear\" ";
-                    lcquery = lcquery + "FROM {INDLAUDITVW} WHERE 1 = 1 " + lcacctop + lcbranchquery + lcfilterquery;
-                    lcquery = lcquery + " AND {INDLAUDITVW}.\"aud_compcode_ac\" IS NOT NULL ";
-                    lcquery = lcquery + " and (\"aud_currentaccountsubtype_vc\") in ('" + loLdcommon.gcFirmnumber + "' ";
+                    lcquery = lcquery + "FROM LDBO.INDLAUDITVW WHERE 1 = 1 " + lcacctop + lcbranchquery + lcfilterquery;
+                    lcquery = lcquery + " AND LDBO.INDLAUDITVW.\"aud_compcode_ac\" IS NOT NULL ";
+                    lcquery = lcquery + " and (\"aud_currentaccountsubtype_vc\") in ('" + loLdcommon.gcFirmnumber + "') ";
                     lcquery = lcquery + " and \"aud_fromdate_dt\" ='" + tdAuditstartdate.ToString("yyyy-MM-dd") + "'";
                     lcquery = lcquery + " AND \"aud_todate_dt\" ='" + tdAuditenddate.ToString("yyyy-MM-dd") + "'";
                     lcquery = lcquery + " ";
