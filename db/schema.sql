@@ -293,3 +293,43 @@ CREATE TABLE IF NOT EXISTS ldbo.beaccountreport (account varchar, limittype varc
 CREATE TABLE IF NOT EXISTS ldbo.beusersecurity (dimension varchar, aduser varchar);
 -- Oracle's EXTRACTVALUE(XMLType, XPath): the text of the one node the path selects
 CREATE OR REPLACE FUNCTION public.extractvalue(xml, text) RETURNS text AS $$ SELECT (xpath($2 || '/text()', $1))[1]::text $$ LANGUAGE sql IMMUTABLE;
+-- getAuditStateDetails, getAuditBenMaster, getAuditBillSum
+-- GL postings (Glarly) with books (Gllmmd), currencies (Gldtld) and the balance chart; beneficiaries (Glben) with addresses and posting details;
+-- account/correspondent copies (Glacpy) per GL type (Gltypecopy) with their movements (glmov, glmov_aux)
+CREATE TABLE IF NOT EXISTS glarly (postingnum numeric, postingdate date, styleln varchar(20), stylelnudf varchar(20), capgrp varchar(20), glcode varchar(20),
+  state numeric, analcode numeric, operator varchar(50), drcr varchar(1), disopt varchar(10), correcttype varchar(1), datamt numeric, charamt numeric);
+CREATE TABLE IF NOT EXISTS gllmmd (book varchar(10), code varchar(20));
+CREATE TABLE IF NOT EXISTS gldtld (code varchar(20), curcode varchar(10));
+CREATE TABLE IF NOT EXISTS glbalchart (book varchar(10), capgrp varchar(20), glcode varchar(20), state numeric, analcode numeric);
+CREATE TABLE IF NOT EXISTS glben (book varchar(10), disopt varchar(10), capgrp varchar(20), glcode varchar(20), state numeric, analcode numeric,
+  ldfirmnumber varchar(10), operator varchar(50), directoryopt varchar(1), bencode varchar(20), benref varchar(20), transopt varchar(10), nacecollect varchar(10),
+  benname varchar(100), corrflag varchar(10), iden varchar(30), phone varchar(20), phone2 varchar(20), fax varchar(20), email varchar(100));
+CREATE TABLE IF NOT EXISTS glbenaddress (book varchar(10), disopt varchar(10), capgrp varchar(20), glcode varchar(20), state numeric, analcode numeric,
+  orderopt varchar(1), addrselect varchar(1), address1 varchar(100), currbal numeric, bencode varchar(20), ldfirmnumber varchar(10), mainaddr varchar(1));
+CREATE TABLE IF NOT EXISTS glbendetailvw (countrycode varchar(10), laccdate varchar(1), openbal numeric, postingdate date, book varchar(10), disopt varchar(10),
+  capgrp varchar(20), glcode varchar(20), state numeric, analcode numeric);
+CREATE TABLE IF NOT EXISTS gltradecode (description varchar(100), transnum varchar(10));
+CREATE TABLE IF NOT EXISTS nv_nacecode (description varchar(100), nacecode varchar(10));
+CREATE TABLE IF NOT EXISTS glacpy (capgrp varchar(20), corrname varchar(100), corriretcode varchar(20), corrflag varchar(10), corraname varchar(100),
+  correname varchar(100), nacecoll varchar(100), corriden varchar(30), corrphone varchar(20), corrfax varchar(20), corrtelex varchar(20), glcode varchar(20),
+  ldfirmnumber varchar(10), glbook varchar(10), gltypenum varchar(50), updatedate date);
+CREATE TABLE IF NOT EXISTS gltypecopy (book varchar(10), gltypenum varchar(50), ldfirmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS glmov (glcode varchar(20), ldfirmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS glmov_aux (glcode varchar(20), ldfirmnumber varchar(10));
+-- Oracle's TRANSLATE gives NULL where nothing is left (getAuditStateDetails tells a numeric StyleLnUdf by it)
+CREATE OR REPLACE FUNCTION public.translate(text, text, text) RETURNS text AS $$ SELECT NULLIF(pg_catalog.translate($1, $2, $3), '') $$ LANGUAGE sql IMMUTABLE;
+-- INDLAUDITVW: the bill and holding summary audit rows per account and period; LDBO's holds the LDBO login's own
+CREATE TABLE IF NOT EXISTS indlauditvw (aud_refno_al_sr numeric, aud_compcode_ac varchar(20), aud_currentaccountsubtype_vc varchar(20), aud_fromdate_dt date,
+  aud_todate_dt date, aud_computername_dt date, aud_computername_vc varchar(50), bo_inds varchar(10), bo_branchid varchar(10), bo_activeaccount_bl numeric,
+  bo_fname_vc varchar(100), bo_auname_vc varchar(100), bo_cudsclientcode_ac varchar(20), bj_transno_num numeric, bj_balanceqty_num numeric,
+  bj_summarytrans_bl numeric, bk_transno_num numeric, bk_balanceqty_num numeric, bk_summarytrans_bl numeric, bl_transno_num numeric, bl_bos_num numeric,
+  bl_summarytrans_bl numeric, bm_srno_num numeric, bm_debitqty_num numeric, bm_reversaldebit_num numeric, bm_dpdebitrevqty_num numeric, bm_dpcredit_num numeric,
+  bm_coopdebit_num numeric, bm_coopcredit_num numeric, bm_surrenderpayin_num numeric, bm_surrenderpayout_num numeric, bm_summarytrans_bl numeric,
+  bm_salecustomer_num numeric, bm_salecustomerrev_num numeric, bm_saleadjustment_num numeric, bm_safekeepingpledgedebit_num numeric,
+  bm_safekeepingpledgedebitrev_num numeric, bm_dprevcredit_num numeric, bm_reversalcredit_num numeric, bm_purchasesales_caclient_num numeric,
+  bm_safekeepingpledgecredit_num numeric, bm_purchasesales_bl numeric, bm_purchasesalesrevoke_bl numeric, bm_purchasecustomer_num numeric,
+  bm_purchasecustomerrev_num numeric, bm_purchaseadjustment_num numeric, bm_debit_num numeric, bm_credit_num numeric, bm_bonusshare_num numeric,
+  bm_rightshare_num numeric, bm_debiteffect_num numeric, bm_creditseffect_num numeric, bm_balance_num numeric, bm_bosbalance_num numeric, enddate date,
+  summarytransaction varchar(100), "LastRefreshedOn" date, "FinancialYear" varchar(10), "Acct_Code" varchar(20));
+CREATE SCHEMA IF NOT EXISTS ldbo;
+CREATE TABLE IF NOT EXISTS ldbo.indlauditvw (LIKE public.indlauditvw);
