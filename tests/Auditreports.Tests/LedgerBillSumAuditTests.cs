@@ -78,8 +78,8 @@ namespace Auditreports.Tests
 
             Assert.Equal("Successful. Rows returned : 2", loLdcommon.gcErrormessage);
             DataRow loC1 = loTable.Select("GLCODE = 'C1'")[0], loC2 = loTable.Select("GLCODE = 'C2'")[0];
-            Assert.Equal(("Dupont SA", "Commerce", "SIR1", "0101", 3m), ((string)loC1["PREPARERNAME"], (string)loC1["YELLOW_PIECE"], (string)loC1["SIRET"], (string)loC1["PHONE1"], (decimal)loC1["WHERE_TOTAL"]));
-            Assert.Equal(("Risque Divers", 0m), ((string)loC2["YELLOW_PIECE"], (decimal)loC2["WHERE_TOTAL"]));
+            Assert.Equal(("Dupont SA", "Commerce", "SIR1", "0101", 3m), ((string)loC1["PREPARERNAME"], (string)loC1["YELLOW_PIECE"], (string)loC1["SIRET"], (string)loC1["PHONE1"], Convert.ToDecimal(loC1["WHERE_TOTAL"])));
+            Assert.Equal(("Risque Divers", 0m), ((string)loC2["YELLOW_PIECE"], Convert.ToDecimal(loC2["WHERE_TOTAL"])));
             Assert.Equal("C2", (string)Assert.Single(new Audit().getAuditBenMaster(From, To, "GT2", Db.Common()).Select())["GLCODE"]);
         }
 
