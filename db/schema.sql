@@ -293,6 +293,217 @@ CREATE TABLE IF NOT EXISTS ldbo.beaccountreport (account varchar, limittype varc
 CREATE TABLE IF NOT EXISTS ldbo.beusersecurity (dimension varchar, aduser varchar);
 -- Oracle's EXTRACTVALUE(XMLType, XPath): the text of the one node the path selects
 CREATE OR REPLACE FUNCTION public.extractvalue(xml, text) RETURNS text AS $$ SELECT (xpath($2 || '/text()', $1))[1]::text $$ LANGUAGE sql IMMUTABLE;
+-- getHrtBlockAudit, getAuditDelBrokDevice, getAuditNoDelivery, getHrtEntryAudit, BaseAuditsave, BaseAuditInsert, ProcessTaskAsync
+CREATE TABLE IF NOT EXISTS firm_brok_pnl (
+  currencytype numeric, pnlid numeric, txnnumber numeric, openrate numeric, qty numeric, amount numeric, write_on_amt numeric,
+  premiumfinanceinterest numeric, cpbsettle numeric, profit_on_amt numeric, charges numeric, auditid numeric, approved_user numeric,
+  alreadyterminated varchar(1), runningcontract varchar(1), voiceconfirmation varchar(1), alreadyupdated varchar(1), disableprint varchar(1),
+  chargehalf varchar(1), visablepnl varchar(1), writonid varchar(20), pnlsettledid varchar(20), premiumfinanceflag varchar(1), clientside varchar(1),
+  lienpledgeid varchar(20), lienpledgerelease varchar(20), modified_user varchar(50), source_country varchar(50), source_terminal varchar(50),
+  source_name varchar(50), source_ipaddress varchar(50), source_realipaddress varchar(50), source_usb_machineid varchar(50), auditcid varchar(20),
+  approved varchar(1), hedgeroundturnflag varchar(1), firmnumber varchar(10), trademonth varchar(10), accountcode varchar(20), branchid varchar(10),
+  settlementpbdate date, modifieddate date, approved_date date, vip_startdate date, vip_enddate date, brokerdeviceid bytea
+);
+CREATE TABLE IF NOT EXISTS currency (currencyid numeric, currencyprefix varchar(10));
+CREATE TABLE IF NOT EXISTS cdtmonth (trademonth varchar(10), firmnumber varchar(10), load_flag varchar(1));
+CREATE TABLE IF NOT EXISTS firm_brok_audit (auditid numeric, firmnumber varchar(10), txnnumber numeric, sequence_no numeric);
+CREATE TABLE IF NOT EXISTS delbrok_audit (
+  pnlid numeric, txnnumber numeric, auditid numeric, brokernumberprod_1 numeric, brokernumberev_1 numeric, brokernumberbatch numeric,
+  terminalnumber numeric, clientnumber numeric, ordertype numeric, approved_user numeric,
+  crossguid varchar(40), orderstatus varchar(10), formtype varchar(10), formuserid varchar(20), austracid varchar(20), orderno varchar(20), userid varchar(20),
+  overriddenprod_1 varchar(1), overriddenev_1 varchar(1), customerid varchar(20), customerstatus varchar(10), ibstatus varchar(10),
+  deliveringcountry varchar(10), branchcode varchar(10), trademonth varchar(10), riccode varchar(20), branchidprod_1 varchar(10), branchidev_1 varchar(10),
+  branchid1 varchar(10), branchid2 varchar(10), trademethodprod_2 varchar(10), trademethod varchar(10), tradedirection varchar(1), remarks varchar(200),
+  prodversion varchar(20), evversion varchar(20), dealtype varchar(10), firmnumber varchar(10),
+  currencytype varchar(10), contractlot varchar(20), costprice varchar(20), triggerprice varchar(20), stopdistance varchar(20),
+  formsubmittedtime date, orderdate date, authorizedtimeoperprod_1 date, authorizedtimeoperev_1 date, tradedate date, settlementpbdate date, txndate date,
+  brokerdeviceid bytea
+);
+CREATE TABLE IF NOT EXISTS orderstatus (orderstatus varchar(10), description varchar(50));
+CREATE TABLE IF NOT EXISTS formtype (formtype varchar(10), formtypedescription varchar(50));
+CREATE TABLE IF NOT EXISTS firm_broker (firmnumber varchar(10), brokernumber numeric, brokername varchar(50));
+CREATE TABLE IF NOT EXISTS iblogin (firmnumber varchar(10), customerid varchar(20), name varchar(50));
+CREATE TABLE IF NOT EXISTS countryrelevance (countryid varchar(10), country varchar(50));
+CREATE TABLE IF NOT EXISTS ricmaster (riccode varchar(20));
+CREATE TABLE IF NOT EXISTS dealtype (dealtype varchar(10), dealtypedesc varchar(50));
+CREATE TABLE IF NOT EXISTS marketstatus (marketstatusid varchar(10), marketstatus varchar(50));
+CREATE TABLE IF NOT EXISTS xv6hrtaudit (
+  hrtno varchar(20), accountcode varchar(20), hrtaccountname varchar(100), agecode varchar(10), agedescription varchar(50), blockdelpersonid varchar(20),
+  companies varchar(50), blockdelpersonname varchar(50), block_delperson_i varchar(50), blockdelpersonno varchar(20), blockloginname varchar(50),
+  blockreasonid varchar(10), blockreasoncode varchar(10), blockreason varchar(100), hrtaccountant varchar(50), hrtoperator varchar(20),
+  hrtoperatorname varchar(50), dealercode varchar(20), tradingnameid varchar(20), highlyid numeric, firmnumber varchar(10), operator numeric,
+  accounttype numeric, activestatus numeric, block_deldate_i date, blockdeldate date, activedate date, blocklogindate date
+);
+CREATE TABLE IF NOT EXISTS xv6hrtacclassification (
+  hrtno varchar(20), accounttype numeric, name1 varchar(50), name2 varchar(50), name3 varchar(50), houseno varchar(20), street varchar(50),
+  postcode varchar(10), city varchar(50), town varchar(50), countrycode varchar(10), country varchar(50), suburb varchar(50), dealingtype varchar(10),
+  dealingtypename varchar(50), margint varchar(10), marginlastdt date
+);
+CREATE TABLE IF NOT EXISTS xv6salesmen (dealercode varchar(20), dealername varchar(50), tradingname varchar(50));
+CREATE TABLE IF NOT EXISTS xv6sysopers (operatorcode varchar(20), username varchar(50));
+CREATE TABLE IF NOT EXISTS xv6tradingaccount (tradingid varchar(20), tradingname varchar(50), dealingallocationtype numeric);
+CREATE TABLE IF NOT EXISTS xv6highref (highlypersonid numeric, highlypersonno varchar(20), username varchar(50));
+CREATE TABLE IF NOT EXISTS xv6hrtfirstopen (
+  hrtno varchar(20), operator varchar(20), operatorname varchar(50), firstopen date, accstatusdate date, accstatusby varchar(20), accstatusbyname varchar(50),
+  accstatuschangedate date, dlyaccdate date, dlyaccstatus varchar(10), dlyaccstatusdate date, dlyaccstatusby varchar(20), dlyaccstatusbyname varchar(50),
+  dlyaccstatuschangedate date, dlytransdate date, dlytransactionstatus varchar(10), dlytransstatusdate date, dlytransstatusby varchar(20),
+  dlytransstatusbyname varchar(50), dlytrastatuschangedate date
+);
+CREATE TABLE IF NOT EXISTS xv6delivery (
+  del_hrtno varchar(20), delcount numeric, delmaxdate date, lastdeliveryoperator varchar(20), lastdeliveryoperatorname varchar(50),
+  lastdeliveryby varchar(20), lastdeliverybyname varchar(50)
+);
+CREATE TABLE IF NOT EXISTS xv6hrtblock (
+  personid varchar(20), personno varchar(20), blockdate date, blockflag varchar(1), blockdelpersonid varchar(20), blockdelpersonname varchar(50),
+  blockdeldate date, blockdelpersonno varchar(20), blockloginname varchar(50), blocktimes numeric, cumulativepos numeric, blockrestrictid numeric,
+  blockrestrictcode numeric, blockrestrictdesc varchar(100), unblockfirstdate date, unblockseconddate date
+);
+CREATE TABLE IF NOT EXISTS xv6transaction (hrtno varchar(20), operationdate date, operationhour numeric, operationmin numeric, formtype numeric, trantype numeric);
+CREATE TABLE IF NOT EXISTS xv6hrt (hrtno varchar(20), enteredname varchar(50), accountname varchar(100), regtype varchar(10), nicnumber1 varchar(20), branchcode varchar(10));
+CREATE TABLE IF NOT EXISTS xv6nicmember (
+  nicno varchar(20), firmnumber varchar(10), forename varchar(50), forename2 varchar(50), surname varchar(50), dob date, sex varchar(1),
+  placeofbirth varchar(50), add1 varchar(50), add2 varchar(50), add3 varchar(50), add4 varchar(50), add5 varchar(50), code varchar(10),
+  countrycode varchar(10), regoperator varchar(50)
+);
+CREATE TABLE IF NOT EXISTS xv6branch (branchcode varchar(10), balcode varchar(10), bal_path varchar(200));
+-- genaudit's column order is the one BaseAuditInsert 5 inserts in (no column list)
+CREATE TABLE IF NOT EXISTS genaudit (
+  urloaduniq varchar(10), gareaname varchar(50), areaid varchar(10), areaname varchar(50), pcode varchar(4), gtime varchar(20), digital varchar(20),
+  label varchar(50), actualtime varchar(30), uploadtime varchar(30), milestone varchar(50), falsegr varchar(50), reason varchar(100), audited numeric
+);
+CREATE TABLE IF NOT EXISTS gendashes (
+  pcode varchar(4), urloaduniq varchar(10), gareaname varchar(50), gdate date, digital varchar(20), label varchar(50), audited numeric
+);
+CREATE TABLE IF NOT EXISTS geoareas (eareaid varchar(10), eareaname varchar(50), customer varchar(4));
+-- String2_Agg(x, sep): the values that are not NULL, joined by sep
+CREATE OR REPLACE FUNCTION string2_agg_step(text, anyelement, text) RETURNS text AS $$
+  SELECT CASE WHEN $2 IS NULL THEN $1 WHEN $1 IS NULL THEN $2::text ELSE $1 || $3 || $2::text END $$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE AGGREGATE string2_agg(anyelement, text) (SFUNC = string2_agg_step, STYPE = text);
+-- getvalues(x): the value as text, ' ' for NULL, so that the '!' lists of one row keep their places
+CREATE OR REPLACE FUNCTION getvalues(anyelement) RETURNS text AS $$ SELECT coalesce($1::text, ' ') $$ LANGUAGE sql IMMUTABLE;
+-- casewhenapprove(flag): the approval flag in words
+CREATE OR REPLACE FUNCTION casewhenapprove(text) RETURNS text AS $$ SELECT CASE WHEN upper($1) = 'Y' THEN 'Approved' ELSE 'Not Approved' END $$ LANGUAGE sql IMMUTABLE;
+-- name(user): the broker's name of a user number (firm_broker, as getAuditDelBrokDevice joins APPROVED_USER)
+CREATE OR REPLACE FUNCTION public.name(numeric) RETURNS text AS $$ SELECT min(brokername) FROM firm_broker WHERE brokernumber = $1 $$ LANGUAGE sql STABLE;
+-- BinaryBase64(raw): the raw value in base64
+CREATE OR REPLACE FUNCTION binarybase64(bytea) RETURNS text AS $$ SELECT encode($1, 'base64') $$ LANGUAGE sql IMMUTABLE STRICT;
+-- Overridden(flag), STATUS(code): the flag and the status in words
+CREATE OR REPLACE FUNCTION overridden(text) RETURNS text AS $$ SELECT CASE WHEN upper($1) IN ('Y', '1') THEN 'Yes' ELSE 'No' END $$ LANGUAGE sql IMMUTABLE STRICT;
+CREATE OR REPLACE FUNCTION status(text) RETURNS text AS $$ SELECT CASE WHEN upper($1) IN ('A', '1') THEN 'Active' ELSE 'Inactive' END $$ LANGUAGE sql IMMUTABLE STRICT;
+-- Oracle's TO_CHAR(character): the text itself
+CREATE OR REPLACE FUNCTION public.to_char(text) RETURNS text AS $$ SELECT $1 $$ LANGUAGE sql IMMUTABLE;
+-- Oracle's REPLACE: a NULL (or '') replacement removes the search string; a NULL search string leaves the text as it is
+CREATE OR REPLACE FUNCTION public.replace(text, text, text) RETURNS text AS $$
+  SELECT CASE WHEN $2 IS NULL THEN $1 ELSE pg_catalog.replace($1, $2, coalesce($3, '')) END $$ LANGUAGE sql IMMUTABLE;
+-- getDailhit, getDailhit_1, getDailhit_2, getDailhit_3
+-- Oracle takes upper()/lower() of a NUMBER (AUDIT_LOG.P_MENU, screens.MENU) as of its text.
+CREATE OR REPLACE FUNCTION public.upper(numeric) RETURNS text AS $$ SELECT upper($1::text) $$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION public.lower(numeric) RETURNS text AS $$ SELECT lower($1::text) $$ LANGUAGE sql IMMUTABLE;
+CREATE TABLE IF NOT EXISTS audit_log (
+  p_trnno numeric, p_counter numeric, p_trndate date, p_intype varchar(20), p_menu numeric, p_menuoption varchar(100), p_keytext varchar(100),
+  p_keyvalue varchar(100), p_oldrefno varchar(50), p_oldqty numeric, p_oldamt numeric, p_newrefno varchar(50), p_newqty numeric, p_newamt numeric,
+  p_detial varchar(4000), p_oper varchar(50), last_updated_time date, p_indate date, p_mysystem varchar(100), p_loginshop varchar(50),
+  p_ipaddress varchar(50), fld_priority numeric
+);
+CREATE SCHEMA IF NOT EXISTS oragold;
+CREATE TABLE IF NOT EXISTS oragold.lmvx_partnopart (partno numeric, range1 numeric);
+CREATE TABLE IF NOT EXISTS oragold.lmvx_partnoyear (partno numeric, finyear varchar(20));
+CREATE TABLE IF NOT EXISTS listoftransaction (
+  fyear varchar(10), ent_date date, firm_nm varchar(100), firm_name varchar(100), screenno numeric, screenname varchar(100), action varchar(50),
+  operator_id varchar(20), operator_name varchar(50), operatorname varchar(50), macaddress varchar(50), modifieddate date, host_name varchar(100),
+  action_details varchar(4000), trancode varchar(20), menu varchar(100), headoption varchar(100), menuoption varchar(100), schname varchar(50),
+  location varchar(100), begin_time date, end_time date, total_min numeric, total_hr numeric, yearmth numeric, yyyymm numeric, yeardt numeric, mnth numeric
+);
+CREATE TABLE IF NOT EXISTS screens (screenno numeric, menu numeric);
+CREATE TABLE IF NOT EXISTS ms_ldmslreport (screenno numeric, tablename varchar(100));
+-- The year's report table of gcFinancialyear 2024: the SQL names none of its columns, it is only cross-joined.
+CREATE TABLE IF NOT EXISTS ms_ldmslreport_2024 ();
+-- AuditReceiptRequest, getAuditJournal, getAuditOpeningBal, getAuditHavala
+CREATE TABLE IF NOT EXISTS property_lists (codename varchar(30), codevalue varchar(30), codevaluee varchar(30));
+CREATE TABLE IF NOT EXISTS jtvoucher (
+  trandate date, trantime varchar(10), tranbasecode varchar(10), trancode varchar(20), vouchercode varchar(20), voucherno varchar(20), modname varchar(50),
+  narration varchar(200), dracctcode varchar(20), cracctcode varchar(20), baseamount numeric, reversal numeric, revflag numeric, excfirmcode numeric,
+  branchid varchar(20), famcode varchar(20), subfamcode varchar(20), dealercode varchar(20), teamleadercode varchar(20), introauthcode varchar(20),
+  relationshipcode varchar(20), break_opt varchar(20)
+);
+CREATE TABLE IF NOT EXISTS onlacttran (bascode varchar(10), vouchercode varchar(20));
+CREATE TABLE IF NOT EXISTS houvertran (
+  trandate date, trantime varchar(10), trancode varchar(20), vouchercode varchar(20), tagcode varchar(10), modname varchar(50), empcode varchar(20),
+  branchcode varchar(20), acctcode varchar(20), acctopname varchar(100), bankname varchar(100), narration varchar(200), debit numeric, open numeric,
+  close numeric, nex numeric, lfeamount numeric, baseamount numeric, reversal numeric, revflag numeric, excfirmcode numeric, vername varchar(50),
+  break_opt varchar(20)
+);
+CREATE TABLE IF NOT EXISTS appvariable (modname varchar(50), oper_flg varchar(1));
+CREATE TABLE IF NOT EXISTS auditmaster (
+  auditdate date, recorddate date, branch_recorddate date, recordnumber numeric, branch_recordnumber numeric, activitycode numeric, dataorigin numeric,
+  financialyear numeric, screencode numeric, activity varchar(200), operatorip varchar(50), operatorid varchar(50), devicename varchar(100),
+  operatoripwan varchar(50), operatorcode varchar(20), firmnumber varchar(10), branchcode varchar(20), departmentunitcode varchar(20),
+  screenname varchar(100), serverip varchar(50), productname varchar(100), productversion varchar(50), productvendor varchar(100), proxiedip varchar(50)
+);
+CREATE TABLE IF NOT EXISTS operatormaster (code varchar(20), operatorname varchar(100));
+CREATE TABLE IF NOT EXISTS auditnaturemaster (code numeric, usage varchar(50), shortdescription varchar(100), osname varchar(50));
+CREATE TABLE IF NOT EXISTS usermaster (globalidtag varchar(50));
+CREATE TABLE IF NOT EXISTS screenmaster (code numeric, metadata varchar(200));
+CREATE SCHEMA IF NOT EXISTS system;
+-- The voucher number as the unit shows it: unit code / branch voucher number (the firm's number where there is none).
+CREATE OR REPLACE FUNCTION system.mt_dg_voucherno_with_unit(tcFirmnumber varchar, tnRecordnumber numeric, tdRecorddate date, tnBranchrecordnumber numeric, tcUnitcode varchar)
+RETURNS varchar AS $$ SELECT concat_ws('/', tcUnitcode, COALESCE(tnBranchrecordnumber, tnRecordnumber)) $$ LANGUAGE sql STABLE;
+CREATE TABLE IF NOT EXISTS receipt (
+  rt_trntype varchar(2), rt_firmnumber varchar(10), rt_transdate date, rt_posted numeric, prt_transdate date, prt_tick_code varchar(20),
+  prt_narration varchar(200), prt_bookno varchar(20), prt_amt numeric, prt_locnum numeric, prt_userid varchar(20), operator_id varchar(20), numvalue numeric,
+  payment_analysis varchar(10), cash_dtl numeric, chq_dtl numeric, eft_dtl numeric, local_dtl numeric, frn_dtl numeric, dep_dtl numeric, adv_dtl numeric
+);
+CREATE TABLE IF NOT EXISTS audit_master (
+  firmnumber varchar(10), am_funtion varchar(10), am_var_value varchar(20), am_coa_level1_id varchar(10), am_coa_level2_id varchar(10),
+  am_coa_level3_id varchar(10), am_coa_level4_id varchar(10), am_coa_level4_digitlength numeric, am_coa_level5_digitlength numeric
+);
+CREATE TABLE IF NOT EXISTS coa (
+  coa_level1_id varchar(10), coa_level2_id varchar(10), coa_level3_id varchar(10), coa_level4_id varchar(10), coa_dtl_code numeric, costcenter_yn numeric,
+  coa_dtl_source_code varchar(10), coa_level4_code varchar(20), coa_source_code varchar(20)
+);
+-- Oracle's LPAD takes a number to pad and a NUMBER length (coa codes, audit_master digit lengths).
+CREATE OR REPLACE FUNCTION public.lpad(numeric, numeric, text) RETURNS text AS $$ SELECT pg_catalog.lpad($1::text, $2::int, $3) $$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION public.lpad(text, numeric, text) RETURNS text AS $$ SELECT pg_catalog.lpad($1, $2::int, $3) $$ LANGUAGE sql IMMUTABLE;
+-- getAuditStateDetails, getAuditBenMaster, getAuditBillSum
+-- GL postings (Glarly) with books (Gllmmd), currencies (Gldtld) and the balance chart; beneficiaries (Glben) with addresses and posting details;
+-- account/correspondent copies (Glacpy) per GL type (Gltypecopy) with their movements (glmov, glmov_aux)
+CREATE TABLE IF NOT EXISTS glarly (postingnum numeric, postingdate date, styleln varchar(20), stylelnudf varchar(20), capgrp varchar(20), glcode varchar(20),
+  state numeric, analcode numeric, operator varchar(50), drcr varchar(1), disopt varchar(10), correcttype varchar(1), datamt numeric, charamt numeric);
+CREATE TABLE IF NOT EXISTS gllmmd (book varchar(10), code varchar(20));
+CREATE TABLE IF NOT EXISTS gldtld (code varchar(20), curcode varchar(10));
+CREATE TABLE IF NOT EXISTS glbalchart (book varchar(10), capgrp varchar(20), glcode varchar(20), state numeric, analcode numeric);
+CREATE TABLE IF NOT EXISTS glben (book varchar(10), disopt varchar(10), capgrp varchar(20), glcode varchar(20), state numeric, analcode numeric,
+  ldfirmnumber varchar(10), operator varchar(50), directoryopt varchar(1), bencode varchar(20), benref varchar(20), transopt varchar(10), nacecollect varchar(10),
+  benname varchar(100), corrflag varchar(10), iden varchar(30), phone varchar(20), phone2 varchar(20), fax varchar(20), email varchar(100));
+CREATE TABLE IF NOT EXISTS glbenaddress (book varchar(10), disopt varchar(10), capgrp varchar(20), glcode varchar(20), state numeric, analcode numeric,
+  orderopt varchar(1), addrselect varchar(1), address1 varchar(100), currbal numeric, bencode varchar(20), ldfirmnumber varchar(10), mainaddr varchar(1));
+CREATE TABLE IF NOT EXISTS glbendetailvw (countrycode varchar(10), laccdate varchar(1), openbal numeric, postingdate date, book varchar(10), disopt varchar(10),
+  capgrp varchar(20), glcode varchar(20), state numeric, analcode numeric);
+CREATE TABLE IF NOT EXISTS gltradecode (description varchar(100), transnum varchar(10));
+CREATE TABLE IF NOT EXISTS nv_nacecode (description varchar(100), nacecode varchar(10));
+CREATE TABLE IF NOT EXISTS glacpy (capgrp varchar(20), corrname varchar(100), corriretcode varchar(20), corrflag varchar(10), corraname varchar(100),
+  correname varchar(100), nacecoll varchar(100), corriden varchar(30), corrphone varchar(20), corrfax varchar(20), corrtelex varchar(20), glcode varchar(20),
+  ldfirmnumber varchar(10), glbook varchar(10), gltypenum varchar(50), updatedate date);
+CREATE TABLE IF NOT EXISTS gltypecopy (book varchar(10), gltypenum varchar(50), ldfirmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS glmov (glcode varchar(20), ldfirmnumber varchar(10));
+CREATE TABLE IF NOT EXISTS glmov_aux (glcode varchar(20), ldfirmnumber varchar(10));
+-- Oracle's TRANSLATE gives NULL where nothing is left (getAuditStateDetails tells a numeric StyleLnUdf by it)
+CREATE OR REPLACE FUNCTION public.translate(text, text, text) RETURNS text AS $$ SELECT NULLIF(pg_catalog.translate($1, $2, $3), '') $$ LANGUAGE sql IMMUTABLE;
+-- INDLAUDITVW: the bill and holding summary audit rows per account and period; LDBO's holds the LDBO login's own
+CREATE TABLE IF NOT EXISTS indlauditvw (aud_refno_al_sr numeric, aud_compcode_ac varchar(20), aud_currentaccountsubtype_vc varchar(20), aud_fromdate_dt date,
+  aud_todate_dt date, aud_computername_dt date, aud_computername_vc varchar(50), bo_inds varchar(10), bo_branchid varchar(10), bo_activeaccount_bl numeric,
+  bo_fname_vc varchar(100), bo_auname_vc varchar(100), bo_cudsclientcode_ac varchar(20), bj_transno_num numeric, bj_balanceqty_num numeric,
+  bj_summarytrans_bl numeric, bk_transno_num numeric, bk_balanceqty_num numeric, bk_summarytrans_bl numeric, bl_transno_num numeric, bl_bos_num numeric,
+  bl_summarytrans_bl numeric, bm_srno_num numeric, bm_debitqty_num numeric, bm_reversaldebit_num numeric, bm_dpdebitrevqty_num numeric, bm_dpcredit_num numeric,
+  bm_coopdebit_num numeric, bm_coopcredit_num numeric, bm_surrenderpayin_num numeric, bm_surrenderpayout_num numeric, bm_summarytrans_bl numeric,
+  bm_salecustomer_num numeric, bm_salecustomerrev_num numeric, bm_saleadjustment_num numeric, bm_safekeepingpledgedebit_num numeric,
+  bm_safekeepingpledgedebitrev_num numeric, bm_dprevcredit_num numeric, bm_reversalcredit_num numeric, bm_purchasesales_caclient_num numeric,
+  bm_safekeepingpledgecredit_num numeric, bm_purchasesales_bl numeric, bm_purchasesalesrevoke_bl numeric, bm_purchasecustomer_num numeric,
+  bm_purchasecustomerrev_num numeric, bm_purchaseadjustment_num numeric, bm_debit_num numeric, bm_credit_num numeric, bm_bonusshare_num numeric,
+  bm_rightshare_num numeric, bm_debiteffect_num numeric, bm_creditseffect_num numeric, bm_balance_num numeric, bm_bosbalance_num numeric, enddate date,
+  summarytransaction varchar(100), "LastRefreshedOn" date, "FinancialYear" varchar(10), "Acct_Code" varchar(20));
+CREATE SCHEMA IF NOT EXISTS ldbo;
+CREATE TABLE IF NOT EXISTS ldbo.indlauditvw (LIKE public.indlauditvw);
 
 -- AuditBranchmismatch, getAuditCollateralDtls, getAuditClientDpAccounts, getAuditSegActive
 CREATE SCHEMA IF NOT EXISTS rmdox;
@@ -369,5 +580,3 @@ CREATE TABLE IF NOT EXISTS gl_all_daily_balances (code_combination_id numeric, u
 CREATE TABLE IF NOT EXISTS apps.valbeno_transreport_mst_prev (licenceno varchar(20), grvno varchar(20), transcode varchar(10), tradedate date, commencementdate date,
   comments varchar(100), agentcode numeric);
 CREATE TABLE IF NOT EXISTS apps.valbeno_userdtl (agentcode numeric, username varchar(50), name varchar(100));
--- Oracle's TO_CHAR of a character value returns it (TO_CHAR(TO_CHAR(u.username) || ...))
-CREATE OR REPLACE FUNCTION public.to_char(text) RETURNS text AS $$ SELECT $1 $$ LANGUAGE sql IMMUTABLE;

@@ -26,6 +26,12 @@ namespace Ldcommon
         public bool glRestrictAuditlogofLDBO;
         public string gsSqldateformat = "MM/dd/yyyy";
         public int gnFinancialyear;
+        public string gcSqlsource = string.Empty;
+        public string gcUserid = string.Empty;
+        public int gnCloudcomputing;
+        public string gcFinancialyear = string.Empty;
+        public string gcPassword = string.Empty;
+        public string gcLoginipaddress = string.Empty;
         public string gcString19 = string.Empty;
         public string gcString26 = string.Empty;
 

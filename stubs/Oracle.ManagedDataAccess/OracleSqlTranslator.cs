@@ -28,13 +28,24 @@ namespace Oracle.ManagedDataAccess.Client
         public static string Translate(string tcSql, bool tlBindByName, out List<string> taBinds)
         {
             List<Token> laTokens = Decode(Tokenize(tcSql));
+            ReplaceWithEmptyString(laTokens);
             EmptyStringsAsNull(laTokens);
             Sysdate(laTokens);
             Minus(laTokens);
-            RrYearMasks(laTokens);
             QuotedUpperNames(laTokens);
             laTokens = OuterJoins(laTokens);
             AliasFromSubqueries(laTokens);
+            laTokens = AnonymousBlock(laTokens);
+            laTokens = Listagg(laTokens);
+            MergeSetTargets(laTokens);
+            NameFunction(laTokens);
+            CastNumber(laTokens);
+            LikeBackslash(laTokens);
+            AsBeforeYearMonthAliases(laTokens);
+            CastTextAsInteger(laTokens);
+            Rownum(laTokens);
+            ToDateMonthNames(laTokens);
+            RrYearMasks(laTokens);
             taBinds = Binds(laTokens, tlBindByName);
             var loSql = new StringBuilder();
             foreach (Token loToken in laTokens) loSql.Append(loToken.Text);
@@ -184,7 +195,7 @@ namespace Oracle.ManagedDataAccess.Client
                         int lnClose = Closing(taTokens, i), lnAfter = Next(taTokens, lnClose);
                         bool llAliased = lnAfter >= 0 && (taTokens[lnAfter].Kind == Kind.Quoted
                             || (taTokens[lnAfter].Kind == Kind.Word && !maClauseWords.Contains(taTokens[lnAfter].Text)));
-                        if (!llAliased) taTokens[lnClose].Text = ") sq_" + (++lnAlias);
+                        if (!llAliased) taTokens[lnClose].Text = ") sq_" + (++lnAlias) + " ";
                     }
                     laClause.Push(lcClause);
                     lcClause = string.Empty;
@@ -354,7 +365,7 @@ namespace Oracle.ManagedDataAccess.Client
                 else if (laWords.Count == 3 && laWords[0].Kind == Kind.Bind && laWords[1].Is(":=") && laCursors.ContainsKey(laWords[2].Text))
                     laBinds.Add(new KeyValuePair<string, string>(laWords[0].Text, laCursors[laWords[2].Text]));
             }
-            return laBinds;
+            return laBinds.Count == 0 ? null : laBinds;
         }
 
         // DECODE(e, s1, r1, ..., default) becomes a CASE: it matches NULL to NULL as Oracle does, and mixes number types, which orafce's decode does not.
@@ -376,6 +387,176 @@ namespace Oracle.ManagedDataAccess.Client
                 taTokens.InsertRange(i, Tokenize(loCase.ToString()));
             }
             return taTokens;
+        }
+
+        // An anonymous block around one statement, begin <statement>; end; runs as the statement.
+        private static List<Token> AnonymousBlock(List<Token> taTokens)
+        {
+            int lnBegin = Next(taTokens, -1), lnLast = Previous(taTokens, taTokens.Count);
+            if (lnBegin < 0 || !taTokens[lnBegin].Is("BEGIN")) return taTokens;
+            if (taTokens[lnLast].Is(";")) lnLast = Previous(taTokens, lnLast);
+            if (lnLast < 0 || !taTokens[lnLast].Is("END")) return taTokens;
+            int lnEnd = Previous(taTokens, lnLast);
+            if (lnEnd >= 0 && taTokens[lnEnd].Is(";")) lnEnd--;
+            return taTokens.GetRange(lnBegin + 1, lnEnd - lnBegin);
+        }
+
+        // LISTAGG(x, sep) WITHIN GROUP (ORDER BY ...) becomes string_agg((x)::text, sep ORDER BY ...).
+        private static List<Token> Listagg(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnOpen = Next(taTokens, i);
+                if (!taTokens[i].Is("LISTAGG") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
+                int lnClose = Closing(taTokens, lnOpen), lnWithin = Next(taTokens, lnClose);
+                int lnGroup = lnWithin < 0 ? -1 : Next(taTokens, lnWithin), lnOrder = lnGroup < 0 ? -1 : Next(taTokens, lnGroup);
+                if (lnOrder < 0 || !taTokens[lnWithin].Is("WITHIN") || !taTokens[lnGroup].Is("GROUP") || !taTokens[lnOrder].Is("(")) continue;
+                int lnOrderClose = Closing(taTokens, lnOrder), lnComma = -1, lnDepth = 0;
+                for (int j = lnOpen + 1; j < lnClose; j++)
+                {
+                    if (taTokens[j].Is("(")) lnDepth++;
+                    else if (taTokens[j].Is(")")) lnDepth--;
+                    else if (lnDepth == 0 && taTokens[j].Is(",")) lnComma = j;
+                }
+                int lnExprEnd = lnComma < 0 ? lnClose : lnComma;
+                string lcText = "string_agg((" + Join(taTokens.GetRange(lnOpen + 1, lnExprEnd - lnOpen - 1)) + ")::text, "
+                    + (lnComma < 0 ? "''" : Join(taTokens.GetRange(lnComma + 1, lnClose - lnComma - 1))) + " "
+                    + Join(taTokens.GetRange(lnOrder + 1, lnOrderClose - lnOrder - 1)) + ")";
+                taTokens.RemoveRange(i, lnOrderClose - i + 1);
+                taTokens.InsertRange(i, Tokenize(lcText));
+            }
+            return taTokens;
+        }
+
+        // MERGE ... UPDATE SET t.col = ...: PostgreSQL takes the target column without its table.
+        private static void MergeSetTargets(List<Token> taTokens)
+        {
+            int lnMerge = Next(taTokens, -1);
+            if (lnMerge < 0 || !taTokens[lnMerge].Is("MERGE")) return;
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnSet = Next(taTokens, i);
+                if (!taTokens[i].Is("UPDATE") || lnSet < 0 || !taTokens[lnSet].Is("SET")) continue;
+                int lnDepth = 0;
+                for (int j = lnSet; j < taTokens.Count; j++)
+                {
+                    if (taTokens[j].Is("(")) lnDepth++;
+                    else if (taTokens[j].Is(")")) lnDepth--;
+                    else if (lnDepth == 0 && (taTokens[j].Is("WHEN") || taTokens[j].Is("WHERE") || taTokens[j].Is("DELETE"))) break;
+                    else if (lnDepth == 0 && (taTokens[j].Is("SET") || taTokens[j].Is(",")))
+                    {
+                        int lnTable = Next(taTokens, j), lnDot = lnTable < 0 ? -1 : Next(taTokens, lnTable), lnColumn = lnDot < 0 ? -1 : Next(taTokens, lnDot);
+                        int lnEquals = lnColumn < 0 ? -1 : Next(taTokens, lnColumn);
+                        if (lnEquals >= 0 && taTokens[lnTable].Kind == Kind.Word && taTokens[lnDot].Is(".") && taTokens[lnEquals].Is("="))
+                        {
+                            taTokens[lnTable].Text = string.Empty;
+                            taTokens[lnDot].Text = string.Empty;
+                        }
+                    }
+                }
+            }
+        }
+
+        // name(x) is a cast to the type name in PostgreSQL: the call goes to the database function public.name.
+        private static void NameFunction(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnPrevious = Previous(taTokens, i), lnNext = Next(taTokens, i);
+                if (taTokens[i].Kind == Kind.Word && taTokens[i].Is("NAME") && lnNext >= 0 && taTokens[lnNext].Is("(")
+                    && !(lnPrevious >= 0 && taTokens[lnPrevious].Is(".")))
+                    taTokens[i].Text = "public.name";
+            }
+        }
+
+        // CAST(x AS NUMBER(p,s)): NUMBER is numeric.
+        private static void CastNumber(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnPrevious = Previous(taTokens, i), lnNext = Next(taTokens, i);
+                if (taTokens[i].Kind == Kind.Word && taTokens[i].Is("NUMBER") && lnPrevious >= 0 && taTokens[lnPrevious].Is("AS")
+                    && lnNext >= 0 && (taTokens[lnNext].Is("(") || taTokens[lnNext].Is(")")))
+                    taTokens[i].Text = "numeric";
+            }
+        }
+
+        // A backslash in a LIKE pattern is a plain character in Oracle (no ESCAPE clause), an escape in PostgreSQL.
+        private static void LikeBackslash(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnPattern = Next(taTokens, i), lnAfter = lnPattern < 0 ? -1 : Next(taTokens, lnPattern);
+                if (taTokens[i].Is("LIKE") && lnPattern >= 0 && taTokens[lnPattern].Kind == Kind.String && taTokens[lnPattern].Text.Contains("\\")
+                    && !(lnAfter >= 0 && taTokens[lnAfter].Is("ESCAPE")))
+                    taTokens[lnPattern].Text += " ESCAPE ''";
+            }
+        }
+
+        // Oracle takes YEAR and MONTH as bare column aliases ("yearmth Month"); PostgreSQL only after AS.
+        private static void AsBeforeYearMonthAliases(List<Token> taTokens)
+        {
+            var laNotAfter = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "SELECT", "DISTINCT", "AS", "BY", "AND", "OR", "WHERE", "ON", "WHEN", "THEN", "ELSE", "NOT", "FROM", "SET", "ALL" };
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                if (!taTokens[i].Is("YEAR") && !taTokens[i].Is("MONTH")) continue;
+                int lnPrevious = Previous(taTokens, i);
+                if (lnPrevious >= 0 && (taTokens[lnPrevious].Is(")") || (taTokens[lnPrevious].Kind == Kind.Word && !laNotAfter.Contains(taTokens[lnPrevious].Text))))
+                    taTokens[i].Text = "AS " + taTokens[i].Text;
+            }
+        }
+
+        // Oracle's CAST(text AS INTEGER) takes a decimal text ('2024.01') and rounds; PostgreSQL goes through numeric for that.
+        private static void CastTextAsInteger(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnOpen = Next(taTokens, i);
+                if (!taTokens[i].Is("CAST") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
+                int lnClose = Closing(taTokens, lnOpen), lnType = Previous(taTokens, lnClose), lnAs = Previous(taTokens, lnType);
+                if (!taTokens[lnType].Is("INTEGER") || !taTokens[lnAs].Is("AS")) continue;
+                taTokens[lnType].Text = "numeric";
+                taTokens[lnClose].Text = ")::integer";
+            }
+        }
+
+        // Oracle's REPLACE(s, x, '') removes x; as NULL, PostgreSQL's replace would give NULL: that '' stays a string (runs before EmptyStringsAsNull).
+        private static void ReplaceWithEmptyString(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnOpen = Next(taTokens, i);
+                if (!taTokens[i].Is("REPLACE") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
+                int lnClose = Closing(taTokens, lnOpen), lnLast = Previous(taTokens, lnClose), lnComma = Previous(taTokens, lnLast);
+                if (taTokens[lnLast].Kind == Kind.String && taTokens[lnLast].Text == "''" && taTokens[lnComma].Is(",")) taTokens[lnLast].Text = "''::text";
+            }
+        }
+
+        // ROWNUM in a select list numbers the rows as they come: row_number() over ().
+        private static void Rownum(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnPrevious = Previous(taTokens, i);
+                if (taTokens[i].Is("ROWNUM") && !(lnPrevious >= 0 && taTokens[lnPrevious].Is("."))) taTokens[i].Text = "row_number() over ()";
+            }
+        }
+
+        // Oracle's TO_DATE reads a month name where the mask says MM (it tries MON next): TO_DATE('01-Jan-2026','DD-MM-YYYY').
+        private static void ToDateMonthNames(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                if (!taTokens[i].Is("TO_DATE")) continue;
+                int lnOpen = Next(taTokens, i), lnValue = lnOpen < 0 ? -1 : Next(taTokens, lnOpen);
+                int lnComma = lnValue < 0 ? -1 : Next(taTokens, lnValue), lnMask = lnComma < 0 ? -1 : Next(taTokens, lnComma);
+                if (lnMask < 0 || !taTokens[lnOpen].Is("(") || taTokens[lnValue].Kind != Kind.String || !taTokens[lnComma].Is(",")
+                    || taTokens[lnMask].Kind != Kind.String) continue;
+                string lcMask = taTokens[lnMask].Text.ToUpperInvariant();
+                bool llMonthName = false;
+                foreach (char c in taTokens[lnValue].Text) llMonthName |= char.IsLetter(c);
+                if (llMonthName && lcMask.Contains("MM") && !lcMask.Contains("MON")) taTokens[lnMask].Text = lcMask.Replace("MM", "MON");
+            }
         }
 
         // TO_DATE(x, '...RR...'): PostgreSQL has no RR; its YY also takes a two-digit year to the nearest century (00-69 -> 20xx, Oracle's RR 00-49).
