@@ -25,6 +25,41 @@ namespace Ldcommon
         public int gnCurDealerfilter;
         public bool glRestrictAuditlogofLDBO;
 
+        public int gnFinancialyear;
+
+        // The five steps AuditBranchmismatchsave runs once the mismatch tables are written: each records itself in TBMPROCESS
+        // on the open connection (inside the caller's transaction); the last gives the run its process id.
+        public void SaveProcessThStartbranchmision() { SaveProcessThstep("STARTBRANCHMISMATCH"); }
+        public void SaveProcessThstatus() { SaveProcessThstep("STATUS"); }
+        public void SaveProcessThSchStatusdesrcpt() { SaveProcessThstep("SCHSTATUSDESCRIPTION"); }
+        public void SaveProcessThSchStatusWrkngenrlldgr() { SaveProcessThstep("SCHSTATUSWORKINGLEDGER"); }
+        public void SaveProcessThCreateProcessID()
+        {
+            SaveProcessThstep("CREATEPROCESSID");
+            SaveProcessThexecute("UPDATE TBMPROCESS SET NPROCESSID = (SELECT NVL(MAX(NPROCESSID), 0) + 1 FROM TBMPROCESS) WHERE NPROCESSID IS NULL");
+        }
+
+        private void SaveProcessThstep(string tcStep)
+        {
+            SaveProcessThexecute("INSERT INTO TBMPROCESS (CFIRMNUMBER, NFINANCIALYEAR, CSTEP, DSTEP) VALUES ('" + gcFirmnumber + "', " + gnFinancialyear + ", '" + tcStep + "', SYSDATE)");
+        }
+
+        private void SaveProcessThexecute(string tcSql)
+        {
+            try
+            {
+                using (OracleCommand loCommand = gcConn.CreateCommand())
+                {
+                    loCommand.CommandText = tcSql;
+                    loCommand.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                gcErrormessage = ex.Message;
+            }
+        }
+
         public void WriteToErrorLog(string tcMethodname, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcModule, string tcSqlstatement)
         {
             File.AppendAllText(Path.Combine(AppContext.BaseDirectory, "ErrorLog.txt"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " | " + tcFirmnumber + " | " + tcModule + " | " + tcMethodname

@@ -1280,6 +1280,109 @@ namespace Auditreports
         }
         #endregion
 
+        #region "Errorlog Application"
+        // The 13 report workers: each writes its slice of the Xml file into its report's table TBM_<report code>.
+        private void ErrorlogApplicationDuplicateVoucher(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgDuplicateVouchersThread);
+        }
+
+        private void ErrorlogApplicationDuplicateAppVoucher(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgDuplicateappVouchersThread);
+        }
+
+        private void ErrorlogApplicationNoAuditDocs(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgNoAuditDocsThread);
+        }
+
+        private void ErrorlogApplicationNoAuditDocvoch(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgNoAuditDocsvouvThread);
+        }
+
+        private void ErrorlogApplicationDivertedbanktransactions(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgDivertedbanktransactionsThread);
+        }
+
+        private void ErrorlogApplicationAlertMerit(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgAlertMeritThread);
+        }
+
+        private void ErrorlogApplicationDuplicateDocno(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgDuplicateDocnoThread);
+        }
+
+        private void ErrorlogApplicationUnauditdavconozeros(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgUnauditdavconozerosThread);
+        }
+
+        private void ErrorlogApplicationBSANotinBSApplication(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgBSANotinBSApplicationThread);
+        }
+
+        private void ErrorlogApplicationPVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgPVouchersnotinbsaThread);
+        }
+
+        private void ErrorlogApplicationRVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgRVouchersnotinbsaThread);
+        }
+
+        private void ErrorlogApplicationJVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgJVouchersnotinbsaThread);
+        }
+
+        private void ErrorlogApplicationBVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgBVouchersnotinbsaThread);
+        }
+
+        private void ErrorlogApplicationsave(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon, string lcAuditcode)
+        {
+            try
+            {
+                if (loTable.Rows.Count == 0)
+                    return;
+                List<string> LiRefnumber = new List<string>();
+                List<string> LiActdate = new List<string>();
+                List<string> LiCode = new List<string>();
+                List<string> LiDescription = new List<string>();
+                foreach (DataRow loRow in loTable.Rows)
+                {
+                    LiRefnumber.Add(Convert.ToString(loRow[A.Msg.cMsgActualcolumaRefnumber]));
+                    LiActdate.Add(Convert.ToString(loRow[A.Msg.cMsgActualcolumaactdate]));
+                    LiCode.Add(Convert.ToString(loRow[A.Msg.cMsgActualcolumaCode]));
+                    LiDescription.Add(Convert.ToString(loRow[A.Msg.cDiscription]));
+                }
+                OracleCommand lcCommand = loLdcommon.gcConn.CreateCommand();
+                lcCommand.CommandText = A.Msg.cMsgBminsertinto + lcAuditcode + A.Msg.cMsgErrorlogvalues;
+                lcCommand.CommandType = CommandType.Text;
+                lcCommand.BindByName = true;
+                lcCommand.ArrayBindCount = LiRefnumber.Count;
+                lcCommand.Parameters.Add(new OracleParameter(A.Msg.cMsgActualauditreportcode, OracleDbType.Char, LiCode.ToArray(), ParameterDirection.Input));
+                lcCommand.Parameters.Add(new OracleParameter(A.Msg.cMsgActualdescription, OracleDbType.Char, LiDescription.ToArray(), ParameterDirection.Input));
+                lcCommand.Parameters.Add(new OracleParameter(A.Msg.cMsgActualrefnumber, OracleDbType.Char, LiRefnumber.ToArray(), ParameterDirection.Input));
+                lcCommand.Parameters.Add(new OracleParameter(A.Msg.cMsgActualactdate, OracleDbType.Char, LiActdate.ToArray(), ParameterDirection.Input));
+                lcCommand.ExecuteNonQuery();
+                lcCommand.Dispose(); lcCommand = null;
+            }
+            catch (Exception ex)
+            {
+                loLdcommon.gcErrormessage = A.Msg.cMsgStaerrormsg + " " + ex.Message;
+            }
+        }
+        #endregion
+
         #endregion
     }
 }
