@@ -26,3 +26,35 @@ CREATE TABLE caccount (
 );
 CREATE TABLE superuser (nusr_id numeric, cusername varchar(50));
 CREATE TABLE tauditdetails (cacctcode varchar(20), cvou_no varchar(10), cint_yn varchar(1));
+
+-- AuditBranchmismatchsave
+-- the back office's voucher lines and document lines, the log the voucher trigger keeps, the steps of a run
+CREATE TABLE IF NOT EXISTS tvoucher (cfirmnumber varchar(4), nfinancialyear numeric, cvoucherno varchar(10), dvoudate date, cslno varchar(14), cbranchcode varchar(4), cdrcr char(1), cauditcode varchar(4));
+CREATE TABLE IF NOT EXISTS tdocvou (cfirmnumber varchar(4), nfinancialyear numeric, cvoucherno varchar(10), dvoudate date, cslno varchar(14), cbranchcode varchar(4));
+CREATE TABLE IF NOT EXISTS tvoucherlog (cslno varchar(14), coldbranchcode varchar(4), cbranchcode varchar(4), cauditcode varchar(4));
+CREATE OR REPLACE FUNCTION tvoucher_log() RETURNS trigger AS $$
+BEGIN
+  INSERT INTO tvoucherlog VALUES (NEW.cslno, OLD.cbranchcode, NEW.cbranchcode, NEW.cauditcode);
+  RETURN NEW;
+END $$ LANGUAGE plpgsql;
+CREATE OR REPLACE TRIGGER trg_tvoucher_log AFTER UPDATE ON tvoucher FOR EACH ROW EXECUTE FUNCTION tvoucher_log();
+CREATE TABLE IF NOT EXISTS tbmprocess (nprocessid numeric, cfirmnumber varchar(4), nfinancialyear numeric, cstep varchar(30), dstep date);
+-- one result table a report code
+CREATE TABLE IF NOT EXISTS tbm_dupv (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_dupa (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_nadc (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_nadv (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_dbtr (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_almr (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_dupd (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_uavz (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_bsna (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_pvnb (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_rvnb (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_jvnb (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_bvnb (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_bm01 (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_bm02 (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_bm03 (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_bm04 (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);
+CREATE TABLE IF NOT EXISTS tbm_bm05 (creportcode varchar(4), cdescription varchar(4), crefnumber varchar(10), cslno varchar(14), cbranchcode varchar(4), dactdate date);

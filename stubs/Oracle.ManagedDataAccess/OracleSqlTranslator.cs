@@ -34,6 +34,7 @@ namespace Oracle.ManagedDataAccess.Client
             QuotedUpperNames(laTokens);
             laTokens = OuterJoins(laTokens);
             AliasFromSubqueries(laTokens);
+            AllTriggers(laTokens);
             taBinds = Binds(laTokens, tlBindByName);
             var loSql = new StringBuilder();
             foreach (Token loToken in laTokens) loSql.Append(loToken.Text);
@@ -330,6 +331,20 @@ namespace Oracle.ManagedDataAccess.Client
             var loText = new StringBuilder();
             foreach (Token loToken in taTokens) loText.Append(loToken.Text);
             return loText.ToString();
+        }
+
+        // ALTER TABLE t ENABLE|DISABLE ALL TRIGGERS -> ENABLE|DISABLE TRIGGER USER (PostgreSQL's ALL would take the system triggers too).
+        private static void AllTriggers(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnAll = Next(taTokens, i), lnTriggers = lnAll < 0 ? -1 : Next(taTokens, lnAll);
+                if ((taTokens[i].Is("ENABLE") || taTokens[i].Is("DISABLE")) && lnTriggers >= 0 && taTokens[lnAll].Is("ALL") && taTokens[lnTriggers].Is("TRIGGERS"))
+                {
+                    taTokens[lnAll].Text = "TRIGGER";
+                    taTokens[lnTriggers].Text = "USER";
+                }
+            }
         }
 
         // :name binds become $n: by name, one number a name; by position, one number an occurrence.

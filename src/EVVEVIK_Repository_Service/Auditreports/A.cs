@@ -123,7 +123,7 @@ namespace Auditreports
             public const string cMsgBmcode2columns = " (CREPORTCODE, CDESCRIPTION, CREFNUMBER, CSLNO, CBRANCHCODE, DACTDATE)";
             public const string cMsgBmcode3columns = " (CREPORTCODE, CDESCRIPTION, CREFNUMBER, CSLNO, CBRANCHCODE, DACTDATE)";
             public const string cMsgBmalertcolumns = " (CREPORTCODE, CDESCRIPTION, CREFNUMBER, CSLNO, CBRANCHCODE, DACTDATE)";
-            public const string cMsgBmselect = " SELECT :code, :description, ";
+            public const string cMsgBmselect = " SELECT CAST(:code AS VARCHAR(4)), CAST(:description AS VARCHAR(4)), ";
             public const string cMsgBmfrom = ".CVOUCHERNO, CSLNO, CBRANCHCODE, DVOUDATE FROM TVOUCHER ";
             public const string cMsgBmwhere = " WHERE CVOUCHERNO = :refnumber";
             public const string cMsgBmand = " AND ";

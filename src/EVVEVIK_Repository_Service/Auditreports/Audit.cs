@@ -438,7 +438,7 @@ namespace Auditreports
                                     }
                             }
 
-                            if (!string.IsNullOrWhiteSpace(lcErrorInsert))
+                            if (!string.IsNullOrWhiteSpace(lcErrorInsert) && LiRefnumber.Count > 0)
                             {
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
@@ -460,6 +460,7 @@ namespace Auditreports
                                 }
                                 lcCommand.ExecuteNonQuery();
                                 llSlnobind = false;
+                                LiRefnumber.Clear(); LiActdate.Clear(); LiSlno.Clear(); LiCode.Clear(); LiDescription.Clear();
                             }
                         }
                     }
@@ -620,7 +621,7 @@ namespace Auditreports
                             }
                             else
                             {
-                                if (!Convert.ToString(loDupapp.Rows[0][A.Msg.cMsgActualcolumavalue]).Equals(Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cDiscription])))
+                                if (loDupapp.Rows.Count == 1 && !Convert.ToString(loDupapp.Rows[0][A.Msg.cMsgActualcolumavalue]).Equals(Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cDiscription])))
                                 {
                                     LiMeta.Add(Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cMsgActualcolumaactdate]));
                                     LiValue.Add(Convert.ToString(loDupapp.Rows[0][A.Msg.cMsgActualcolumavalue]));
@@ -1092,6 +1093,7 @@ namespace Auditreports
                     Thread.Sleep(30000);
                 }
 
+                lcCommand.Parameters.Clear(); lcCommand.ArrayBindCount = 0;
                 lcCommand.CommandText = A.Msg.cMsgDisableTrigger;
                 lcCommand.CommandType = CommandType.Text;
                 lcCommand.ExecuteNonQuery();
@@ -1206,6 +1208,7 @@ namespace Auditreports
                     lcUpdtranrep.Rollback();
 
 
+                lcCommand.Parameters.Clear(); lcCommand.ArrayBindCount = 0;
                 lcCommand.CommandText = A.Msg.cMsgDisableTrigger;
                 lcCommand.CommandType = CommandType.Text;
                 lcCommand.ExecuteNonQuery();
