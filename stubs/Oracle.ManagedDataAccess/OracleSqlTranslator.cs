@@ -46,6 +46,7 @@ namespace Oracle.ManagedDataAccess.Client
             Rownum(laTokens);
             ToDateMonthNames(laTokens);
             RrYearMasks(laTokens);
+            AllTriggers(laTokens);
             taBinds = Binds(laTokens, tlBindByName);
             var loSql = new StringBuilder();
             foreach (Token loToken in laTokens) loSql.Append(loToken.Text);
@@ -574,6 +575,20 @@ namespace Oracle.ManagedDataAccess.Client
                     else if (taTokens[j].Is(")")) lnDepth--;
                     else if (lnDepth == 0 && taTokens[j].Is(",")) llMask = true;
                     else if (lnDepth == 0 && llMask && taTokens[j].Kind == Kind.String) taTokens[j].Text = taTokens[j].Text.Replace("RR", "YY").Replace("rr", "yy");
+                }
+            }
+        }
+
+        // ALTER TABLE t ENABLE|DISABLE ALL TRIGGERS -> ENABLE|DISABLE TRIGGER USER (PostgreSQL's ALL would take the system triggers too).
+        private static void AllTriggers(List<Token> taTokens)
+        {
+            for (int i = 0; i < taTokens.Count; i++)
+            {
+                int lnAll = Next(taTokens, i), lnTriggers = lnAll < 0 ? -1 : Next(taTokens, lnAll);
+                if ((taTokens[i].Is("ENABLE") || taTokens[i].Is("DISABLE")) && lnTriggers >= 0 && taTokens[lnAll].Is("ALL") && taTokens[lnTriggers].Is("TRIGGERS"))
+                {
+                    taTokens[lnAll].Text = "TRIGGER";
+                    taTokens[lnTriggers].Text = "USER";
                 }
             }
         }
