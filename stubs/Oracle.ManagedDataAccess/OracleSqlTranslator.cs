@@ -28,7 +28,6 @@ namespace Oracle.ManagedDataAccess.Client
         public static string Translate(string tcSql, bool tlBindByName, out List<string> taBinds)
         {
             List<Token> laTokens = Decode(Tokenize(tcSql));
-            ReplaceWithEmptyString(laTokens);
             EmptyStringsAsNull(laTokens);
             Sysdate(laTokens);
             Minus(laTokens);
@@ -518,18 +517,6 @@ namespace Oracle.ManagedDataAccess.Client
                 if (!taTokens[lnType].Is("INTEGER") || !taTokens[lnAs].Is("AS")) continue;
                 taTokens[lnType].Text = "numeric";
                 taTokens[lnClose].Text = ")::integer";
-            }
-        }
-
-        // Oracle's REPLACE(s, x, '') removes x; as NULL, PostgreSQL's replace would give NULL: that '' stays a string (runs before EmptyStringsAsNull).
-        private static void ReplaceWithEmptyString(List<Token> taTokens)
-        {
-            for (int i = 0; i < taTokens.Count; i++)
-            {
-                int lnOpen = Next(taTokens, i);
-                if (!taTokens[i].Is("REPLACE") || lnOpen < 0 || !taTokens[lnOpen].Is("(")) continue;
-                int lnClose = Closing(taTokens, lnOpen), lnLast = Previous(taTokens, lnClose), lnComma = Previous(taTokens, lnLast);
-                if (taTokens[lnLast].Kind == Kind.String && taTokens[lnLast].Text == "''" && taTokens[lnComma].Is(",")) taTokens[lnLast].Text = "''::text";
             }
         }
 
