@@ -513,10 +513,10 @@ namespace Auditreports
             return tcValue == null ? null : tcValue.Replace("'", "''");
         }
 
-        // Decrypts a value the back office stores encrypted (mode 1); here the stored form is the Base64 of its UTF-8 text.
+        // Decrypts a value the back office stores encrypted: the same decryption as getAuditJournal's DecryptText.
         private string DecPwd(string tcValue, int tnMode, Ldcommon.ldclasslibrary loLdcommon)
         {
-            return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(tcValue.Trim()));
+            return DecryptText(tcValue.Trim(), tnMode, loLdcommon);
         }
     }
 }
