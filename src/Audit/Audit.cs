@@ -273,8 +273,8 @@ namespace Auditreports
                 lcSqlstring = " SELECT a.crossguid," +
                           " nvl(b.DESCRIPTION,' ') AS ORDERSTATUS," +
                           " nvl(c.FORMTYPEDESCRIPTION,' ') AS FORMTYPE," +
-                          " TO_CHAR(a.FORMSUBMITTEDTIME,'DD-MON-YYYY HH:MM')  AS FORMSUBMITTEDTIME," +
-                          " TO_CHAR(a.ORDERDATE,'DD-MON-YYYY HH:MM')  AS ORDERDATE," +
+                          " TO_CHAR(a.FORMSUBMITTEDTIME,'DD-MON-YYYY HH:MI')  AS FORMSUBMITTEDTIME," +
+                          " TO_CHAR(a.ORDERDATE,'DD-MON-YYYY HH:MI')  AS ORDERDATE," +
                           " a.FORMUSERID," +
                           " a.AUSTRACID," +
                           " a.ORDERNO," +
@@ -333,7 +333,7 @@ namespace Auditreports
                 lcSqlstring = lcSqlstring + " and '" + tdEnddate.ToString("dd-MMM-yyyy") +
                           "' and a.auditid in(select  /*+ INDEX(delbrok_audit DELBROK_AUDIT_FIRMNUMBER) */ min(auditid) " +
                           "   from DELBROK_AUDIT where FIRMNUMBER=a.FIRMNUMBER";
-                lcSqlstring = lcSqlstring + " and TXNDATE between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+                lcSqlstring = lcSqlstring + " and trunc(TXNDATE) between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
                 lcSqlstring = lcSqlstring + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' group by FIRMNUMBER,TXNNUMBER";
                 lcSqlstring += ")";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);

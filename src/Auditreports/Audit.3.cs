@@ -156,7 +156,7 @@ namespace Auditreports
                     {
                         lcOperatorcode = " AND OPERATORCODE IN (" + BindOperatorCodes(tcOperatorCode, laParameters) + ")";
                     }
-                    lcSqlQuery = @"SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MM:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
+                    lcSqlQuery = @"SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip from (
                                                     SELECT M.AUDITDATE, NVL(M.BRANCH_RECORDNUMBER,M.RECORDNUMBER) RECORDNUMBER, AM.USAGE, NVL(M.BRANCH_RECORDDATE,M.RECORDDATE) RECORDDATE, A.OPERATORNAME OPERATOR,
                                                     M.ACTIVITY,AM.Shortdescription, M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname
@@ -168,7 +168,7 @@ namespace Auditreports
                         lcSqlQuery += @"
                                                     AND NVL(M.DATAORIGIN,0)=0)";
                         lcSqlQuery += " UNION ALL ";
-                        lcSqlQuery += @"SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MM:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
+                        lcSqlQuery += @"SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip from (
                                                     SELECT M.AUDITDATE, NVL(M.BRANCH_RECORDNUMBER,M.RECORDNUMBER) RECORDNUMBER, AM.USAGE, NVL(M.BRANCH_RECORDDATE,M.RECORDDATE) RECORDDATE, A.OPERATORNAME OPERATOR,
                                                     M.ACTIVITY,AM.Shortdescription, M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname
@@ -226,7 +226,7 @@ namespace Auditreports
                             }
                     }
 
-                    lcSqlQuery = @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MM:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
+                    lcSqlQuery = @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip from (
                                                     SELECT M.AUDITDATE, NVL(M.BRANCH_RECORDNUMBER,M.RECORDNUMBER) RECORDNUMBER, AM.USAGE, NVL(M.BRANCH_RECORDDATE,M.RECORDDATE) RECORDDATE, A.OPERATORNAME OPERATOR,
                                                     M.ACTIVITY,AM.Shortdescription, M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname,
@@ -253,7 +253,7 @@ namespace Auditreports
                         laParameters.Add(new OracleParameter("VOUCHERTO", tcVoucherTo));
                     }
 
-                    lcSqlQuery = @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MM:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,ADDITIONALINFO,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
+                    lcSqlQuery = @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,ADDITIONALINFO,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip 
                                     FROM (
                                     SELECT * 
@@ -295,7 +295,7 @@ namespace Auditreports
                     if (loLdcommon.glRestrictAuditlogofLDBO && llResult)
                     {
                         lcSqlQuery += " UNION ALL ";
-                        lcSqlQuery += @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MM:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,ADDITIONALINFO,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
+                        lcSqlQuery += @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,ADDITIONALINFO,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip 
                                     FROM (
                                     SELECT * 

@@ -174,7 +174,7 @@ namespace Auditreports {
                                 sqlQuery = $" insert into genaudit";
                                 sqlQuery += $" select urloaduniq, gareaname, areaid, areaname, pcode, gtime, digital,label, actualtime,uploadtime,milestone,falsegr,reason from"
                                     + $" (select distinct a.urloaduniq, a.gareaname, c.eareaid as areaid, c.eareaname as areaname, a.pcode, TO_CHAR(a.gdate,'DD/MM/YYYY') as gtime, a.digital,"
-                                    + $" a.label, TO_CHAR(a.gdate,'DD/MM/YYYY HH24:MM:SS') as actualtime, TO_CHAR(a.gdate,'DD/MM/YYYY HH24:MM:SS') as uploadtime, '' as milestone, '' as falsegr"
+                                    + $" a.label, TO_CHAR(a.gdate,'DD/MM/YYYY HH24:MI:SS') as actualtime, TO_CHAR(a.gdate,'DD/MM/YYYY HH24:MI:SS') as uploadtime, '' as milestone, '' as falsegr"
                                     + $" , '' as reason from gendashes a left join genaudit b on a.urloaduniq=b.urloaduniq"
                                     + $" inner join geoareas c on a.gareaname=c.eareaname"
                                     + $" where b.urloaduniq is null) w";

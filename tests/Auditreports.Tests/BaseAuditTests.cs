@@ -78,7 +78,7 @@ namespace Auditreports.Tests
         [InlineData(1, "SELECT areaid || '|' || gareaname FROM genaudit WHERE urloaduniq = 'U1'", "E1|NRTH")]
         [InlineData(3, "SELECT areaid || '|' || areaname || '|' || gareaname FROM genaudit WHERE urloaduniq = 'U2'", "E2|STH|STH")]
         [InlineData(4, "SELECT string_agg(urloaduniq || '=' || gareaname, ',' ORDER BY urloaduniq) FROM gendashes", "U1=NRTH,U2=STH")]
-        [InlineData(5, "SELECT areaid || '|' || gtime || '|' || digital FROM genaudit WHERE urloaduniq = 'U1'", "E1|05/03/2026|D1")]
+        [InlineData(5, "SELECT areaid || '|' || gtime || '|' || digital || '|' || actualtime FROM genaudit WHERE urloaduniq = 'U1'", "E1|05/03/2026|D1|05/03/2026 10:20:30")]
         public void BaseAuditInsertSyncsWithGeoareas(int tnIndicator, string tcCheck, string tcExpected)
         {
             var loLdcommon = Common();

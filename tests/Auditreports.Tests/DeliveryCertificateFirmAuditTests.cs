@@ -109,6 +109,16 @@ namespace Auditreports.Tests
         }
 
         [Fact]
+        public void FirmBehaviourTakesTheFirstAndLastDayOfThePeriod()
+        {
+            string Names(DateTime tdStart, DateTime tdEnd) => string.Join(",", Array.ConvertAll(new Audit().getAuditFirmBehaviour(Db.Common(), tdStart, tdEnd, 1, "INV1")
+                .Tables["AuditFirm"].Select("", "AUDITFIRMNAME"), r => (string)r["AUDITFIRMNAME"]));
+
+            Assert.Equal("Visit A,Visit B", Names(new DateTime(2026, 3, 5), new DateTime(2026, 3, 10)));
+            Assert.Equal("Visit B", Names(new DateTime(2026, 3, 10), new DateTime(2026, 3, 10)));
+        }
+
+        [Fact]
         public void FirmBehaviourRestrictedModeAddsTheSecondSelectSortedByDate()
         {
             var loLdcommon = Db.Common();

@@ -86,6 +86,16 @@ namespace Auditreports.Tests
             Assert.Equal(("Open", "AQI="), ((string)loFirst["ORDERSTATUS"], (string)loFirst["BROKERDEVICEID"]));
         }
 
+        [Fact]
+        public void DelBrokDeviceKeepsEndDayTimesAndShowsMinutes()
+        {
+            Db.Exec("INSERT INTO delbrok_audit (auditid, txnnumber, firmnumber, txndate, formsubmittedtime, brokernumberprod_1, brokernumberev_1) VALUES " +
+                "(5, 503, '1', '2026-03-31 14:30:00', '2026-03-31 14:30:00', 9, 9)");
+            DataTable loTable = new Audit().getAuditDelBrokDevice(From, To, 0, "", Db.Common());
+
+            Assert.Equal("31-MAR-2026 02:30", (string)loTable.Select("TXNNUMBER = '503'")[0]["FORMSUBMITTEDTIME"]);
+        }
+
         [Theory]
         [InlineData("", new[] { "H2", "H1" })]
         [InlineData("11", new[] { "H1" })]

@@ -22,7 +22,7 @@ namespace Auditreports.Tests
                 "INSERT INTO screenmaster VALUES (10, '" + Enc("Journal Voucher") + "')",
                 "INSERT INTO usermaster VALUES ('G1')",
                 "INSERT INTO auditmaster (auditdate, recorddate, recordnumber, branch_recordnumber, activitycode, dataorigin, financialyear, screencode, activity, operatorid, devicename, operatoripwan, operatorcode, firmnumber, branchcode, departmentunitcode, screenname, productvendor) VALUES " +
-                "(oracle.date '2026-03-05 10:00:00', DATE '2026-03-05', 101, NULL, 1, 0, 2026, 10, '" + Enc("Saved") + "', 'G1', 'PC1', '" + Enc("10.0.0.1") + "', 'OP1', '1', 'B1', 'U1', 'JV', 'notbase64!'), " +
+                "(oracle.date '2026-03-05 10:20:00', DATE '2026-03-05', 101, NULL, 1, 0, 2026, 10, '" + Enc("Saved") + "', 'G1', 'PC1', '" + Enc("10.0.0.1") + "', 'OP1', '1', 'B1', 'U1', 'JV', 'notbase64!'), " +
                 "(oracle.date '2026-03-06 11:00:00', DATE '2026-03-06', 102, 7, 1, 2, 2026, 10, '" + Enc("Edited") + "', 'G2', 'PC2', '" + Enc("10.0.0.2") + "', 'OP2', '1', 'B2', 'U2', 'JV', NULL), " +
                 "(oracle.date '2026-03-07 12:00:00', DATE '2026-03-07', 103, NULL, 974, 0, 2026, 10, 'x', 'G1', 'PC1', 'y', 'OP1', '1', 'B1', 'U1', 'JV', NULL), " +
                 "(oracle.date '2026-05-01 09:00:00', DATE '2026-05-01', 104, NULL, 1, 0, 2026, 10, 'x', 'G1', 'PC1', 'y', 'OP1', '1', 'B1', 'U1', 'JV', NULL)");
@@ -44,7 +44,7 @@ namespace Auditreports.Tests
             Assert.Equal("MSG1057: No of records fetched: 2", loLdcommon.gcErrormessage);
             Assert.Equal("7,101", Vouchers(loSet));
             DataRow loRow = loSet.Tables[0].Rows[1];
-            Assert.Equal(("05-03-2026", "ADD", "Added", "JV", "PC1"), ((string)loRow["VOUCHERDATE"], (string)loRow["USAGE"], (string)loRow["SHORTDESCRIPTION"], (string)loRow["SCREENNAME"], (string)loRow["HOST"]));
+            Assert.Equal(("05-03-2026", "05-03-2026 10:20:00", "ADD", "Added", "JV", "PC1"), ((string)loRow["VOUCHERDATE"], (string)loRow["AUDITDATE"], (string)loRow["USAGE"], (string)loRow["SHORTDESCRIPTION"], (string)loRow["SCREENNAME"], (string)loRow["HOST"]));
         }
 
         [Fact]

@@ -5,8 +5,8 @@ namespace Auditreports
     {
         public const string WHERE = "WHERE";
         public const string EQUALS = "=";
-        public const string GT = ">";
-        public const string LT = "<";
+        public const string GT = ">=";
+        public const string LT = "<=";
         public const string AppDTF_OracleWhere = "dd/MM/yyyy";
         public const string TimeFromDay = " 00:00:00";
     }
