@@ -148,7 +148,7 @@ namespace Auditreports
                 moLdcommon = loLdcommon;
                 mdDailstarthitdate = tdDailstarthitdate;
                 mdDailendhitdate = tdDailendhitdate;
-                mcFiredfrom = tcFiredfrom;
+                mcFiredfrom = tcFiredfrom.Trim() == "ABSTRACT" ? "Z" : tcFiredfrom;
                 mnEntiremenu = tnEntiremenu;
                 mcMenuoption = tcMenuoption;
                 mnEntireoperator = tnEntireoperator;

@@ -62,6 +62,20 @@ namespace Auditreports.Tests
             Assert.Null(loLdcommon.gcConn);
         }
 
+        // ABSTRACT: every module, in the AUDIT_LOG tables and in the three workers' tables (menus 1 and 2).
+        [Fact]
+        public void DailhitAbstractFillsTheWorkerTablesOfEveryModule()
+        {
+            var loLdcommon = Common();
+            DataSet loSet = new Audit().getDailhit(loLdcommon, From, To, "ABSTRACT", 1, "", 1, "");
+
+            Assert.Equal("Records : 4", loLdcommon.gcErrormessage);
+            Assert.Equal(new[] { "SALES", "SALES", "SALES", "STOCK" }, Array.ConvertAll(loSet.Tables["auditlog"].Select("", "TABLENAME"), r => (string)r["TABLENAME"]));
+            Assert.Equal(new[] { "Sale Entry:meera:1", "Sale Entry:ravi:2", "Stock View:meera:1" },
+                Array.ConvertAll(loSet.Tables["menu"].Select("", "HEAD, OPERATOR_NAME"), r => r["HEAD"] + ":" + r["OPERATOR_NAME"] + ":" + r["ACCESSCOUNT"]));
+            Assert.Equal(new[] { "U1:2", "U2:1", "U2:1" }, Array.ConvertAll(loSet.Tables["operator"].Select("", "HEAD, ACCESSCOUNT DESC"), r => r["HEAD"] + ":" + r["ACCESSCOUNT"]));
+        }
+
         [Fact]
         public void DailhitRefusesClosedConnectionAndEndBeforeStart()
         {
