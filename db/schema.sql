@@ -305,6 +305,9 @@ CREATE TABLE IF NOT EXISTS firm_brok_pnl (
   settlementpbdate date, modifieddate date, approved_date date, vip_startdate date, vip_enddate date, brokerdeviceid bytea
 );
 CREATE TABLE IF NOT EXISTS currency (currencyid numeric, currencyprefix varchar(10));
+-- an account's family (guardian-link) record and its dealer record: getHrtBlockAudit's family and dealer filters
+CREATE TABLE IF NOT EXISTS account_family (firmnumber varchar(10), accountcode varchar(20), guardianlinkcode varchar(20), secguardianlinkcode varchar(20));
+CREATE TABLE IF NOT EXISTS account_dealer (firmnumber varchar(10), accountcode varchar(20), subdealbranch varchar(20), team_tl varchar(20), introducersubbran varchar(20));
 CREATE TABLE IF NOT EXISTS cdtmonth (trademonth varchar(10), firmnumber varchar(10), load_flag varchar(1));
 CREATE TABLE IF NOT EXISTS firm_brok_audit (auditid numeric, firmnumber varchar(10), txnnumber numeric, sequence_no numeric);
 CREATE TABLE IF NOT EXISTS delbrok_audit (

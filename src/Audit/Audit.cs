@@ -186,7 +186,8 @@ namespace Auditreports
                     "                   ,String2_Agg(name(a.approved_user),'!')  as approved_user " +
                     "                  ,String2_Agg(nvl(to_char(a.approved_date,'dd-Mon-yy HH24:MI:SS'),' '),'!') as approved_date " +
                     "                  ,String2_Agg(BINARYBASE64(a.BROKERDEVICEID),'!') as BROKERDEVICEID " +
-                    "                 from firm_brok_pnl a  ,currency v  where a.currencytype=v.currencyid(+) " +
+                    "                 from firm_brok_pnl a  ,currency v ,account_family f ,account_dealer e  where a.currencytype=v.currencyid(+) " +
+                    " and a.firmnumber=f.firmnumber(+) and a.accountcode=f.accountcode(+) and a.firmnumber=e.firmnumber(+) and a.accountcode=e.accountcode(+) " +
                     " and a.hedgeroundturnflag='F'  ";
                 lcSqlstring = lcSqlstring + " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' ";
                 lcSqlstring = lcSqlstring + "              and ('" + tdHrtBlockStartdate.ToString("dd-MMM-yyyy") + "' between vip_startdate and vip_enddate ";

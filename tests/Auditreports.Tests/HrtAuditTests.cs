@@ -23,6 +23,8 @@ namespace Auditreports.Tests
                 "(2, 11, 101, 60, 2, 'F', 'N', '1', 'MAR26', 'AC2', 'B3', 'N', NULL, NULL, 'M1', NULL, '2026-03-01', '2026-03-31'), " +
                 "(1, 12, 102, 70, 3, 'F', 'N', '1', 'APR26', 'AC3', 'B1', 'Y', 7, NULL, NULL, NULL, '2026-03-01', '2026-03-31'), " +
                 "(1, 13, 100, 80, 4, 'F', 'N', '1', 'MAR26', 'AC1', 'B1', 'Y', 7, NULL, NULL, NULL, '2026-03-01', '2026-03-31')",
+                "INSERT INTO account_dealer (firmnumber, accountcode, subdealbranch) VALUES ('1', 'AC 1', 'D1'), ('1', 'AC2', 'D2')",
+                "INSERT INTO account_family (firmnumber, accountcode, guardianlinkcode) VALUES ('1', 'AC 1', 'G1'), ('1', 'AC2', 'G2')",
                 "INSERT INTO orderstatus VALUES ('O', 'Open')",
                 "INSERT INTO delbrok_audit (auditid, txnnumber, firmnumber, txndate, brokernumberprod_1, brokernumberev_1, orderstatus, customerstatus, overriddenprod_1, brokerdeviceid) VALUES " +
                 "(1, 500, '1', '2026-03-05 09:00:00', 7, 8, 'O', 'A', 'Y', '\\x0102'), (2, 500, '1', '2026-03-06', 7, 8, 'X', 'A', 'N', NULL), " +
@@ -40,7 +42,7 @@ namespace Auditreports.Tests
 
         public void Dispose()
         {
-            Db.Exec("DELETE FROM currency", "DELETE FROM cdtmonth", "DELETE FROM firm_broker", "DELETE FROM firm_brok_audit", "DELETE FROM firm_brok_pnl",
+            Db.Exec("DELETE FROM currency", "DELETE FROM cdtmonth", "DELETE FROM firm_broker", "DELETE FROM firm_brok_audit", "DELETE FROM firm_brok_pnl", "DELETE FROM account_dealer", "DELETE FROM account_family",
                 "DELETE FROM orderstatus", "DELETE FROM delbrok_audit", "DELETE FROM xv6hrtaudit", "DELETE FROM xv6sysopers", "DELETE FROM xv6hrtblock",
                 "DELETE FROM xv6hrtfirstopen", "DELETE FROM xv6transaction", "DELETE FROM xv6hrt", "DELETE FROM xv6nicmember", "DELETE FROM xv6branch");
         }
@@ -70,6 +72,24 @@ namespace Auditreports.Tests
             DataSet loSet = new Audit().getHrtBlockAudit(loLdcommon, From, To, 1, tcAccount, tnIgnore);
 
             Assert.Equal("10", loSet.Tables[0].Rows[0]["PNL"]);
+        }
+
+        // Sub-branch path with a dealer or family filter: the accounts of that code only.
+        [Theory]
+        [InlineData(true, "D1", "10")]
+        [InlineData(false, "G2", "11")]
+        public void HrtBlockAuditDealerAndFamilyFilters(bool tlDealer, string tcCode, string tcExpected)
+        {
+            var loLdcommon = Db.Common();
+            loLdcommon.gcBranchid = "A1";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "B1", "B3" };
+            loLdcommon.gnDealerfilter = tlDealer ? 1 : 0;
+            loLdcommon.gnFamilyfilter = tlDealer ? 0 : 1;
+            loLdcommon.gaSubbranchcode = new[] { tcCode };
+            DataSet loSet = new Audit().getHrtBlockAudit(loLdcommon, From, To, 1, "", 1);
+
+            Assert.Equal(tcExpected, loSet.Tables[0].Rows[0]["PNL"]);
         }
 
         [Theory]
