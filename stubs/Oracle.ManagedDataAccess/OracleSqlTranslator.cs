@@ -261,7 +261,7 @@ namespace Oracle.ManagedDataAccess.Client
                     else if (lcWord == "WHERE" && lnWhere < 0) lnWhere = i;
                     else if (lnWhere >= 0 && (lcWord == "GROUP" || lcWord == "ORDER" || lcWord == "HAVING" || lcWord == "UNION" || lcWord == "EXCEPT"
                         || lcWord == "INTERSECT" || lcWord == "CONNECT" || lcWord == "START")) { lnEnd = i; break; }
-                    else if (lnWhere < 0 && (lcWord == "JOIN" || lcWord == "GROUP" || lcWord == "ORDER" || lcWord == "UNION")) return false;
+                    else if (lnFrom >= 0 && lnWhere < 0 && (lcWord == "JOIN" || lcWord == "GROUP" || lcWord == "ORDER" || lcWord == "UNION")) return false;
                 }
             }
             if (lnFrom < 0 || lnWhere < 0) return false;

@@ -24,7 +24,7 @@ namespace Auditreports.Tests
                 "(1, 12, 102, 70, 3, 'F', 'N', '1', 'APR26', 'AC3', 'B1', 'Y', 7, NULL, NULL, NULL, '2026-03-01', '2026-03-31'), " +
                 "(1, 13, 100, 80, 4, 'F', 'N', '1', 'MAR26', 'AC1', 'B1', 'Y', 7, NULL, NULL, NULL, '2026-03-01', '2026-03-31')",
                 "INSERT INTO account_dealer (firmnumber, accountcode, subdealbranch) VALUES ('1', 'AC 1', 'D1'), ('1', 'AC2', 'D2')",
-                "INSERT INTO account_family (firmnumber, accountcode, guardianlinkcode) VALUES ('1', 'AC 1', 'G1'), ('1', 'AC2', 'G2')",
+                "INSERT INTO account_family (firmnumber, accountcode, guardianlinkcode) VALUES ('1', 'AC2', 'G2')",
                 "INSERT INTO orderstatus VALUES ('O', 'Open')",
                 "INSERT INTO delbrok_audit (auditid, txnnumber, firmnumber, txndate, brokernumberprod_1, brokernumberev_1, orderstatus, customerstatus, overriddenprod_1, brokerdeviceid) VALUES " +
                 "(1, 500, '1', '2026-03-05 09:00:00', 7, 8, 'O', 'A', 'Y', '\\x0102'), (2, 500, '1', '2026-03-06', 7, 8, 'X', 'A', 'N', NULL), " +
