@@ -22,7 +22,7 @@ namespace Auditreports
 
                 if (Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess)
                 {
-                    loLdcommon.gcErrormessage = "This programe can not run on 64 bit operatingsystem as Oracle is 32 bits, please change your target platform to x86 from 'Build' of 'Properties'.";
+                    loLdcommon.gcErrormessage = "This programe can not run as a 32 bit process on 64 bit operatingsystem, please change your target platform to x64 from 'Build' of 'Properties'.";
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
                         loLdcommon.gcConn.Close();
@@ -98,7 +98,7 @@ namespace Auditreports
                 lcSelectsql += "FROM receipt r, ";
                 lcSelectsql += "audit_master N ";
                 lcSelectsql += "WHERE r.rt_trntype IN ('OR','OA') AND r.rt_firmnumber = :lcFirmnumber ";
-                lcSelectsql += $"AND r.rt_transdate BETWEEN TO_DATE('{ tdAuditstartdate.ToString("dd/MMM/yyyy") }')   AND TO_DATE('{ tdAuditenddate.ToString("dd/MMM/yyyy") }') ";
+                lcSelectsql += $"AND r.rt_transdate BETWEEN TO_DATE('{ tdAuditstartdate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture) }','DD/MM/YYYY')   AND TO_DATE('{ tdAuditenddate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture) }','DD/MM/YYYY') ";
                 lcSelectsql += "AND r.rt_posted = 1 ";
                 lcSelectsql += "AND r.rt_firmnumber = N.firmnumber and r.rt_trntype in ('OR','OA') ";
                 lcSelectsql += "AND UPPER(TRIM(N.am_funtion)) = 'PA') M,";

@@ -139,7 +139,7 @@ namespace Auditreports
                 }
                 else
                 {
-                    if (tcOperatorCode.IndexOf("1") > 0)
+                    if (tcOperatorCode.IndexOf("1") >= 0)
                         llResult = true;
                     else
                         llResult = false;
@@ -162,7 +162,7 @@ namespace Auditreports
                                                     M.ACTIVITY,AM.Shortdescription, M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname
                                                     FROM AUDITNATUREMASTER AM,( OPERATORMASTER A RIGHT OUTER  JOIN AUDITMASTER M ON M.OPERATORCODE=A.CODE) LEFT OUTER JOIN  
                                                     SCREENMASTER S ON M.SCREENCODE=S.CODE LEFT OUTER JOIN USERMASTER U ON M.OPERATORID=U.GLOBALIDTAG WHERE M.ACTIVITYCODE=AM.CODE AND M.FIRMNUMBER=:FIRMNUMBER" + lcOperatorcode + @"
-                                                    AND M.AUDITDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"') AND M.AUDITDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')" + lcBranchWhere;
+                                                    AND M.AUDITDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + @"','DD-MM-YYYY') AND M.AUDITDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY')" + lcBranchWhere;
                     if (loLdcommon.glRestrictAuditlogofLDBO && llResult)
                     {
                         lcSqlQuery += @"
@@ -174,7 +174,7 @@ namespace Auditreports
                                                     M.ACTIVITY,AM.Shortdescription, M.SCREENNAME, M.SERVERIP, M.PRODUCTNAME, M.PRODUCTVERSION, M.PRODUCTVENDOR, M.PROXIEDIP, M.OPERATORID, M.ACTIVITYCODE, S.METADATA MENU,'' Host,M.DEVICENAME devicename,m. operatoripwan operatorip,AM.OSNAME osname
                                                     FROM ( OPERATORMASTER A RIGHT OUTER  JOIN AUDITMASTER M ON M.OPERATORCODE=A.CODE) LEFT OUTER JOIN  
                                                     SCREENMASTER S ON M.SCREENCODE=S.CODE LEFT OUTER JOIN USERMASTER U ON M.OPERATORID=U.GLOBALIDTAG LEFT OUTER JOIN AUDITNATUREMASTER AM ON M.ACTIVITYCODE=AM.CODE WHERE M.FIRMNUMBER=:FIRMNUMBER" + lcOperatorcode + @"
-                                                    AND M.AUDITDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"') AND M.AUDITDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')" + lcBranchWhere;
+                                                    AND M.AUDITDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + @"','DD-MM-YYYY') AND M.AUDITDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY')" + lcBranchWhere;
                         lcSqlQuery += @"
                                                     AND NVL(M.DATAORIGIN,0)=2)
                                                     ORDER BY AUDITDATE DESC";
@@ -200,12 +200,12 @@ namespace Auditreports
                     }
                     if (tnVoucherDate == 1)
                     {
-                        lcVoucherdatecode = " AND RECORDDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"')  AND RECORDDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')";
+                        lcVoucherdatecode = " AND RECORDDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + @"','DD-MM-YYYY')  AND RECORDDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY')";
                     }
                     else
                     {
-                        lcVoucherdatecode = "  AND M.AUDITDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"','DD-MM-YYYY') 
-                                             AND M.AUDITDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "','DD-MM-YYYY')";
+                        lcVoucherdatecode = "  AND M.AUDITDATE>=TO_DATE('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + @"','DD-MM-YYYY') 
+                                             AND M.AUDITDATE<=TO_DATE('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY')";
                     }
                     switch (Math.Abs(tnSortingFilter))
                     {
@@ -221,7 +221,7 @@ namespace Auditreports
                             }
                         case 3: // OPERATOR GROUP
                             {
-                                lcSortingcode = " ORDER BY 6 ASC";
+                                lcSortingcode = " ORDER BY 5 ASC";
                                 break;
                             }
                     }
@@ -253,7 +253,7 @@ namespace Auditreports
                         laParameters.Add(new OracleParameter("VOUCHERTO", tcVoucherTo));
                     }
 
-                    lcSqlQuery = @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,ADDITIONALINFO,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
+                    lcSqlQuery = @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH24:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,ADDITIONALINFO,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip 
                                     FROM (
                                     SELECT * 
@@ -283,19 +283,19 @@ namespace Auditreports
                                               AND  M.FIRMNUMBER = :FIRMNUMBER
                                            AND  NVL(M.DATAORIGIN,0)        IN (0,2)
                                               " + lcBranchWhere + lcOperatorcode + lcVouchercode + @"
-                                           AND  M.AUDITDATE                 >= TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"')
-                                           and m.AUDITDATE                  <= TO_DATE('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')";
+                                           AND  M.AUDITDATE                 >= TO_DATE('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + @"','DD-MM-YYYY')
+                                           and m.AUDITDATE                  <= TO_DATE('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY')";
                     if (loLdcommon.glRestrictAuditlogofLDBO && llResult)
                     {
                         lcSqlQuery += " AND NVL(M.DATAORIGIN,0)=0";
                     }
                     lcSqlQuery += @"
                                            )
-                                    ) ";
+                                    ) CL ";
                     if (loLdcommon.glRestrictAuditlogofLDBO && llResult)
                     {
                         lcSqlQuery += " UNION ALL ";
-                        lcSqlQuery += @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,ADDITIONALINFO,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
+                        lcSqlQuery += @" SELECT TO_CHAR(AUDITDATE,'DD-MM-YYYY HH24:MI:SS') AUDITDATE,RECORDNUMBER VOUCHERNO,USAGE, to_char(RECORDDATE,'DD-MM-YYYY') VOUCHERDATE,OPERATOR,ACTIVITY,MENU,ADDITIONALINFO,Shortdescription,devicename host,operatorip systemip,osname,SCREENNAME,
                                     SERVERIP,productname,productversion,productvendor,proxiedip 
                                     FROM (
                                     SELECT * 
@@ -324,8 +324,8 @@ namespace Auditreports
                                            WHERE  M.FIRMNUMBER = :FIRMNUMBER
                                            AND  NVL(M.DATAORIGIN,0)        IN (0,2)
                                               " + lcBranchWhere + lcOperatorcode + lcVouchercode + @"
-                                           AND  M.AUDITDATE                 >= TO_DATE('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + @"')
-                                           and m.AUDITDATE                  <= TO_DATE('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')";
+                                           AND  M.AUDITDATE                 >= TO_DATE('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + @"','DD-MM-YYYY')
+                                           and m.AUDITDATE                  <= TO_DATE('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY')";
                         lcSqlQuery += " AND NVL(M.DATAORIGIN,0)=2";
                         lcSqlQuery += @"
                                            )
@@ -333,12 +333,12 @@ namespace Auditreports
                     }
                     else
                     {
-                        lcSqlQuery += " ORDER BY AUDITDATE DESC";
+                        lcSqlQuery += " ORDER BY CL.AUDITDATE DESC";
                     }
                 }
                 if (lcSqlQuery.Contains(":FIRMNUMBER"))
                     laParameters.Add(new OracleParameter("FIRMNUMBER", loLdcommon.gcFirmnumber));
-                if (lcSqlQuery.Contains(":BRANCHCODE"))
+                if (Regex.IsMatch(lcSqlQuery, ":BRANCHCODE\\b"))
                     laParameters.Add(new OracleParameter("BRANCHCODE", loLdcommon.gcBranchcode));
                 for (int lnSubbranchhocnt = 0; lnSubbranchhocnt <= loLdcommon.gaSubbranchho.Length - 1; lnSubbranchhocnt++)
                     if (lcSqlQuery.Contains(":BRANCHCODE" + lnSubbranchhocnt))
@@ -353,13 +353,17 @@ namespace Auditreports
                     {
                         if (tcOperation == "CLAIM")
                         {
-                            laDatatable.DefaultView.Sort = "AUDITDATE DESC";
+                            // AUDITDATE is DD-MM-YYYY HH24:MI:SS text: sort on it as YYYYMMDD HH24:MI:SS
+                            laDatatable.Columns.Add("AUDITDATESORT", typeof(string), "SUBSTRING(AUDITDATE,7,4)+SUBSTRING(AUDITDATE,4,2)+SUBSTRING(AUDITDATE,1,2)+SUBSTRING(AUDITDATE,11,9)");
+                            laDatatable.DefaultView.Sort = "AUDITDATESORT DESC";
                         }
                         else
                         {
                             laDatatable.DefaultView.Sort = "ACTIVITY,AUDITDATE";
                         }
                         laDatatable = laDatatable.DefaultView.ToTable();
+                        if (laDatatable.Columns.Contains("AUDITDATESORT"))
+                            laDatatable.Columns.Remove("AUDITDATESORT");
                     }
                 }
                 string lcAssessmentcode = string.Empty;
@@ -382,10 +386,14 @@ namespace Auditreports
                         lcDestinationcode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["osname"]), 1, loLdcommon);
                         lcFormcode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["proxiedip"]), 1, loLdcommon);
                         lcNaturecode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["productvendor"]), 1, loLdcommon);
-                        laDatatable.Rows[lnRow]["MENU"] = lcAssessmentcode;
-                        laDatatable.Rows[lnRow]["ACTIVITY"] = lcRiskcode;
-                        laDatatable.Rows[lnRow]["OPERATOR"] = lcPolicycode;
-                        laDatatable.Rows[lnRow]["systemip"] = lcMastercode;
+                        if (!string.IsNullOrEmpty(lcAssessmentcode))
+                            laDatatable.Rows[lnRow]["MENU"] = lcAssessmentcode;
+                        if (!string.IsNullOrEmpty(lcRiskcode))
+                            laDatatable.Rows[lnRow]["ACTIVITY"] = lcRiskcode;
+                        if (!string.IsNullOrEmpty(lcPolicycode))
+                            laDatatable.Rows[lnRow]["OPERATOR"] = lcPolicycode;
+                        if (!string.IsNullOrEmpty(lcMastercode))
+                            laDatatable.Rows[lnRow]["systemip"] = lcMastercode;
                         if (!string.IsNullOrEmpty(lcOrigincode))
                             laDatatable.Rows[lnRow]["host"] = lcOrigincode;
                         if (!string.IsNullOrEmpty(lcDestinationcode))

@@ -149,8 +149,8 @@ namespace Auditreports
                 lcComm = lcComm + " and a.modname not like 'Journal%' and lower(a.MODNAME) not in ('transaction','nostro transfer','cash flow','order pass') ";
                 lcComm = lcComm + " and a.excfirmcode in  (0,:firmno";
                 loParams.Add(new OracleParameter("firmno", loLdcommon.gcFirmnumber));
-                lcComm = lcComm + ") and a.trandate between to_date('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')";
-                lcComm = lcComm + " and to_date('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')";
+                lcComm = lcComm + ") and a.trandate between to_date('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mm-yyyy')";
+                lcComm = lcComm + " and to_date('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mm-yyyy')";
                 lcComm = lcComm + " " + lcaccountCondition + lcBranchCondition + lcBranchCodeCondition;
                 lcComm = lcComm + " order by Break_opt,a.trandate,a.trantime";
 
@@ -244,8 +244,8 @@ namespace Auditreports
                 lcComm = lcComm + " and a.excfirmcode in  (0,:firmno";
                 loParams.Add(new OracleParameter("firmno", loLdcommon.gcFirmnumber));
                 lcComm = lcComm + ") and a.tagcode='AC' ";
-                lcComm = lcComm + " and a.trandate between to_date('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')";
-                lcComm = lcComm + " and to_date('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')" + lcOperatorCondition;
+                lcComm = lcComm + " and a.trandate between to_date('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mm-yyyy')";
+                lcComm = lcComm + " and to_date('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mm-yyyy')" + lcOperatorCondition;
                 lcComm = lcComm + " order by BREAK_OPT,A.TRANDATE desc,A.TRANTIME desc,A.VERNAME ";
 
                 OracleDataAdapter loAdapter = new  OracleDataAdapter(lcComm, loLdcommon.gcConn);

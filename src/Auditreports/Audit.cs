@@ -60,7 +60,7 @@ namespace Auditreports
 				string[] laOperators = new string[0];
 				if (tnSelectioncriteria==1)
 				{	
-					if (tcOperator.Trim() != string.Empty)
+					if (!string.IsNullOrWhiteSpace(tcOperator))
 					{	
 						laOperators = SplitQuotedList(tcOperator.Replace("ops$corp.example\\","") + "'");
 						lcOperator = lcOperator + "AND al.OPERATOR IN (SELECT es.USER_ID FROM ldb_effected_Staff es WHERE es.Effected_staff IN(" + string.Join(", ", laOperators.Select((s, n) => ":op" + n.ToString())) + " )) ";
@@ -70,7 +70,7 @@ namespace Auditreports
 				}
 				else
 				{
-					if (tcOperator.Trim() != string.Empty)
+					if (!string.IsNullOrWhiteSpace(tcOperator))
 					{
 						if (tnSelectioncriteria==2)
 						{
@@ -265,7 +265,7 @@ namespace Auditreports
 				{
 					if (Regex.Match(ex.StackTrace.ToString(), ":line ").Index > 0)
 					{
-						lcErrorLine = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(": line ", 0) + 6));
+						lcErrorLine = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
 					}
 				}
 				loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Method: " + MethodBase.GetCurrentMethod().Name + ": Line:   " + lcErrorLine;

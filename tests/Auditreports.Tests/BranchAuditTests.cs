@@ -44,6 +44,7 @@ namespace Auditreports.Tests
         [InlineData(3, "'Ravi Rao", false, new[] { "R1", "R2" })]
         [InlineData(1, "", false, new string[0])]
         [InlineData(1, "", true, new[] { "R8", "R9" })]
+        [InlineData(1, null, true, new[] { "R8", "R9" })]
         public void BranchAuditSelectionCriteriaAndRestriction(int tnSelectioncriteria, string tcOperator, bool tlRestrict, string[] taExpected)
         {
             var loLdcommon = Db.Common();

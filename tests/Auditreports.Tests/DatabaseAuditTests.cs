@@ -38,6 +38,8 @@ namespace Auditreports.Tests
 
         [Theory]
         [InlineData("RAV", false, new[] { "RAVI" })]
+        [InlineData("rav", false, new[] { "RAVI" })]
+        [InlineData(null, true, new[] { "MEERA", "LDBO", "RAVI" })]
         [InlineData("", true, new[] { "MEERA", "LDBO", "RAVI" })]
         [InlineData("RAVI", true, new[] { "RAVI" })]
         [InlineData("RAVI,LDBO", true, new[] { "LDBO" })]

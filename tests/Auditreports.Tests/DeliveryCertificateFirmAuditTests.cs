@@ -1,6 +1,7 @@
 // Tests of getAuditDelivery, getAuditTerminalBrok, getAuditPhyCertificate and getAuditFirmBehaviour (src/Auditreports/Auditreports/).
 using System;
 using System.Data;
+using System.Linq;
 using Xunit;
 
 namespace Auditreports.Tests
@@ -85,6 +86,25 @@ namespace Auditreports.Tests
                 (string)loRow["FCG_BRACHNM"], (string)loRow["FCG_OPRNAM"], (string)loRow["FCG_CTGDES"], (string)loRow["FLG_PHYMTC"]));
         }
 
+        [Fact]
+        public void PhyCertificateUnderAnotherCultureWithAFamilyHeadOfSeveralOperatorsAndFirms()
+        {
+            Db.Exec("INSERT INTO tbl_operational (fcg_sakcod, fcg_codnum, fcg_oprnum, fcg_oprcod, fcg_oprnam) VALUES ('01', 'C1', 'O9', 'OP', 'Ravi Joint'), ('02', 'C1', 'O1', 'OP', 'Other Firm')");
+            var loCulture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                var loLdcommon = Db.Common("01");
+                DataTable loTable = new Audit().getAuditPhyCertificate(loLdcommon, From, To, 1, "", 1).Tables[0];
+                Assert.Equal("Record Count:2", loLdcommon.gcErrormessage);
+                Assert.Equal("Ravi", loTable.Select("FCG_CODNUM = 'C1'").Single()["FCG_OPRNAM"]);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = loCulture;
+            }
+        }
+
         [Theory]
         [InlineData(1, "'C2'", null, "C2")]
         [InlineData(2, "C2", null, "C1")]
@@ -119,13 +139,13 @@ namespace Auditreports.Tests
         }
 
         [Fact]
-        public void FirmBehaviourRestrictedModeAddsTheSecondSelectSortedByDate()
+        public void FirmBehaviourRestrictedModeListsEachRowOnceSortedByDate()
         {
             var loLdcommon = Db.Common();
             loLdcommon.glRestrictAuditlogofLDBO = true;
             DataTable loTable = new Audit().getAuditFirmBehaviour(loLdcommon, From, To, 0, "").Tables[0];
 
-            Assert.Equal(8, loTable.Rows.Count);
+            Assert.Equal(4, loTable.Rows.Count);
             Assert.Equal(new DateTime(2026, 3, 10), loTable.Rows[0]["AUDITDATE"]);
         }
 

@@ -56,6 +56,28 @@ namespace Auditreports.Tests
             Assert.Equal(("Journal Voucher", "Saved", "RAVI", "10.0.0.1", "WIN", "notbase64!", "U1/101"),
                 ((string)loRow["MENU"], (string)loRow["ACTIVITY"], (string)loRow["OPERATOR"], (string)loRow["SYSTEMIP"], (string)loRow["OSNAME"], (string)loRow["PRODUCTVENDOR"], (string)loRow["ADDITIONALINFO"]));
             Assert.Equal("U2/7", (string)loSet.Tables[0].Select("VOUCHERNO = 7").Single()["ADDITIONALINFO"]);
+            DataRow loPlain = loSet.Tables[0].Select("VOUCHERNO = 103").Single();
+            Assert.Equal(("x", "y"), ((string)loPlain["ACTIVITY"], (string)loPlain["SYSTEMIP"]));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ClaimSortsByAuditDateAcrossMonths(bool tlRestrict)
+        {
+            var loLdcommon = Db.Common();
+            loLdcommon.glRestrictAuditlogofLDBO = tlRestrict;
+            Assert.Equal("104,103,7,101", Vouchers(new Audit().getAuditJournal(loLdcommon, From, new DateTime(2026, 5, 31), 1, "", 1, "", "", 0, 0, "CLAIM")));
+        }
+
+        [Fact]
+        public void BranchAmendmentOperatorGroupSortsByOperator()
+        {
+            Db.Exec("INSERT INTO auditmaster (auditdate, recorddate, recordnumber, activitycode, dataorigin, financialyear, activity, operatorcode, firmnumber) VALUES " +
+                "(oracle.date '2026-03-08 09:00:00', DATE '2026-03-08', 105, 1, 0, 2026, 'z', 'OP2', '1')");
+            var loLdcommon = Db.Common();
+            loLdcommon.gnFinancialyear = 2026;
+            Assert.StartsWith("105,", Vouchers(new Audit().getAuditJournal(loLdcommon, From, To, 1, "", 1, "", "", 0, 3, "BranchAmendment")));
         }
 
         [Theory]

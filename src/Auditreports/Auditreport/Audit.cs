@@ -44,15 +44,14 @@ namespace Auditreports
                 }
                 if (string.IsNullOrWhiteSpace(tcOperator))
                     IsSOCUser = true;
-                else if (tcOperator.IndexOf(Constants.IsAdminUser) > 0)
+                else if (tcOperator.IndexOf(Constants.IsAdminUser) >= 0)
                     IsSOCUser = true;
                 else
                     IsSOCUser = false;
                 string strOperator = string.Empty;
-                if (!tcOperator.Trim()
-                    .Equals(string.Empty))
+                if (!string.IsNullOrWhiteSpace(tcOperator))
                 {
-                    strOperator = "AND (UPPER(OPERATOR) LIKE '%" + tcOperator.Replace(Constants.SingleQuote, "''") + "%')";
+                    strOperator = "AND (UPPER(OPERATOR) LIKE UPPER('%" + tcOperator.Replace(Constants.SingleQuote, "''") + "%'))";
                 }
                 else
                 {
@@ -79,8 +78,8 @@ namespace Auditreports
                 SqlStatement += " WHERE EXISTS (SELECT 1 FROM ";
                 SqlStatement += "(select distinct standardfile from userlocator) B where/* + */ ";
                 SqlStatement = SqlStatement + " locatorfilename = B.standardfile) " + strOperator;
-                SqlStatement = SqlStatement + " AND/* +gateway(user_private_cons) */  ADTIMESTAMP between '" + tdStartdate.ToString(Constants.DateFormatString) + "'";
-                SqlStatement = SqlStatement + " and '" + tdEnddate.ToString(Constants.DateFormatString) + "'";
+                SqlStatement = SqlStatement + " AND/* +gateway(user_private_cons) */  ADTIMESTAMP between '" + tdStartdate.ToString(Constants.DateFormatString, System.Globalization.CultureInfo.InvariantCulture) + "'";
+                SqlStatement = SqlStatement + " and '" + tdEnddate.ToString(Constants.DateFormatString, System.Globalization.CultureInfo.InvariantCulture) + "'";
                 // Restrict Audit Log for SOC/LD Admin
                 if (loLdcommon.glRestrictAuditlogofLDBO && IsSOCUser)
                 {
@@ -105,14 +104,14 @@ namespace Auditreports
                     SqlStatement += " WHERE EXISTS (SELECT 1 FROM ";
                     SqlStatement += "(select distinct standardfile from userlocator) B where/* + */ ";
                     SqlStatement += " locatorfilename = B.standardfile) ";
-                    SqlStatement = SqlStatement + " AND/* +gateway(user_private_cons) */  ADTIMESTAMP between '" + tdStartdate.ToString(Constants.DateFormatString) + "'";
-                    SqlStatement = SqlStatement + " and '" + tdEnddate.ToString(Constants.DateFormatString) + "'";
+                    SqlStatement = SqlStatement + " AND/* +gateway(user_private_cons) */  ADTIMESTAMP between '" + tdStartdate.ToString(Constants.DateFormatString, System.Globalization.CultureInfo.InvariantCulture) + "'";
+                    SqlStatement = SqlStatement + " and '" + tdEnddate.ToString(Constants.DateFormatString, System.Globalization.CultureInfo.InvariantCulture) + "'";
                     SqlStatement += " Order by 9 desc ";
                 }
                 else
                 {
                     SqlStatement += " Order by";
-                    SqlStatement += " 9 desc ";
+                    SqlStatement += " 1 desc ";
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(SqlStatement, loLdcommon.gcConn);
                 int Result = loLdcommon.moDataadapter.Fill(AuditData);

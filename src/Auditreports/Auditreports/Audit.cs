@@ -260,7 +260,8 @@ namespace Auditreports
                 cmdLDE = cmdLDE
                 + "   INNER JOIN TBL_CATEGORY ON TBL_OPERATIONAL.FCG_OPRCOD = TBL_CATEGORY.FCG_OPRCOD" + "\n";
                 cmdLDE = cmdLDE
-                + "  INNER JOIN TBL_OPERATIONAL FTBL_OPERATIONAL ON GENERALMASTER.FCG_FMLYHED = FTBL_OPERATIONAL.FCG_CODNUM" + "\n";
+                + "  INNER JOIN TBL_OPERATIONAL FTBL_OPERATIONAL ON GENERALMASTER.FCG_FMLYHED = FTBL_OPERATIONAL.FCG_CODNUM AND FTBL_OPERATIONAL.FCG_SAKCOD = :firmno" + "\n"
+                + "      AND FTBL_OPERATIONAL.FCG_OPRNUM = (SELECT MIN(HTBL_OPERATIONAL.FCG_OPRNUM) FROM TBL_OPERATIONAL HTBL_OPERATIONAL WHERE HTBL_OPERATIONAL.FCG_SAKCOD = :firmno AND HTBL_OPERATIONAL.FCG_CODNUM = GENERALMASTER.FCG_FMLYHED)" + "\n";
                 cmdLDE = cmdLDE
                 + "  INNER JOIN DEALER ON GENERALMASTER.FCG_SAKCOD = DEALER.FCG_SAKCOD" + "\n";
                 cmdLDE = cmdLDE
@@ -273,8 +274,8 @@ namespace Auditreports
                 + "  INNER JOIN BRANCHMASTER ON GENERALMASTER.FBR_CODE = BRANCHMASTER.FBR_BRNCOD" + "\n";
                 cmdLDE = cmdLDE
                 + "   WHERE     LDG_NAMCOD.FCG_SAKCOD = :firmno" + tmpcmbr + cmbranchwisebr + cmsubwisebr;
-                cmdLDE = cmdLDE + "  AND (LDG_NAMCOD.FDT_ACCOPN >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "')" + "\n";
-                cmdLDE = cmdLDE + "  AND (LDG_NAMCOD.FDT_ACCOPN <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "')" + "\n";
+                cmdLDE = cmdLDE + "  AND (LDG_NAMCOD.FDT_ACCOPN >= TO_DATE('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY'))" + "\n";
+                cmdLDE = cmdLDE + "  AND (LDG_NAMCOD.FDT_ACCOPN <= TO_DATE('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY'))" + "\n";
 
                 cmdLDE = cmdLDE
                 + "  ORDER BY GENERALMASTER.FBR_CODE," + "\n";

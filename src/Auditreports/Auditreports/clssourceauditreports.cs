@@ -130,7 +130,7 @@ namespace Auditreports
                 if (loLdcommon.glRestrictAuditlogofLDBO && glcheckshiftaccountcode)
                 {
                     lcSqlCmd += @"
-						UNION ALL
+						UNION
 						SELECT 
 						C.Firmname AS LDCName, 
 						A.Firmnumber,	
@@ -240,7 +240,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(exp.StackTrace, "ORA-").Index > 0)
                     {
-                        lcOranet = Convert.ToString(exp.StackTrace.Substring(exp.StackTrace.IndexOf("ORA-", 0) + 6));
+                        lcOranet = Convert.ToString(exp.StackTrace.Substring(exp.StackTrace.IndexOf("ORA-", 0) + 4));
                     }
                 }
 
