@@ -1,6 +1,7 @@
 // Tests of getAuditLockTable and getAuditMFNotional (src/15.0_Audit_21_sep/Auditreport/Class/Audit.cs).
 using System;
 using System.Data;
+using System.Globalization;
 using Xunit;
 
 namespace Auditreports.Tests
@@ -15,7 +16,7 @@ namespace Auditreports.Tests
             Db.Exec("INSERT INTO superuser VALUES (1, 'RAVI'), (2, 'MEERA')",
                 "INSERT INTO caccount (nfirm_id, naccntid, cacccode, caccname, defunct, cfax, nuniqrec) VALUES (1, 10, 'A001', 'Alpha', 'N', '022-1', 7), (1, 11, 'A002', 'Beta', 'N', '022-2', 8)",
                 "INSERT INTO cmacnthist (nuniqrec, nfirm_id, naccntid, nbranch_id, nlastupd_userid, lckacc, defunct, dmodified, cidacctcode, ctractno, cfax_no) VALUES " +
-                "(100, 1, 10, 5, 1, 1, 'N', DATE '2026-03-05', 'A001', 'T1  ', '022-9'), (101, 1, 11, 6, 2, 0, 'N', DATE '2026-03-06', 'A002', 'T2', NULL), " +
+                "(100, 1, 10, 5, 1, 1, 'N', TIMESTAMP '2026-03-05 10:30:00', 'A001', 'T1  ', '022-9'), (101, 1, 11, 6, 2, 0, 'N', DATE '2026-03-06', 'A002', 'T2', NULL), " +
                 "(102, 1, 10, 5, 1, 0, 'N', DATE '2026-05-01', 'A001', 'T3', NULL), (103, 2, 10, 5, 1, 0, 'N', DATE '2026-03-07', 'A001', 'T4', NULL)",
                 "INSERT INTO tauditdetails VALUES ('A001', 'AE2', '0'), ('A002', 'JV', '0')");
         }
@@ -56,12 +57,33 @@ namespace Auditreports.Tests
         }
 
         [Theory]
-        [InlineData(0, new[] { 100 })]
-        [InlineData(1, new[] { 101, 100 })]
-        public void MFNotionalBranchFilters(int tnSubho, int[] taExpected)
+        [InlineData("en-US")]
+        [InlineData("de-DE")]
+        public void BothReportsTakeChangesOfTheEndDayInAnyCulture(string tcCulture)
+        {
+            CultureInfo loCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(tcCulture);
+            try
+            {
+                DataTable loTable = new Audit().getAuditLockTable(From, new DateTime(2026, 3, 5), "", Db.Common());
+                Assert.Equal(100m, ((DataRow)Assert.Single(loTable.Rows))["NUNIQREC"]);
+                DataSet loSet = new Audit().getAuditMFNotional(Db.Common(), From, new DateTime(2026, 3, 5), 1, "", 1);
+                Assert.Equal(100m, ((DataRow)Assert.Single(loSet.Tables[0].Rows))["NUNIQREC"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = loCulture;
+            }
+        }
+
+        [Theory]
+        [InlineData("01", 0, new[] { 100 })]
+        [InlineData("01", 1, new[] { 101, 100 })]
+        [InlineData("0", 0, new[] { 101, 100 })]
+        public void MFNotionalBranchFilters(string tcBranchid, int tnSubho, int[] taExpected)
         {
             var loLdcommon = Db.Common();
-            loLdcommon.gcBranchid = "01";
+            loLdcommon.gcBranchid = tcBranchid;
             loLdcommon.gcBranchcode = "5";
             loLdcommon.gnSubho = tnSubho;
             loLdcommon.gaSubbranchho = new[] { "5", "6" };

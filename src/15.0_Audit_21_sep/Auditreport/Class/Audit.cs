@@ -100,8 +100,8 @@ namespace Auditreports
                                             AD.CINT_YN) AUC";
                     lcSqlStatement += " ON(AUC.CACCTCODE                = CMACNTHIST.CIDACCTCODE)";
                     lcSqlStatement += " WHERE (CMACNTHIST.NFIRM_ID = :firm)";
-                    lcSqlStatement += " AND CMACNTHIST.DMODIFIED BETWEEN '" + tdAuditstartdate.ToString("dd/MMM/yyyy") + "'";
-                    lcSqlStatement += " AND '" + tdAuditenddate.ToString("dd/MMM/yyyy") + "'" + strOprcondition;
+                    lcSqlStatement += " AND TRUNC(CMACNTHIST.DMODIFIED) BETWEEN '" + tdAuditstartdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                    lcSqlStatement += " AND '" + tdAuditenddate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'" + strOprcondition;
                     lcSqlStatement += " AND CACCOUNT.DEFUNCT IN('N','0','1')";
                     lcSqlStatement += " ORDER BY SCO.CUSERNAME,CMACNTHIST.DMODIFIED,CMACNTHIST.NUNIQREC,";
                     lcSqlStatement += " CMACNTHIST.DEFUNCT ,";
@@ -132,7 +132,7 @@ namespace Auditreports
                 if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line").Index > 0)
-                        lcStackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 6));
+                        lcStackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5));
                 }
 
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +
@@ -194,7 +194,7 @@ namespace Auditreports
                     {
                         if (loLdcommon.gcBranchid.Substring(0, 1) == "0")
                         {
-                            if (loLdcommon.gcBranchid != "O")
+                            if (loLdcommon.gcBranchid != "0")
                             {
                                 if (loLdcommon.gnSubho == 1)
                                 {
@@ -384,7 +384,7 @@ namespace Auditreports
                     lcSqlStatement += " WHERE (CMACNTHIST.NFIRM_ID = CACCOUNT.NFIRM_ID)";
                     lcSqlStatement += lcaccountcondition ;
                     lcSqlStatement += strsubbranch + "" + strfamily + "";
-                    lcSqlStatement += " AND (CMACNTHIST.DMODIFIED BETWEEN '" + tdAuditstartdate.ToString("dd/MMM/yyyy") + "' AND '" + tdAuditenddate.ToString("dd/MMM/yyyy") + "') ";
+                    lcSqlStatement += " AND (TRUNC(CMACNTHIST.DMODIFIED) BETWEEN '" + tdAuditstartdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' AND '" + tdAuditenddate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "') ";
                     lcSqlStatement += " ORDER BY CMACNTHIST.NUNIQREC DESC,CMACNTHIST.DMODIFIED DESC";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                     loLdcommon.moDataadapter.SelectCommand.BindByName = true;
@@ -415,7 +415,7 @@ namespace Auditreports
                 if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line").Index > 0)
-                        lcStackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 6));
+                        lcStackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5));
                 }
 
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +
