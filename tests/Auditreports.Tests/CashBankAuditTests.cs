@@ -101,9 +101,19 @@ namespace Auditreports.Tests
             Assert.Equal(new[] { "K Auditors", "K Auditors" }, Column(Run(loLdcommon, "Demat_Holding"), "AUDITORNAME"));
         }
 
+        [Fact]
+        public void HoldingModesDecryptTheAccountNumber()
+        {
+            Db.Exec("UPDATE ldclientmaster SET account_no = '" + Enc("AC1") + "' WHERE client_code = 'C1'");
+            Assert.Equal("AC1", Run(Db.Common(), "Share_Balance").Tables[0].Select("CLIENT_NAME = 'Ravi Shah'")[0]["ACCOUNT_NO"]);
+            Assert.Equal("AC1", Run(Db.Common(), "Demat_Holding").Tables[0].Select("OPERATOR_CODE = 'C1'")[0]["ACCOUNT_NO"]);
+        }
+
         [Theory]
         [InlineData("Operator", 0, "B01", new[] { "AC1" })]
+        [InlineData("Operator", 1, "B01", new[] { "AC1", "C2" })]
         [InlineData("Share_Balance", 1, "B0", new[] { "C2" })]
+        [InlineData("Demat_Holding", 1, "B01", new[] { "C2" })]
         public void BranchFilters(string tcOperation, int tnSubho, string tcBranchcode, string[] taExpected)
         {
             var loLdcommon = Db.Common();

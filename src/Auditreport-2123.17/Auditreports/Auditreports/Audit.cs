@@ -54,12 +54,12 @@ namespace Auditreports
                                 {
                                     if (tcOperation == "Operator")
                                     {
-                                        lcSubbranchstr = lcSubbranchstr + "(mm.branch_code like '" + loLdcommon.gcBranchcode + "%'";
-                                        lcSubbranchstr = lcSubbranchstr + " or mm.branch_code='" + loLdcommon.gcBranchcode + "')";
+                                        lcSubbranchstr = lcSubbranchstr + "(mm.branch_code like '" + loLdcommon.gaSubbranchho[i] + "%'";
+                                        lcSubbranchstr = lcSubbranchstr + " or mm.branch_code='" + loLdcommon.gaSubbranchho[i] + "')";
                                     }
                                     else
                                     {
-                                        lcSubbranchstr = lcSubbranchstr + "(mm.branch_code like '" + loLdcommon.gcBranchcode + "%')";
+                                        lcSubbranchstr = lcSubbranchstr + "(mm.branch_code like '" + loLdcommon.gaSubbranchho[i] + "%')";
                                     }
                                     if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
@@ -414,6 +414,7 @@ namespace Auditreports
                     lcsqlcmd = lcsqlcmd + "and mm.scheme_code = bb.scheme_code ";
                     lcsqlcmd = lcsqlcmd + "and mm.branch_code = bb.branch_code ";
                     lcsqlcmd = lcsqlcmd + "and pp.scheme_code(+) = dd.scheme_code ";
+                    lcsqlcmd = lcsqlcmd + " " + lcSubbranchstr + lcSubbranchstrDealer;
                     lcsqlcmd = lcsqlcmd + " " + lcAccfilter;
                     lcsqlcmd = lcsqlcmd + "group by aa.acct_operator_code, aa.acct_operator_name, bb.co_operator_name, mm.branch_code, mm.branch_name, cc.pan_number, cc.pan_exempted, bb.SSI_Number, pp.region_name, tt.sub_acct_code, dd.scheme_code, bb.scheme_code, gg.member_type, tt.company_code, ff.GL_code, bb.account_no, dd.account_no ";
                 }
@@ -430,7 +431,7 @@ namespace Auditreports
 
                     for (int i=0; i<= loTemptable.Rows.Count-1;i++)
                     {
-                        l_AccountNo= DecPwd(Convert.ToString(loTemptable.Rows[i]["accno"]), 1, loLdcommon);
+                        l_AccountNo= DecPwd(Convert.ToString(loTemptable.Rows[i]["dpino"]), 1, loLdcommon);
                         l_ClientName = DecPwd(Convert.ToString(loTemptable.Rows[i]["ShareholderName"]), 1, loLdcommon);
                         l_Pan_No = DecPwd(Convert.ToString(loTemptable.Rows[i]["panno"]), 1, loLdcommon);
                         l_SSINo = DecPwd(Convert.ToString(loTemptable.Rows[i]["ssino"]), 1, loLdcommon);
