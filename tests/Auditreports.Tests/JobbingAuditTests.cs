@@ -1,6 +1,7 @@
 // Tests of AuditJobbing and getAuditJobbingDevice (src/legacy-files/Auditreport/Auditreport/Audit.cs).
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -67,6 +68,22 @@ namespace Auditreports.Tests
 
             Assert.Equal(new[] { "J3", "J1", "J2" }, Jobs(loTable));
             Assert.Equal("Query Formed successfully: 3", loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void BothReportsRunUnderAnotherCulture()
+        {
+            CultureInfo loCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new[] { "J1", "J2" }, Jobs(new Audit().AuditJobbing(From, To, 0, "", Db.Common())));
+                Assert.Equal(new[] { "J3", "J1", "J2" }, Jobs(new Audit().getAuditJobbingDevice(From, To, 0, "", Db.Common())));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = loCulture;
+            }
         }
 
         [Theory]

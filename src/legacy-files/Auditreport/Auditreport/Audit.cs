@@ -100,10 +100,10 @@ namespace Auditreports
                 lSql += "INNER JOIN INVAMT invamti ON jobhisty.invnumb = invamti.INVNUMB AND invamti.INVTYPE = 'INVI' ";
                 lSql += "INNER JOIN INVAMT invamts ON jobhisty.invnumb = invamts.INVNUMB AND invamts.INVTYPE = 'INVS' ";
                 lSql += "INNER JOIN INVAMT invamtt ON jobhisty.invnumb = invamtt.INVNUMB AND invamtt.INVTYPE = 'INVT' ";
-                lSql = lSql + "WHERE ((JOBHISTY.POSTDATE BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS')";
-                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS'))";
-                lSql = lSql + " OR (INVOICE.INVDATE BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS')";
-                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS'))) ";
+                lSql = lSql + "WHERE ((JOBHISTY.POSTDATE BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD-MON-YYYY HH24:MI:SS')";
+                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD-MON-YYYY HH24:MI:SS'))";
+                lSql = lSql + " OR (INVOICE.INVDATE BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD-MON-YYYY HH24:MI:SS')";
+                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD-MON-YYYY HH24:MI:SS'))) ";
                 lSql = lSql + "AND jobhisty.firmnumb = " + loLdcommon.gcFirmnumber + " " + lcOperator;
                 lSql += Environment.NewLine;
                 lSql += " AND (jobhisty.JobFileNo LIKE '%STGC%' OR jobhisty.JobFileNo LIKE '%SWTC%') ";
@@ -127,7 +127,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        lcSTWhereError = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lcSTWhereError = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                     }
                 }
 
@@ -242,10 +242,10 @@ namespace Auditreports
                 lSql += "INNER JOIN INVAMT invamts ON jobhisty.invnumb = invamts.INVNUMB AND invamts.INVTYPE = 'INVS' ";
                 lSql = lSql + "INNER JOIN INVAMT invamtt ON jobhisty.invnumb = invamtt.INVNUMB AND invamtt.INVTYPE = 'INVT' ";
                 lSql = lSql + " WHERE jobhisty.firmnumb = " + loLdcommon.gcFirmnumber + " ";
-                lSql = lSql + " AND ((jobhisty.POSTDATE BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS')";
-                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS'))";
-                lSql = lSql + " OR (invoice.invdate BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS')";
-                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "', 'DD-MON-YYYY HH24:MI:SS'))) " + lcOperator;
+                lSql = lSql + " AND ((jobhisty.POSTDATE BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD-MON-YYYY HH24:MI:SS')";
+                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD-MON-YYYY HH24:MI:SS'))";
+                lSql = lSql + " OR (invoice.invdate BETWEEN TO_TIMESTAMP('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD-MON-YYYY HH24:MI:SS')";
+                lSql = lSql + " AND TO_TIMESTAMP('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD-MON-YYYY HH24:MI:SS'))) " + lcOperator;
                 lSql += " AND JOB.STATUS <> 'DEA' ORDER BY jobhisty.Jobfileno";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lSql, loLdcommon.gcConn);
@@ -266,7 +266,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        errorLog = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        errorLog = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                     }
                 }
 
