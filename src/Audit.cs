@@ -34,7 +34,7 @@ namespace Auditreports
                     lcSoundex += lcSoundex;
                     if (lnFind > 0)
                     {
-                        lcSoundex = lcSoundex.Substring((lnFind - 1), 27 + 32);
+                        lcSoundex = lcSoundex.Substring((lnFind - 1), 36);
                     }
                     lcreturn = "";
                     fnCounter2 = Strings.Len(tcValue) - 1;
@@ -64,7 +64,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, "line [0-9]+").Index > 0)
                     {
-                        lnlinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0, StringComparison.Ordinal) + 6));
+                        lnlinenumber = Convert.ToInt32(Regex.Match(ex.StackTrace, "line ([0-9]+)").Groups[1].Value);
                     }
                 }
                 loError.gcErrormessage = "ERROR: " + ex.Message + Environment.NewLine + "Function: (" + MethodBase.GetCurrentMethod().Name + Constants.vbCrLf + "Line number : " + lnlinenumber;
@@ -109,7 +109,7 @@ namespace Auditreports
                         return null;
                     }
                 }
-                if (tcOperator.IndexOf("LDBO") > 0)
+                if (tcOperator.IndexOf("LDBO") >= 0)
                 {
                     c7c8c4a383861c1367c439bed6994e657 = true;
                 }
@@ -120,9 +120,11 @@ namespace Auditreports
 
 
                 string lcuseridstatement = string.Empty;
+                string[] laOperator = new string[0];
                 if (!(tcOperator.Trim() == string.Empty))
                 {
-                    lcuseridstatement = lcuseridstatement + "and upper(Logon.Username) in ('" + tcOperator.Replace(",", "','") + "') " + Environment.NewLine;
+                    laOperator = tcOperator.Split(',');
+                    lcuseridstatement = lcuseridstatement + "and upper(Logon.Username) in (:op" + string.Join(",:op", Enumerable.Range(0, laOperator.Length)) + ") " + Environment.NewLine;
                 }
                 else
                 {
@@ -147,6 +149,7 @@ namespace Auditreports
                     strsql += "   from gssusers, gssuserlog Logon" + Environment.NewLine;
                     strsql += "  where gssusers.firmid= Logon.firmsid" + Environment.NewLine;
                     strsql += "  And gssusers.userid = Logon.computersid" + Environment.NewLine;
+                    strsql += "  " + lcuseridstatement + "   and Logon.username in (select username from gssusers where UPPER(operatorname) <> 'LDBO')" + Environment.NewLine;
                     strsql = strsql + "  and  (logontimestamp >= To_Date('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
                     strsql = strsql + "  and logontimestamp <= To_Date('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
                     strsql += ")) " + Environment.NewLine;
@@ -157,6 +160,11 @@ namespace Auditreports
                     strsql += "order by FiRMSID asc, logontimestamp Asc" + Environment.NewLine;
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(strsql, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                for (int lnOperator = 0; lnOperator < laOperator.Length; lnOperator++)
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("op" + lnOperator, laOperator[lnOperator]));
+                }
                 int bt = loLdcommon.moDataadapter.Fill(loTable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
@@ -183,7 +191,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, "line [0-9]+").Index > 0)
                     {
-                        lnlinenumber =  Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0, StringComparison.Ordinal) + 6));
+                        lnlinenumber =  Regex.Match(ex.StackTrace, "line ([0-9]+)").Groups[1].Value;
                     }
                 }
                 loLdcommon.gcErrormessage = "ERROR: " + ex.Message + Environment.NewLine + "Function: (" + MethodBase.GetCurrentMethod().Name +"Line number : " + lnlinenumber;
@@ -274,6 +282,7 @@ namespace Auditreports
                     strsql += "and GSSAPPL_PARAMS.firmid = gssusers.firmid" + Environment.NewLine;
                     strsql += "and GSSAPPL_PARAMS.userid = gssusers.userid" + Environment.NewLine;
                     strsql += "and GSSAPPL_PARAMS.userid = Logon.computersid" + Environment.NewLine;
+                    strsql += "and UPPER(gssusers.operatorname) <> 'LDBO'" + Environment.NewLine;
                     strsql = strsql + "and ((GSSAPPL_PARAMS.timestamp) >= to_date('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
                     strsql = strsql + "and (GSSAPPL_PARAMS.timestamp) <= to_date('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
                     strsql += ") ";
@@ -304,7 +313,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, "line [0-9]+").Index > 0)
                     {
-                        lnlinenumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0, StringComparison.Ordinal) + 6));
+                        lnlinenumber = Regex.Match(ex.StackTrace, "line ([0-9]+)").Groups[1].Value;
                     }
                 }
                 loLdcommon.gcErrormessage = "ERROR: " + ex.Message + Environment.NewLine + "Function: (" + MethodBase.GetCurrentMethod().Name +"Line number : " + lnlinenumber;

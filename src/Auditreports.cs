@@ -217,7 +217,7 @@ namespace Auditreports
 
                         if (Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
                         {
-                            strLineNumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                            strLineNumber = Regex.Match(ex.StackTrace, @":line \d+$").Value.Substring(6);
                         }
                     }
                 }

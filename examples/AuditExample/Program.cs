@@ -16,7 +16,7 @@ class Program
         string lcDataSource = Environment.GetEnvironmentVariable("AUDIT_DATA_SOURCE") ?? "localhost:5432/auditdb";
         string lcUser = Environment.GetEnvironmentVariable("AUDIT_USER") ?? "audit";
         string lcPassword = Environment.GetEnvironmentVariable("AUDIT_PASSWORD") ?? "audit";
-        var loConn = new OracleConnection("Data Source=" + lcDataSource + ";User Id=" + lcUser + ";Password=" + lcPassword + ";");
+        using var loConn = new OracleConnection("Data Source=" + lcDataSource + ";User Id=" + lcUser + ";Password=" + lcPassword + ";");
         loConn.Open();
         var loLdcommon = new Ldcommon.ldclasslibrary { gcConn = loConn, gcFirmnumber = args.Length > 2 ? args[2] : "1" };
 

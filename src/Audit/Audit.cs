@@ -141,7 +141,7 @@ namespace Auditreports
                     else
                     {
                         lcAccountcode = tcAccountcode.Replace(" ", string.Empty);
-                        lcWhat = " and ( Replace(a.accountcode,' ','') = :accountcode )";
+                        lcWhat = " and ( Replace(a.modified_user,' ','') = :accountcode )";
                     }
                 }
                 lcSqlstring = " select  /*+ RULE */ listagg(v.currencyprefix||amount,'*') within group ( order by a.currencytype) as amount " +
@@ -192,6 +192,7 @@ namespace Auditreports
                 lcSqlstring = lcSqlstring + " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' ";
                 lcSqlstring = lcSqlstring + "              and ('" + tdHrtBlockStartdate.ToString("dd-MMM-yyyy") + "' between vip_startdate and vip_enddate ";
                 lcSqlstring = lcSqlstring + "                  or  '" + tdHrtBlockEnddate.ToString("dd-MMM-yyyy") + "' between vip_startdate and vip_enddate ";
+                lcSqlstring = lcSqlstring + "                  or  vip_startdate between '" + tdHrtBlockStartdate.ToString("dd-MMM-yyyy") + "' and '" + tdHrtBlockEnddate.ToString("dd-MMM-yyyy") + "' ";
                 lcSqlstring = lcSqlstring + ")" + lcWhat + lcCommand + lcFilter;
                 lcSqlstring += " and exists (\n select trademonth from cdtmonth where firmnumber=a.firmnumber and upper(load_flag)='Y' and trademonth = a.trademonth) ";
                 lcSqlstring += "                 and a.auditid in (select  /*+ INDEX(firm_brok_audit CPTY_AUDIT_FIRMNUMBER) */ min(auditid) " +
@@ -268,7 +269,10 @@ namespace Auditreports
                     }
                 }
                 string tcOperators = string.Empty;
-                if (tcOperator.Trim() != string.Empty) { tcOperators += " and  BROKERNUMBERProd_1 in (" + tcOperator.Replace(" ", string.Empty) + ")"; tcOperators += " or BROKERNUMBERev_1 in(" + tcOperator.Replace(" ", string.Empty) + "))"; }
+                string[] laOperator = tcOperator.Trim() != string.Empty ? tcOperator.Replace(" ", string.Empty).Split(',') : new string[0];
+                string lcOperatorbinds = string.Empty;
+                for (int lnOperator = 0; lnOperator < laOperator.Length; lnOperator++) lcOperatorbinds += (lnOperator == 0 ? ":op" : ",:op") + lnOperator;
+                if (tcOperator.Trim() != string.Empty) { tcOperators += " and  BROKERNUMBERProd_1 in (" + lcOperatorbinds + ")"; tcOperators += " or BROKERNUMBERev_1 in(" + lcOperatorbinds + "))"; }
                 else { tcOperators = ")"; }
 
                 lcSqlstring = " SELECT a.crossguid," +
@@ -338,6 +342,11 @@ namespace Auditreports
                 lcSqlstring = lcSqlstring + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' group by FIRMNUMBER,TXNNUMBER";
                 lcSqlstring += ")";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                for (int lnOperator = 0; lnOperator < laOperator.Length; lnOperator++)
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("op" + lnOperator, laOperator[lnOperator]));
+                }
                 DataTable loDt = new DataTable();
                 loLdcommon.moDataadapter.Fill(loDt);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)

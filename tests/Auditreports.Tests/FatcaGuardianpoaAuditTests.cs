@@ -18,10 +18,11 @@ namespace Auditreports.Tests
                 "('101', 'R101', 'Beta POA', 'Poa Rd 2', 'FR', 'S2', DATE '2026-03-06', 'MEERA', 'N', 'REDEMPTIONPAYOUTINSTR', 'P2', 'P2', 0), " +
                 "('102', 'R102', 'Gamma Posted', 'Done Ln 3', 'EN', 'S3', DATE '2026-03-07', 'RAVI', 'N', 'REDEMPTIONPAYOUTINSTR', 'S3', 'S3', 1)",
                 "INSERT INTO lpaa.ldacctholderprofiles (bpid, name1, name2, langkey, crtimestmp_dt, usrstamp, flagstmp, non_individualind, legalentityind) VALUES " +
-                "('200', 'R200', 'Alpha Trust', 'EN', DATE '2026-03-10', 'RAVI', 'Y', 1, 0), ('201', 'R201', 'Delta Ltd', 'EN', DATE '2026-04-10', 'RAVI', 'Y', 0, 1)",
+                "('200', 'R200', 'Alpha Trust', 'EN', DATE '2026-03-10', 'RAVI', 'Y', 1, 0), ('201', 'R201', 'Delta Ltd', 'EN', DATE '2026-04-10', 'RAVI', 'Y', 0, 1), " +
+                "('202', 'R202', 'Alpha Other Firm', 'EN', DATE '2026-03-12', 'RAVI', 'Y', 1, 0)",
                 "INSERT INTO lpaa.ldaddress (bpid, poa, validtodate) VALUES ('200', 'Old Address', DATE '2020-01-01'), ('200', 'Trust House', DATE '9999-12-31')",
                 "INSERT INTO lpaa.ldag (bpid, firmnumber, bpname, bpnameextended, branchid, familyid) VALUES " +
-                "('100', '1', 'ALPHA', 'ALPHA GUARDIAN', 'B1', 'F1'), ('101', '1', 'BETA', 'ALPHA BETA', 'B2', 'F2'), ('200', '1', 'ALPHA TWO', 'TRUST', 'B1 ', 'F3')");
+                "('100', '1', 'ALPHA', 'ALPHA GUARDIAN', 'B1', 'F1'), ('101', '1', 'BETA', 'ALPHA BETA', 'B2', 'F2'), ('200', '1', 'ALPHA TWO', 'TRUST', 'B1 ', 'F3'), ('202', '2', 'ALPHA OTHER', 'ALPHA OTHER', 'B1', 'F1')");
         }
 
         public void Dispose()

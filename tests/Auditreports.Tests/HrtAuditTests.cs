@@ -92,6 +92,18 @@ namespace Auditreports.Tests
             Assert.Equal(tcExpected, loSet.Tables[0].Rows[0]["PNL"]);
         }
 
+        // Operator mode filters on the user who modified the row; a validity period inside the range counts.
+        [Theory]
+        [InlineData("UPDATE firm_brok_pnl SET modified_user = 'RAVI' WHERE pnlid = 11", 0, "RAVI", 0, "11")]
+        [InlineData("UPDATE firm_brok_pnl SET vip_startdate = '2026-03-10', vip_enddate = '2026-03-20' WHERE pnlid = 11", 1, "", 1, "10!11")]
+        public void HrtBlockAuditOperatorModeAndPeriodInsideRange(string tcUpdate, int tnAcctorOperator, string tcAccount, int tnIgnore, string tcExpected)
+        {
+            Db.Exec(tcUpdate);
+            DataSet loSet = new Audit().getHrtBlockAudit(Db.Common(), From, To, tnAcctorOperator, tcAccount, tnIgnore);
+
+            Assert.Equal(tcExpected, loSet.Tables[0].Rows[0]["PNL"]);
+        }
+
         [Theory]
         [InlineData("", new[] { "500", "501" })]
         [InlineData("8", new[] { "500" })]

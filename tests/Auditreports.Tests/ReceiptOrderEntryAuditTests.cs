@@ -20,7 +20,8 @@ namespace Auditreports.Tests
                 "INSERT INTO ac_dealer VALUES ('1', 'AG1', 'Dealer One'), ('1', 'IN1', 'Intro One')",
                 "INSERT INTO ac_intro_rel VALUES ('1', 'C1', 'R1', 'IN1')",
                 "INSERT INTO ac_rct_mast (firmnumber, customerid, rectype, rctno, orddate, adddon_date, adddon_no, status, postamt) VALUES " +
-                "('1', 'C1', 'R', 'RC1', DATE '2026-03-05', DATE '2026-03-06', 'V1', 'OK', 500), ('1', 'C2', 'R', 'RC2', DATE '2026-03-07', NULL, NULL, 'OK', 600)",
+                "('1', 'C1', 'R', 'RC1', DATE '2026-03-05', DATE '2026-03-06', 'V1', 'OK', 500), ('1', 'C2', 'R', 'RC2', DATE '2026-03-07', NULL, NULL, 'OK', 600), " +
+                "('2', 'C1', 'R', 'RC9', DATE '2026-03-05', DATE '2026-03-06', 'V9', 'OK', 900)",
                 "INSERT INTO vhac_rct_mast (firmnumber, customerid, rectype, rctno, orddate, adddon_date, adddon_no, status, postamt) VALUES " +
                 "('1', 'C2', 'R', 'RC3', DATE '2026-03-08', DATE '2026-03-09', 'V3', 'OK', 700)",
                 "INSERT INTO dba_ar_appmasterview VALUES ('1', 'A1', 'T1', 'Asha', 'H1', 'Sup A', 'K1', '98'), ('1', 'A2', 'T2', 'Bala', 'H2', 'Sup B', 'K2', '97')",

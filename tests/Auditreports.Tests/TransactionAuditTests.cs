@@ -67,11 +67,13 @@ namespace Auditreports.Tests
         }
 
         [Fact]
-        public void RestrictedLogAddsUserAndAgencyTradesSortedByTradeDate()
+        public void RestrictedLogKeepsUserAndAgencyTradesSortedByTradeDate()
         {
+            Db.Exec("INSERT INTO ldbo.vwbereportjournal (account1, account2, exchange, firmnumber, broker1, broker2, transactionno, tradedate, lvnseq, agencytrade) VALUES " +
+                "('A003', 'S3', 'XNSE', '1', 'BK1', 'BK2', 15, DATE '2026-03-08', 5, 'N')");
             var loLdcommon = Db.Common();
             loLdcommon.glRestrictAuditlogofLDBO = true;
-            Assert.Equal(new[] { "A001", "A001", "A002", "A002" }, Parties(Run(loLdcommon)));
+            Assert.Equal(new[] { "A001", "A002" }, Parties(Run(loLdcommon)));
         }
 
         [Theory]
@@ -86,6 +88,18 @@ namespace Auditreports.Tests
             loLdcommon.gnSubho = tnSubho;
             loLdcommon.gaSubbranchho = taSubbranchho;
             Assert.Equal(taExpected, Parties(Run(loLdcommon)));
+        }
+
+        [Fact]
+        public void SubBranchRelationshipFilterOnAccount()
+        {
+            var loLdcommon = Db.Common();
+            loLdcommon.gcBranchid = "A01";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "BK1", "BK2" };
+            loLdcommon.gnRelationshipfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "A001" };
+            Assert.Equal(new[] { "A001" }, Parties(Run(loLdcommon)));
         }
 
         [Fact]

@@ -41,9 +41,14 @@ namespace Auditreports.Tests
         [Theory]
         [InlineData("RAVI", false, new[] { "RAVI" })]
         [InlineData("RAVI,LDBO", false, new[] { "RAVI", "LDBO" })]
-        [InlineData("RAVI,LDBO", true, new[] { "RAVI", "LDBO" })]
+        [InlineData("RAVI,LDBO", true, new[] { "RAVI" })]
+        [InlineData("LDBO,RAVI", true, new[] { "RAVI" })]
+        [InlineData("RAVI,O'NEIL", false, new[] { "RAVI", "O'NEIL" })]
+        [InlineData("O'NEIL,LDBO", true, new[] { "O'NEIL" })]
         public void UserLogonOperatorListAndLdboRestriction(string tcOperator, bool tlRestrict, string[] taExpected)
         {
+            Db.Exec("INSERT INTO gssusers VALUES (1, 12, 'O''NEIL', 'O''NEIL', 'Sean', NULL, 'Oneil', 'Sean Oneil')",
+                "INSERT INTO gssuserlog VALUES (1, 12, 'O''NEIL', TIMESTAMP '2026-03-10 09:00:00', '10.0.0.7', 'PC-SEAN')");
             var loLdcommon = Db.Common();
             loLdcommon.glRestrictAuditlogofLDBO = tlRestrict;
             DataTable loTable = new Audit().AuditUserLogon(From, To, tcOperator, loLdcommon);
@@ -53,14 +58,14 @@ namespace Auditreports.Tests
 
         [Theory]
         [InlineData(false, new[] { "SUPERUSER", "CACCOUNT" })]
-        [InlineData(true, new[] { "CACCOUNT", "SUPERUSER" })]
+        [InlineData(true, new[] { "CACCOUNT" })]
         public void UserModificationListsChangesWithTheUser(bool tlRestrict, string[] taExpected)
         {
             var loLdcommon = Db.Common();
             loLdcommon.glRestrictAuditlogofLDBO = tlRestrict;
             DataTable loTable = new Audit().AuditUserModification(From, To, loLdcommon);
 
-            Assert.Equal("Rows returned: 2", loLdcommon.gcErrormessage);
+            Assert.Equal("Rows returned: " + taExpected.Length, loLdcommon.gcErrormessage);
             Assert.Equal(taExpected, loTable.Select().Select(r => (string)r["TABLE_NAME"]));
             Assert.Equal("UPDATE;Ravi Rao", loTable.Select("TABLE_NAME = 'CACCOUNT'")[0]["TYPE"]);
         }

@@ -163,7 +163,7 @@ namespace Auditreports
                 cStrsql += "chqdate as chequedate,instrno,issuedat, ";
                 cStrsql += "adddon_type as jvtype,narration,monthlyinc,okfl,fundable,loggeduser";
                 cStrsql += " from vhac_rct_mast)  r on ";
-                cStrsql += "a.customerid=r.customerid left outer join ac_intro_rel on ";
+                cStrsql += "a.firmnumber=r.firmnumber and a.customerid=r.customerid left outer join ac_intro_rel on ";
                 cStrsql += " a.firmnumber=ac_intro_rel.firmnumber and a.customerid=ac_intro_rel.customerid and ";
                 cStrsql += " a.relationshipid=ac_intro_rel.recordid  ";
                 cStrsql = cStrsql + " where a.firmnumber='" + SqlText(loLdcommon.gcFirmnumber) + "'" + cAcctsql + cSubsql + cSubReschedulesql;
@@ -200,7 +200,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(excep.StackTrace, "Mdlset.vb").Index > 0)
                     {
-                        cMessage = Convert.ToString(excep.StackTrace.Substring(excep.StackTrace.IndexOf("Mdlset.vb", 0) + 6));
+                        cMessage = System.Text.RegularExpressions.Regex.Match(excep.StackTrace.Substring(excep.StackTrace.IndexOf("Mdlset.vb", 0)), "[0-9]+").Value;
                     }
                 }
                 loLdcommon.gcErrormessage = "Error :" + excep.Message + Environment.NewLine + "Your Exception Function/Procedure Is:" + MethodBase.GetCurrentMethod().Name + "Exception Line Number: " + cMessage;

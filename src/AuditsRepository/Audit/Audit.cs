@@ -298,7 +298,7 @@ namespace Auditreports
                 lcSqlcmd = lcSqlcmd + " ) LDF ";
                 lcSqlcmd = lcSqlcmd + " LEFT OUTER JOIN lpaa.LDAG LDAG ON LDAG.BPID = LDF.BPID ";
                 lcSqlcmd = lcSqlcmd + " WHERE LDF.BPID IS NOT NULL ";
-                lcSqlcmd = lcSqlcmd + " AND NVL(LDAG.FIRMNUMBER, :pFirmnumber) LIKE '%' " + accountfilter + lcBranchidstr + lcFamilyidstr;
+                lcSqlcmd = lcSqlcmd + " AND NVL(LDAG.FIRMNUMBER, :pFirmnumber) = :pFirmnumber " + accountfilter + lcBranchidstr + lcFamilyidstr;
                 loParameters.Add(new OracleParameter("pFirmnumber", (object)loLdcommon.gcFirmnumber ?? DBNull.Value));
                 lcSqlcmd = lcSqlcmd + " AND LDF.SAVE_DT BETWEEN TO_DATE('" + tdAuditstartdate.ToString("yyyyMMdd") + "', 'YYYYMMDD')";
                 lcSqlcmd = lcSqlcmd + " AND TO_DATE('" + tdAuditenddate.ToString("yyyyMMdd") + "', 'YYYYMMDD') ";

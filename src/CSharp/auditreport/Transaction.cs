@@ -56,7 +56,7 @@ namespace Auditreports
 									lcBranchcond = lcBranchcond + "'" + (loLdcommon.gaSubbranchho[lnI] ?? string.Empty).Replace("'", "''") + "' ";
 									if (lnI + 1 <= loLdcommon.gaSubbranchho.Length - 1)
 									{
-										if (loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
+										if ((loLdcommon.gaSubbranchho[lnI + 1] ?? string.Empty).Trim() != string.Empty)
 										{
 											lcBranchcond = lcBranchcond + " , ";
 										}
@@ -73,7 +73,7 @@ namespace Auditreports
 								if ( loLdcommon.gnFamilyfilter == 1 ||  loLdcommon.gnSubFamilyfilter == 1 ||  loLdcommon.gnDealerfilter == 1 ||  loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1)
 								{
 									lnI = 0;
-									lcBranchfilter = lcBranchfilter + " ( ";
+									lcBranchfilter = lcBranchfilter + " and ( ";
 									for (lnI = 0 ; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
 									{
 										if ((loLdcommon.gnFamilyfilter == 1))
@@ -108,17 +108,18 @@ namespace Auditreports
 										}
 										if (lnI + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
 										{
-											if (loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
+											if ((loLdcommon.gaSubbranchcode[lnI + 1] ?? string.Empty).Trim() != string.Empty)
 											{
-												lcBranchfilter = lcBranchfilter + " in ( ";
+												lcBranchfilter = lcBranchfilter + " or ";
 											}
 											else
 											{
-												lcBranchfilter = lcBranchfilter + "'') )";
+												lcBranchfilter = lcBranchfilter + ")";
 												break; // Exit For
 											}
 										}
 									}
+									if (!lcBranchfilter.EndsWith(")")) lcBranchfilter = lcBranchfilter + ")";
 								}
 							}
 							else
@@ -214,7 +215,7 @@ namespace Auditreports
 						";
 
 				string lcFilter = " and t1.firmnumber = '" + (loLdcommon.gcFirmnumber ?? string.Empty).Replace("'", "''") + "' " + lcAccountFilter + "";
-				lcFilter = lcFilter + "" + lcBranchcond.Replace("t1.", "broker.");
+				lcFilter = lcFilter + "" + lcBranchcond.Replace("t1.", "broker.") + lcBranchfilter;
 				lcFilter = lcFilter + " \n";
 				lcFilter = lcFilter + " ";
 				lcFilter = lcFilter + "" + lcBranchcond.Replace("t1.", "brokerlink.");
@@ -236,7 +237,7 @@ namespace Auditreports
 				//EX:Product wise restrict audit log security
 				if (loLdcommon.glRestrictAuditlogofLDBO && mlBroadAccountfilter)
 				{
-					loSql = loSql + " union all \n";
+					loSql = loSql + " intersect \n";
 					loSql = loSql + lcSelect;
 					loSql = loSql +
 					        @" where t1.logcode is null and ( t1.agencytrade ='N' and t1.account1 in ( select 
