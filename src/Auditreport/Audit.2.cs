@@ -15,7 +15,7 @@ namespace Auditreports
         // getDailhit's arguments, set before it starts its workers
         private ldclasslibrary moLdcommon;
         private DateTime mdDailstarthitdate, mdDailendhitdate;
-        private string mcFiredfrom, mcMenuoption, mcOperatorname, mcWherecond, mcMenuoptionvalue, mcOperatorvalue;
+        private string mcFiredfrom, mcMenuoption, mcOperatorname, mcWherecond, mcMenuoptionvalue, mcOperatorvalue, mcDailhiterror;
         private int mnEntiremenu, mnEntireoperator, mnAccessedfrom;
 
         public DataSet getDailhit(ldclasslibrary loLdcommon, DateTime tdDailstarthitdate, DateTime tdDailendhitdate, String tcFiredfrom, int tnEntiremenu, String tcMenuoption, int tnEntireoperator, String tcOperatorname)
@@ -126,8 +126,8 @@ namespace Auditreports
 
                 }
 
-                lcWherecond = lcWherecond + "AND AL.P_TRNDATE>='" + tdDailstarthitdate.ToString("dd-MMM-yyyy") + "'";
-                lcWherecond = lcWherecond + " and AL.P_TRNDATE<='" + tdenddate.ToString("dd-MMM-yyyy") + "'";
+                lcWherecond = lcWherecond + "AND AL.P_TRNDATE>='" + tdDailstarthitdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                lcWherecond = lcWherecond + " and AL.P_TRNDATE<='" + tdenddate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
                 if (tcFiredfrom.Trim() != "ABSTRACT")
                 {
 
@@ -157,6 +157,7 @@ namespace Auditreports
                 mcWherecond = lcWherecond;
                 mcMenuoptionvalue = lcMenuoptionvalue;
                 mcOperatorvalue = lcOperatorvalue;
+                mcDailhiterror = null;
                 dtAuditreport = new DataTable();
                 Thread atsamt = null;
                 atsamt = new Thread(fnAuditreport) { Name = "SQLDA1" };
@@ -257,6 +258,14 @@ namespace Auditreports
                 dtprt.TableName = "Date_ran";
                 dsFilterresult.Tables.Add(dtprt);
 
+                if (mcDailhiterror != null)
+                {
+                    // a worker failed: its message stands and the incomplete set is not returned
+                    loLdcommon.gcErrormessage = mcDailhiterror;
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        loLdcommon.gcConn.Close();
+                    return null;
+                }
                 loLdcommon.gcErrormessage = "Records : " + dtAuditreport.Rows.Count.ToString();
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -297,16 +306,19 @@ namespace Auditreports
         private void fnAuditreport()
         {
             getDailhit_1(moLdcommon, mdDailstarthitdate, mdDailendhitdate, mcFiredfrom, mnEntiremenu, mcMenuoption, mnEntireoperator, mcOperatorname, mnAccessedfrom, ref dtAuditreport);
+            if (moLdcommon.gcErrormessage.StartsWith("Error")) mcDailhiterror = moLdcommon.gcErrormessage;
         }
 
         private void fnmenu()
         {
             getDailhit_2(moLdcommon, mdDailstarthitdate, mdDailendhitdate, mcFiredfrom, mnEntiremenu, mcMenuoption, mnEntireoperator, mcOperatorname, mnAccessedfrom, ref dtmenu);
+            if (moLdcommon.gcErrormessage.StartsWith("Error")) mcDailhiterror = moLdcommon.gcErrormessage;
         }
 
         private void fnoperator()
         {
             getDailhit_3(moLdcommon, mdDailstarthitdate, mdDailendhitdate, mcFiredfrom, mnEntiremenu, mcMenuoption, mnEntireoperator, mcOperatorname, mnAccessedfrom, ref dtoperator);
+            if (moLdcommon.gcErrormessage.StartsWith("Error")) mcDailhiterror = moLdcommon.gcErrormessage;
         }
 
         private void fnopen_summ()
@@ -330,18 +342,17 @@ namespace Auditreports
             string lcList = lcSelect + "FROM AUDIT_LOG AL WHERE 1=1 " + mcWherecond + " " + lcOrder;
             try
             {
-                var loAdapter = new OracleDataAdapter(lcList, moLdcommon.gcConn.ConnectionString + "Password=" + moLdcommon.gcPassword + "");
+                using var loAdapter = new OracleDataAdapter(lcList, moLdcommon.gcConn.ConnectionString + "Password=" + moLdcommon.gcPassword + "");
                 loAdapter.SelectCommand.BindByName = true;
                 if (mnEntiremenu == 0)
                     loAdapter.SelectCommand.Parameters.Add("menuoption", OracleDbType.Varchar2).Value = mcMenuoptionvalue;
                 if (mnEntireoperator == 0)
                     loAdapter.SelectCommand.Parameters.Add("operatorname", OracleDbType.Varchar2).Value = mcOperatorvalue;
                 loAdapter.Fill(dtResult);
-                loAdapter.Dispose();
             }
             catch (Exception ex)
             {
-                moLdcommon.gcErrormessage = "[Error]:" + ex.Message + Environment.NewLine + "[Method]:" + MethodBase.GetCurrentMethod().Name;
+                mcDailhiterror = moLdcommon.gcErrormessage = "[Error]:" + ex.Message + Environment.NewLine + "[Method]:" + MethodBase.GetCurrentMethod().Name;
                 moLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, moLdcommon.gcErrormessage, moLdcommon.gcFirmnumber, "01", lcList);
             }
         }

@@ -143,6 +143,7 @@ namespace Auditreports
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(sqlstring, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loAuditData);
+                loLdcommon.moDataadapter.Dispose();
                 loAuditData.TableName = "Auditdata";
                 loAuditDataset.Tables.Add(loAuditData);
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Oracle.ManagedDataAccess.Client;
 
 namespace Auditreports
@@ -30,6 +32,7 @@ namespace Auditreports
                 string lcbranchquery = "";
                 string lcfilterquery = "";
                 string lcacctop = "";
+                List<string> laAccountcodes = new List<string>();
 
                 if (loLdcommon.gcBranchid != null)
                 {
@@ -120,10 +123,12 @@ namespace Auditreports
 
                 if (tnIgnoreacctopname == 0)
                 {
+                    laAccountcodes = SplitAccountcodes(tcAccountcode ?? string.Empty);
+                    string lcAccountparams = string.Join(",", laAccountcodes.Select((lcCode, lnIndex) => ":acctcode" + lnIndex.ToString()));
                     if (tnAcctorOperator == 1)
-                        lcacctop = " AND \"Acct_Code\" in " + "(" + tcAccountcode.Replace("!", "!!") + ")";
+                        lcacctop = " AND \"Acct_Code\" in " + "(" + lcAccountparams + ")";
                     else
-                        lcacctop = " AND \"Acct_Code\" not in " + "(" + tcAccountcode.Replace("!", "!!") + ")";
+                        lcacctop = " AND \"Acct_Code\" not in " + "(" + lcAccountparams + ")";
                 }
 
                 lcquery = lcquery + "SELECT \"aud_refno_al_sr\", \"aud_compcode_ac\", ";
@@ -221,6 +226,11 @@ namespace Auditreports
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcquery, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                for (int lnCode = 0; lnCode < laAccountcodes.Count; lnCode++)
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add("acctcode" + lnCode.ToString(), laAccountcodes[lnCode]);
+                }
                 int lnRecords = loLdcommon.moDataadapter.Fill(dt);
 
                 if (loLdcommon.glRestrictAuditlogofLDBO && c7c8c4a383861c1367c439bed6994e657)

@@ -45,7 +45,7 @@ namespace Auditreports
                 {
                     this.mbDisableDirectclientloggingOnLDBO = true;
                 }
-                else if (tcOperator.IndexOf("HGME") > 0)
+                else if (tcOperator.IndexOf("HGME") >= 0)
                 {
                     this.mbDisableDirectclientloggingOnLDBO = true;
                 }
@@ -59,7 +59,7 @@ namespace Auditreports
                 if (tnSelectioncriteria == 1)
                 {
                     //Selection criteria =1 is users
-                    if (tcOperator.Trim() != string.Empty)
+                    if (!string.IsNullOrWhiteSpace(tcOperator))
                     {
                         lcWhere += " AND ud.LogonId=:lcOperator ";
                         lcOperatorValue = tcOperator;
@@ -72,7 +72,7 @@ namespace Auditreports
                 else
                 {
                     //Selection criteria =2  is Methodnames
-                    if (tcOperator.Trim() != string.Empty)
+                    if (!string.IsNullOrWhiteSpace(tcOperator))
                     {
                         if (tnSelectioncriteria == 2)
                         {
@@ -103,8 +103,8 @@ namespace Auditreports
                 lcSql = lcSql + " FROM gne_ucaudituser ud,";
                 lcSql = lcSql + " gne_ucauditaddoninfo ua, gne_ucaudittab a";
                 lcSql = lcSql + " WHERE ud.firmnumber =" + loLdcommon.gcFirmnumber + " " + lcWhere;
-                lcSql = lcSql + " AND eventdatetime >= TO_DATE ('" + tdStartdate.ToString("dd/MMM/yyyy") + " 12:00:00','DD-MON-YYYY hh24:mi:ss')";
-                lcSql = lcSql + " AND eventdatetime <= TO_DATE ('" + tdEnddate.ToString("dd/MMM/yyyy") + " 12:00:00','DD-MON-YYYY hh24:mi:ss')";
+                lcSql = lcSql + " AND eventdatetime >= TO_DATE ('" + tdStartdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 00:00:00','DD-MON-YYYY hh24:mi:ss')";
+                lcSql = lcSql + " AND eventdatetime <= TO_DATE ('" + tdEnddate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 23:59:59','DD-MON-YYYY hh24:mi:ss')";
                 lcSql = lcSql + " AND ud.auditid = ua.auditid";
                 lcSql = lcSql + " AND ua.auditid = a.auditid ";
 
@@ -126,9 +126,9 @@ namespace Auditreports
                     lcSql = lcSql + "a.methodname, lineagent, eventlocation,tracenumber,eventdatetime";
                     lcSql = lcSql + " FROM gne_ucaudituser ud,";
                     lcSql = lcSql + " GNE_LOGAUDITADDONINFO ua, GNE_LOGAUDITTAB a";
-                    lcSql = lcSql + " WHERE ud.firmnumber =" + loLdcommon.gcFirmnumber + " ";
-                    lcSql = lcSql + " AND eventdatetime >= TO_DATE ('" + tdStartdate.ToString("dd/MMM/yyyy") + " 12:00:00','DD-MON-YYYY hh24:mi:ss')";
-                    lcSql = lcSql + " AND eventdatetime <= TO_DATE ('" + tdEnddate.ToString("dd/MMM/yyyy") + " 12:00:00','DD-MON-YYYY hh24:mi:ss')";
+                    lcSql = lcSql + " WHERE ud.firmnumber =" + loLdcommon.gcFirmnumber + " " + lcWhere;
+                    lcSql = lcSql + " AND eventdatetime >= TO_DATE ('" + tdStartdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 00:00:00','DD-MON-YYYY hh24:mi:ss')";
+                    lcSql = lcSql + " AND eventdatetime <= TO_DATE ('" + tdEnddate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 23:59:59','DD-MON-YYYY hh24:mi:ss')";
                     lcSql = lcSql + " AND ud.auditid = ua.auditid";
                     lcSql = lcSql + " AND ua.auditid = a.auditid ";
                     lcSql = lcSql + " AND   a.methodname not like  'WslabelmailfileMsgMailfileinsertordermediasrequests'";
@@ -142,6 +142,7 @@ namespace Auditreports
 
 
                 OracleDataAdapter loAdapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+                loAdapter.SelectCommand.BindByName = true;
                 if (lcOperatorValue != null)
                 {
                     OracleParameter loOperatorParameter = new OracleParameter("lcOperator", OracleDbType.Varchar2);

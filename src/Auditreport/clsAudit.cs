@@ -167,11 +167,11 @@ namespace Auditreports
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lsAccountcodeFilter = " AND CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN co.branchcode || '@' || co.companycode || '@' || ACC.acctcode END IN ('" + EscapeSqlText(tcAccountcode).Replace("|", @"','") + @"') ";
+                        lsAccountcodeFilter = " AND CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN co.branchcode || '@' || co.companycode || '@' || ACC.acctcode END IN ('" + EscapeSqlText(tcAccountcode)?.Replace("|", @"','") + @"') ";
                     }
                     else
                     {
-                        lsAccountcodeFilter = " AND CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN co.branchcode || '@' || co.companycode || '@' || U.username  END IN  ('" + EscapeSqlText(tcAccountcode).Replace("|", @"','") + "') ";
+                        lsAccountcodeFilter = " AND CASE WHEN SUBSTR(trd.user_je_source_name, 1, 2) IN ('FX', 'BO') THEN co.branchcode || '@' || co.companycode || '@' || U.username  END IN  ('" + EscapeSqlText(tcAccountcode)?.Replace("|", @"','") + "') ";
                     }
                 }
 
@@ -223,8 +223,8 @@ namespace Auditreports
 
                 lsSQL = lsSQL + " WHERE b.FIRM_NUMBER=:firmnumber ";
                 lsSQL += @" AND trd.user_je_source_name IN ('LD', 'FX', 'BO') ";
-                lsSQL += " AND trd.effective_date BETWEEN " + "'" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "' " ;
-                lsSQL += " AND " + "'" + tdAuditenddate.ToString("dd-MMM-yyyy") + "' " ;
+                lsSQL += " AND trd.effective_date BETWEEN " + "'" + tdAuditstartdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' " ;
+                lsSQL += " AND " + "'" + tdAuditenddate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' " ;
                 lsSQL = lsSQL + lsAccountcodeFilter + lcStringfilter + lcStringfilterattb + @" GROUP BY b.Branchcode, co.companycode, U.username, trd.user_je_source_name, u.NAME, gcu.segment1";
 
 
@@ -280,8 +280,8 @@ namespace Auditreports
 
                     lsSQL = lsSQL + " WHERE b.FIRM_NUMBER=:firmnumber ";
                     lsSQL += @" AND trd.user_je_source_name IN ('LD', 'FX', 'BO') ";
-                    lsSQL += " AND trd.effective_date BETWEEN " + "'" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "' " ;
-                    lsSQL += " AND " + "'" + tdAuditenddate.ToString("dd-MMM-yyyy") + "' " ;
+                    lsSQL += " AND trd.effective_date BETWEEN " + "'" + tdAuditstartdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' " ;
+                    lsSQL += " AND " + "'" + tdAuditenddate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' " ;
                     lsSQL = lsSQL + lsAccountcodeFilter + lcStringfilter + lcStringfilterattb + @" GROUP BY b.Branchcode, co.companycode, U.username, trd.user_je_source_name, u.NAME, gcu.segment1";
                     lsSQL += " ORDER BY 1";
 
@@ -325,7 +325,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(Ex.StackTrace, "line").Index > 0)
                     {
-                        StackTrace = Convert.ToString(Ex.StackTrace.Substring(Ex.StackTrace.IndexOf("line", 0) + 6));
+                        StackTrace = Convert.ToString(Ex.StackTrace.Substring(Ex.StackTrace.IndexOf("line", 0) + 5));
                     }
                 }
 

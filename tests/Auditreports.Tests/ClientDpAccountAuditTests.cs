@@ -51,6 +51,7 @@ namespace Auditreports.Tests
         [Theory]
         [InlineData(false, 1, "CL2", 0, new[] { "CL2" })]
         [InlineData(false, 2, "S1, S2", 0, new[] { "CL1", "CL2" })]
+        [InlineData(false, 1, "CL*", 0, new[] { "CL1", "CL2" })]
         [InlineData(true, 1, "CL1", 0, new[] { "CL1" })]
         [InlineData(true, 1, "", 1, new[] { "CL9", "CL1", "CL2" })]
         public void AccountOrOperatorFilterAndLdboLog(bool tlRestrict, int tnAcctorOperator, string tcAccountcode, int tnIgnore, string[] taExpected)

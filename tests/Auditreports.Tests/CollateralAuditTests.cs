@@ -46,6 +46,15 @@ namespace Auditreports.Tests
             Assert.Equal(new DateTime(2026, 3, 20), (DateTime)loSecond["LAST_ACT_DATE"]);
         }
 
+        // Of two logged document dates the later day is taken, not the later text.
+        [Fact]
+        public void InitialDocumentDateIsTheLatestDay()
+        {
+            Db.Exec("INSERT INTO sa_log VALUES ('LD_ACCT_DOC1', 'DOC_SENT_DATE', '28-Feb-2026', 'AC100', 'LD_ACCT', 'N', DATE '2026-02-28')");
+            DataSet loSet = new Audit().getAuditCollateralDtls(Db.Common(), From, To, 1, "AC1", 0, 1);
+            Assert.Equal(new DateTime(2026, 3, 6), (DateTime)loSet.Tables[0].Rows[0]["INITIAL_DOC_DATE"]);
+        }
+
         [Theory]
         [InlineData(1, "AC3", 2, new[] { "AC300" })]
         [InlineData(2, "OP2", 1, new[] { "AC200" })]

@@ -76,6 +76,16 @@ namespace Auditreports.Tests
             Assert.Equal(new[] { "U1:2", "U2:1", "U2:1" }, Array.ConvertAll(loSet.Tables["operator"].Select("", "HEAD, ACCESSCOUNT DESC"), r => r["HEAD"] + ":" + r["ACCESSCOUNT"]));
         }
 
+        // A worker fails (no report table for 2023): its message stands and no incomplete set is returned.
+        [Fact]
+        public void DailhitKeepsAWorkersError()
+        {
+            var loLdcommon = Common();
+            loLdcommon.gcFinancialyear = "2023";
+            Assert.Null(new Audit().getDailhit(loLdcommon, From, To, "Accounts", 1, "", 1, ""));
+            Assert.StartsWith("Error Occured in Ldmsl Database Logging Information.", loLdcommon.gcErrormessage);
+        }
+
         [Fact]
         public void DailhitRefusesClosedConnectionAndEndBeforeStart()
         {

@@ -108,6 +108,14 @@ namespace Auditreports.Tests
             Assert.Equal(Array.ConvertAll(taExpected, n => (decimal)n), Refnos(loTable));
         }
 
+        // The account codes are bound as the caller gives them, "!" included.
+        [Fact]
+        public void BillSumBindsTheAccountCodes()
+        {
+            Db.Exec("INSERT INTO indlauditvw " + Bill + " VALUES (6, 'CMP', '1', DATE '2026-03-01', DATE '2026-03-31', 'B5', 'A!01', 'A!01', 6)");
+            Assert.Equal(new[] { 6m }, Refnos(new Audit().getAuditBillSum(Db.Common(), From, To, 1, "'A!01'", 0)));
+        }
+
         [Theory]
         [InlineData(0, new[] { "B9" }, new[] { 2 })]
         [InlineData(1, new[] { "B5", "B6" }, new[] { 1, 2 })]

@@ -44,6 +44,7 @@ namespace Auditreports.Tests
         [InlineData(1, "RAVI", new[] { "SaveAccount" })]
         [InlineData(2, "'Delete%'", new[] { "DeleteOrder" })]
         [InlineData(3, "RAVI", new[] { "DeleteOrder", "SaveAccount" })]
+        [InlineData(1, null, new[] { "DeleteOrder", "SaveAccount" })]
         public void MenuAuditSelectionCriteria(int tnSelectioncriteria, string tcOperator, string[] taExpected)
         {
             DataTable loTable = new Audit().Auditmenu(From, To, tnSelectioncriteria, tcOperator, Db.Common());
@@ -58,6 +59,28 @@ namespace Auditreports.Tests
             DataTable loTable = new Audit().Auditmenu(From, To, 1, "", loLdcommon);
 
             Assert.Equal(new[] { "SaveAccount", "SendEMail", "PurgeLog", "DeleteOrder" }, loTable.Select().Select(r => (string)r["METHODNAME"]));
+        }
+
+        // The start day counts from its first second, the end day to its last.
+        [Fact]
+        public void MenuAuditTakesTheWholeStartAndEndDays()
+        {
+            Db.Exec("INSERT INTO gne_ucaudituser VALUES (9, 1, 'NINA', 'OpenDay'), (10, 1, 'NINA', 'CloseDay')", "INSERT INTO gne_ucauditaddoninfo (auditid) VALUES (9), (10)",
+                "INSERT INTO gne_ucaudittab (auditid, methodname, eventdatetime) VALUES (9, 'OpenDay', TIMESTAMP '2026-03-01 08:00:00'), (10, 'CloseDay', TIMESTAMP '2026-03-31 15:00:00')");
+            DataTable loTable = new Audit().Auditmenu(From, To, 1, "NINA", Db.Common());
+            Assert.Equal(new[] { "CloseDay", "OpenDay" }, loTable.Select().Select(r => (string)r["METHODNAME"]));
+        }
+
+        // Restricted log with a user filter: the log tables' half keeps to that user too.
+        [Fact]
+        public void MenuAuditRestrictedKeepsTheUserFilterInTheLogTables()
+        {
+            Db.Exec("INSERT INTO gne_ucaudituser VALUES (8, 1, 'XHGME', 'PurgeLog')", "INSERT INTO gne_logauditaddoninfo (auditid) VALUES (8)",
+                "INSERT INTO gne_logaudittab (auditid, methodname, eventdatetime) VALUES (8, 'PurgeLog', TIMESTAMP '2026-03-09 09:00:00')");
+            var loLdcommon = Db.Common();
+            loLdcommon.glRestrictAuditlogofLDBO = true;
+            DataTable loTable = new Audit().Auditmenu(From, To, 1, "XHGME", loLdcommon);
+            Assert.Equal(new[] { "XHGME" }, loTable.Select().Select(r => (string)r["LOGONID"]));
         }
 
         [Fact]

@@ -55,6 +55,7 @@ namespace Auditreports.Tests
         [Theory]
         [InlineData(false, 2, "HEAD OFFICE FX@C01@501", new[] { "@@ ", "HEAD OFFICE FX@C01@501" })]
         [InlineData(false, 1, "HEAD OFFICE FX NZ@C02@A200", new[] { "@@ ", "HEAD OFFICE FX NZ@C02@502" })]
+        [InlineData(false, 1, null, new[] { "@@ " })]
         [InlineData(true, 1, "", new[] { "HEAD OFFICE FX NZ@C02@", "HEAD OFFICE FX NZ@C02@502", "HEAD OFFICE FX@C01@", "HEAD OFFICE FX@C01@501", "HEAD OFFICE FX@C01@ravi.k" })]
         public void AccountOrOperatorFilterAndLdboLog(bool tlRestrict, int tnAcctorOperator, string tcAccountcode, string[] taExpected)
         {

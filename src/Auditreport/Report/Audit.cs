@@ -146,15 +146,15 @@ namespace Auditreports
 				}
 				itsCommand = "select distinct decode(nvl(trim((select tp.domainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno)),''), '', '', '-' || ";
                 itsCommand += "           (select tp.domainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno) || '.') ";
-                itsCommand += "   ||decode(nvl(trim((select tp.subdomainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno)),'-'),";
+                itsCommand += "   ||decode(nvl(trim((select tp.subdomainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno)),''),";
                 itsCommand += "         '', '',(select tp.subdomainname from LDDOMAIN tp where tp.firmacctno = ta.firmacctno) || '.') domain,ta.accountnumber as accountnumber, ta.folder as pool, ";
 				itsCommand += "       (case when ta.operatornumber = '' then null else ta.operatornumber end)as operatornumber, (case when ta.localaccountnum = '' then null else ta.localaccountnum end)as localaccountnum, ";
 				itsCommand += "       to_char(firstadate, 'dd-Mon-yyyy') first_note_date, ta.state,(select tadom.domainname from LDDomain tadom where tadom.firmacctno=ta.firmacctno) domainname,";
 				itsCommand += "       (select tadom.subdomainname from LDDomain tadom where tadom.firmacctno=ta.firmacctno) subdomainname,(case when tad.val_to_date is null then 'Active' else 'Pledged' end) pledgestatus, ";
 				itsCommand += "       (case when ta.last_act_date is null then ta.firstadate else ta.last_act_date end) last_act_date, ";
 				itsCommand += "       (select (case when sum(case when tp.payreceiverType in ('1','0') and tp.paycode in (1, 4) and tp.paystatus != '99' then tp.posamt else 0 end) - sum(case when tp.payreceiverType in ('1','0') and tp.paycode in (2, 0) and tp.paystatus != '99' then tp.posamt else 0 end) >= 1 then 1 else 2 end) from pt_pays tp where tp.firmnumber = ta.firmnumber and tp.accountnumber = ta.accountnumber) decision, ";
-				itsCommand += "(select to_date(max(sa_orig_value), 'dd-Mon-yyyy') from sa_log where sa_table_orig_val like 'LD_ACCT_DOC%' and sa_field_orig_val = 'DOC_SENT_DATE' and sa_record_focus = ta.accountnumber) as initial_doc_date, ";
-				itsCommand += "(select to_date(max(sa_orig_value), 'dd-Mon-yyyy') from sa_log where sa_table_orig_val like 'LD_ACCT_DOC%' and sa_field_orig_val = 'FOLLOWUP_DATE' and sa_record_focus = ta.accountnumber) as subsequent_doc_date, ";
+				itsCommand += "(select max(to_date(sa_orig_value, 'dd-Mon-yyyy')) from sa_log where sa_table_orig_val like 'LD_ACCT_DOC%' and sa_field_orig_val = 'DOC_SENT_DATE' and sa_record_focus = ta.accountnumber) as initial_doc_date, ";
+				itsCommand += "(select max(to_date(sa_orig_value, 'dd-Mon-yyyy')) from sa_log where sa_table_orig_val like 'LD_ACCT_DOC%' and sa_field_orig_val = 'FOLLOWUP_DATE' and sa_record_focus = ta.accountnumber) as subsequent_doc_date, ";
 				itsCommand += "       (case when lower(ta.fullname) like 'system 3 conversion%' then 'Import' else (select to_char(min(tsa.sa_adate), 'dd-Mon-yyyy') from sa_log tsa where tsa.sa_scrname = :sc_scrname and tsa.sa_first_addition = 'Y' and tsa.sa_record_focus = ta.accountnumber) end) as data_entry_user ";
 				itsCommand += "	from ldacct ta left outer join ldacctco tc on ta.firmacctno = tc.firmacctno ";
 				itsCommand += "	     left outer join ldacctdoc tad on ta.firmacctno = tad.firmacctno ";
@@ -162,10 +162,10 @@ namespace Auditreports
 				itsCommand = itsCommand + " " + acctoperatorfilter + xBranchfilter + xTransfilter;
 				itsCommand += " and tc.firmacctno is not null";
 				itsCommand = itsCommand + " and tc.collateraltype = " + tnCollType.ToString();
-				itsCommand = itsCommand + " and ta.firstadate >= to_date('" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "', 'dd-Mon-yyyy')";
-				itsCommand = itsCommand + " and ta.firstadate <= to_date('" + tdAuditenddate.ToString("dd-MMM-yyyy") + "', 'dd-Mon-yyyy')";
+				itsCommand = itsCommand + " and ta.firstadate >= to_date('" + tdAuditstartdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'dd-Mon-yyyy')";
+				itsCommand = itsCommand + " and ta.firstadate <= to_date('" + tdAuditenddate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'dd-Mon-yyyy')";
 				itsCommand += " order by ta.accountnumber";
-				OracleCommand loCommand = new OracleCommand(itsCommand, loLdcommon.gcConn);
+				using OracleCommand loCommand = new OracleCommand(itsCommand, loLdcommon.gcConn);
 				loCommand.BindByName = true;
 				loCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
 				loCommand.Parameters.Add("sc_scrname", "LD_ACCT");

@@ -36,13 +36,13 @@ namespace Auditreports
                 StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode,grcustcode_adj) x on y.grcustcode=x.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " LEFT join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_BM FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
-                StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
+                StrSQL = StrSQL + " LEFT join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_BM FROM rmdox.mtgr WHERE nvl(CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
+                StrSQL = StrSQL + " ,'-') NOT IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + "   and CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END is null" + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode, grcustcode_adj ) x1 on x.grcustcode=x1.grcustcode and x.grcustcode_adj=x1.grcustcode_adj" + Environment.NewLine;
 
-                StrSQL = StrSQL + " left join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_Exclude FROM rmdox.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
-                StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
+                StrSQL = StrSQL + " left join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_Exclude FROM rmdox.mtgr WHERE nvl(CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
+                StrSQL = StrSQL + " ,'-') NOT IN (SELECT mode_code FROM rmdox.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + "   and grcustcode in (select branch_code from mintdox.LAUNCH_EXCL_MST where  MIGRATION='Y') and CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END is null" + Environment.NewLine;
                 StrSQL = StrSQL + "   GROUP BY grcustcode, grcustcode_adj ) x3 on x.grcustcode=x3.grcustcode and x.grcustcode_adj=x3.grcustcode_adj" + Environment.NewLine;
 
@@ -79,13 +79,13 @@ namespace Auditreports
                 StrSQL = StrSQL + " INNER join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
                 StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode,grcustcode_adj) x on y.grcustcode=x.grcustcode" + Environment.NewLine;
-                StrSQL = StrSQL + " left join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_Exclude FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
-                StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
+                StrSQL = StrSQL + " left join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_Exclude FROM rmhub.mtgr WHERE nvl(CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
+                StrSQL = StrSQL + " ,'-') NOT IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + " and grcustcode in (select branch_code from mintdox.LAUNCH_EXCL_MST where  MIGRATION='Y') and CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END is null" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode, grcustcode_adj ) x3 on x.grcustcode=x3.grcustcode and x.grcustcode_adj=x3.grcustcode_adj" + Environment.NewLine;
-                StrSQL = StrSQL + " LEFT join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_BM FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 "
+                StrSQL = StrSQL + " LEFT join (SELECT grcustcode, grcustcode_adj, SUM(veamt) Booking_amt_BM FROM rmhub.mtgr WHERE nvl(CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 "
                  + "  THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END" + Environment.NewLine;
-                StrSQL = StrSQL + " NOT IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
+                StrSQL = StrSQL + " ,'-') NOT IN (SELECT mode_code FROM rmhub.tbmode WHERE category IN ('B', 'M') and mode_code not like 'Z%') and current_flag = 'Y' and nvl(veamt,0)>0" + Environment.NewLine;
                 StrSQL = StrSQL + " and CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN substr(grrcpt_no,1,length(grrcpt_no)-6) ELSE substr(grrcpt_no, 1, instr(substr(grrcpt_no,1,length(grrcpt_no)-6) ,'-')-1) END is null" + Environment.NewLine;
                 StrSQL = StrSQL + " GROUP BY grcustcode, grcustcode_adj ) x1 on x.grcustcode=x1.grcustcode and x.grcustcode_adj=x1.grcustcode_adj" + Environment.NewLine;
                 StrSQL = StrSQL + " INNER join(SELECT grcustcode, grcustcode_adj, SUM(veamt) Wallet_adjustaed FROM rmhub.mtgr WHERE CASE WHEN instr(substr(grrcpt_no,1,length(grrcpt_no)-6),'-') = 0 THEN"
@@ -129,7 +129,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        loLineNo = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        loLineNo = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error while Executing " + ex.Message + Environment.NewLine + "Trace Met-->" + System.Reflection.MethodBase.GetCurrentMethod().Name + " line No-->" + loLineNo;

@@ -141,7 +141,7 @@ namespace Auditreports
                 }
                 else
                 {
-                    if (tcAccountcode.IndexOf("'") > 0)
+                    if (tcAccountcode.IndexOf("'") >= 0)
 	                {
                         c7c8c4a383861c1367c439bed6994e657 = true;
 	                }
@@ -158,15 +158,16 @@ namespace Auditreports
                 List<string> laAccountcodes = new List<string>();
                 if (tnIgnoreacctopname == 0)
                 {
-                    laAccountcodes = SplitAccountcodes(tcAccountcode.Replace("*", "%"));
-                    string lcAccountparams = string.Join(",", laAccountcodes.Select((lcCode, lnIndex) => ":acctcode" + lnIndex.ToString()));
+                    laAccountcodes = SplitAccountcodes((tcAccountcode ?? string.Empty).Replace("*", "%"));
+                    // a code with a wildcard is compared with like, the others for equality
+                    string lcAccountparams = string.Join(" or ", laAccountcodes.Select((lcCode, lnIndex) => "{0}" + (lcCode.Contains("%") ? " like" : " =") + " :acctcode" + lnIndex.ToString()));
                     if (tnAcctorOperator == 1)
                     {
-                        lcAccountsFltr = " and a.cacctcode in (" + lcAccountparams + ")";
+                        lcAccountsFltr = " and (" + string.Format(lcAccountparams, "a.cacctcode") + ")";
                     }
                     else
                     {
-                        lcAccountsFltr = " and a.csellcode in (" + lcAccountparams + ")";
+                        lcAccountsFltr = " and (" + string.Format(lcAccountparams, "a.csellcode") + ")";
                     }
                 }
                 
@@ -199,7 +200,7 @@ namespace Auditreports
                 lcsql += ") p ON a.cclicode = p.cclicode   LEFT OUTER JOIN (SELECT cclicode, cname1 AS cfullname, coalesce(cnameholder, ' ') AS cjointacctholdername FROM v_clientauthorizedperson WHERE cauthtype = '1' AND nclientno = 1  AND nsequence = 2";
                 lcsql = lcsql + " AND firmnumber = :firmnumber";
                 lcsql += ") q ON a.cclicode = q.cclicode  ";
-                lcsql += "LEFT OUTER JOIN (SELECT cclicode, cname1 AS cfullname,   coalesce(cnameholder, ' ') AS cjointacctholdername FROM v_clientauthorizedperson WHERE cauthtype = '1' AND nclientno = 1 AND nsequence = 3) r ON a.cclicode = r.cclicode ";
+                lcsql += "LEFT OUTER JOIN (SELECT cclicode, cname1 AS cfullname,   coalesce(cnameholder, ' ') AS cjointacctholdername FROM v_clientauthorizedperson WHERE cauthtype = '1' AND nclientno = 1 AND nsequence = 3 AND firmnumber = :firmnumber) r ON a.cclicode = r.cclicode ";
                 lcsql = lcsql + "WHERE a.firmnumber = :firmnumber" + lcAccountsFltr + lcsubbranchshoname + lcsubbranchcode;
                 lcsql = lcsql + " and trunc(a.ttdate) >= to_date('" + tdAuditstartdate.ToString("d/M/yyyy") + "','dd/MM/yyyy')";
                 lcsql = lcsql + " and trunc(a.ttdate) <= to_date('" + tdAuditenddate.ToString("d/M/yyyy") + "','dd/MM/yyyy')";
@@ -238,7 +239,7 @@ namespace Auditreports
                     lcsql += ") p ON a.cclicode = p.cclicode   LEFT OUTER JOIN (SELECT cclicode, cname1 AS cfullname, coalesce(cnameholder, ' ') AS cjointacctholdername FROM v_clientauthorizedperson WHERE cauthtype = '1' AND nclientno = 1  AND nsequence = 2";
                     lcsql = lcsql + " AND firmnumber = :firmnumber";
                     lcsql += ") q ON a.cclicode = q.cclicode  ";
-                    lcsql += "LEFT OUTER JOIN (SELECT cclicode, cname1 AS cfullname,   coalesce(cnameholder, ' ') AS cjointacctholdername FROM v_clientauthorizedperson WHERE cauthtype = '1' AND nclientno = 1 AND nsequence = 3) r ON a.cclicode = r.cclicode ";
+                    lcsql += "LEFT OUTER JOIN (SELECT cclicode, cname1 AS cfullname,   coalesce(cnameholder, ' ') AS cjointacctholdername FROM v_clientauthorizedperson WHERE cauthtype = '1' AND nclientno = 1 AND nsequence = 3 AND firmnumber = :firmnumber) r ON a.cclicode = r.cclicode ";
                     lcsql = lcsql + "WHERE a.firmnumber = :firmnumber" + lcAccountsFltr + lcsubbranchshoname + lcsubbranchcode;
                     lcsql = lcsql + " and trunc(a.ttdate) >= to_date('" + tdAuditstartdate.ToString("d/M/yyyy") + "','dd/MM/yyyy')";
                     lcsql = lcsql + " and trunc(a.ttdate) <= to_date('" + tdAuditenddate.ToString("d/M/yyyy") + "','dd/MM/yyyy')";
@@ -291,7 +292,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(myexception.StackTrace,@"((.+:\\(.+))):line\s(\d)+").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(myexception.StackTrace.Substring(myexception.StackTrace.IndexOf("line", 0) + 6));
+                        lcLinenumber = Convert.ToString(myexception.StackTrace.Substring(myexception.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
                 loLdcommon.gcErrormessage = "Load failed :" + myexception.Message + Environment.NewLine + "Method :" + MethodBase.GetCurrentMethod().Name + "Line Numver:" + lcLinenumber;
