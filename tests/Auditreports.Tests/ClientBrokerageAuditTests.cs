@@ -70,6 +70,16 @@ namespace Auditreports.Tests
             Assert.Equal(taClient, Accounts(loSet.Tables["AUDITCLIENT"]));
         }
 
+        // An operator code with an apostrophe is a value of the filter like any other.
+        [Fact]
+        public void OperatorWithApostropheFilters()
+        {
+            Db.Exec("INSERT INTO u09 VALUES (1, 'U06', 'A002', 'BSE', 'FO', 'NBRKRATE', '0.04', '0.03', 'U', 'O''NEIL', '2026-03-11')");
+            DataSet loSet = new Audit().getAuditclientbrokerage(Db.Common(), From, To, 1, "", 1, "", 0, "O'NEIL", 0);
+
+            Assert.Equal(new[] { "A002" }, Accounts(loSet.Tables["AUDCLIENTBROK"]));
+        }
+
         [Fact]
         public void RestrictedLoginAddsTheLdboLogUnlessOneAccountIsAsked()
         {

@@ -89,10 +89,11 @@ namespace Auditreports.Tests
             Assert.Equal("End date should not be earlier than start date", loLdcommon.gcErrormessage);
         }
 
-        // getDailhit_1: the transactions of menu 1's screens with their TableName, newest first.
+        // getDailhit_1: the transactions of menu 1's screens with their TableName, newest first; each once, though the year's table has two rows.
         [Fact]
         public void TransactionListJoinsScreenTable()
         {
+            Db.Exec("INSERT INTO ms_ldmslreport_2024 DEFAULT VALUES");
             var loLdcommon = Common();
             var loTable = new DataTable();
             new Audit().getDailhit_1(loLdcommon, From, To, "Accounts", 1, "", 1, "", 1, ref loTable);

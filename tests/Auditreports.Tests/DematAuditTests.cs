@@ -65,16 +65,20 @@ namespace Auditreports.Tests
             Assert.Equal(new[] { "A000", "A001", "A002" }, Accounts(loSet));
         }
 
+        // A sub-branch head office with the family filter sees only the accounts of its families (UCC family-subcode).
         [Theory]
-        [InlineData(0, new[] { "A002" })]
-        [InlineData(1, new[] { "A001", "A002" })]
-        public void BranchFilters(int tnSubho, string[] taExpected)
+        [InlineData(0, 0, new[] { "A002" })]
+        [InlineData(1, 0, new[] { "A001", "A002" })]
+        [InlineData(1, 1, new[] { "A001" })]
+        public void BranchFilters(int tnSubho, int tnFamilyfilter, string[] taExpected)
         {
             var loLdcommon = Db.Common();
             loLdcommon.gcBranchid = "H01";
             loLdcommon.gcBranchcode = "B2";
             loLdcommon.gnSubho = tnSubho;
             loLdcommon.gaSubbranchho = new[] { "B1", "B2" };
+            loLdcommon.gnFamilyfilter = tnFamilyfilter;
+            loLdcommon.gaSubbranchcode = new[] { "F1-S1" };
             Assert.Equal(taExpected, Accounts(new Audit().getAuditDemat(loLdcommon, From, To, 0, "", 1, 1, "", "", "", Crystal_Report.AuditReport)));
         }
 

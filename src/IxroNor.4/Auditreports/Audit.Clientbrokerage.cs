@@ -1,4 +1,6 @@
 // The SQL fragments, messages and names that getAuditclientbrokerage (Audit.cs beside this file) reads through DLookup.
+using System.Collections.Generic;
+using Oracle.ManagedDataAccess.Client;
 namespace Auditreports
 {
     public partial class Audit
@@ -10,6 +12,29 @@ namespace Auditreports
         private string DLookup(ref string tcField)
         {
             return tcField;
+        }
+
+        // The elements of a list (separated by nmSpace) as binds :<tcName>0, :<tcName>1, ... separated the same way; each value goes to taParameters.
+        private string BindList(string tcList, string tcName, List<OracleParameter> taParameters)
+        {
+            string lcBinds = string.Empty;
+            string[] laList = tcList.Split(DLookup(ref nmSpace));
+            for (int i = 0; i < laList.Length; i++)
+            {
+                taParameters.Add(new OracleParameter(tcName + i, laList[i]));
+                lcBinds += (i == 0 ? "" : DLookup(ref nmSpace)) + ":" + tcName + i;
+            }
+            return lcBinds;
+        }
+
+        // A fresh parameter of each list element for one query, bound by name (the restricted client detail names each twice).
+        private void BindValues(OracleCommand toCommand, List<OracleParameter> taParameters)
+        {
+            toCommand.BindByName = true;
+            foreach (OracleParameter loParameter in taParameters)
+            {
+                toCommand.Parameters.Add(new OracleParameter(loParameter.ParameterName, loParameter.Value));
+            }
         }
 
         // Messages, error-text helpers and the date format of the date literals.
@@ -41,39 +66,39 @@ namespace Auditreports
         private string Gaasubbrnacode6 = " AND A.U10RMG_U10 = '";
         private string branchselectstr = " AND A.U10SBR_U10 = '";
 
-        // Exchange and book-type lists (separated by nmSpace); each element also names the audited master (lcAccode).
+        // Exchange and book-type lists (separated by nmSpace, each element a bind); each element also names the audited master (lcAccode).
         private string auditlog1options = " AND AUDITLOG1.U09SREF_U09 = 'U10' ";
         private string auditlog2options = " AND AUDITLOG2.U09SREF_U09 = 'U11' ";
         private string auditupdoptions = " AND AUDITUPD.U09SREF_U09 = 'U10' ";
         private string auditaudclient1 = " AND AUDCLIENT1.U09SREF_U09 = 'U05' ";
-        private string tcExchange = " AND U09EXC_U09 = '";
-        private string tcBooktype = " AND U09BKT_U09 = '";
-        private string tcExchange1 = "') OR (1=1";
+        private string tcExchange = " AND U09EXC_U09 = ";
+        private string tcBooktype = " AND U09BKT_U09 = ";
+        private string tcExchange1 = ") OR (1=1";
         private string nmSpace = ",";
-        private string endStr = "'))";
+        private string endStr = "))";
 
-        // Account (audited account code) or operator (user who made the change) lists.
+        // Account (audited account code) or operator (user who made the change) lists, each element a bind.
         private string tcComma = ",";
-        private string tcAccACToperator = " AND ((AUDITLOG1.U09ACD_U09 = '";
-        private string tcAccACToperator1 = "') OR (AUDITLOG1.U09ACD_U09 = '";
-        private string tcAccACToperator2 = " AND ((AUDITLOG1.U09USR_U09 = '";
-        private string tcAccACToperator3 = "') OR (AUDITLOG1.U09USR_U09 = '";
-        private string tcAccACToperator4 = " AND ((AUDITLOG2.U09ACD_U09 = '";
-        private string tcAccACToperator5 = "') OR (AUDITLOG2.U09ACD_U09 = '";
-        private string tcAccACToperator6 = " AND ((AUDITLOG2.U09USR_U09 = '";
-        private string tcAccACToperator7 = "') OR (AUDITLOG2.U09USR_U09 = '";
-        private string updAccoperator = " AND ((AUDITUPD.U09ACD_U09 = '";
-        private string updAccoperator1 = "') OR (AUDITUPD.U09ACD_U09 = '";
-        private string updAccoperator2 = " AND ((AUDITUPD.U09USR_U09 = '";
-        private string updAccoperator3 = "') OR (AUDITUPD.U09USR_U09 = '";
-        private string AcctopAcCodecond = " AND ((AUDCLIENT1.U09ACD_U09 = '";
-        private string AcctopAcCodecond1 = "') OR (AUDCLIENT1.U09ACD_U09 = '";
-        private string acctopCode = " AND ((AUDCLIENT1.U09USR_U09 = '";
-        private string Condusercode = "') OR (AUDCLIENT1.U09USR_U09 = '";
-        private string AcctcodAcCodeJoin = " AND ((AUDCLIENT2.U09ACD_U09 = '";
-        private string AcctcodAcCodeJoin1 = "') OR (AUDCLIENT2.U09ACD_U09 = '";
-        private string AcctcodAcCodeJoin2 = " AND ((AUDCLIENT2.U09USR_U09 = '";
-        private string AcctcodAcCodeJoin3 = "') OR (AUDCLIENT2.U09USR_U09 = '";
+        private string tcAccACToperator = " AND ((AUDITLOG1.U09ACD_U09 = ";
+        private string tcAccACToperator1 = ") OR (AUDITLOG1.U09ACD_U09 = ";
+        private string tcAccACToperator2 = " AND ((AUDITLOG1.U09USR_U09 = ";
+        private string tcAccACToperator3 = ") OR (AUDITLOG1.U09USR_U09 = ";
+        private string tcAccACToperator4 = " AND ((AUDITLOG2.U09ACD_U09 = ";
+        private string tcAccACToperator5 = ") OR (AUDITLOG2.U09ACD_U09 = ";
+        private string tcAccACToperator6 = " AND ((AUDITLOG2.U09USR_U09 = ";
+        private string tcAccACToperator7 = ") OR (AUDITLOG2.U09USR_U09 = ";
+        private string updAccoperator = " AND ((AUDITUPD.U09ACD_U09 = ";
+        private string updAccoperator1 = ") OR (AUDITUPD.U09ACD_U09 = ";
+        private string updAccoperator2 = " AND ((AUDITUPD.U09USR_U09 = ";
+        private string updAccoperator3 = ") OR (AUDITUPD.U09USR_U09 = ";
+        private string AcctopAcCodecond = " AND ((AUDCLIENT1.U09ACD_U09 = ";
+        private string AcctopAcCodecond1 = ") OR (AUDCLIENT1.U09ACD_U09 = ";
+        private string acctopCode = " AND ((AUDCLIENT1.U09USR_U09 = ";
+        private string Condusercode = ") OR (AUDCLIENT1.U09USR_U09 = ";
+        private string AcctcodAcCodeJoin = " AND ((AUDCLIENT2.U09ACD_U09 = ";
+        private string AcctcodAcCodeJoin1 = ") OR (AUDCLIENT2.U09ACD_U09 = ";
+        private string AcctcodAcCodeJoin2 = " AND ((AUDCLIENT2.U09USR_U09 = ";
+        private string AcctcodAcCodeJoin3 = ") OR (AUDCLIENT2.U09USR_U09 = ";
 
         // Shared by the five queries: S (branch) and SH (branch with its head and sub-broker) ahead of the select,
         // FROM client A ... INNER JOIN <audit> ON ... WHERE A firm AND S firm.

@@ -1,8 +1,10 @@
 #pragma warning disable 109
 using Oracle.ManagedDataAccess.Client;
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using System.Resources;
 using System.Runtime;
@@ -147,10 +149,15 @@ namespace Auditreports
                 string lcExcgcode = string.Empty;
                 string lcBooktypecode = string.Empty;
                 string lcAccode = string.Empty;
+                //The list elements go to the five queries as binds
+                List<OracleParameter> laParameters = new List<OracleParameter>();
+                string lcExcgbinds = tnEntireexchange == 0 ? BindList(tcExchangecode, "excg", laParameters) : "";
+                string lcBookbinds = tnEntireexchange == 0 && tnEntirebooktype == 0 ? BindList(tcBooktypecode, "bkt", laParameters) : "";
+                string lcAccbinds = tnIgnoreacctopname == 0 ? BindList(tcAccountcode, "acct", laParameters) : "";
                 //Audit log1 options
                 lcAccode = DLookup(ref auditlog1options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
                 string lcAcciopname = string.Empty;
                 if (string.IsNullOrWhiteSpace(tcAccountcode) == true)
                 {
@@ -168,11 +175,11 @@ namespace Auditreports
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator) + tcAccountcode.Replace(DLookup(ref nmSpace),DLookup(ref tcAccACToperator1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator) + lcAccbinds.Replace(DLookup(ref nmSpace),DLookup(ref tcAccACToperator1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator2) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator3)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -209,28 +216,30 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref where10);
                 lcSelectstr += DLookup(ref where11);
                 lcSelectstr += DLookup(ref where12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
-                lcSelectstr += DLookup(ref where1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
-                lcSelectstr += DLookup(ref where2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref where1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
+                lcSelectstr += DLookup(ref where2) + tdAuditenddate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
                 lcSelectstr += " and A.U10GID_U10=1 ";
                 lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
                 lcSelectstr += DLookup(ref sql1);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                BindValues(loLdcommon.moDataadapter.SelectCommand, laParameters);
                 loLdcommon.moDataadapter.Fill(dtAuditClient);
+                loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = DLookup(ref auditlog2options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator4) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator5)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator4) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator5)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator6) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator7)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator6) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator7)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -265,8 +274,8 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref detwhere10);
                 lcSelectstr += DLookup(ref detwhere11);
                 lcSelectstr += DLookup(ref detwhere12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
-                lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
-                lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
+                lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
                 //Added for Restricting Audit Log Of Operators to LDBO only (Non-LDBO Users Shd not View LDBO's User Operations)
                 if (loLdcommon.glRestrictAuditlogofLDBO == true && glIgnoreAccode == true)
@@ -307,8 +316,8 @@ namespace Auditreports
                     lcSelectstr += DLookup(ref detwhere10);
                     lcSelectstr += DLookup(ref detwhere11);
                     lcSelectstr += DLookup(ref detwhere12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
-                    lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
-                    lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                    lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
+                    lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                     lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
                     lcSelectstr += " and A.U10GID_U10=1 ";
                     lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
@@ -323,7 +332,9 @@ namespace Auditreports
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                BindValues(loLdcommon.moDataadapter.SelectCommand, laParameters);
                 loLdcommon.moDataadapter.Fill(dtAuditClientDet);
+                loLdcommon.moDataadapter.Dispose();
                 if (loLdcommon.glRestrictAuditlogofLDBO == true && glIgnoreAccode == true)
                 {
                     dtAuditClientDet.DefaultView.Sort = DLookup(ref detsortorder);
@@ -331,18 +342,18 @@ namespace Auditreports
                 }
 
                 lcAccode = DLookup(ref auditupdoptions);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref updAccoperator) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref updAccoperator) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref updAccoperator2) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref updAccoperator2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator3)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -377,28 +388,30 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref updwhere10);
                 lcSelectstr += DLookup(ref updwhere11);
                 lcSelectstr += DLookup(ref updwhere12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
-                lcSelectstr += DLookup(ref updwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
-                lcSelectstr += DLookup(ref updwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref updwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
+                lcSelectstr += DLookup(ref updwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + DLookup(ref tcJoin) + lcBranchselectstr + lcBranchselectstr1;
                 lcSelectstr += " and A.U10GID_U10=1 ";
                 lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
                 lcSelectstr += DLookup(ref updsql1);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                BindValues(loLdcommon.moDataadapter.SelectCommand, laParameters);
                 loLdcommon.moDataadapter.Fill(dtUpd);
+                loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = DLookup(ref auditaudclient1);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref AcctopAcCodecond) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref AcctopAcCodecond1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctopAcCodecond) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctopAcCodecond1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref acctopCode) + tcAccountcode.Replace(DLookup(ref nmSpace),DLookup(ref Condusercode)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref acctopCode) + lcAccbinds.Replace(DLookup(ref nmSpace),DLookup(ref Condusercode)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -433,28 +446,30 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref cl1where10);
                 lcSelectstr += DLookup(ref cl1where11);
                 lcSelectstr += DLookup(ref cl1where12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
-                lcSelectstr += DLookup(ref cl1where1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
-                lcSelectstr += DLookup(ref cl1where2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref cl1where1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
+                lcSelectstr += DLookup(ref cl1where2) + tdAuditenddate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + DLookup(ref tcJoin) + lcBranchselectstr + lcBranchselectstr1;
                 lcSelectstr += " and A.U10GID_U10=1 ";
                 lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
                 lcSelectstr += DLookup(ref cl1sql1);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                BindValues(loLdcommon.moDataadapter.SelectCommand, laParameters);
                 loLdcommon.moDataadapter.Fill(dtAudclient1);
+                loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + tcExchangecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr) : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + tcBooktypecode.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr)  : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr) : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr)  : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin2) + tcAccountcode.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin3)) + DLookup(ref endStr);
                     }
                 }
 
@@ -497,13 +512,14 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref brkwhere10);
                 lcSelectstr += DLookup(ref brkwhere11);
                 lcSelectstr += DLookup(ref brkwhere12) + loLdcommon.gcFirmnumber + DLookup(ref filterarray1);
-                lcSelectstr += DLookup(ref brkwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat)) + "'";
-                lcSelectstr += DLookup(ref brkwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat)) + "'";
+                lcSelectstr += DLookup(ref brkwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
+                lcSelectstr += DLookup(ref brkwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + DLookup(ref tcJoin) + lcBranchselectstr + lcBranchselectstr1;
                 lcSelectstr += " and A.U10GID_U10=1 ";
                 lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
                 lcSelectstr += DLookup(ref brksql1);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
+                BindValues(loLdcommon.moDataadapter.SelectCommand, laParameters);
                 loLdcommon.moDataadapter.Fill(dtAudclientbrok);
 
                 dtAuditClient.TableName = DLookup(ref DtClient);

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
@@ -19,7 +20,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar =string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
 
                 if (tcFiredfrom.Trim() != "Z")
                 {
@@ -44,7 +45,7 @@ namespace Auditreports
                 lcSqlStatement = lcSqlStatement + (" ,ListofTransaction.Yearmth,ListofTransaction.yyyymm,ListofTransaction.Yeardt");
                 lcSqlStatement = lcSqlStatement + (" from (Select * From " + lcTablename + " Where " + lcparavar + ")");
                 lcSqlStatement = lcSqlStatement + (" ListofTransaction Left outer join");
-                lcSqlStatement = lcSqlStatement + (" (Select Screenno, TableName");
+                lcSqlStatement = lcSqlStatement + (" (Select distinct Screenno, TableName");
                 lcSqlStatement = lcSqlStatement + (" from " + (loLdcommon.gnCloudcomputing == 0 ? "Ms_" : ""));
                 lcSqlStatement = lcSqlStatement + ("Ldmslreport " + (loLdcommon.gnCloudcomputing == 0 ? "Ms_" : ""));
                 if (loLdcommon.gnCloudcomputing == 1)
@@ -97,7 +98,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
@@ -168,7 +169,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy") + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy") + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");

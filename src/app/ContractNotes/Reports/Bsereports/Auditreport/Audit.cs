@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
@@ -89,34 +90,35 @@ namespace Auditreports
 
                                 #region subbranchfilter
                                 
-                                strsubbranch += " and a.clb1code in (";
+                                strsubbranch += " and (";
 
                                 for (lnCount = 0; lnCount <= loLdcommon.gaSubbranchcode.Length - 1; lnCount++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_FamilyCode)||'-'||trim(i.FINCONSUBCODE),' ') = " + "'" + loLdcommon.gaSubbranchcode[lnCount] + "'" + " or ";
+                                        strsubbranch += " nvl(trim(i.ucc_FamilyCode)||'-'||trim(i.FINCONSUBCODE),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_subfamilycode),' ') = " + "'" + loLdcommon.gaSubbranchcode[lnCount] + "'" + " or ";
+                                        strsubbranch += " nvl(trim(i.ucc_subfamilycode),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_Dealercode),' ') = " + "'" + loLdcommon.gaSubbranchcode[lnCount] + "'" + " or ";
+                                        strsubbranch += " nvl(trim(i.ucc_Dealercode),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_teamleadercode),' ') = " + "'" + loLdcommon.gaSubbranchcode[lnCount] + "'" + " or ";
+                                        strsubbranch += " nvl(trim(i.ucc_teamleadercode),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_introducercode),' ') = " + "'" + loLdcommon.gaSubbranchcode[lnCount] + "'" + " or ";
+                                        strsubbranch += " nvl(trim(i.ucc_introducercode),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else
                                     {
-                                        strsubbranch += " nvl(trim(fmrelcode),'') = " + "'" + loLdcommon.gaSubbranchcode[lnCount] + "'" + " or ";
+                                        strsubbranch += " nvl(trim(fmrelcode),'') = :subcode" + lnCount + " or ";
                                     }
+                                    loParameters.Add(new OracleParameter("subcode" + lnCount, loLdcommon.gaSubbranchcode[lnCount]));
                                     if (lnCount + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[lnCount + 1].Trim() != String.Empty)
@@ -125,11 +127,12 @@ namespace Auditreports
                                         }
                                         else
                                         {
-                                            strsubbranch += "'')";
+                                            strsubbranch += "1=2)";
                                             break;
                                         }
                                     }
                                 }
+                                if (!strsubbranch.EndsWith(")")) strsubbranch = strsubbranch + "1=2)";
 
                                 #endregion
                             }
@@ -152,11 +155,11 @@ namespace Auditreports
                     {
                         if (tnAcctorOperator == 1)
                         {
-                            lcwhr = " and a.accountnumber in(" + tcAccountFilter.Replace("*", "%") + ")";
+                            lcwhr = " and a.accountnumber in(" + AccountBinds(tcAccountFilter.Replace("*", "%"), loParameters) + ")";
                         }
                         else
                         {
-                            lcwhr = " and a.accountnumber not in(" + tcAccountFilter.Replace("*", "%") + ")";
+                            lcwhr = " and a.accountnumber not in(" + AccountBinds(tcAccountFilter.Replace("*", "%"), loParameters) + ")";
                         }
                     }
 
@@ -235,9 +238,9 @@ namespace Auditreports
                     lcSqlstr = lcSqlstr + " trim(a.firmnumber)= :firmnumber ";
                     lcSqlstr = lcSqlstr + " " + SubBranch.Replace("a.clb1code", "trim(a.clb1code)");
                     lcSqlstr = lcSqlstr + " " + lcwhr + SubBranch.Replace("a.clb1code", "trim(a.clb2code)");
-                    lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter;
-                    lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "'";
-                    lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "'";
+                    lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + strsubbranch;
+                    lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     if (loLdcommon.glRestrictAuditlogofLDBO && IsLdboDatabase)
                     {
                         lcSqlstr = lcSqlstr + " union ";
@@ -314,9 +317,9 @@ namespace Auditreports
                         lcSqlstr = lcSqlstr + " trim(a.firmnumber)= :firmnumber ";
                         lcSqlstr = lcSqlstr + " " + SubBranch.Replace("a.clb1code", "trim(a.clb1code)");
                         lcSqlstr = lcSqlstr + " " + lcwhr + SubBranch.Replace("a.clb1code", "trim(a.clb2code)");
-                        lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter;
-                        lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "'";
-                        lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "'";
+                        lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + strsubbranch;
+                        lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                        lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     }
                     else
                     {
@@ -331,11 +334,11 @@ namespace Auditreports
                     {
                         if (tnAcctorOperator == 1)
                         {
-                            lcwhr = " and a.accountnumber in(" + tcAccountFilter.Replace("*", "%") + ")";
+                            lcwhr = " and a.accountnumber in(" + AccountBinds(tcAccountFilter.Replace("*", "%"), loParameters) + ")";
                         }
                         else
                         {
-                            lcwhr = " and a.accountnumber not in(" + tcAccountFilter.Replace("*", "%") + ")";
+                            lcwhr = " and a.accountnumber not in(" + AccountBinds(tcAccountFilter.Replace("*", "%"), loParameters) + ")";
                         }
                     }
                     lcSqlstr = "select  gr5.groupname gdepput, ";
@@ -408,9 +411,9 @@ namespace Auditreports
                     lcSqlstr = lcSqlstr + " where ";
                     lcSqlstr = lcSqlstr + " trim(a.firmnumber) = :firmnumber ";
                     lcSqlstr = lcSqlstr + " " + lcwhr;
-                    lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch;
-                    lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "'";
-                    lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "'";
+                    lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch + strsubbranch;
+                    lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     if (loLdcommon.glRestrictAuditlogofLDBO && IsLdboDatabase)
                     {
                         lcSqlstr = lcSqlstr + " union  ";
@@ -483,9 +486,9 @@ namespace Auditreports
                         lcSqlstr = lcSqlstr + " where ";
                         lcSqlstr = lcSqlstr + " trim(a.firmnumber) = :firmnumber ";
                         lcSqlstr = lcSqlstr + " " + lcwhr;
-                        lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch;
-                        lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy") + "'";
-                        lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy") + "'";
+                        lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch + strsubbranch;
+                        lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                        lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     }
                     else
                     {
@@ -495,7 +498,7 @@ namespace Auditreports
                     }
                 }
 
-                OracleCommand loCommand = new OracleCommand(lcSqlstr, loLdcommon.gcConn);
+                using OracleCommand loCommand = new OracleCommand(lcSqlstr, loLdcommon.gcConn);
                 loCommand.BindByName = true;
                 if (lcSqlstr.Contains(":firmnumber"))
                 {
@@ -563,6 +566,17 @@ namespace Auditreports
                 loLdcommon.gcConn = null;
             }
         } //- getAuditDemat
+
+        // The codes of the caller's quoted account list as binds :acctcode0, :acctcode1, ..., each value added to taParameters.
+        private static string AccountBinds(string tcAccountlist, List<OracleParameter> taParameters)
+        {
+            List<string> laAccountcodes = SplitAccountcodes(tcAccountlist);
+            for (int lnCount = 0; lnCount < laAccountcodes.Count; lnCount++)
+            {
+                taParameters.Add(new OracleParameter("acctcode" + lnCount, laAccountcodes[lnCount]));
+            }
+            return string.Join(",", laAccountcodes.Select((lcCode, lnIndex) => ":acctcode" + lnIndex));
+        }
 
     }
 }
