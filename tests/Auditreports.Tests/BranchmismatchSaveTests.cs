@@ -54,6 +54,7 @@ namespace Auditreports.Tests
                 "BM04 09/03/2026 B5 V005", "BM05 08/03/2026 B4 V004", "DUPV 05/03/2026 B1 V001", "NADV 07/03/2026 B3 V003");
             var loLdcommon = Db.Common();
             loLdcommon.gnFinancialyear = 2025;
+            loLdcommon.gcPassword = Db.Password;
 
             Assert.True(new Audit().AuditBranchmismatchsave(mcXmlfile, loLdcommon));
 
@@ -77,6 +78,38 @@ namespace Auditreports.Tests
             // the trigger is on again
             Db.Exec("UPDATE tvoucher SET cbranchcode = 'B9' WHERE cslno = 'S3'");
             Assert.Equal("S3 B9", Rows("SELECT cslno, cbranchcode FROM tvoucherlog"));
+        }
+
+        // A report slice still being written when the next starts: each worker writes on its own connection, so both slices are saved whole.
+        [Fact]
+        public void LongSlicesOfTwoReportsAreSavedWhole()
+        {
+            WriteXml(Enumerable.Range(0, 20000).SelectMany(i => new[] { "DUPV 05/03/2026 B1 D" + i, "DUPA 05/03/2026 B1 A" + i }).ToArray());
+            var loLdcommon = Db.Common();
+            loLdcommon.gnFinancialyear = 2025;
+            loLdcommon.gcPassword = Db.Password;
+
+            Assert.True(new Audit().AuditBranchmismatchsave(mcXmlfile, loLdcommon), loLdcommon.gcErrormessage);
+
+            Assert.Equal("20000 20000", Rows("SELECT (SELECT COUNT(*) FROM tbm_dupv), (SELECT COUNT(*) FROM tbm_dupa) FROM dual"));
+        }
+
+        // A worker that cannot write its slice (a date with the month first) fails the save: rolled back, no finals applied, connection closed.
+        [Fact]
+        public void FailedWorkerFailsTheSaveAndAppliesNothing()
+        {
+            WriteXml("BM01 05/03/2026 B2 V001", "DUPV 03/15/2026 B1 V001", "NADV 07/03/2026 B3 V003");
+            var loLdcommon = Db.Common();
+            loLdcommon.gnFinancialyear = 2025;
+            loLdcommon.gcPassword = Db.Password;
+
+            Assert.False(new Audit().AuditBranchmismatchsave(mcXmlfile, loLdcommon));
+
+            Assert.StartsWith("Error :", loLdcommon.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
+            Assert.Equal("", Rows("SELECT cslno FROM tbm_bm01 UNION ALL SELECT cslno FROM tbm_dupv UNION ALL SELECT cstep FROM tbmprocess"));
+            Assert.Equal("S1 B1 -,S2 B1 -,S3 B1 -,S4 B3 -,S5 B1 -,S6 B1 -,S7 B1 -", Rows("SELECT cslno, cbranchcode, cauditcode FROM tvoucher ORDER BY cslno"));
+            Assert.Equal("S7 B2", Rows("SELECT cslno, cbranchcode FROM tdocvou ORDER BY cslno"));
         }
 
         [Fact]

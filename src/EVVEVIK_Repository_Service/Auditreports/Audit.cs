@@ -1044,6 +1044,7 @@ namespace Auditreports
                     }
                     Thread.Sleep(30000);
                 }
+                if (!string.IsNullOrEmpty(loLdcommon.gcErrormessage) && loLdcommon.gcErrormessage.Substring(0, 2) != A.Msg.cMsgUserAbortion) throw new Exception(loLdcommon.gcErrormessage);
 
                 Thread tP = null;
                 tP = new Thread(loLdcommon.SaveProcessThStartbranchmision) { Name = "tpized" };
@@ -1065,6 +1066,7 @@ namespace Auditreports
                 tcP = new Thread(loLdcommon.SaveProcessThCreateProcessID) { Name = "tbcreate" };
                 tcP.Start();
                 Thread.Sleep(30000);
+                if (!string.IsNullOrEmpty(loLdcommon.gcErrormessage) && loLdcommon.gcErrormessage.Substring(0, 2) != A.Msg.cMsgUserAbortion) throw new Exception(loLdcommon.gcErrormessage);
                 loLdcommon.gcErrormessage = "";
                 while (true)
                 {
@@ -1092,6 +1094,7 @@ namespace Auditreports
                     }
                     Thread.Sleep(30000);
                 }
+                if (!string.IsNullOrEmpty(loLdcommon.gcErrormessage) && loLdcommon.gcErrormessage.Substring(0, 2) != A.Msg.cMsgUserAbortion) throw new Exception(loLdcommon.gcErrormessage);
 
                 lcCommand.Parameters.Clear(); lcCommand.ArrayBindCount = 0;
                 lcCommand.CommandText = A.Msg.cMsgDisableTrigger;
@@ -1209,63 +1212,6 @@ namespace Auditreports
 
 
                 lcCommand.Parameters.Clear(); lcCommand.ArrayBindCount = 0;
-                lcCommand.CommandText = A.Msg.cMsgDisableTrigger;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-
-                lcCommand.CommandText = A.Msg.cMsgnsertdocvou;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal03;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal04;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal05;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal06;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal07;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal08;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal09;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal10;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal11;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal12;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal04;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal13;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal14;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal15;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal16;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-                lcCommand.CommandText = A.Msg.cMsgBranchfinal17;
-                lcCommand.CommandType = CommandType.Text;
-                lcCommand.ExecuteNonQuery();
-
                 lcCommand.CommandText = A.Msg.cMsgEnabelTrigger;
                 lcCommand.CommandType = CommandType.Text;
                 lcCommand.ExecuteNonQuery();
@@ -1274,6 +1220,13 @@ namespace Auditreports
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
                 return false;
+            }
+            finally
+            {
+                lcUpdtranrep?.Dispose();
+                lcCommand?.Dispose();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    loLdcommon.gcConn.Close();
             }
         }
 
@@ -1284,7 +1237,7 @@ namespace Auditreports
         #endregion
 
         #region "Errorlog Application"
-        // The 13 report workers: each writes its slice of the Xml file into its report's table TBM_<report code>.
+        // The 13 report workers: each writes its slice of the Xml file into its report's table TBM_<report code>, on its own connection.
         private void ErrorlogApplicationDuplicateVoucher(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
             ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgDuplicateVouchersThread);
@@ -1367,7 +1320,9 @@ namespace Auditreports
                     LiCode.Add(Convert.ToString(loRow[A.Msg.cMsgActualcolumaCode]));
                     LiDescription.Add(Convert.ToString(loRow[A.Msg.cDiscription]));
                 }
-                OracleCommand lcCommand = loLdcommon.gcConn.CreateCommand();
+                using OracleConnection loConn = new OracleConnection(loLdcommon.gcConn.ConnectionString + "Password=" + loLdcommon.gcPassword + "");
+                loConn.Open();
+                using OracleCommand lcCommand = loConn.CreateCommand();
                 lcCommand.CommandText = A.Msg.cMsgBminsertinto + lcAuditcode + A.Msg.cMsgErrorlogvalues;
                 lcCommand.CommandType = CommandType.Text;
                 lcCommand.BindByName = true;
@@ -1377,7 +1332,6 @@ namespace Auditreports
                 lcCommand.Parameters.Add(new OracleParameter(A.Msg.cMsgActualrefnumber, OracleDbType.Char, LiRefnumber.ToArray(), ParameterDirection.Input));
                 lcCommand.Parameters.Add(new OracleParameter(A.Msg.cMsgActualactdate, OracleDbType.Char, LiActdate.ToArray(), ParameterDirection.Input));
                 lcCommand.ExecuteNonQuery();
-                lcCommand.Dispose(); lcCommand = null;
             }
             catch (Exception ex)
             {
