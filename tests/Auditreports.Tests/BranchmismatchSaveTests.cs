@@ -84,14 +84,14 @@ namespace Auditreports.Tests
         [Fact]
         public void LongSlicesOfTwoReportsAreSavedWhole()
         {
-            WriteXml(Enumerable.Range(0, 20000).SelectMany(i => new[] { "DUPV 05/03/2026 B1 D" + i, "DUPA 05/03/2026 B1 A" + i }).ToArray());
+            WriteXml(Enumerable.Range(0, 60000).Select(i => "DUPV 05/03/2026 B1 D" + i).Concat(Enumerable.Range(0, 20000).Select(i => "DUPA 05/03/2026 B1 A" + i)).ToArray());
             var loLdcommon = Db.Common();
             loLdcommon.gnFinancialyear = 2025;
             loLdcommon.gcPassword = Db.Password;
 
             Assert.True(new Audit().AuditBranchmismatchsave(mcXmlfile, loLdcommon), loLdcommon.gcErrormessage);
 
-            Assert.Equal("20000 20000", Rows("SELECT (SELECT COUNT(*) FROM tbm_dupv), (SELECT COUNT(*) FROM tbm_dupa) FROM dual"));
+            Assert.Equal("60000 20000", Rows("SELECT (SELECT COUNT(*) FROM tbm_dupv), (SELECT COUNT(*) FROM tbm_dupa) FROM dual"));
         }
 
         // A worker that cannot write its slice (a date with the month first) fails the save: rolled back, no finals applied, connection closed.
