@@ -1,4 +1,4 @@
-// ExecutionCodes: the message codes the hawala audit reports (Audit.Designer.cs) put in gcErrormessage through GetStringValue().
+// ExecutionCodes: the message codes the hawala audit reports (Audit.OpeningBalHavala.cs) put in gcErrormessage through GetStringValue().
 namespace Auditreports
 {
     public enum ExecutionCodes

@@ -1,4 +1,4 @@
-// The constants, messages and operator modes that getAuditFirmBehaviour (clssourceauditreports.cs) builds its SQL and messages from.
+// The constants, messages and operator modes that getAuditFirmBehaviour (Audit.FirmBehaviour.cs) builds its SQL and messages from.
 namespace Auditreports
 {
     public static class LdConstant
