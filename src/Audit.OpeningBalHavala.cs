@@ -25,7 +25,7 @@ namespace Auditreports
 
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
-                    loLdcommon.gcErrormessage = ((ExecutionCodes)(1)).GetStringValue();
+                    loLdcommon.gcErrormessage = ExecutionCodes.NoActiveConnection.GetStringValue();
                     return null;
                 }
 
@@ -33,7 +33,7 @@ namespace Auditreports
                 {
                     if (Environment.Is64BitProcess == false)
                     {
-                        loLdcommon.gcErrormessage = ((ExecutionCodes)(205)).GetStringValue();
+                        loLdcommon.gcErrormessage = ExecutionCodes.Incompatible64Bit.GetStringValue();
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                             loLdcommon.gcConn.Close();
                         return null;
@@ -200,7 +200,7 @@ namespace Auditreports
 
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
-                    loLdcommon.gcErrormessage = ((ExecutionCodes)(1)).GetStringValue();
+                    loLdcommon.gcErrormessage = ExecutionCodes.NoActiveConnection.GetStringValue();
                     return null;
                 }
 
@@ -208,7 +208,7 @@ namespace Auditreports
                 {
                     if (Environment.Is64BitProcess == false)
                     {
-                        loLdcommon.gcErrormessage = ((ExecutionCodes)(205)).GetStringValue();
+                        loLdcommon.gcErrormessage = ExecutionCodes.Incompatible64Bit.GetStringValue();
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                             loLdcommon.gcConn.Close();
                         return null;
