@@ -236,7 +236,7 @@ namespace Auditreports
 					loAdapter.SelectCommand.Parameters.Add("op" + n.ToString(), OracleDbType.Varchar2).Value = laOperators[n];
 				}
 				loLdcommon.moDataadapter  = loAdapter;
-				int lnRows = loLdcommon.moDataadapter.Fill(loDatatable);
+				loLdcommon.moDataadapter.Fill(loDatatable);
 				
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{

@@ -114,7 +114,7 @@ namespace Auditreports
                     SqlStatement += " 1 desc ";
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(SqlStatement, loLdcommon.gcConn);
-                int Result = loLdcommon.moDataadapter.Fill(AuditData);
+                loLdcommon.moDataadapter.Fill(AuditData);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();

@@ -209,7 +209,7 @@ namespace Auditreports
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("Invaccountcode", (object)tcAccountcode ?? DBNull.Value));
                 }
-                int lnAuditFirm = loLdcommon.moDataadapter.Fill(loDaytable);
+                loLdcommon.moDataadapter.Fill(loDaytable);
 
                 if (loLdcommon.glRestrictAuditlogofLDBO && glcheckshiftaccountcode)
                 {

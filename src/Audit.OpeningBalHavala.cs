@@ -159,7 +159,7 @@ namespace Auditreports
                 loAdapter.SelectCommand.Parameters.AddRange(loParams.ToArray());
                 loLdcommon.moDataadapter = loAdapter;
 
-                int flag1 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
@@ -253,7 +253,7 @@ namespace Auditreports
                 loAdapter.SelectCommand.Parameters.AddRange(loParams.ToArray());
                 loLdcommon.moDataadapter = loAdapter;
 
-                int flag1 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 

@@ -290,7 +290,7 @@ namespace Auditreports
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(cmdLDE, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 loLdcommon.moDataadapter.SelectCommand.Parameters.AddRange(loParams.ToArray());
-                int tnres = loLdcommon.moDataadapter.Fill(LdCommonStatementTmptable);
+                loLdcommon.moDataadapter.Fill(LdCommonStatementTmptable);
                 LdCommonStatementTmptable.TableName = "LdCommonStatement";
                 TempDS.Tables.Add(LdCommonStatementTmptable);
 

@@ -130,7 +130,7 @@ namespace Auditreports
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add("lcOperator", (object)tcOperator ?? DBNull.Value);
                 }
 
-                int index = loLdcommon.moDataadapter.Fill(ldt_Table);
+                loLdcommon.moDataadapter.Fill(ldt_Table);
                 loLdcommon.gcErrormessage = "Number of records fetched " + ldt_Table.Rows.Count.ToString();
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
