@@ -265,7 +265,7 @@ namespace Auditreports
 				{
 					if (Regex.Match(ex.StackTrace.ToString(), ":line ").Index > 0)
 					{
-						lcErrorLine = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
+						lcErrorLine = ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6);
 					}
 				}
 				loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Method: " + MethodBase.GetCurrentMethod().Name + ": Line:   " + lcErrorLine;

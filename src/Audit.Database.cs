@@ -135,7 +135,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, Constants.ReportGeneratemod).Index > 0)
                     {
-                        expectedpart = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(Constants.StackTraceLine, 0) + 6));
+                        expectedpart = ex.StackTrace.Substring(ex.StackTrace.IndexOf(Constants.StackTraceLine, 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = Constants.ErrorOccured + ex.Message + Environment.NewLine + Constants.Reportmodule + System.Reflection.MethodBase.GetCurrentMethod().Name + Constants.AtLine + expectedpart;

@@ -85,7 +85,7 @@ namespace Auditreports
                 if (Regex.IsMatch(ex.StackTrace, @"at\s"))
                 {
                     if (Regex.Match(ex.StackTrace, @"at\s").Index > 0)
-                        strTempErrorDesc = Convert.ToString(ex.StackTrace.Substring(Regex.Match(ex.StackTrace, @"at\s").Index + 3));
+                        strTempErrorDesc = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, @"at\s").Index + 3);
                 }
 
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + " Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Error Desc : " + strTempErrorDesc;
@@ -170,7 +170,7 @@ namespace Auditreports
                 if (Regex.IsMatch(ex.StackTrace, @"at\s"))
                 {
                     if (Regex.Match(ex.StackTrace, @"at\s").Index > 0)
-                        strTempErrorDesc = Convert.ToString(ex.StackTrace.Substring(Regex.Match(ex.StackTrace, @"at\s").Index + 3));
+                        strTempErrorDesc = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, @"at\s").Index + 3);
                 }
 
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + " Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Error Desc : " + strTempErrorDesc;

@@ -240,7 +240,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(exp.StackTrace, "ORA-").Index > 0)
                     {
-                        lcOranet = Convert.ToString(exp.StackTrace.Substring(exp.StackTrace.IndexOf("ORA-", 0) + 4));
+                        lcOranet = exp.StackTrace.Substring(exp.StackTrace.IndexOf("ORA-", 0) + 4);
                     }
                 }
 

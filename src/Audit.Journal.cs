@@ -425,7 +425,7 @@ namespace Auditreports
                 string lcStack = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace, "line"))
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
-                        lcStack = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lcStack = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6);
                 loLdcommon.gcErrormessage = "SP0001: Error in : " + ex.Message + Environment.NewLine + "Method name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line : " + lcStack;
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "1", lcSqlQuery);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)

@@ -172,7 +172,7 @@ namespace Auditreports
                 string lcErrPosition = string.Empty;
                 if (Regex.IsMatch(er.StackTrace, " line"))
                 {
-                    if (Regex.Match(er.StackTrace, " line").Index > 0) { lcErrPosition = Convert.ToString(er.StackTrace.Substring(((er.StackTrace.IndexOf(" in ", 0))) + 6)); }
+                    if (Regex.Match(er.StackTrace, " line").Index > 0) { lcErrPosition = er.StackTrace.Substring(((er.StackTrace.IndexOf(" in ", 0))) + 6); }
                 }
                 loLdcommon.gcErrormessage = "Error occured in : " + er.Message + Environment.NewLine + "Method Name: " + MethodBase.GetCurrentMethod().Name + "\nError position : " + lcErrPosition;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, er.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lcComm);
@@ -266,7 +266,7 @@ namespace Auditreports
                 string lcErrPosition = string.Empty;
                 if (Regex.IsMatch(er.StackTrace, " line"))
                 {
-                    if (Regex.Match(er.StackTrace, " line").Index > 0) { lcErrPosition = Convert.ToString(er.StackTrace.Substring(((er.StackTrace.IndexOf(" in ", 0))) + 6)); }
+                    if (Regex.Match(er.StackTrace, " line").Index > 0) { lcErrPosition = er.StackTrace.Substring(((er.StackTrace.IndexOf(" in ", 0))) + 6); }
                 }
                 loLdcommon.gcErrormessage = "Error occured in : " + er.Message + Environment.NewLine + "Method Name: " + MethodBase.GetCurrentMethod().Name + "\nError position : " + lcErrPosition;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, er.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lcComm);

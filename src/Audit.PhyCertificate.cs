@@ -309,7 +309,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "(c:).*?( )").Index > 0)
                     {
-                        errmsg = System.Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("c:", 0) + 6));
+                        errmsg = ex.StackTrace.Substring(ex.StackTrace.IndexOf("c:", 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error at Procedure/function " + ex.Message + System.Environment.NewLine + "-:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "  " + System.Environment.NewLine + "Report File Name:" + errmsg;
