@@ -366,50 +366,50 @@ namespace Auditreports
                             laDatatable.Columns.Remove("AUDITDATESORT");
                     }
                 }
-                string lcAssessmentcode = string.Empty;
-                string lcRiskcode = string.Empty;
-                string lcPolicycode = string.Empty;
-                string lcMastercode = string.Empty;
-                string lcOrigincode = string.Empty;
-                string lcDestinationcode = string.Empty;
-                string lcFormcode = string.Empty;
-                string lcNaturecode = string.Empty;
+                string lcMenu = string.Empty;
+                string lcActivity = string.Empty;
+                string lcOperator = string.Empty;
+                string lcSystemip = string.Empty;
+                string lcHost = string.Empty;
+                string lcOsname = string.Empty;
+                string lcProxiedip = string.Empty;
+                string lcProductvendor = string.Empty;
                 if (tcOperation == "CLAIM")
                 {
                     for (int lnRow = 0; lnRow <= laDatatable.Rows.Count - 1; lnRow++)
                     {
-                        lcAssessmentcode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["MENU"]), 1, loLdcommon);
-                        lcRiskcode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["ACTIVITY"]), 1, loLdcommon);
-                        lcPolicycode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["OPERATOR"]), 1, loLdcommon);
-                        lcMastercode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["systemip"]), 1, loLdcommon);
-                        lcOrigincode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["host"]), 1, loLdcommon);
-                        lcDestinationcode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["osname"]), 1, loLdcommon);
-                        lcFormcode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["proxiedip"]), 1, loLdcommon);
-                        lcNaturecode = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["productvendor"]), 1, loLdcommon);
-                        if (!string.IsNullOrEmpty(lcAssessmentcode))
-                            laDatatable.Rows[lnRow]["MENU"] = lcAssessmentcode;
-                        if (!string.IsNullOrEmpty(lcRiskcode))
-                            laDatatable.Rows[lnRow]["ACTIVITY"] = lcRiskcode;
-                        if (!string.IsNullOrEmpty(lcPolicycode))
-                            laDatatable.Rows[lnRow]["OPERATOR"] = lcPolicycode;
-                        if (!string.IsNullOrEmpty(lcMastercode))
-                            laDatatable.Rows[lnRow]["systemip"] = lcMastercode;
-                        if (!string.IsNullOrEmpty(lcOrigincode))
-                            laDatatable.Rows[lnRow]["host"] = lcOrigincode;
-                        if (!string.IsNullOrEmpty(lcDestinationcode))
-                            laDatatable.Rows[lnRow]["osname"] = lcDestinationcode;
-                        if (!string.IsNullOrEmpty(lcFormcode))
-                            laDatatable.Rows[lnRow]["proxiedip"] = lcFormcode;
-                        if (!string.IsNullOrEmpty(lcNaturecode))
-                            laDatatable.Rows[lnRow]["productvendor"] = lcNaturecode;
-                        lcAssessmentcode = string.Empty;
-                        lcRiskcode = string.Empty;
-                        lcPolicycode = string.Empty;
-                        lcMastercode = string.Empty;
-                        lcOrigincode = string.Empty;
-                        lcDestinationcode = string.Empty;
-                        lcFormcode = string.Empty;
-                        lcNaturecode = string.Empty;
+                        lcMenu = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["MENU"]), 1, loLdcommon);
+                        lcActivity = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["ACTIVITY"]), 1, loLdcommon);
+                        lcOperator = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["OPERATOR"]), 1, loLdcommon);
+                        lcSystemip = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["systemip"]), 1, loLdcommon);
+                        lcHost = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["host"]), 1, loLdcommon);
+                        lcOsname = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["osname"]), 1, loLdcommon);
+                        lcProxiedip = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["proxiedip"]), 1, loLdcommon);
+                        lcProductvendor = DecryptText(Convert.ToString(laDatatable.Rows[lnRow]["productvendor"]), 1, loLdcommon);
+                        if (!string.IsNullOrEmpty(lcMenu))
+                            laDatatable.Rows[lnRow]["MENU"] = lcMenu;
+                        if (!string.IsNullOrEmpty(lcActivity))
+                            laDatatable.Rows[lnRow]["ACTIVITY"] = lcActivity;
+                        if (!string.IsNullOrEmpty(lcOperator))
+                            laDatatable.Rows[lnRow]["OPERATOR"] = lcOperator;
+                        if (!string.IsNullOrEmpty(lcSystemip))
+                            laDatatable.Rows[lnRow]["systemip"] = lcSystemip;
+                        if (!string.IsNullOrEmpty(lcHost))
+                            laDatatable.Rows[lnRow]["host"] = lcHost;
+                        if (!string.IsNullOrEmpty(lcOsname))
+                            laDatatable.Rows[lnRow]["osname"] = lcOsname;
+                        if (!string.IsNullOrEmpty(lcProxiedip))
+                            laDatatable.Rows[lnRow]["proxiedip"] = lcProxiedip;
+                        if (!string.IsNullOrEmpty(lcProductvendor))
+                            laDatatable.Rows[lnRow]["productvendor"] = lcProductvendor;
+                        lcMenu = string.Empty;
+                        lcActivity = string.Empty;
+                        lcOperator = string.Empty;
+                        lcSystemip = string.Empty;
+                        lcHost = string.Empty;
+                        lcOsname = string.Empty;
+                        lcProxiedip = string.Empty;
+                        lcProductvendor = string.Empty;
                     }
                 }
                 laDatatable.TableName = "DATATABLEG";
