@@ -57,7 +57,7 @@ namespace Auditreports
                 }
 
                 //Create Dataset
-                DataTable loDaytable = new DataTable();
+                DataTable loDatatable = new DataTable();
                 string lcInvAccCode = string.Empty;
                 if (tnOperator == Convert.ToInt16(operators.Equals))
                 {
@@ -209,20 +209,20 @@ namespace Auditreports
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("Invaccountcode", (object)tcAccountcode ?? DBNull.Value));
                 }
-                loLdcommon.moDataadapter.Fill(loDaytable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 if (loLdcommon.glRestrictAuditlogofLDBO && glcheckshiftaccountcode)
                 {
-                    loDaytable.DefaultView.Sort = "AuditDate DESC";
-                    loDaytable = loDaytable.DefaultView.ToTable();
+                    loDatatable.DefaultView.Sort = "AuditDate DESC";
+                    loDatatable = loDatatable.DefaultView.ToTable();
                 }
 
                 //Adding Table Name
-                loDaytable.TableName = "AuditFirm";
+                loDatatable.TableName = "AuditFirm";
 
                 //DataSet adding
-                loDataset.Tables.Add(loDaytable);
-                loLdcommon.gcErrormessage = string.Format("Record Count = {0}", loDaytable.Rows.Count);
+                loDataset.Tables.Add(loDatatable);
+                loLdcommon.gcErrormessage = string.Format("Record Count = {0}", loDatatable.Rows.Count);
                 //Close an active connection
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
