@@ -134,9 +134,9 @@ namespace Auditreports
 
                 //*********  For Account wise and Operative wise
 
-                string tmpcmbr = string.Empty; ;
+                string cmaccountwise = string.Empty;
 
-                tmpcmbr = string.Empty;
+                cmaccountwise = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     string[] laAccounts = tcAccountcode.Split(',');
@@ -158,13 +158,13 @@ namespace Auditreports
 
                     if (tnAcctorOperator == 1)
                     {
-                        tmpcmbr = " AND GENERALMASTER.FCG_CODNUM IN (" + "\n"
+                        cmaccountwise = " AND GENERALMASTER.FCG_CODNUM IN (" + "\n"
                         + lcAcctlist + ")" + "\n";
                     }
 
                     else
                     {
-                        tmpcmbr = " AND GENERALMASTER.FCG_CODNUM NOT IN (" + "\n"
+                        cmaccountwise = " AND GENERALMASTER.FCG_CODNUM NOT IN (" + "\n"
                       + lcAcctlist + ")" + "\n";
                     }
                 }
@@ -273,7 +273,7 @@ namespace Auditreports
                 cmdLDE = cmdLDE
                 + "  INNER JOIN BRANCHMASTER ON GENERALMASTER.FBR_CODE = BRANCHMASTER.FBR_BRNCOD" + "\n";
                 cmdLDE = cmdLDE
-                + "   WHERE     LDG_NAMCOD.FCG_SAKCOD = :firmno" + tmpcmbr + cmbranchwisebr + cmsubwisebr;
+                + "   WHERE     LDG_NAMCOD.FCG_SAKCOD = :firmno" + cmaccountwise + cmbranchwisebr + cmsubwisebr;
                 cmdLDE = cmdLDE + "  AND (LDG_NAMCOD.FDT_ACCOPN >= TO_DATE('" + tdAuditstartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY'))" + "\n";
                 cmdLDE = cmdLDE + "  AND (LDG_NAMCOD.FDT_ACCOPN <= TO_DATE('" + tdAuditenddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD-MM-YYYY'))" + "\n";
 
