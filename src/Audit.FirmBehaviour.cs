@@ -235,16 +235,16 @@ namespace Auditreports
             }
             catch (Exception exp)
             {
-                string lcOranet = string.Empty;
+                string lcOraclecode = string.Empty;
                 if (Regex.IsMatch(exp.StackTrace, "ORA-"))
                 {
                     if (Regex.Match(exp.StackTrace, "ORA-").Index > 0)
                     {
-                        lcOranet = exp.StackTrace.Substring(exp.StackTrace.IndexOf("ORA-", 0) + 4);
+                        lcOraclecode = exp.StackTrace.Substring(exp.StackTrace.IndexOf("ORA-", 0) + 4);
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error!!: " + exp.Message + System.Environment.NewLine + "Methodname:" + MethodInfo.GetCurrentMethod().Name + "Oraclecode:" + lcOranet;
+                loLdcommon.gcErrormessage = "Error!!: " + exp.Message + System.Environment.NewLine + "Methodname:" + MethodInfo.GetCurrentMethod().Name + "Oraclecode:" + lcOraclecode;
                 loLdcommon.WriteToErrorLog(MethodInfo.GetCurrentMethod().Name, exp.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "202", lcSqlCmd);
                 //Close Connection
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
