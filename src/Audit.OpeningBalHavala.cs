@@ -25,7 +25,7 @@ namespace Auditreports
 
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
-                    loLdcommon.gcErrormessage = ((ExecutionCodes)(1)).GetStringValue();
+                    loLdcommon.gcErrormessage = ExecutionCodes.NoActiveConnection.GetStringValue();
                     return null;
                 }
 
@@ -33,7 +33,7 @@ namespace Auditreports
                 {
                     if (Environment.Is64BitProcess == false)
                     {
-                        loLdcommon.gcErrormessage = ((ExecutionCodes)(205)).GetStringValue();
+                        loLdcommon.gcErrormessage = ExecutionCodes.Incompatible64Bit.GetStringValue();
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                             loLdcommon.gcConn.Close();
                         return null;
@@ -159,7 +159,7 @@ namespace Auditreports
                 loAdapter.SelectCommand.Parameters.AddRange(loParams.ToArray());
                 loLdcommon.moDataadapter = loAdapter;
 
-                int flag1 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
@@ -172,7 +172,7 @@ namespace Auditreports
                 string lcErrPosition = string.Empty;
                 if (Regex.IsMatch(er.StackTrace, " line"))
                 {
-                    if (Regex.Match(er.StackTrace, " line").Index > 0) { lcErrPosition = Convert.ToString(er.StackTrace.Substring(((er.StackTrace.IndexOf(" in ", 0))) + 6)); }
+                    if (Regex.Match(er.StackTrace, " line").Index > 0) { lcErrPosition = er.StackTrace.Substring(((er.StackTrace.IndexOf(" in ", 0))) + 6); }
                 }
                 loLdcommon.gcErrormessage = "Error occured in : " + er.Message + Environment.NewLine + "Method Name: " + MethodBase.GetCurrentMethod().Name + "\nError position : " + lcErrPosition;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, er.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lcComm);
@@ -200,7 +200,7 @@ namespace Auditreports
 
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
-                    loLdcommon.gcErrormessage = ((ExecutionCodes)(1)).GetStringValue();
+                    loLdcommon.gcErrormessage = ExecutionCodes.NoActiveConnection.GetStringValue();
                     return null;
                 }
 
@@ -208,7 +208,7 @@ namespace Auditreports
                 {
                     if (Environment.Is64BitProcess == false)
                     {
-                        loLdcommon.gcErrormessage = ((ExecutionCodes)(205)).GetStringValue();
+                        loLdcommon.gcErrormessage = ExecutionCodes.Incompatible64Bit.GetStringValue();
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                             loLdcommon.gcConn.Close();
                         return null;
@@ -253,7 +253,7 @@ namespace Auditreports
                 loAdapter.SelectCommand.Parameters.AddRange(loParams.ToArray());
                 loLdcommon.moDataadapter = loAdapter;
 
-                int flag1 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
@@ -266,7 +266,7 @@ namespace Auditreports
                 string lcErrPosition = string.Empty;
                 if (Regex.IsMatch(er.StackTrace, " line"))
                 {
-                    if (Regex.Match(er.StackTrace, " line").Index > 0) { lcErrPosition = Convert.ToString(er.StackTrace.Substring(((er.StackTrace.IndexOf(" in ", 0))) + 6)); }
+                    if (Regex.Match(er.StackTrace, " line").Index > 0) { lcErrPosition = er.StackTrace.Substring(((er.StackTrace.IndexOf(" in ", 0))) + 6); }
                 }
                 loLdcommon.gcErrormessage = "Error occured in : " + er.Message + Environment.NewLine + "Method Name: " + MethodBase.GetCurrentMethod().Name + "\nError position : " + lcErrPosition;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, er.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lcComm);
