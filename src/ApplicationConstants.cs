@@ -1,4 +1,4 @@
-// ApplicationConstants: the fixed strings getAuditStateDetails and getAuditBenMaster (Audit.3.cs) use.
+// ApplicationConstants: the fixed strings getAuditStateDetails and getAuditBenMaster (Audit.StateBenMaster.cs) use.
 namespace Auditreports
 {
     public static class ApplicationConstants

@@ -1,4 +1,4 @@
-// The message texts that getDailhit (Audit.2.cs) sets by number.
+// The message texts that getDailhit (Audit.Dailhit.cs) sets by number.
 namespace Auditreports
 {
     public static class CommonMethods
