@@ -257,7 +257,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d| )+").Index > 0)
                     {
-                        lcstackextractName = System.Convert.ToString(ex.StackTrace.Substring((ex.StackTrace.IndexOf(@":line", 0) + 6)));
+                        lcstackextractName = ex.StackTrace.Substring((ex.StackTrace.IndexOf(@":line", 0) + 6));
                     }
                 }
 

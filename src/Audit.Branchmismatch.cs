@@ -129,7 +129,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        loLineNo = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
+                        loLineNo = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error while Executing " + ex.Message + Environment.NewLine + "Trace Met-->" + System.Reflection.MethodBase.GetCurrentMethod().Name + " line No-->" + loLineNo;

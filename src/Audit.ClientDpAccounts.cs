@@ -292,7 +292,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(myexception.StackTrace,@"((.+:\\(.+))):line\s(\d)+").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(myexception.StackTrace.Substring(myexception.StackTrace.IndexOf(":line ", 0) + 6));
+                        lcLinenumber = myexception.StackTrace.Substring(myexception.StackTrace.IndexOf(":line ", 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Load failed :" + myexception.Message + Environment.NewLine + "Method :" + MethodBase.GetCurrentMethod().Name + "Line Numver:" + lcLinenumber;

@@ -196,7 +196,7 @@ namespace Auditreports
 				{
 					if (Regex.Match(ex.StackTrace, "at").Index > 0)
 					{
-						xM = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" at", 0) + 6));
+						xM = ex.StackTrace.Substring(ex.StackTrace.IndexOf(" at", 0) + 6);
 					}
 				}
 				loLdcommon.gcErrormessage = System.Environment.NewLine + System.Environment.NewLine + "Error: " + ex.Message + System.Environment.NewLine + System.Environment.NewLine + "Source of Error : " + MethodInfo.GetCurrentMethod().Name + System.Environment.NewLine + xM;

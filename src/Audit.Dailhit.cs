@@ -283,7 +283,7 @@ namespace Auditreports
                 if (Regex.IsMatch(ex.StackTrace, "[.]cs"))
                 {
                     if (Regex.Match(ex.StackTrace, "[.]cs").Index > 0)
-                        sErr = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":", 0) + 6));
+                        sErr = ex.StackTrace.Substring(ex.StackTrace.IndexOf(":", 0) + 6);
                 }
                 loLdcommon.gcErrormessage = "[Error]:" + ex.Message + Environment.NewLine + "[Method]:" + MethodBase.GetCurrentMethod().Name + "[Description]:" + sErr;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "01", lcList);

@@ -176,7 +176,7 @@ namespace Auditreports
 
                     if (System.Text.RegularExpressions.Regex.Match(exception.StackTrace, ":line").Index > 0)
                     {
-                        strline = Convert.ToString(exception.StackTrace.Substring((exception.StackTrace.IndexOf(":line ", 0) + 6)));
+                        strline = exception.StackTrace.Substring((exception.StackTrace.IndexOf(":line ", 0) + 6));
 
                     }
 

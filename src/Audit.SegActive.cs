@@ -325,7 +325,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(Ex.StackTrace, "line").Index > 0)
                     {
-                        StackTrace = Convert.ToString(Ex.StackTrace.Substring(Ex.StackTrace.IndexOf("line", 0) + 5));
+                        StackTrace = Ex.StackTrace.Substring(Ex.StackTrace.IndexOf("line", 0) + 5);
                     }
                 }
 

@@ -302,7 +302,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, ApplicationConstants.IN_LINE).Index > 0)
                     {
-                        error_loc = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ApplicationConstants.IN_LINE, 0) + 6));
+                        error_loc = ex.StackTrace.Substring(ex.StackTrace.IndexOf(ApplicationConstants.IN_LINE, 0) + 6);
                     }
                 }
 
@@ -426,7 +426,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, ApplicationConstants.IN_LINE).Index > 0)
                     {
-                        error_loc = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ApplicationConstants.IN_LINE, 0) + 6));
+                        error_loc = ex.StackTrace.Substring(ex.StackTrace.IndexOf(ApplicationConstants.IN_LINE, 0) + 6);
                     }
                 }
 
