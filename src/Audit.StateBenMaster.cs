@@ -321,7 +321,7 @@ namespace Auditreports
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
-                ((IDisposable)loLdcommon.gcConn).Dispose();
+                loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
             }
         }
@@ -445,7 +445,7 @@ namespace Auditreports
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
-                ((IDisposable)loLdcommon.gcConn).Dispose();
+                loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
             }
         }
