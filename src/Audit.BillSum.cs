@@ -231,7 +231,7 @@ namespace Auditreports
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add("acctcode" + lnCode.ToString(), laAccountcodes[lnCode]);
                 }
-                int lnRecords = loLdcommon.moDataadapter.Fill(dt);
+                loLdcommon.moDataadapter.Fill(dt);
 
                 if (loLdcommon.glRestrictAuditlogofLDBO && c7c8c4a383861c1367c439bed6994e657)
                 {

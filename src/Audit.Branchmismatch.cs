@@ -113,7 +113,7 @@ namespace Auditreports
 
 
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(StrSQL, loLdcommon.gcConn);
-                int loRowAff = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();

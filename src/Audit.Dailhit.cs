@@ -212,7 +212,7 @@ namespace Auditreports
                 if (tnEntireoperator == 0)
                     loAdapter.SelectCommand.Parameters.Add("operatorname", OracleDbType.Varchar2).Value = lcOperatorvalue;
                 loLdcommon.moDataadapter = loAdapter;
-                int i = loLdcommon.moDataadapter.Fill(dt);
+                loLdcommon.moDataadapter.Fill(dt);
 
                 while (!((atsamt == null) || ((atsamt != null) && (atsamt.ThreadState == ThreadState.Stopped || atsamt.ThreadState == ThreadState.Unstarted))) || !((tatsamt == null) || ((tatsamt != null) && (tatsamt.ThreadState == ThreadState.Stopped || tatsamt.ThreadState == ThreadState.Unstarted))) || !((atsohsp == null) || ((atsohsp != null) && (atsohsp.ThreadState == ThreadState.Stopped || atsohsp.ThreadState == ThreadState.Unstarted))) || !((atsohjsp == null) || ((atsohjsp != null) && (atsohjsp.ThreadState == ThreadState.Stopped || atsohjsp.ThreadState == ThreadState.Unstarted))) || !((atsorsp == null) || ((atsorsp != null) && (atsorsp.ThreadState == ThreadState.Stopped || atsorsp.ThreadState == ThreadState.Unstarted))) || !((atssrsp == null) || ((atssrsp != null) && (atssrsp.ThreadState == ThreadState.Stopped || atssrsp.ThreadState == ThreadState.Unstarted))))
                 {

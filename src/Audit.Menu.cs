@@ -151,7 +151,7 @@ namespace Auditreports
                 }
                 loLdcommon.moDataadapter = loAdapter;
                 System.Data.DataTable loDataview = new DataTable();
-                int nDregords = loLdcommon.moDataadapter.Fill(loDataview);
+                loLdcommon.moDataadapter.Fill(loDataview);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();

@@ -298,7 +298,7 @@ namespace Auditreports
                 loAdapter.SelectCommand.BindByName = true;
                 loAdapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", (object)loLdcommon.gcFirmnumber ?? DBNull.Value));
                 loLdcommon.moDataadapter = loAdapter;
-                Int32 lnRetval = loLdcommon.moDataadapter.Fill(dt);
+                loLdcommon.moDataadapter.Fill(dt);
                 if (loLdcommon.glRestrictAuditlogofLDBO && IsbottomlevelBranchGlobal)
                 {
                     dt.DefaultView.Sort = "Segment Desc";

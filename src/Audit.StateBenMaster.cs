@@ -407,7 +407,7 @@ namespace Auditreports
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(sqlstring, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcFirmnumber", (object)loLdcommon.gcFirmnumber ?? DBNull.Value));
-                int lcnRow = loLdcommon.moDataadapter.Fill(loAuditData);
+                loLdcommon.moDataadapter.Fill(loAuditData);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
