@@ -253,10 +253,8 @@ namespace Auditreports
                 dtTrn_Det.TableName = "Trn_det";
                 dsFilterresult.Tables.Add(dtTrn_Det);
 
-                DataTable dtprt = new DataTable();
-                dtprt = dt;
-                dtprt.TableName = "Date_ran";
-                dsFilterresult.Tables.Add(dtprt);
+                dt.TableName = "Date_ran";
+                dsFilterresult.Tables.Add(dt);
 
                 if (mcDailhiterror != null)
                 {
