@@ -159,34 +159,34 @@ namespace Auditreports
                 mcOperatorvalue = lcOperatorvalue;
                 mcDailhiterror = null;
                 dtAuditreport = new DataTable();
-                Thread atsamt = null;
-                atsamt = new Thread(fnAuditreport) { Name = "SQLDA1" };
-                atsamt.Start();
+                Thread thAuditreport = null;
+                thAuditreport = new Thread(fnAuditreport) { Name = "SQLDA1" };
+                thAuditreport.Start();
                 Thread.Sleep(5000);
                 dtmenu = new DataTable();
-                Thread tatsamt = null;
-                tatsamt = new Thread(fnmenu) { Name = "SQLDA2" };
-                tatsamt.Start();
+                Thread thmenu = null;
+                thmenu = new Thread(fnmenu) { Name = "SQLDA2" };
+                thmenu.Start();
                 Thread.Sleep(5000);
                 dtoperator = new DataTable();
-                Thread atsohsp = null;
-                atsohsp = new Thread(fnoperator) { Name = "SQLDA3" };
-                atsohsp.Start();
+                Thread thoperator = null;
+                thoperator = new Thread(fnoperator) { Name = "SQLDA3" };
+                thoperator.Start();
                 Thread.Sleep(5000);
                 dtopen_summ = new DataTable();
-                Thread atsohjsp = null;
-                atsohjsp = new Thread(fnopen_summ) { Name = "SQLDA4" };
-                atsohjsp.Start();
+                Thread thopen_summ = null;
+                thopen_summ = new Thread(fnopen_summ) { Name = "SQLDA4" };
+                thopen_summ.Start();
                 Thread.Sleep(5000);
                 dtclose_summ = new DataTable();
-                Thread atsorsp = null;
-                atsorsp = new Thread(fnclose_summ) { Name = "SQLDA5" };
-                atsorsp.Start();
+                Thread thclose_summ = null;
+                thclose_summ = new Thread(fnclose_summ) { Name = "SQLDA5" };
+                thclose_summ.Start();
                 Thread.Sleep(5000);
                 dtTrn_Det = new DataTable();
-                Thread atssrsp = null;
-                atssrsp = new Thread(fnTrn_Det) { Name = "SQLDA6" };
-                atssrsp.Start();
+                Thread thTrn_Det = null;
+                thTrn_Det = new Thread(fnTrn_Det) { Name = "SQLDA6" };
+                thTrn_Det.Start();
                 Thread.Sleep(5000);
                 DataTable dt = new DataTable();
 
@@ -214,32 +214,32 @@ namespace Auditreports
                 loLdcommon.moDataadapter = loAdapter;
                 loLdcommon.moDataadapter.Fill(dt);
 
-                while (!((atsamt == null) || ((atsamt != null) && (atsamt.ThreadState == ThreadState.Stopped || atsamt.ThreadState == ThreadState.Unstarted))) || !((tatsamt == null) || ((tatsamt != null) && (tatsamt.ThreadState == ThreadState.Stopped || tatsamt.ThreadState == ThreadState.Unstarted))) || !((atsohsp == null) || ((atsohsp != null) && (atsohsp.ThreadState == ThreadState.Stopped || atsohsp.ThreadState == ThreadState.Unstarted))) || !((atsohjsp == null) || ((atsohjsp != null) && (atsohjsp.ThreadState == ThreadState.Stopped || atsohjsp.ThreadState == ThreadState.Unstarted))) || !((atsorsp == null) || ((atsorsp != null) && (atsorsp.ThreadState == ThreadState.Stopped || atsorsp.ThreadState == ThreadState.Unstarted))) || !((atssrsp == null) || ((atssrsp != null) && (atssrsp.ThreadState == ThreadState.Stopped || atssrsp.ThreadState == ThreadState.Unstarted))))
+                while (!((thAuditreport == null) || ((thAuditreport != null) && (thAuditreport.ThreadState == ThreadState.Stopped || thAuditreport.ThreadState == ThreadState.Unstarted))) || !((thmenu == null) || ((thmenu != null) && (thmenu.ThreadState == ThreadState.Stopped || thmenu.ThreadState == ThreadState.Unstarted))) || !((thoperator == null) || ((thoperator != null) && (thoperator.ThreadState == ThreadState.Stopped || thoperator.ThreadState == ThreadState.Unstarted))) || !((thopen_summ == null) || ((thopen_summ != null) && (thopen_summ.ThreadState == ThreadState.Stopped || thopen_summ.ThreadState == ThreadState.Unstarted))) || !((thclose_summ == null) || ((thclose_summ != null) && (thclose_summ.ThreadState == ThreadState.Stopped || thclose_summ.ThreadState == ThreadState.Unstarted))) || !((thTrn_Det == null) || ((thTrn_Det != null) && (thTrn_Det.ThreadState == ThreadState.Stopped || thTrn_Det.ThreadState == ThreadState.Unstarted))))
                 {
                     if ((!(string.IsNullOrEmpty(loLdcommon.gcErrormessage)) && loLdcommon.gcErrormessage.Substring(0, 2) != "01"))
                     {
-                        if (atsamt.ThreadState == ThreadState.Running)
-                            atsamt.Abort();
-                        if (tatsamt.ThreadState == ThreadState.Running)
-                            tatsamt.Abort();
-                        if (atsohsp.ThreadState == ThreadState.Running)
-                            atsohsp.Abort();
-                        if (atsohjsp.ThreadState == ThreadState.Running)
-                            atsohjsp.Abort();
-                        if (atsorsp.ThreadState == ThreadState.Running)
-                            atsorsp.Abort();
-                        if (atssrsp.ThreadState == ThreadState.Running)
-                            atssrsp.Abort();
+                        if (thAuditreport.ThreadState == ThreadState.Running)
+                            thAuditreport.Abort();
+                        if (thmenu.ThreadState == ThreadState.Running)
+                            thmenu.Abort();
+                        if (thoperator.ThreadState == ThreadState.Running)
+                            thoperator.Abort();
+                        if (thopen_summ.ThreadState == ThreadState.Running)
+                            thopen_summ.Abort();
+                        if (thclose_summ.ThreadState == ThreadState.Running)
+                            thclose_summ.Abort();
+                        if (thTrn_Det.ThreadState == ThreadState.Running)
+                            thTrn_Det.Abort();
                         break;
                     }
                     Thread.Sleep(5000);
                 }
-                atsamt = null;
-                tatsamt = null;
-                atsohsp = null;
-                atsohjsp = null;
-                atsorsp = null;
-                atssrsp = null;
+                thAuditreport = null;
+                thmenu = null;
+                thoperator = null;
+                thopen_summ = null;
+                thclose_summ = null;
+                thTrn_Det = null;
                 dtAuditreport.TableName = "auditlog";
                 dsFilterresult.Tables.Add(dtAuditreport);
                 dtmenu.TableName = "menu";
