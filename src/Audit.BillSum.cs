@@ -251,17 +251,17 @@ namespace Auditreports
             }
             catch (Exception ex)
             {
-                string lcstackextractName = string.Empty;
+                string lcLinenumber = string.Empty;
 
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line (\d| )+"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d| )+").Index > 0)
                     {
-                        lcstackextractName = ex.StackTrace.Substring((ex.StackTrace.IndexOf(@":line", 0) + 6));
+                        lcLinenumber = ex.StackTrace.Substring((ex.StackTrace.IndexOf(@":line", 0) + 6));
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "Error in Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " " + "Line No." + lcstackextractName;
+                loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "Error in Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " " + "Line No." + lcLinenumber;
 
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "Audit", lcquery);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)

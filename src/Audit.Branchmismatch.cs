@@ -124,15 +124,15 @@ namespace Auditreports
             }
             catch (Exception ex)
             {
-                string loLineNo = string.Empty;
+                string lcLineNo = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        loLineNo = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
+                        lcLineNo = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
                     }
                 }
-                loLdcommon.gcErrormessage = "Error while Executing " + ex.Message + Environment.NewLine + "Trace Met-->" + System.Reflection.MethodBase.GetCurrentMethod().Name + " line No-->" + loLineNo;
+                loLdcommon.gcErrormessage = "Error while Executing " + ex.Message + Environment.NewLine + "Trace Met-->" + System.Reflection.MethodBase.GetCurrentMethod().Name + " line No-->" + lcLineNo;
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, "", "VED1450001", StrSQL);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {

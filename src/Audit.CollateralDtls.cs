@@ -191,15 +191,15 @@ namespace Auditreports
 			}
 			catch (Exception ex)
 			{
-				string xM = string.Empty;
+				string xStacktext = string.Empty;
 				if (Regex.IsMatch(ex.StackTrace, "at"))
 				{
 					if (Regex.Match(ex.StackTrace, "at").Index > 0)
 					{
-						xM = ex.StackTrace.Substring(ex.StackTrace.IndexOf(" at", 0) + 6);
+						xStacktext = ex.StackTrace.Substring(ex.StackTrace.IndexOf(" at", 0) + 6);
 					}
 				}
-				loLdcommon.gcErrormessage = System.Environment.NewLine + System.Environment.NewLine + "Error: " + ex.Message + System.Environment.NewLine + System.Environment.NewLine + "Source of Error : " + MethodInfo.GetCurrentMethod().Name + System.Environment.NewLine + xM;
+				loLdcommon.gcErrormessage = System.Environment.NewLine + System.Environment.NewLine + "Error: " + ex.Message + System.Environment.NewLine + System.Environment.NewLine + "Source of Error : " + MethodInfo.GetCurrentMethod().Name + System.Environment.NewLine + xStacktext;
 				loLdcommon.WriteToErrorLog(MethodInfo.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "Audit reports", itsCommand);
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{

@@ -319,17 +319,17 @@ namespace Auditreports
             }
             catch (Exception Ex)
             {
-                String StackTrace = string.Empty;
+                String lcLinenumber = string.Empty;
 
                 if (Regex.IsMatch(Ex.StackTrace, "line"))
                 {
                     if (Regex.Match(Ex.StackTrace, "line").Index > 0)
                     {
-                        StackTrace = Ex.StackTrace.Substring(Ex.StackTrace.IndexOf("line", 0) + 5);
+                        lcLinenumber = Ex.StackTrace.Substring(Ex.StackTrace.IndexOf("line", 0) + 5);
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error in fetching records : " + Ex.Message + Environment.NewLine + "Method Name : " + MethodInfo.GetCurrentMethod().Name + "Line Number -" + StackTrace;
+                loLdcommon.gcErrormessage = "Error in fetching records : " + Ex.Message + Environment.NewLine + "Method Name : " + MethodInfo.GetCurrentMethod().Name + "Line Number -" + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodInfo.GetCurrentMethod().Name, Ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "Corporate Segment",lsSQL);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
