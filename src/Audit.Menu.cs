@@ -150,8 +150,8 @@ namespace Auditreports
                     loAdapter.SelectCommand.Parameters.Add(loOperatorParameter);
                 }
                 loLdcommon.moDataadapter = loAdapter;
-                System.Data.DataTable loDataview = new DataTable();
-                loLdcommon.moDataadapter.Fill(loDataview);
+                System.Data.DataTable loDatatable = new DataTable();
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -160,12 +160,12 @@ namespace Auditreports
                 if (loLdcommon.glRestrictAuditlogofLDBO && this.mbDisableDirectclientloggingOnLDBO)
                 {
                     //Sort on this field as logged on is no unique value
-                    loDataview.DefaultView.Sort = "eventdatetime";
-                    loDataview = loDataview.DefaultView.ToTable();
+                    loDatatable.DefaultView.Sort = "eventdatetime";
+                    loDatatable = loDatatable.DefaultView.ToTable();
                 }
-                loLdcommon.gcErrormessage = "Number of rows found :" + loDataview.Rows.Count;
+                loLdcommon.gcErrormessage = "Number of rows found :" + loDatatable.Rows.Count;
                 lcSql = null;
-                return loDataview;
+                return loDatatable;
             }
             catch (Exception exception)
             {
