@@ -56,7 +56,6 @@ namespace Auditreports
 
 
                 int entiremenu = 0;
-                DateTime tdenddate = tdDailendhitdate;
                 if (tcFiredfrom.Trim() == "BACK OFFICE")
                 {
                     entiremenu = 0;
@@ -127,7 +126,7 @@ namespace Auditreports
                 }
 
                 lcWherecond = lcWherecond + "AND AL.P_TRNDATE>='" + tdDailstarthitdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
-                lcWherecond = lcWherecond + " and AL.P_TRNDATE<='" + tdenddate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                lcWherecond = lcWherecond + " and AL.P_TRNDATE<='" + tdDailendhitdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
                 if (tcFiredfrom.Trim() != "ABSTRACT")
                 {
 
