@@ -302,7 +302,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, ApplicationConstants.IN_LINE).Index > 0)
                     {
-                        error_loc = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ApplicationConstants.IN_LINE, 0) + 6));
+                        error_loc = ex.StackTrace.Substring(ex.StackTrace.IndexOf(ApplicationConstants.IN_LINE, 0) + 6);
                     }
                 }
 
@@ -321,7 +321,7 @@ namespace Auditreports
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
-                ((IDisposable)loLdcommon.gcConn).Dispose();
+                loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
             }
         }
@@ -407,7 +407,7 @@ namespace Auditreports
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(sqlstring, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcFirmnumber", (object)loLdcommon.gcFirmnumber ?? DBNull.Value));
-                int lcnRow = loLdcommon.moDataadapter.Fill(loAuditData);
+                loLdcommon.moDataadapter.Fill(loAuditData);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
@@ -426,7 +426,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, ApplicationConstants.IN_LINE).Index > 0)
                     {
-                        error_loc = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ApplicationConstants.IN_LINE, 0) + 6));
+                        error_loc = ex.StackTrace.Substring(ex.StackTrace.IndexOf(ApplicationConstants.IN_LINE, 0) + 6);
                     }
                 }
 
@@ -445,7 +445,7 @@ namespace Auditreports
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
-                ((IDisposable)loLdcommon.gcConn).Dispose();
+                loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
             }
         }
