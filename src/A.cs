@@ -1,4 +1,4 @@
-// A.Msg: the messages, report codes, column names and SQL text of AuditBranchmismatchsave (EVVEVIK_Repository_Service/Auditreports/Audit.cs).
+// A.Msg: the messages, report codes, column names and SQL text of AuditBranchmismatchsave (Audit.BranchmismatchSave.cs).
 namespace Auditreports
 {
     public static class A
