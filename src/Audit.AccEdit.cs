@@ -177,7 +177,7 @@ namespace Auditreports
                 cStrsql += " order by receiptdate";
 
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(cStrsql, loLdcommon.gcConn);
-                int count = loLdcommon.moDataadapter.Fill(oDt);
+                loLdcommon.moDataadapter.Fill(oDt);
 
 
                 oDt.TableName = "completeddata";

@@ -69,7 +69,7 @@ namespace Auditreports {
                         ocmd.Parameters.Add(oriareaname);
                         ocmd.Parameters.Add(oriclientid);
 
-                        int rowAffected = ocmd.ExecuteNonQuery();
+                        ocmd.ExecuteNonQuery();
 
                         transaction.Commit();
 
@@ -188,7 +188,7 @@ namespace Auditreports {
                         ocmd.ArrayBindCount = 0;
 
                         ocmd.Parameters.Clear();
-                        int rowAffected = ocmd.ExecuteNonQuery();
+                        ocmd.ExecuteNonQuery();
                         transaction.Commit();
 
                         sqlQuery = null;

@@ -255,7 +255,7 @@ namespace Auditreports
 				}
 
 				loLdcommon.moDataadapter = new OracleDataAdapter(loSql, loLdcommon.gcConn);
-				int iCount =loLdcommon.moDataadapter.Fill(loAccount);
+				loLdcommon.moDataadapter.Fill(loAccount);
 
 				if (loLdcommon.glRestrictAuditlogofLDBO && mlBroadAccountfilter)
 				{

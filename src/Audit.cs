@@ -165,7 +165,7 @@ namespace Auditreports
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("op" + lnOperator, laOperator[lnOperator]));
                 }
-                int bt = loLdcommon.moDataadapter.Fill(loTable);
+                loLdcommon.moDataadapter.Fill(loTable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -292,7 +292,7 @@ namespace Auditreports
 
                 
                 loLdcommon.moDataadapter = new OracleDataAdapter(strsql, loLdcommon.gcConn);
-                int bt = loLdcommon.moDataadapter.Fill(loTable);
+                loLdcommon.moDataadapter.Fill(loTable);
                 if (loLdcommon.glRestrictAuditlogofLDBO)
                 {
                     loTable.DefaultView.Sort = "timestamp ASC";
