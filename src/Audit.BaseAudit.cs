@@ -58,7 +58,7 @@ namespace Auditreports {
                         ocmd.CommandText = sqlQuery;
                         ocmd.CommandType = CommandType.Text;
                         ocmd.BindByName = true;
-                        ocmd.ArrayBindCount = Convert.ToInt32(lcurloaduniq.Count());
+                        ocmd.ArrayBindCount = lcurloaduniq.Count();
                         oriareaname.Value = lceareaname.ToArray();
                         oriurloaduniq.Value=lcurloaduniq.ToArray();
                         oripcode.Value = lcpcode.ToArray();
@@ -102,7 +102,7 @@ namespace Auditreports {
                         {
                             if (Regex.Match(ex.StackTrace, "[.][0-9]{1,4}[)]").Index > 0)
                             {
-                                loStacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("on", 0) + 6));
+                                loStacktrace = ex.StackTrace.Substring(ex.StackTrace.IndexOf("on", 0) + 6);
                             }
                         }
 
@@ -203,7 +203,7 @@ namespace Auditreports {
                         {
                             if (Regex.Match(ex.StackTrace, "[.][0-9]{1,4}[)]").Index > 0)
                             {
-                                loStacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("on", 0) + 6));
+                                loStacktrace = ex.StackTrace.Substring(ex.StackTrace.IndexOf("on", 0) + 6);
                             }
                         }
 

@@ -288,7 +288,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiType.Count());
+                                            lcCommand.ArrayBindCount = LiType.Count();
                                             pType.Value = LiType.ToArray();
                                             pMeta.Value = LiMeta.ToArray();
                                             pValue.Value = LiValue.ToArray();
@@ -320,7 +320,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                            lcCommand.ArrayBindCount = LiRefnumber.Count();
                                             pRefnumber.Value = LiRefnumber.ToArray();
                                             pCode.Value = LiCode.ToArray();
                                             pdiscription.Value = LiDescription.ToArray();
@@ -344,7 +344,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                            lcCommand.ArrayBindCount = LiRefnumber.Count();
                                             pRefnumber.Value = LiRefnumber.ToArray();
                                             pActdate.Value = LiActdate.ToArray();
                                             pCode.Value = LiCode.ToArray();
@@ -385,7 +385,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                            lcCommand.ArrayBindCount = LiRefnumber.Count();
                                             pRefnumber.Value = LiRefnumber.ToArray();
                                             pCode.Value = LiCode.ToArray();
                                             pdiscription.Value = LiDescription.ToArray();
@@ -409,7 +409,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                            lcCommand.ArrayBindCount = LiRefnumber.Count();
                                             pRefnumber.Value = LiRefnumber.ToArray();
                                             pActdate.Value = LiActdate.ToArray();
                                             pCode.Value = LiCode.ToArray();
@@ -443,7 +443,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pActdate.Value = LiActdate.ToArray();
                                 pSlno.Value = LiSlno.ToArray();
@@ -813,7 +813,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiType.Count());
+                                lcCommand.ArrayBindCount = LiType.Count();
                                 pType.Value = LiType.ToArray();
                                 pMeta.Value = LiMeta.ToArray();
                                 pValue.Value = LiValue.ToArray();
@@ -845,7 +845,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pCode.Value = LiCode.ToArray();
                                 pdiscription.Value = LiDescription.ToArray();
@@ -869,7 +869,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pActdate.Value = LiActdate.ToArray();
                                 pCode.Value = LiCode.ToArray();
@@ -910,7 +910,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pCode.Value = LiCode.ToArray();
                                 pdiscription.Value = LiDescription.ToArray();
@@ -934,7 +934,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pActdate.Value = LiActdate.ToArray();
                                 pCode.Value = LiCode.ToArray();
@@ -970,7 +970,7 @@ namespace Auditreports
                         lcCommand.CommandText = lcErrorInsert;
                         lcCommand.CommandType = CommandType.Text;
                         lcCommand.BindByName = true;
-                        lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                        lcCommand.ArrayBindCount = LiRefnumber.Count();
                         pSlno.Value = LiSlno.ToArray();
                         pRefnumber.Value = LiRefnumber.ToArray();
                         pActdate.Value = LiActdate.ToArray();

@@ -339,7 +339,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        lcErrStk = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lcErrStk = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
 

@@ -221,7 +221,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(loEx.StackTrace, "Program line ").Index > 0)
                     {
-                        loTempvar = Convert.ToString(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Program line ", 0) + 6));
+                        loTempvar = loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Program line ", 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error executing " + loEx.Message + Environment.NewLine + "Check ErrorLog for additional details in " + MethodBase.GetCurrentMethod().Name + ": " + loTempvar;
@@ -364,7 +364,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(loEx.StackTrace, "Program line ").Index > 0)
                     {
-                        loTempvar = Convert.ToString(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Program line ", 0) + 6));
+                        loTempvar = loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Program line ", 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error executing " + loEx.Message + Environment.NewLine + "Check ErrorLog for additional details in " + MethodBase.GetCurrentMethod().Name + ": " + loTempvar;

@@ -287,7 +287,7 @@ namespace Auditreports
 				if ((System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "at "))) {
 					//Checks for characters after "at "
 					if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "at ").Index > 0) {
-						Strline = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("at ", 0) + 6));
+						Strline = ex.StackTrace.Substring(ex.StackTrace.IndexOf("at ", 0) + 6);
 					}
 				}
 
