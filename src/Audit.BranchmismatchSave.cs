@@ -778,8 +778,7 @@ namespace Auditreports
                         LiDescription.Add(Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cDiscription]));
                         LiRefnumber.Add(Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cMsgActualcolumaRefnumber]));
                     }
-                    object lo4 = loBranchtable.Rows[lnh][A.Msg.cMsgAuditReportcode];
-                    lcAuditcode = Convert.ToString(lo4).Trim();
+                    lcAuditcode = Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cMsgAuditReportcode]).Trim();
                     lnh++;
                 }
 
@@ -1198,8 +1197,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, A.Msg.cMsgLdcommonLdcommoncs).Index > 0)
                     {
-                        object obj = ex.StackTrace.Substring((ex.StackTrace.IndexOf(A.Msg.cMsgLineSmall, 0) + 6));
-                        Error = Convert.ToString(obj);
+                        Error = ex.StackTrace.Substring((ex.StackTrace.IndexOf(A.Msg.cMsgLineSmall, 0) + 6));
                     }
                 }
 
