@@ -26,7 +26,7 @@ namespace Auditreports
             public const string cMsgActualcolumaactdate = "ACTDATE";
             public const string cDiscription = "DESCRIPTION";
             public const string cMsgActualcolumaRefnumber = "REFNUMBER";
-            public const string cMsgBranchAuditissaveTable = "REPORTCODE ASC, ACTDATE ASC";
+            public const string cMsgBranchAuditsort = "REPORTCODE ASC, ACTDATE ASC";
 
             // columns of the lookups
             public const string cMsgActualcolumacount = "COUNT";

@@ -68,7 +68,7 @@ namespace Auditreports
                     return false;
                 }
 
-                lodatatable.DefaultView.Sort = A.Msg.cMsgBranchAuditissaveTable;
+                lodatatable.DefaultView.Sort = A.Msg.cMsgBranchAuditsort;
                 lodatatable = lodatatable.DefaultView.ToTable();
 
                 lcCommand.CommandText = A.Msg.cMsgBranchdelete01;
