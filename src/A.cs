@@ -75,16 +75,16 @@ namespace Auditreports
             public const string cMsgBSANotinBSApplicationThread = "BSNA";
             public const string cMsgPVouchersnotinbsareportcode = "REPORTCODE = 'PVNB'";
             public const string cMsgPVouchersnotinbsaTable = "PVouchersnotinbsa";
-            public const string cMsCsMsgPVouchersnotinbsaThread = "PVNB";
+            public const string cMsgPVouchersnotinbsaThread = "PVNB";
             public const string cMsgRVouchersnotinbsareportcode = "REPORTCODE = 'RVNB'";
             public const string cMsgRVouchersnotinbsaTable = "RVouchersnotinbsa";
-            public const string cMsCsMsgRVouchersnotinbsaThread = "RVNB";
+            public const string cMsgRVouchersnotinbsaThread = "RVNB";
             public const string cMsgJVouchersnotinbsareportcode = "REPORTCODE = 'JVNB'";
             public const string cMsgJVouchersnotinbsaTable = "JVouchersnotinbsa";
-            public const string cMsCsMsgJVouchersnotinbsaThread = "JVNB";
+            public const string cMsgJVouchersnotinbsaThread = "JVNB";
             public const string cMsgBVouchersnotinbsareportcode = "REPORTCODE = 'BVNB'";
             public const string cMsgBVouchersnotinbsaTable = "BVouchersnotinbsa";
-            public const string cMsCsMsgBVouchersnotinbsaThread = "BVNB";
+            public const string cMsgBVouchersnotinbsaThread = "BVNB";
             // what a worker inserts after cMsgBminsertinto + its report code
             public const string cMsgErrorlogvalues = " (CREPORTCODE, CDESCRIPTION, CREFNUMBER, DACTDATE) VALUES (:code, :description, :refnumber, TO_DATE(:actdate, 'DD/MM/YYYY'))";
 

@@ -219,28 +219,28 @@ namespace Auditreports
                 Thread t10 = null;
                 lodatatable.DefaultView.RowFilter = A.Msg.cMsgPVouchersnotinbsareportcode;
                 DataTable loPVouchersnotinbsa = lodatatable.DefaultView.ToTable(A.Msg.cMsgPVouchersnotinbsaTable, false);
-                t10 = new Thread(() => ErrorlogApplicationPVouchersnotinbsa(loPVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsCsMsgPVouchersnotinbsaThread };
+                t10 = new Thread(() => ErrorlogApplicationPVouchersnotinbsa(loPVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsgPVouchersnotinbsaThread };
                 t10.Start();
                 Thread.Sleep(5000);
 
                 Thread t11 = null;
                 lodatatable.DefaultView.RowFilter = A.Msg.cMsgRVouchersnotinbsareportcode;
                 DataTable loRVouchersnotinbsa = lodatatable.DefaultView.ToTable(A.Msg.cMsgRVouchersnotinbsaTable, false);
-                t11 = new Thread(() => ErrorlogApplicationRVouchersnotinbsa(loRVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsCsMsgRVouchersnotinbsaThread };
+                t11 = new Thread(() => ErrorlogApplicationRVouchersnotinbsa(loRVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsgRVouchersnotinbsaThread };
                 t11.Start();
                 Thread.Sleep(5000);
 
                 Thread t12 = null;
                 lodatatable.DefaultView.RowFilter = A.Msg.cMsgJVouchersnotinbsareportcode;
                 DataTable loJVouchersnotinbsa = lodatatable.DefaultView.ToTable(A.Msg.cMsgJVouchersnotinbsaTable, false);
-                t12 = new Thread(() => ErrorlogApplicationJVouchersnotinbsa(loJVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsCsMsgJVouchersnotinbsaThread };
+                t12 = new Thread(() => ErrorlogApplicationJVouchersnotinbsa(loJVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsgJVouchersnotinbsaThread };
                 t12.Start();
                 Thread.Sleep(5000);
 
                 Thread t13 = null;
                 lodatatable.DefaultView.RowFilter = A.Msg.cMsgBVouchersnotinbsareportcode;
                 DataTable loBVouchersnotinbsa = lodatatable.DefaultView.ToTable(A.Msg.cMsgBVouchersnotinbsaTable, false);
-                t13 = new Thread(() => ErrorlogApplicationBVouchersnotinbsa(loBVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsCsMsgBVouchersnotinbsaThread };
+                t13 = new Thread(() => ErrorlogApplicationBVouchersnotinbsa(loBVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsgBVouchersnotinbsaThread };
                 t13.Start();
                 Thread.Sleep(5000);
 
@@ -332,7 +332,7 @@ namespace Auditreports
                                             lcCommand.Parameters.Add(pSlno);
                                             lcCommand.ExecuteNonQuery();
 
-                                            lcAuditcode = A.Msg.cMsCsMsgJVouchersnotinbsaThread;
+                                            lcAuditcode = A.Msg.cMsgJVouchersnotinbsaThread;
                                             lcErrorInsert = string.Empty;
                                             lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                             lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -358,7 +358,7 @@ namespace Auditreports
                                             lcCommand.Parameters.Add(pSlno);
                                             lcCommand.ExecuteNonQuery();
 
-                                            lcAuditcode = A.Msg.cMsCsMsgBVouchersnotinbsaThread;
+                                            lcAuditcode = A.Msg.cMsgBVouchersnotinbsaThread;
                                             lcErrorInsert = string.Empty;
                                             lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                             lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -397,7 +397,7 @@ namespace Auditreports
                                             lcCommand.Parameters.Add(pSlno);
                                             lcCommand.ExecuteNonQuery();
 
-                                            lcAuditcode = A.Msg.cMsCsMsgJVouchersnotinbsaThread;
+                                            lcAuditcode = A.Msg.cMsgJVouchersnotinbsaThread;
                                             lcErrorInsert = string.Empty;
                                             lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                             lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -423,7 +423,7 @@ namespace Auditreports
                                             lcCommand.Parameters.Add(pSlno);
                                             lcCommand.ExecuteNonQuery();
 
-                                            lcAuditcode = A.Msg.cMsCsMsgBVouchersnotinbsaThread;
+                                            lcAuditcode = A.Msg.cMsgBVouchersnotinbsaThread;
                                             lcErrorInsert = string.Empty;
                                             lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                             lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -856,7 +856,7 @@ namespace Auditreports
                                 lcCommand.Parameters.Add(pSlno);
                                 lcCommand.ExecuteNonQuery();
 
-                                lcAuditcode = A.Msg.cMsCsMsgJVouchersnotinbsaThread;
+                                lcAuditcode = A.Msg.cMsgJVouchersnotinbsaThread;
                                 lcErrorInsert = string.Empty;
                                 lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                 lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -882,7 +882,7 @@ namespace Auditreports
                                 lcCommand.Parameters.Add(pSlno);
                                 lcCommand.ExecuteNonQuery();
 
-                                lcAuditcode = A.Msg.cMsCsMsgBVouchersnotinbsaThread;
+                                lcAuditcode = A.Msg.cMsgBVouchersnotinbsaThread;
                                 lcErrorInsert = string.Empty;
                                 lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                 lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -921,7 +921,7 @@ namespace Auditreports
                                 lcCommand.Parameters.Add(pSlno);
                                 lcCommand.ExecuteNonQuery();
 
-                                lcAuditcode = A.Msg.cMsCsMsgJVouchersnotinbsaThread;
+                                lcAuditcode = A.Msg.cMsgJVouchersnotinbsaThread;
                                 lcErrorInsert = string.Empty;
                                 lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                 lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -947,7 +947,7 @@ namespace Auditreports
                                 lcCommand.Parameters.Add(pSlno);
                                 lcCommand.ExecuteNonQuery();
 
-                                lcAuditcode = A.Msg.cMsCsMsgBVouchersnotinbsaThread;
+                                lcAuditcode = A.Msg.cMsgBVouchersnotinbsaThread;
                                 lcErrorInsert = string.Empty;
                                 lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                 lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -1283,22 +1283,22 @@ namespace Auditreports
 
         private void ErrorlogApplicationPVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
-            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgPVouchersnotinbsaThread);
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgPVouchersnotinbsaThread);
         }
 
         private void ErrorlogApplicationRVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
-            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgRVouchersnotinbsaThread);
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgRVouchersnotinbsaThread);
         }
 
         private void ErrorlogApplicationJVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
-            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgJVouchersnotinbsaThread);
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgJVouchersnotinbsaThread);
         }
 
         private void ErrorlogApplicationBVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
-            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgBVouchersnotinbsaThread);
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgBVouchersnotinbsaThread);
         }
 
         private void ErrorlogApplicationsave(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon, string lcAuditcode)
