@@ -129,19 +129,19 @@ namespace Auditreports
                 }
 
                 DataTable loDt = new DataTable();
-                string lcWhat = string.Empty;
+                string lcAccountfilter = string.Empty;
                 string lcAccountcode = null;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
                         lcAccountcode = tcAccountcode.Replace(" ", string.Empty);
-                        lcWhat = " and ( Replace(a.accountcode,' ','') = :accountcode )";
+                        lcAccountfilter = " and ( Replace(a.accountcode,' ','') = :accountcode )";
                     }
                     else
                     {
                         lcAccountcode = tcAccountcode.Replace(" ", string.Empty);
-                        lcWhat = " and ( Replace(a.modified_user,' ','') = :accountcode )";
+                        lcAccountfilter = " and ( Replace(a.modified_user,' ','') = :accountcode )";
                     }
                 }
                 lcSqlstring = " select  /*+ RULE */ listagg(v.currencyprefix||amount,'*') within group ( order by a.currencytype) as amount " +
@@ -193,7 +193,7 @@ namespace Auditreports
                 lcSqlstring = lcSqlstring + "              and ('" + tdHrtBlockStartdate.ToString("dd-MMM-yyyy") + "' between vip_startdate and vip_enddate ";
                 lcSqlstring = lcSqlstring + "                  or  '" + tdHrtBlockEnddate.ToString("dd-MMM-yyyy") + "' between vip_startdate and vip_enddate ";
                 lcSqlstring = lcSqlstring + "                  or  vip_startdate between '" + tdHrtBlockStartdate.ToString("dd-MMM-yyyy") + "' and '" + tdHrtBlockEnddate.ToString("dd-MMM-yyyy") + "' ";
-                lcSqlstring = lcSqlstring + ")" + lcWhat + lcCommand + lcFilter;
+                lcSqlstring = lcSqlstring + ")" + lcAccountfilter + lcCommand + lcFilter;
                 lcSqlstring += " and exists (\n select trademonth from cdtmonth where firmnumber=a.firmnumber and upper(load_flag)='Y' and trademonth = a.trademonth) ";
                 lcSqlstring += "                 and a.auditid in (select  /*+ INDEX(firm_brok_audit CPTY_AUDIT_FIRMNUMBER) */ min(auditid) " +
                     "                       from firm_brok_audit group by firmnumber,txnnumber,sequence_no)";
@@ -216,15 +216,15 @@ namespace Auditreports
             }
             catch (Exception loEx)
             {
-                string loTempvar = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (Regex.IsMatch(loEx.StackTrace, "Program line "))
                 {
                     if (Regex.Match(loEx.StackTrace, "Program line ").Index > 0)
                     {
-                        loTempvar = loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Program line ", 0) + 6);
+                        lcLinenumber = loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Program line ", 0) + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = "Error executing " + loEx.Message + Environment.NewLine + "Check ErrorLog for additional details in " + MethodBase.GetCurrentMethod().Name + ": " + loTempvar;
+                loLdcommon.gcErrormessage = "Error executing " + loEx.Message + Environment.NewLine + "Check ErrorLog for additional details in " + MethodBase.GetCurrentMethod().Name + ": " + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loEx.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, ")", lcSqlstring);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
@@ -268,12 +268,12 @@ namespace Auditreports
                             break;
                     }
                 }
-                string tcOperators = string.Empty;
+                string lcOperatorfilter = string.Empty;
                 string[] laOperator = tcOperator.Trim() != string.Empty ? tcOperator.Replace(" ", string.Empty).Split(',') : new string[0];
                 string lcOperatorbinds = string.Empty;
                 for (int lnOperator = 0; lnOperator < laOperator.Length; lnOperator++) lcOperatorbinds += (lnOperator == 0 ? ":op" : ",:op") + lnOperator;
-                if (tcOperator.Trim() != string.Empty) { tcOperators += " and  BROKERNUMBERProd_1 in (" + lcOperatorbinds + ")"; tcOperators += " or BROKERNUMBERev_1 in(" + lcOperatorbinds + "))"; }
-                else { tcOperators = ")"; }
+                if (tcOperator.Trim() != string.Empty) { lcOperatorfilter += " and  BROKERNUMBERProd_1 in (" + lcOperatorbinds + ")"; lcOperatorfilter += " or BROKERNUMBERev_1 in(" + lcOperatorbinds + "))"; }
+                else { lcOperatorfilter = ")"; }
 
                 lcSqlstring = " SELECT a.crossguid," +
                           " nvl(b.DESCRIPTION,' ') AS ORDERSTATUS," +
@@ -332,7 +332,7 @@ namespace Auditreports
                           " LEFT OUTER JOIN dealtype j ON a.dealtype = j.dealtype " +
                           " LEFT OUTER JOIN firm_broker k ON a.firmnumber=k.firmnumber and a.BROKERNUMBERBATCH = k.BROKERNUMBER " +
                           " LEFT OUTER JOIN MarketStatus m ON a.trademethod = m.Marketstatusid";
-                lcSqlstring = lcSqlstring + " WHERE (1=1 " + tcOperators;
+                lcSqlstring = lcSqlstring + " WHERE (1=1 " + lcOperatorfilter;
                 lcSqlstring = lcSqlstring + " and a.FIRMNUMBER='" + loLdcommon.gcFirmnumber + "'";
                 lcSqlstring = lcSqlstring + " and trunc(a.TXNDATE) between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
                 lcSqlstring = lcSqlstring + " and '" + tdEnddate.ToString("dd-MMM-yyyy") +
@@ -359,15 +359,15 @@ namespace Auditreports
             }
             catch (Exception loEx)
             {
-                string loTempvar = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (Regex.IsMatch(loEx.StackTrace, "Program line "))
                 {
                     if (Regex.Match(loEx.StackTrace, "Program line ").Index > 0)
                     {
-                        loTempvar = loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Program line ", 0) + 6);
+                        lcLinenumber = loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Program line ", 0) + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = "Error executing " + loEx.Message + Environment.NewLine + "Check ErrorLog for additional details in " + MethodBase.GetCurrentMethod().Name + ": " + loTempvar;
+                loLdcommon.gcErrormessage = "Error executing " + loEx.Message + Environment.NewLine + "Check ErrorLog for additional details in " + MethodBase.GetCurrentMethod().Name + ": " + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loEx.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, ")", lcSqlstring);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
