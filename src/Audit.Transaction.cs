@@ -18,7 +18,7 @@ namespace Auditreports
 		public DataSet getAuditTransaction( ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, int tnOperator, string tcAccountFilter ,int tnIgnoreacctopname, int tnAcctorOperator, string tcExchangefilter ,string tcBooktypefilter, string tcSettlementfilter, string tcOperation)
 		{
 			string loSql = string.Empty;
-			DataSet loCommon = new DataSet();
+			DataSet loDataset = new DataSet();
 
 			try
 			{
@@ -264,7 +264,7 @@ namespace Auditreports
 				}
 
 				loAccount.TableName = "vwReportJournal";
-				loCommon.Tables.Add(loAccount);
+				loDataset.Tables.Add(loAccount);
 
 				//just for debugging
 				loLdcommon.gcErrormessage = "No.of Records: " + loAccount.Rows.Count.ToString();
@@ -276,7 +276,7 @@ namespace Auditreports
 
 				loSql = null;
 
-				return loCommon;
+				return loDataset;
 			}
 			catch (Exception ex)
 			{
