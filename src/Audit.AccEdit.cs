@@ -31,7 +31,7 @@ namespace Auditreports
                 }
 
                 string cSubsql = "";
-                string cSubReschedulesql = "";
+                string cSubbranchcodesql = "";
                 if (loLdcommon.gcBranchid != null)
                 {
                     if (loLdcommon.gcBranchid.Substring(0, 1) == "G" & loLdcommon.gcBranchid != "GH")
@@ -60,51 +60,51 @@ namespace Auditreports
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 i = 0;
-                                cSubReschedulesql += " and (";
+                                cSubbranchcodesql += " and (";
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (a.rep_ids='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubbranchcodesql = cSubbranchcodesql + " (a.rep_ids='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (a.subrep_ids='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubbranchcodesql = cSubbranchcodesql + " (a.subrep_ids='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (branch_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubbranchcodesql = cSubbranchcodesql + " (branch_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (a.cur_cus_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubbranchcodesql = cSubbranchcodesql + " (a.cur_cus_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (tlead_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubbranchcodesql = cSubbranchcodesql + " (tlead_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (ac_intro_rel.introducer_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubbranchcodesql = cSubbranchcodesql + " (ac_intro_rel.introducer_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     else
                                     {
-                                        cSubReschedulesql = cSubReschedulesql + " (agent_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
+                                        cSubbranchcodesql = cSubbranchcodesql + " (agent_id='" + SqlText(loLdcommon.gaSubbranchcode[i]) + "')";
                                     }
                                     if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                         {
-                                            cSubReschedulesql = cSubReschedulesql + " or ";
+                                            cSubbranchcodesql = cSubbranchcodesql + " or ";
                                         }
                                         else
                                         {
-                                            cSubReschedulesql = cSubReschedulesql + ")";
+                                            cSubbranchcodesql = cSubbranchcodesql + ")";
                                             break;
                                         }
                                     }
                                 }
-                                if (i == loLdcommon.gaSubbranchcode.Length) cSubReschedulesql = cSubReschedulesql + ")";
+                                if (i == loLdcommon.gaSubbranchcode.Length) cSubbranchcodesql = cSubbranchcodesql + ")";
                             }
                         }
                         else
@@ -166,7 +166,7 @@ namespace Auditreports
                 cStrsql += "a.firmnumber=r.firmnumber and a.customerid=r.customerid left outer join ac_intro_rel on ";
                 cStrsql += " a.firmnumber=ac_intro_rel.firmnumber and a.customerid=ac_intro_rel.customerid and ";
                 cStrsql += " a.relationshipid=ac_intro_rel.recordid  ";
-                cStrsql = cStrsql + " where a.firmnumber='" + SqlText(loLdcommon.gcFirmnumber) + "'" + cAcctsql + cSubsql + cSubReschedulesql;
+                cStrsql = cStrsql + " where a.firmnumber='" + SqlText(loLdcommon.gcFirmnumber) + "'" + cAcctsql + cSubsql + cSubbranchcodesql;
                 cStrsql += " and cancelled<>'Y'";
                 cStrsql += " and rectype='R'";
                 cStrsql += " and dimacctcode<>'CN'";
