@@ -68,7 +68,7 @@ namespace Auditreports
                     return false;
                 }
 
-                lodatatable.DefaultView.Sort = A.Msg.cMsgBranchAuditissaveTable;
+                lodatatable.DefaultView.Sort = A.Msg.cMsgBranchAuditsort;
                 lodatatable = lodatatable.DefaultView.ToTable();
 
                 lcCommand.CommandText = A.Msg.cMsgBranchdelete01;
@@ -219,28 +219,28 @@ namespace Auditreports
                 Thread t10 = null;
                 lodatatable.DefaultView.RowFilter = A.Msg.cMsgPVouchersnotinbsareportcode;
                 DataTable loPVouchersnotinbsa = lodatatable.DefaultView.ToTable(A.Msg.cMsgPVouchersnotinbsaTable, false);
-                t10 = new Thread(() => ErrorlogApplicationPVouchersnotinbsa(loPVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsCsMsgPVouchersnotinbsaThread };
+                t10 = new Thread(() => ErrorlogApplicationPVouchersnotinbsa(loPVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsgPVouchersnotinbsaThread };
                 t10.Start();
                 Thread.Sleep(5000);
 
                 Thread t11 = null;
                 lodatatable.DefaultView.RowFilter = A.Msg.cMsgRVouchersnotinbsareportcode;
                 DataTable loRVouchersnotinbsa = lodatatable.DefaultView.ToTable(A.Msg.cMsgRVouchersnotinbsaTable, false);
-                t11 = new Thread(() => ErrorlogApplicationRVouchersnotinbsa(loRVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsCsMsgRVouchersnotinbsaThread };
+                t11 = new Thread(() => ErrorlogApplicationRVouchersnotinbsa(loRVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsgRVouchersnotinbsaThread };
                 t11.Start();
                 Thread.Sleep(5000);
 
                 Thread t12 = null;
                 lodatatable.DefaultView.RowFilter = A.Msg.cMsgJVouchersnotinbsareportcode;
                 DataTable loJVouchersnotinbsa = lodatatable.DefaultView.ToTable(A.Msg.cMsgJVouchersnotinbsaTable, false);
-                t12 = new Thread(() => ErrorlogApplicationJVouchersnotinbsa(loJVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsCsMsgJVouchersnotinbsaThread };
+                t12 = new Thread(() => ErrorlogApplicationJVouchersnotinbsa(loJVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsgJVouchersnotinbsaThread };
                 t12.Start();
                 Thread.Sleep(5000);
 
                 Thread t13 = null;
                 lodatatable.DefaultView.RowFilter = A.Msg.cMsgBVouchersnotinbsareportcode;
                 DataTable loBVouchersnotinbsa = lodatatable.DefaultView.ToTable(A.Msg.cMsgBVouchersnotinbsaTable, false);
-                t13 = new Thread(() => ErrorlogApplicationBVouchersnotinbsa(loBVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsCsMsgBVouchersnotinbsaThread };
+                t13 = new Thread(() => ErrorlogApplicationBVouchersnotinbsa(loBVouchersnotinbsa, loLdcommon)) { Name = A.Msg.cMsgBVouchersnotinbsaThread };
                 t13.Start();
                 Thread.Sleep(5000);
 
@@ -288,7 +288,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiType.Count());
+                                            lcCommand.ArrayBindCount = LiType.Count();
                                             pType.Value = LiType.ToArray();
                                             pMeta.Value = LiMeta.ToArray();
                                             pValue.Value = LiValue.ToArray();
@@ -320,7 +320,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                            lcCommand.ArrayBindCount = LiRefnumber.Count();
                                             pRefnumber.Value = LiRefnumber.ToArray();
                                             pCode.Value = LiCode.ToArray();
                                             pdiscription.Value = LiDescription.ToArray();
@@ -332,7 +332,7 @@ namespace Auditreports
                                             lcCommand.Parameters.Add(pSlno);
                                             lcCommand.ExecuteNonQuery();
 
-                                            lcAuditcode = A.Msg.cMsCsMsgJVouchersnotinbsaThread;
+                                            lcAuditcode = A.Msg.cMsgJVouchersnotinbsaThread;
                                             lcErrorInsert = string.Empty;
                                             lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                             lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -344,7 +344,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                            lcCommand.ArrayBindCount = LiRefnumber.Count();
                                             pRefnumber.Value = LiRefnumber.ToArray();
                                             pActdate.Value = LiActdate.ToArray();
                                             pCode.Value = LiCode.ToArray();
@@ -358,7 +358,7 @@ namespace Auditreports
                                             lcCommand.Parameters.Add(pSlno);
                                             lcCommand.ExecuteNonQuery();
 
-                                            lcAuditcode = A.Msg.cMsCsMsgBVouchersnotinbsaThread;
+                                            lcAuditcode = A.Msg.cMsgBVouchersnotinbsaThread;
                                             lcErrorInsert = string.Empty;
                                             lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                             lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -385,7 +385,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                            lcCommand.ArrayBindCount = LiRefnumber.Count();
                                             pRefnumber.Value = LiRefnumber.ToArray();
                                             pCode.Value = LiCode.ToArray();
                                             pdiscription.Value = LiDescription.ToArray();
@@ -397,7 +397,7 @@ namespace Auditreports
                                             lcCommand.Parameters.Add(pSlno);
                                             lcCommand.ExecuteNonQuery();
 
-                                            lcAuditcode = A.Msg.cMsCsMsgJVouchersnotinbsaThread;
+                                            lcAuditcode = A.Msg.cMsgJVouchersnotinbsaThread;
                                             lcErrorInsert = string.Empty;
                                             lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                             lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -409,7 +409,7 @@ namespace Auditreports
                                             lcCommand.CommandText = lcErrorInsert;
                                             lcCommand.CommandType = CommandType.Text;
                                             lcCommand.BindByName = true;
-                                            lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                            lcCommand.ArrayBindCount = LiRefnumber.Count();
                                             pRefnumber.Value = LiRefnumber.ToArray();
                                             pActdate.Value = LiActdate.ToArray();
                                             pCode.Value = LiCode.ToArray();
@@ -423,7 +423,7 @@ namespace Auditreports
                                             lcCommand.Parameters.Add(pSlno);
                                             lcCommand.ExecuteNonQuery();
 
-                                            lcAuditcode = A.Msg.cMsCsMsgBVouchersnotinbsaThread;
+                                            lcAuditcode = A.Msg.cMsgBVouchersnotinbsaThread;
                                             lcErrorInsert = string.Empty;
                                             lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                             lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -443,7 +443,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pActdate.Value = LiActdate.ToArray();
                                 pSlno.Value = LiSlno.ToArray();
@@ -778,8 +778,7 @@ namespace Auditreports
                         LiDescription.Add(Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cDiscription]));
                         LiRefnumber.Add(Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cMsgActualcolumaRefnumber]));
                     }
-                    object lo4 = loBranchtable.Rows[lnh][A.Msg.cMsgAuditReportcode];
-                    lcAuditcode = Convert.ToString(lo4).Trim();
+                    lcAuditcode = Convert.ToString(loBranchtable.Rows[lnh][A.Msg.cMsgAuditReportcode]).Trim();
                     lnh++;
                 }
 
@@ -813,7 +812,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiType.Count());
+                                lcCommand.ArrayBindCount = LiType.Count();
                                 pType.Value = LiType.ToArray();
                                 pMeta.Value = LiMeta.ToArray();
                                 pValue.Value = LiValue.ToArray();
@@ -845,7 +844,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pCode.Value = LiCode.ToArray();
                                 pdiscription.Value = LiDescription.ToArray();
@@ -857,7 +856,7 @@ namespace Auditreports
                                 lcCommand.Parameters.Add(pSlno);
                                 lcCommand.ExecuteNonQuery();
 
-                                lcAuditcode = A.Msg.cMsCsMsgJVouchersnotinbsaThread;
+                                lcAuditcode = A.Msg.cMsgJVouchersnotinbsaThread;
                                 lcErrorInsert = string.Empty;
                                 lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                 lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -869,7 +868,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pActdate.Value = LiActdate.ToArray();
                                 pCode.Value = LiCode.ToArray();
@@ -883,7 +882,7 @@ namespace Auditreports
                                 lcCommand.Parameters.Add(pSlno);
                                 lcCommand.ExecuteNonQuery();
 
-                                lcAuditcode = A.Msg.cMsCsMsgBVouchersnotinbsaThread;
+                                lcAuditcode = A.Msg.cMsgBVouchersnotinbsaThread;
                                 lcErrorInsert = string.Empty;
                                 lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                 lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -910,7 +909,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pCode.Value = LiCode.ToArray();
                                 pdiscription.Value = LiDescription.ToArray();
@@ -922,7 +921,7 @@ namespace Auditreports
                                 lcCommand.Parameters.Add(pSlno);
                                 lcCommand.ExecuteNonQuery();
 
-                                lcAuditcode = A.Msg.cMsCsMsgJVouchersnotinbsaThread;
+                                lcAuditcode = A.Msg.cMsgJVouchersnotinbsaThread;
                                 lcErrorInsert = string.Empty;
                                 lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                 lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -934,7 +933,7 @@ namespace Auditreports
                                 lcCommand.CommandText = lcErrorInsert;
                                 lcCommand.CommandType = CommandType.Text;
                                 lcCommand.BindByName = true;
-                                lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                                lcCommand.ArrayBindCount = LiRefnumber.Count();
                                 pRefnumber.Value = LiRefnumber.ToArray();
                                 pActdate.Value = LiActdate.ToArray();
                                 pCode.Value = LiCode.ToArray();
@@ -948,7 +947,7 @@ namespace Auditreports
                                 lcCommand.Parameters.Add(pSlno);
                                 lcCommand.ExecuteNonQuery();
 
-                                lcAuditcode = A.Msg.cMsCsMsgBVouchersnotinbsaThread;
+                                lcAuditcode = A.Msg.cMsgBVouchersnotinbsaThread;
                                 lcErrorInsert = string.Empty;
                                 lcErrorInsert = A.Msg.cMsgBminsertinto + Convert.ToString(lcAuditcode).Trim() + A.Msg.cMsgNullValues;
                                 lcErrorInsert += A.Msg.cMsgBmalertcolumns;
@@ -970,7 +969,7 @@ namespace Auditreports
                         lcCommand.CommandText = lcErrorInsert;
                         lcCommand.CommandType = CommandType.Text;
                         lcCommand.BindByName = true;
-                        lcCommand.ArrayBindCount = Convert.ToInt32(LiRefnumber.Count());
+                        lcCommand.ArrayBindCount = LiRefnumber.Count();
                         pSlno.Value = LiSlno.ToArray();
                         pRefnumber.Value = LiRefnumber.ToArray();
                         pActdate.Value = LiActdate.ToArray();
@@ -1198,8 +1197,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, A.Msg.cMsgLdcommonLdcommoncs).Index > 0)
                     {
-                        object obj = ex.StackTrace.Substring((ex.StackTrace.IndexOf(A.Msg.cMsgLineSmall, 0) + 6));
-                        Error = Convert.ToString(obj);
+                        Error = ex.StackTrace.Substring((ex.StackTrace.IndexOf(A.Msg.cMsgLineSmall, 0) + 6));
                     }
                 }
 
@@ -1285,22 +1283,22 @@ namespace Auditreports
 
         private void ErrorlogApplicationPVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
-            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgPVouchersnotinbsaThread);
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgPVouchersnotinbsaThread);
         }
 
         private void ErrorlogApplicationRVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
-            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgRVouchersnotinbsaThread);
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgRVouchersnotinbsaThread);
         }
 
         private void ErrorlogApplicationJVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
-            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgJVouchersnotinbsaThread);
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgJVouchersnotinbsaThread);
         }
 
         private void ErrorlogApplicationBVouchersnotinbsa(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon)
         {
-            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsCsMsgBVouchersnotinbsaThread);
+            ErrorlogApplicationsave(loTable, loLdcommon, A.Msg.cMsgBVouchersnotinbsaThread);
         }
 
         private void ErrorlogApplicationsave(DataTable loTable, Ldcommon.ldclasslibrary loLdcommon, string lcAuditcode)

@@ -18,7 +18,7 @@ namespace Auditreports
 		public DataSet getAuditTransaction( ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, int tnOperator, string tcAccountFilter ,int tnIgnoreacctopname, int tnAcctorOperator, string tcExchangefilter ,string tcBooktypefilter, string tcSettlementfilter, string tcOperation)
 		{
 			string loSql = string.Empty;
-			DataSet loCommon = new DataSet();
+			DataSet loDataset = new DataSet();
 
 			try
 			{
@@ -255,7 +255,7 @@ namespace Auditreports
 				}
 
 				loLdcommon.moDataadapter = new OracleDataAdapter(loSql, loLdcommon.gcConn);
-				int iCount =loLdcommon.moDataadapter.Fill(loAccount);
+				loLdcommon.moDataadapter.Fill(loAccount);
 
 				if (loLdcommon.glRestrictAuditlogofLDBO && mlBroadAccountfilter)
 				{
@@ -264,7 +264,7 @@ namespace Auditreports
 				}
 
 				loAccount.TableName = "vwReportJournal";
-				loCommon.Tables.Add(loAccount);
+				loDataset.Tables.Add(loAccount);
 
 				//just for debugging
 				loLdcommon.gcErrormessage = "No.of Records: " + loAccount.Rows.Count.ToString();
@@ -276,7 +276,7 @@ namespace Auditreports
 
 				loSql = null;
 
-				return loCommon;
+				return loDataset;
 			}
 			catch (Exception ex)
 			{
@@ -287,7 +287,7 @@ namespace Auditreports
 				if ((System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "at "))) {
 					//Checks for characters after "at "
 					if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "at ").Index > 0) {
-						Strline = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("at ", 0) + 6));
+						Strline = ex.StackTrace.Substring(ex.StackTrace.IndexOf("at ", 0) + 6);
 					}
 				}
 
