@@ -110,15 +110,15 @@ namespace Auditreports
 
                 if (string.IsNullOrWhiteSpace(tcAccountcode))
                 {
-                    c7c8c4a383861c1367c439bed6994e657 = true;
+                    mbApplyLdborestriction = true;
                 }
                 else if (tcAccountcode.IndexOf(",") > 0)
                 {
-                    c7c8c4a383861c1367c439bed6994e657 = true;
+                    mbApplyLdborestriction = true;
                 }
                 else
                 {
-                    c7c8c4a383861c1367c439bed6994e657 = false;
+                    mbApplyLdborestriction = false;
                 }
 
                 if (tnIgnoreacctopname == 0)
@@ -174,7 +174,7 @@ namespace Auditreports
                 lcquery = lcquery + " and \"aud_fromdate_dt\" ='" + tdAuditstartdate.ToString("yyyy-MM-dd") + "'";
                 lcquery = lcquery + " AND \"aud_todate_dt\" ='" + tdAuditenddate.ToString("yyyy-MM-dd") + "'";
 
-                if (loLdcommon.glRestrictAuditlogofLDBO && c7c8c4a383861c1367c439bed6994e657)
+                if (loLdcommon.glRestrictAuditlogofLDBO && mbApplyLdborestriction)
                 {
                     lcquery = lcquery + " UNION ALL ";
                     lcquery = lcquery + " ";
@@ -233,7 +233,7 @@ namespace Auditreports
                 }
                 loLdcommon.moDataadapter.Fill(dt);
 
-                if (loLdcommon.glRestrictAuditlogofLDBO && c7c8c4a383861c1367c439bed6994e657)
+                if (loLdcommon.glRestrictAuditlogofLDBO && mbApplyLdborestriction)
                 {
                     dt.DefaultView.Sort = "aud_refno_al_sr";
                     dt = dt.DefaultView.ToTable();

@@ -137,17 +137,17 @@ namespace Auditreports
                               
                 if (string.IsNullOrWhiteSpace(tcAccountcode))
                 {
-                    c7c8c4a383861c1367c439bed6994e657 = true;
+                    mbApplyLdborestriction = true;
                 }
                 else
                 {
                     if (tcAccountcode.IndexOf("'") >= 0)
 	                {
-                        c7c8c4a383861c1367c439bed6994e657 = true;
+                        mbApplyLdborestriction = true;
 	                }
                     else
 	                {
-                        c7c8c4a383861c1367c439bed6994e657 = false;
+                        mbApplyLdborestriction = false;
 	                }
 
                 }              
@@ -208,7 +208,7 @@ namespace Auditreports
 
                                 
 
-                if (loLdcommon.glRestrictAuditlogofLDBO == true && c7c8c4a383861c1367c439bed6994e657==true)
+                if (loLdcommon.glRestrictAuditlogofLDBO == true && mbApplyLdborestriction==true)
                 {
                     lcsql +=  @" union
                                 SELECT a.cacctcode, a.ttdate, a.caccttype, a.cclicode, a.cacctname, a.opendt, a.cstatcode, a.csubbrcode, a.cbrcode, " +
@@ -267,7 +267,7 @@ namespace Auditreports
 
                 loLdcommon.moDataadapter.Fill(loDatatable);
                 
-                if (loLdcommon.glRestrictAuditlogofLDBO == true && c7c8c4a383861c1367c439bed6994e657 == true)
+                if (loLdcommon.glRestrictAuditlogofLDBO == true && mbApplyLdborestriction == true)
                 {
                     loDatatable.DefaultView.Sort = "ttdate asc";
                     loDatatable=loDatatable.DefaultView.ToTable();

@@ -10,7 +10,7 @@ namespace Auditreports
 {
     public partial class Audit : BLL.BllDisposable
     {
-        private bool c7c8c4a383861c1367c439bed6994e657;
+        private bool mbApplyLdborestriction;
         private string RationalizeOperatorname(string tcValue, int tnError, Ldcommon.ldclasslibrary loError)
         {
         
@@ -111,11 +111,11 @@ namespace Auditreports
                 }
                 if (tcOperator.IndexOf("LDBO") >= 0)
                 {
-                    c7c8c4a383861c1367c439bed6994e657 = true;
+                    mbApplyLdborestriction = true;
                 }
                 else
                 {
-                    c7c8c4a383861c1367c439bed6994e657 = false;
+                    mbApplyLdborestriction = false;
                 }
 
 
@@ -139,7 +139,7 @@ namespace Auditreports
                 strsql += "  and  ( 1=1 " + lcuseridstatement;
                 strsql = strsql + "  and logontimestamp >= to_date ('" + tdStartdate.ToString(loLdcommon.gsSqldateformat) + ";%00:00:00','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
                 strsql = strsql + "  and logontimestamp <= to_date ('" + tdEnddate.ToString(loLdcommon.gsSqldateformat) + ";%23:59:59','MM/dd/YYYY  hh24:mi:ss')" + Environment.NewLine;
-                if (loLdcommon.glRestrictAuditlogofLDBO && c7c8c4a383861c1367c439bed6994e657)
+                if (loLdcommon.glRestrictAuditlogofLDBO && mbApplyLdborestriction)
                 {
                     strsql += "   and Logon.username in " + Environment.NewLine;
                     strsql += "   (select username from gssusers where UPPER(operatorname) <> 'LDBO')" + Environment.NewLine;
@@ -170,7 +170,7 @@ namespace Auditreports
                 {
                     loLdcommon.gcConn.Close();
                 }
-                if (loLdcommon.glRestrictAuditlogofLDBO && c7c8c4a383861c1367c439bed6994e657)
+                if (loLdcommon.glRestrictAuditlogofLDBO && mbApplyLdborestriction)
                 {
                     loTable.DefaultView.Sort = "logontimestamp ASC";
                     loTable = loTable.DefaultView.ToTable();
