@@ -1,4 +1,4 @@
-// The SQL fragments, messages and names that getAuditclientbrokerage (Audit.cs beside this file) reads through DLookup.
+// The SQL fragments, messages and names that getAuditclientbrokerage (Audit.Clientbrokerage.cs beside this file) reads through DLookup.
 using System.Collections.Generic;
 using Oracle.ManagedDataAccess.Client;
 namespace Auditreports
