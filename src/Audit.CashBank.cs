@@ -484,7 +484,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(e.StackTrace, "line \\d+ ").Index > 0)
                     {
-                        lcExceptionMessage = Convert.ToString( e.StackTrace.Substring(e.StackTrace.IndexOf(" line", 0) + 6));
+                        lcExceptionMessage = e.StackTrace.Substring(e.StackTrace.IndexOf(" line", 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error: " + e.Message + Environment.NewLine + "Method name: " + MethodInfo.GetCurrentMethod().Name + " ErroLine: " + lcExceptionMessage;

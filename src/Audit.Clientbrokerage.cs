@@ -548,7 +548,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, DLookup(ref regxpattern)).Index > 0)
                     {
-                        lcText = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref filecsstr), 0) + 6));
+                        lcText = ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref filecsstr), 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = DLookup(ref exceptionerror) + ex.Message + Environment.NewLine + DLookup(ref miletor) + MethodBase.GetCurrentMethod().Name + DLookup(ref linenocond3) + lcText;

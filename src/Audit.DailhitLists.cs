@@ -76,7 +76,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loex.StackTrace, @"line").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6));
+                        lcLinenumber = loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
 
@@ -147,7 +147,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loex.StackTrace, @"line").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6));
+                        lcLinenumber = loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
 
@@ -218,7 +218,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loex.StackTrace, @"line").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6));
+                        lcLinenumber = loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
 

@@ -536,7 +536,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(err.StackTrace, "(?i)\\bat line*?\\b").Index > 0)
                     {
-                        iErrUsrMsg = Convert.ToString(err.StackTrace.Substring((err.StackTrace.IndexOf("at line", 0)) + 6));
+                        iErrUsrMsg = err.StackTrace.Substring((err.StackTrace.IndexOf("at line", 0)) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = CommonLoaders.Messages.msgMethodException

@@ -127,7 +127,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        lcSTWhereError = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
+                        lcSTWhereError = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
                     }
                 }
 
@@ -266,7 +266,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        errorLog = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
+                        errorLog = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
                     }
                 }
 

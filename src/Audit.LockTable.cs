@@ -132,7 +132,7 @@ namespace Auditreports
                 if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line").Index > 0)
-                        lcStackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5));
+                        lcStackTrace = loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5);
                 }
 
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +
@@ -415,7 +415,7 @@ namespace Auditreports
                 if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line").Index > 0)
-                        lcStackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5));
+                        lcStackTrace = loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5);
                 }
 
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +

@@ -166,7 +166,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, "line (\\d+)").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 5));
+                        lcLinenumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 5);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error in executing the stored procedure:" + ex.Message + Environment.NewLine + "Function:" + MethodBase.GetCurrentMethod().Name + "Line No:" + lcLinenumber;
@@ -395,7 +395,7 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, "line (\\d+)").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 5));
+                        lcLinenumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 5);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error in executing the stored procedure:" + ex.Message + Environment.NewLine + "Function:" + MethodBase.GetCurrentMethod().Name + "Line No:" + lcLinenumber;
