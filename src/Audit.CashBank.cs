@@ -479,15 +479,15 @@ namespace Auditreports
             catch (Exception e)
             {
 
-                var lcExceptionMessage = string.Empty;
+                var lcLinenumber = string.Empty;
                 if (Regex.IsMatch(e.StackTrace, "line \\d+ "))
                 {
                     if (Regex.Match(e.StackTrace, "line \\d+ ").Index > 0)
                     {
-                        lcExceptionMessage = e.StackTrace.Substring(e.StackTrace.IndexOf(" line", 0) + 6);
+                        lcLinenumber = e.StackTrace.Substring(e.StackTrace.IndexOf(" line", 0) + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = "Error: " + e.Message + Environment.NewLine + "Method name: " + MethodInfo.GetCurrentMethod().Name + " ErroLine: " + lcExceptionMessage;
+                loLdcommon.gcErrormessage = "Error: " + e.Message + Environment.NewLine + "Method name: " + MethodInfo.GetCurrentMethod().Name + " ErroLine: " + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodInfo.GetCurrentMethod().Name,e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber," ",  lcsqlcmd);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

@@ -543,15 +543,15 @@ namespace Auditreports
             }
             catch (Exception ex)
             {
-                string lcText = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace, DLookup(ref regxpattern)))
                 {
                     if (Regex.Match(ex.StackTrace, DLookup(ref regxpattern)).Index > 0)
                     {
-                        lcText = ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref filecsstr), 0) + 6);
+                        lcLinenumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref filecsstr), 0) + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = DLookup(ref exceptionerror) + ex.Message + Environment.NewLine + DLookup(ref miletor) + MethodBase.GetCurrentMethod().Name + DLookup(ref linenocond3) + lcText;
+                loLdcommon.gcErrormessage = DLookup(ref exceptionerror) + ex.Message + Environment.NewLine + DLookup(ref miletor) + MethodBase.GetCurrentMethod().Name + DLookup(ref linenocond3) + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, DLookup(ref filecs), lcSelectstr);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

@@ -531,18 +531,18 @@ namespace Auditreports
             }
             catch (Exception err)
             {
-                string iErrUsrMsg = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (Regex.IsMatch(err.StackTrace, "(?i)\\bat line*?\\b"))
                 {
                     if (Regex.Match(err.StackTrace, "(?i)\\bat line*?\\b").Index > 0)
                     {
-                        iErrUsrMsg = err.StackTrace.Substring((err.StackTrace.IndexOf("at line", 0)) + 6);
+                        lcLinenumber = err.StackTrace.Substring((err.StackTrace.IndexOf("at line", 0)) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = CommonLoaders.Messages.msgMethodException
                                               + err.Message + Environment.NewLine
                                               + CommonLoaders.Messages.msgMethodName + System.Reflection.MethodBase.GetCurrentMethod().Name
-                                              + CommonLoaders.Messages.msgLineNoColon + iErrUsrMsg;
+                                              + CommonLoaders.Messages.msgLineNoColon + lcLinenumber;
 
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                      err.StackTrace, loLdcommon.gcErrormessage,

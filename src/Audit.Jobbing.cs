@@ -121,17 +121,17 @@ namespace Auditreports
             }
             catch (Exception ex)
             {
-                string lcSTWhereError = string.Empty;
+                string lcLinenumber = string.Empty;
 
                 if (Regex.IsMatch(ex.StackTrace, @"line (\d+)"))
                 {
                     if (Regex.Match(ex.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        lcSTWhereError = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
+                        lcLinenumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Unable To Retrieve: " + ex.Message + Environment.NewLine + "Error Occured in Method: " + MethodBase.GetCurrentMethod().Name + " . Operation at: " + lcSTWhereError;
+                loLdcommon.gcErrormessage = "Unable To Retrieve: " + ex.Message + Environment.NewLine + "Error Occured in Method: " + MethodBase.GetCurrentMethod().Name + " . Operation at: " + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lSql);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -260,17 +260,17 @@ namespace Auditreports
             }
             catch (Exception ex)
             {
-                string errorLog = string.Empty;
+                string lcLinenumber = string.Empty;
 
                 if (Regex.IsMatch(ex.StackTrace, @"line (\d+)"))
                 {
                     if (Regex.Match(ex.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        errorLog = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
+                        lcLinenumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5);
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Unable To Retrieve: " + ex.Message + Environment.NewLine + "Error Occured in Method: " + MethodBase.GetCurrentMethod().Name + " . Operation at: " + errorLog;
+                loLdcommon.gcErrormessage = "Unable To Retrieve: " + ex.Message + Environment.NewLine + "Error Occured in Method: " + MethodBase.GetCurrentMethod().Name + " . Operation at: " + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lSql);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)

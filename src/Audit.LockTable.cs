@@ -128,15 +128,15 @@ namespace Auditreports
             }
             catch (Exception loError)
             {
-                string lcStackTrace = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line").Index > 0)
-                        lcStackTrace = loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5);
+                        lcLinenumber = loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5);
                 }
 
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +
-                    "Method Name: " + MethodBase.GetCurrentMethod().Name + "Error_Line: " + lcStackTrace;
+                    "Method Name: " + MethodBase.GetCurrentMethod().Name + "Error_Line: " + lcLinenumber;
             
 
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name,
@@ -411,15 +411,15 @@ namespace Auditreports
             }
             catch (Exception loError)
             {
-                string lcStackTrace = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line").Index > 0)
-                        lcStackTrace = loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5);
+                        lcLinenumber = loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5);
                 }
 
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +
-                    "Method Name: " + MethodBase.GetCurrentMethod().Name + "Error_Line: " + lcStackTrace;
+                    "Method Name: " + MethodBase.GetCurrentMethod().Name + "Error_Line: " + lcLinenumber;
 
 
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name,
