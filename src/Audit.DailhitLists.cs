@@ -129,8 +129,7 @@ namespace Auditreports
                 Oracle.ManagedDataAccess.Client.OracleDataAdapter moDataadapteracc = loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn.ConnectionString + "Password=" + loLdcommon.gcPassword + "");
                 try
                 {
-                    int res = 0;
-                    res = loLdcommon.moDataadapter.Fill(tblAccsum);
+                    loLdcommon.moDataadapter.Fill(tblAccsum);
                }
                finally
                 {

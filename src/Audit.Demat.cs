@@ -506,7 +506,7 @@ namespace Auditreports
                     loCommand.Parameters.AddRange(loParameters.ToArray());
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                int lnCnt1 = loLdcommon.moDataadapter.Fill(loDt);
+                loLdcommon.moDataadapter.Fill(loDt);
                 if (loLdcommon.glRestrictAuditlogofLDBO && IsLdboDatabase)
                 {
                     loDt.DefaultView.Sort = "ACCOUNTNUMBER";

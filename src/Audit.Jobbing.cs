@@ -110,7 +110,7 @@ namespace Auditreports
                 lSql += " AND JOB.STATUS <> 'DEA' ORDER BY jobhisty.Jobfileno ";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lSql, loLdcommon.gcConn);
-                int updatedRows = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
@@ -249,7 +249,7 @@ namespace Auditreports
                 lSql += " AND JOB.STATUS <> 'DEA' ORDER BY jobhisty.Jobfileno";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lSql, loLdcommon.gcConn);
-                int rowsAffected =  loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();

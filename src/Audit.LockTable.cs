@@ -115,7 +115,7 @@ namespace Auditreports
                         for (int lnParam = 0; lnParam < laOperators.Length; lnParam++)
                             loLdcommon.moDataadapter.SelectCommand.Parameters.Add("opr" + lnParam, laOperators[lnParam]);
                     }
-                    int intctrrecordcount    = loLdcommon.moDataadapter.Fill(loDatatable);                    
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                    
 
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -396,7 +396,7 @@ namespace Auditreports
                         for (int lnParam = 0; lnParam < laAccounts.Length; lnParam++)
                             loLdcommon.moDataadapter.SelectCommand.Parameters.Add("acc" + lnParam, laAccounts[lnParam]);
                     }
-                    int intctrrecordcount = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     loDatatable.TableName = "Table";
                     loDataSet.Tables.Add(loDatatable);
                     lcSqlStatement = null;

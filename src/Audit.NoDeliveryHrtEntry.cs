@@ -145,7 +145,7 @@ namespace Auditreports
                     loAdapter.SelectCommand.Parameters.Add(loParam);
                 }
                 loLdcommon.moDataadapter = loAdapter;
-                int n = loLdcommon.moDataadapter.Fill(rstemp);
+                loLdcommon.moDataadapter.Fill(rstemp);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
@@ -372,7 +372,7 @@ namespace Auditreports
                     loAdapter.SelectCommand.Parameters.Add(loParam);
                 }
                 loLdcommon.moDataadapter = loAdapter;
-                int n = loLdcommon.moDataadapter.Fill(rstemp);
+                loLdcommon.moDataadapter.Fill(rstemp);
 
                 rstemp.TableName = "Table";
                 rsdataset.Tables.Add(rstemp);
