@@ -20,7 +20,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar =string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + ldEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
 
                 if (tcFiredfrom.Trim() != "Z")
                 {
@@ -98,7 +98,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + ldEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
@@ -168,7 +168,7 @@ namespace Auditreports
                 DateTime ldEnddate = tdDailendhitdate;
 
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + ldEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
