@@ -17,10 +17,8 @@ namespace Auditreports
 
             try
             {
-                DateTime ldEnddate = tdDailendhitdate;
-
                 string lcparavar =string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + ldEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + tdDailendhitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
 
                 if (tcFiredfrom.Trim() != "Z")
                 {
@@ -95,10 +93,8 @@ namespace Auditreports
 
             try
             {
-                DateTime ldEnddate = tdDailendhitdate;
-
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + ldEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + tdDailendhitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
@@ -165,10 +161,8 @@ namespace Auditreports
 
             try
             {
-                DateTime ldEnddate = tdDailendhitdate;
-
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + ldEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + tdDailendhitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
