@@ -62,7 +62,7 @@ namespace Auditreports
                 }
                 finally
                 {
-                    if (moDataadapterhit != null) ((IDisposable)moDataadapterhit).Dispose();
+                    if (moDataadapterhit != null) moDataadapterhit.Dispose();
                 }
                 loLdcommon.gcErrormessage = "Returned Rows and Columns are " + tblOptshow.Rows.Count;
             }
@@ -129,7 +129,7 @@ namespace Auditreports
                }
                finally
                 {
-                    if (moDataadapteracc != null) ((IDisposable)moDataadapteracc).Dispose();
+                    if (moDataadapteracc != null) moDataadapteracc.Dispose();
                 }
                 loLdcommon.gcErrormessage = "Returned Rows and Columns are " + tblAccsum.Rows.Count;
                     
@@ -199,7 +199,7 @@ namespace Auditreports
                 }
                 finally
                 {
-                    if (moDataadapteropt != null) ((IDisposable)moDataadapteropt).Dispose();
+                    if (moDataadapteropt != null) moDataadapteropt.Dispose();
                 }
                 loLdcommon.gcErrormessage = "Returned Rows and Columns are " + tblOptsum.Rows.Count;
 
