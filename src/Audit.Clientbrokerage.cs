@@ -532,7 +532,7 @@ namespace Auditreports
                 loDataset.Tables.Add(dtAudclient1);
                 dtAudclientbrok.TableName = DLookup(ref dtaudclientbrok);
                 loDataset.Tables.Add(dtAudclientbrok);
-                loLdcommon.gcErrormessage = DLookup(ref successlyrespose) + dtAuditClient.Rows.Count;
+                loLdcommon.gcErrormessage = DLookup(ref successresponse) + dtAuditClient.Rows.Count;
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -548,10 +548,10 @@ namespace Auditreports
                 {
                     if (Regex.Match(ex.StackTrace, DLookup(ref regxpattern)).Index > 0)
                     {
-                        lcLinenumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref filecsstr), 0) + 6);
+                        lcLinenumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref linestr), 0) + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = DLookup(ref exceptionerror) + ex.Message + Environment.NewLine + DLookup(ref miletor) + MethodBase.GetCurrentMethod().Name + DLookup(ref linenocond3) + lcLinenumber;
+                loLdcommon.gcErrormessage = DLookup(ref exceptionerror) + ex.Message + Environment.NewLine + DLookup(ref methodlabel) + MethodBase.GetCurrentMethod().Name + DLookup(ref linenolabel) + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, DLookup(ref filecs), lcSelectstr);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

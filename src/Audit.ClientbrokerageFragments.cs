@@ -40,12 +40,12 @@ namespace Auditreports
         // Messages, error-text helpers and the date format of the date literals.
         private string dbConnOpen = "Database connection is not open";
         private string x86ErrorMessage = "Please run the application as a 64-bit process";
-        private string successlyrespose = "Load successful:";
+        private string successresponse = "Load successful:";
         private string regxpattern = @"((.+:\\(.+))):line\s(\d)+";
-        private string filecsstr = "line";
+        private string linestr = "line";
         private string exceptionerror = "Load failed :";
-        private string miletor = "Method :";
-        private string linenocond3 = "Line Number:";
+        private string methodlabel = "Method :";
+        private string linenolabel = "Line Number:";
         private string filecs = "Auditreports.Audit.cs";
         private string gcDateformat = "dd-MMM-yyyy";
 
