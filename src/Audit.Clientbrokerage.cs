@@ -186,7 +186,7 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref sw);
                 lcSelectstr += DLookup(ref swh);
 
-                lcSelectstr += DLookup(ref lcselect1);
+                lcSelectstr += DLookup(ref select1);
 
                 lcSelectstr += DLookup(ref from1);
                 lcSelectstr += DLookup(ref from2);
@@ -249,8 +249,8 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref detfrom1);
                 lcSelectstr += DLookup(ref from2);
                 lcSelectstr += DLookup(ref detfrom3);
-                lcSelectstr += DLookup(ref cond1);
-                lcSelectstr += DLookup(ref cond2);
+                lcSelectstr += DLookup(ref detfrom4);
+                lcSelectstr += DLookup(ref detfrom5);
                 lcSelectstr += DLookup(ref detfrom6);
                 lcSelectstr += DLookup(ref detfrom7);
                 lcSelectstr += DLookup(ref detfrom8);
@@ -282,8 +282,8 @@ namespace Auditreports
                 {
                     lcSelectstr += " and A.U10GID_U10=1 ";
                     lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
-                    lcSelectstr += DLookup(ref tcTble);
-                    lcSelectstr += DLookup(ref tscTbleVal);
+                    lcSelectstr += DLookup(ref detunion);
+                    lcSelectstr += DLookup(ref detldboselect);
                     lcSelectstr += DLookup(ref selectreport);
                     lcSelectstr += DLookup(ref sw);
                     lcSelectstr += DLookup(ref swh);
@@ -291,8 +291,8 @@ namespace Auditreports
                     lcSelectstr += DLookup(ref detfrom1);
                     lcSelectstr += DLookup(ref from2);
                     lcSelectstr += DLookup(ref detfrom3);
-                    lcSelectstr += DLookup(ref cond1);
-                    lcSelectstr += DLookup(ref cond2);
+                    lcSelectstr += DLookup(ref detfrom4);
+                    lcSelectstr += DLookup(ref detfrom5);
                     lcSelectstr += DLookup(ref detfrom6);
                     lcSelectstr += DLookup(ref detfrom7);
                     lcSelectstr += DLookup(ref detfrom8);
@@ -300,7 +300,7 @@ namespace Auditreports
                     lcSelectstr += DLookup(ref detfrom10);
                     lcSelectstr += DLookup(ref detfrom11);
                     lcSelectstr += DLookup(ref from12);
-                    lcSelectstr += DLookup(ref tcTblesql1);
+                    lcSelectstr += DLookup(ref detldbofrom13);
                     lcSelectstr += DLookup(ref from14);
                     lcSelectstr += DLookup(ref detfrom15);
                     lcSelectstr += DLookup(ref detfrom16);
@@ -321,14 +321,14 @@ namespace Auditreports
                     lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
                     lcSelectstr += " and A.U10GID_U10=1 ";
                     lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
-                    lcSelectstr += DLookup(ref tcTblesql2);
+                    lcSelectstr += DLookup(ref detldboend);
 
                 }
                 else
                 {
                     lcSelectstr += " and A.U10GID_U10=1 ";
                     lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
-                    lcSelectstr += DLookup(ref euorderby);
+                    lcSelectstr += DLookup(ref detsql1);
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
@@ -427,8 +427,8 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref cl1from7);
                 lcSelectstr += DLookup(ref cl1from8);
                 lcSelectstr += DLookup(ref cl1from9);
-                lcSelectstr += DLookup(ref tslselectstr1);
-                lcSelectstr += DLookup(ref tslselectstr2);
+                lcSelectstr += DLookup(ref cl1from10);
+                lcSelectstr += DLookup(ref cl1from11);
                 lcSelectstr += DLookup(ref from12);
                 lcSelectstr += DLookup(ref cl1from13);
                 lcSelectstr += DLookup(ref from14);
@@ -492,8 +492,8 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref brkfrom9);
 
 
-                lcSelectstr += DLookup(ref sql2);
-                lcSelectstr += DLookup(ref sql21);
+                lcSelectstr += DLookup(ref brkfrom10);
+                lcSelectstr += DLookup(ref brkfrom11);
 
                 lcSelectstr += DLookup(ref from12);
                 lcSelectstr += DLookup(ref brkfrom13);

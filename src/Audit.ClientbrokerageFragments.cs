@@ -117,7 +117,7 @@ namespace Auditreports
         private string tcJoin = " AND U09FIR_U09 = A.U10FIR_U10";
 
         // Client: changes of the client master (U10).
-        private string lcselect1 = " SELECT AUDITLOG1.U09DAT_U09 AUDITDATE, AUDITLOG1.U09ACD_U09 ACCOUNTCODE, A.U10NAM_U10 ACCOUNTNAME, AUDITLOG1.U09ACT_U09 AUDITACTION, AUDITLOG1.U09USR_U09 OPERATORCODE, S.U18SBR_U18 BRANCHCODE, SH.U18SBH_U18 BRANCHHEAD";
+        private string select1 = " SELECT AUDITLOG1.U09DAT_U09 AUDITDATE, AUDITLOG1.U09ACD_U09 ACCOUNTCODE, A.U10NAM_U10 ACCOUNTNAME, AUDITLOG1.U09ACT_U09 AUDITACTION, AUDITLOG1.U09USR_U09 OPERATORCODE, S.U18SBR_U18 BRANCHCODE, SH.U18SBH_U18 BRANCHHEAD";
         private string from1 = " FROM";
         private string from3 = " INNER JOIN S";
         private string from4 = " ON S.U18SBR_U18 = A.U10SBR_U10";
@@ -145,8 +145,8 @@ namespace Auditreports
         private string detselect1 = " SELECT AUDITLOG2.U09DAT_U09 AUDITDATE, AUDITLOG2.U09ACD_U09 ACCOUNTCODE, A.U10NAM_U10 ACCOUNTNAME, AUDITLOG2.U09FLD_U09 FIELDNAME, AUDITLOG2.U09OLD_U09 OLDVALUE, AUDITLOG2.U09NEW_U09 NEWVALUE, AUDITLOG2.U09USR_U09 OPERATORCODE, S.U18SBR_U18 BRANCHCODE";
         private string detfrom1 = " FROM";
         private string detfrom3 = " INNER JOIN S";
-        private string cond1 = " ON S.U18SBR_U18 = A.U10SBR_U10";
-        private string cond2 = " AND S.U18FIR_U18 = A.U10FIR_U10";
+        private string detfrom4 = " ON S.U18SBR_U18 = A.U10SBR_U10";
+        private string detfrom5 = " AND S.U18FIR_U18 = A.U10FIR_U10";
         private string detfrom6 = " INNER JOIN SH";
         private string detfrom7 = " ON SH.U18FIR_U18H = S.U18FIR_U18";
         private string detfrom8 = "";
@@ -154,7 +154,7 @@ namespace Auditreports
         private string detfrom10 = "";
         private string detfrom11 = "";
         private string detfrom13 = " U09 AUDITLOG2";
-        private string tcTblesql1 = " LDBO.U09 AUDITLOG2";
+        private string detldbofrom13 = " LDBO.U09 AUDITLOG2";
         private string detfrom15 = " AUDITLOG2.U09ACD_U09 = A.U10ACD_U10";
         private string detfrom16 = " AND AUDITLOG2.U09FIR_U09 = A.U10FIR_U10";
         private string detwhere4 = " AND AUDITLOG2.U09SREF_U09 = 'U11'";
@@ -165,10 +165,10 @@ namespace Auditreports
         private string detwhere12 = " AND AUDITLOG2.U09FIR_U09 = '";
         private string detwhere1 = " AND TRUNC(AUDITLOG2.U09DAT_U09) >= '";
         private string detwhere2 = " AND TRUNC(AUDITLOG2.U09DAT_U09) <= '";
-        private string euorderby = " ORDER BY AUDITLOG2.U09DAT_U09, AUDITLOG2.U09ACD_U09";
-        private string tcTble = " UNION";
-        private string tscTbleVal = " SELECT * FROM (";
-        private string tcTblesql2 = ")";
+        private string detsql1 = " ORDER BY AUDITLOG2.U09DAT_U09, AUDITLOG2.U09ACD_U09";
+        private string detunion = " UNION";
+        private string detldboselect = " SELECT * FROM (";
+        private string detldboend = ")";
         private string detsortorder = "AUDITDATE ASC";
 
         // Updates: changed fields of the client master (U10, action U).
@@ -207,8 +207,8 @@ namespace Auditreports
         private string cl1from7 = " ON SH.U18FIR_U18H = S.U18FIR_U18";
         private string cl1from8 = "";
         private string cl1from9 = "";
-        private string tslselectstr1 = "";
-        private string tslselectstr2 = "";
+        private string cl1from10 = "";
+        private string cl1from11 = "";
         private string cl1from13 = " U09 AUDCLIENT1";
         private string cl1from15 = " AUDCLIENT1.U09ACD_U09 = A.U10ACD_U10";
         private string cl1from16 = "";
@@ -232,8 +232,8 @@ namespace Auditreports
         private string brkfrom7 = " ON SH.U18FIR_U18H = S.U18FIR_U18";
         private string brkfrom8 = "";
         private string brkfrom9 = "";
-        private string sql2 = "";
-        private string sql21 = "";
+        private string brkfrom10 = "";
+        private string brkfrom11 = "";
         private string brkfrom13 = " U09 AUDCLIENT2";
         private string brkfrom15 = " AUDCLIENT2.U09ACD_U09 = A.U10ACD_U10";
         private string brkfrom16 = "";
