@@ -91,31 +91,31 @@ namespace Auditreports
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 +=DLookup(ref familyfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if(loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode1)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 +=DLookup(ref subfamilyfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode2)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 +=DLookup(ref dealerfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode3) + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 += DLookup(ref curdealerfilter) + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode4)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 += DLookup(ref teamleaderfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode5)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 +=DLookup(ref introducerfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else
                                     {
-                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode6)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 += DLookup(ref relationshipfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     if ((i + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {

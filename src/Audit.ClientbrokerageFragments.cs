@@ -57,13 +57,13 @@ namespace Auditreports
         private string filterarray1 = "'";
         private string pipeOr = ") OR (1=1";
         private string filterarray2 = "))";
-        private string Gaasubbrnacode = " AND A.U10FAM_U10 = '";
-        private string Gaasubbrnacode1 = " AND A.U10SFM_U10 = '";
-        private string Gaasubbrnacode2 = " AND A.U10DLR_U10 = '";
-        private string Gaasubbrnacode3 = " AND A.U10CDL_U10 = '";
-        private string Gaasubbrnacode4 = " AND A.U10TLD_U10 = '";
-        private string Gaasubbrnacode5 = " AND A.U10INT_U10 = '";
-        private string Gaasubbrnacode6 = " AND A.U10RMG_U10 = '";
+        private string familyfilter = " AND A.U10FAM_U10 = '";
+        private string subfamilyfilter = " AND A.U10SFM_U10 = '";
+        private string dealerfilter = " AND A.U10DLR_U10 = '";
+        private string curdealerfilter = " AND A.U10CDL_U10 = '";
+        private string teamleaderfilter = " AND A.U10TLD_U10 = '";
+        private string introducerfilter = " AND A.U10INT_U10 = '";
+        private string relationshipfilter = " AND A.U10RMG_U10 = '";
         private string branchselectstr = " AND A.U10SBR_U10 = '";
 
         // Exchange and book-type lists (separated by nmSpace, each element a bind); each element also names the audited master (lcAccode).
