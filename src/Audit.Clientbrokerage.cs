@@ -12,9 +12,6 @@ using System.Runtime.Versioning;
 using System.Text.RegularExpressions;
 namespace Auditreports
 {
-    /// <summary>
-    /// Add your audit log report here
-    /// </summary>
     public partial class Audit : BLL.BllDisposable
     {
         public DataSet getAuditclientbrokerage(Ldcommon.ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode,int tnAcctorOperator,string tcAccountcode,int tnIgnoreacctopname)
@@ -277,7 +274,7 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
-                //Added for Restricting Audit Log Of Operators to LDBO only (Non-LDBO Users Shd not View LDBO's User Operations)
+                //Restricting Audit Log Of Operators to LDBO only (Non-LDBO Users Shd not View LDBO's User Operations)
                 if (loLdcommon.glRestrictAuditlogofLDBO == true && glIgnoreAccode == true)
                 {
                     lcSelectstr += " and A.U10GID_U10=1 ";
