@@ -317,19 +317,19 @@ namespace Auditreports
                     }
                 }
                 DataTable rstemp = new DataTable();
-                string lcaccountcodesubquery = string.Empty;
+                string lcaccountcondition = string.Empty;
                 List<OracleParameter> laParams = new List<OracleParameter>();
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
                         // Account Wise
-                        lcaccountcodesubquery = " and HRT.ACCOUNTNAME in (" + BuildInParameters(tcAccountcode, "p_acc", laParams) + ") ";
+                        lcaccountcondition = " and HRT.ACCOUNTNAME in (" + BuildInParameters(tcAccountcode, "p_acc", laParams) + ") ";
                     }
                     else
                     {
                         // operator Wise
-                        lcaccountcodesubquery = " and HRT.ENTEREDNAME in (" + BuildInParameters(tcAccountcode, "p_acc", laParams) + ") ";
+                        lcaccountcondition = " and HRT.ENTEREDNAME in (" + BuildInParameters(tcAccountcode, "p_acc", laParams) + ") ";
                     }
                 }
                 sqlstr = "SELECT FORMGENERATE.HRTNO HRTNO,";
@@ -363,7 +363,7 @@ namespace Auditreports
                 sqlstr = sqlstr + " LEFT OUTER JOIN XV6BRANCH BRANCH ON (HRT.BRANCHCODE = BRANCH.BRANCHCODE)";
                 sqlstr = sqlstr + " WHERE FORMGENERATE.FORMDATE BETWEEN to_date('" + tdHrtBlockStartdate.ToString("yyyy-MM-dd 00:00:00") + "','YYYY-MM-DD HH24:MI:SS') ";
                 sqlstr = sqlstr + " and to_date('" + tdHrtBlockEnddate.ToString("yyyy-MM-dd 23:59:59") + "','YYYY-MM-DD HH24:MI:SS') ";
-                sqlstr = sqlstr + lcaccountcodesubquery + lcbranchwhere + lcallbranchwhere;
+                sqlstr = sqlstr + lcaccountcondition + lcbranchwhere + lcallbranchwhere;
 
                 OracleDataAdapter loAdapter = new OracleDataAdapter(sqlstr, loLdcommon.gcConn);
                 loAdapter.SelectCommand.BindByName = true;
