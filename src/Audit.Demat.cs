@@ -46,7 +46,7 @@ namespace Auditreports
                 }
 
                 string SubBranch = String.Empty;
-                string strsubbranch = String.Empty;
+                string strfamily = String.Empty;
 
                 if (loLdcommon.gcBranchid != null)
                 {
@@ -90,49 +90,49 @@ namespace Auditreports
 
                                 #region subbranchfilter
                                 
-                                strsubbranch += " and (";
+                                strfamily += " and (";
 
                                 for (lnCount = 0; lnCount <= loLdcommon.gaSubbranchcode.Length - 1; lnCount++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_FamilyCode)||'-'||trim(i.FINCONSUBCODE),' ') = :subcode" + lnCount + " or ";
+                                        strfamily += " nvl(trim(i.ucc_FamilyCode)||'-'||trim(i.FINCONSUBCODE),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_subfamilycode),' ') = :subcode" + lnCount + " or ";
+                                        strfamily += " nvl(trim(i.ucc_subfamilycode),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_Dealercode),' ') = :subcode" + lnCount + " or ";
+                                        strfamily += " nvl(trim(i.ucc_Dealercode),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_teamleadercode),' ') = :subcode" + lnCount + " or ";
+                                        strfamily += " nvl(trim(i.ucc_teamleadercode),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        strsubbranch += " nvl(trim(i.ucc_introducercode),' ') = :subcode" + lnCount + " or ";
+                                        strfamily += " nvl(trim(i.ucc_introducercode),' ') = :subcode" + lnCount + " or ";
                                     }
                                     else
                                     {
-                                        strsubbranch += " nvl(trim(fmrelcode),'') = :subcode" + lnCount + " or ";
+                                        strfamily += " nvl(trim(fmrelcode),'') = :subcode" + lnCount + " or ";
                                     }
                                     loParameters.Add(new OracleParameter("subcode" + lnCount, loLdcommon.gaSubbranchcode[lnCount]));
                                     if (lnCount + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[lnCount + 1].Trim() != String.Empty)
                                         {
-                                            strsubbranch += " ";
+                                            strfamily += " ";
                                         }
                                         else
                                         {
-                                            strsubbranch += "1=2)";
+                                            strfamily += "1=2)";
                                             break;
                                         }
                                     }
                                 }
-                                if (!strsubbranch.EndsWith(")")) strsubbranch = strsubbranch + "1=2)";
+                                if (!strfamily.EndsWith(")")) strfamily = strfamily + "1=2)";
 
                                 #endregion
                             }
@@ -238,7 +238,7 @@ namespace Auditreports
                     lcSqlstr = lcSqlstr + " trim(a.firmnumber)= :firmnumber ";
                     lcSqlstr = lcSqlstr + " " + SubBranch.Replace("a.clb1code", "trim(a.clb1code)");
                     lcSqlstr = lcSqlstr + " " + lcwhr + SubBranch.Replace("a.clb1code", "trim(a.clb2code)");
-                    lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + strsubbranch;
+                    lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + strfamily;
                     lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     if (loLdcommon.glRestrictAuditlogofLDBO && IsLdboDatabase)
@@ -317,7 +317,7 @@ namespace Auditreports
                         lcSqlstr = lcSqlstr + " trim(a.firmnumber)= :firmnumber ";
                         lcSqlstr = lcSqlstr + " " + SubBranch.Replace("a.clb1code", "trim(a.clb1code)");
                         lcSqlstr = lcSqlstr + " " + lcwhr + SubBranch.Replace("a.clb1code", "trim(a.clb2code)");
-                        lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + strsubbranch;
+                        lcSqlstr = lcSqlstr + " and (a.operation='I' or a.operation='U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + strfamily;
                         lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                         lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     }
@@ -411,7 +411,7 @@ namespace Auditreports
                     lcSqlstr = lcSqlstr + " where ";
                     lcSqlstr = lcSqlstr + " trim(a.firmnumber) = :firmnumber ";
                     lcSqlstr = lcSqlstr + " " + lcwhr;
-                    lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch + strsubbranch;
+                    lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch + strfamily;
                     lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     if (loLdcommon.glRestrictAuditlogofLDBO && IsLdboDatabase)
@@ -486,7 +486,7 @@ namespace Auditreports
                         lcSqlstr = lcSqlstr + " where ";
                         lcSqlstr = lcSqlstr + " trim(a.firmnumber) = :firmnumber ";
                         lcSqlstr = lcSqlstr + " " + lcwhr;
-                        lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch + strsubbranch;
+                        lcSqlstr = lcSqlstr + " and (a.operation = 'I' or a.operation = 'U') " + tcExchangefilter + tcBooktypefilter + tcSettlementfilter + SubBranch + strfamily;
                         lcSqlstr = lcSqlstr + " and trunc(a.cdt) >= '" + tdAuditstartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                         lcSqlstr = lcSqlstr + " and trunc(a.cdt) <= '" + tdAuditenddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     }
