@@ -153,8 +153,8 @@ namespace Auditreports
                 string lcAccbinds = tnIgnoreacctopname == 0 ? BindList(tcAccountcode, "acct", laParameters) : "";
                 //Audit log1 options
                 lcAccode = DLookup(ref auditlog1options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
                 string lcAcciopname = string.Empty;
                 if (string.IsNullOrWhiteSpace(tcAccountcode) == true)
                 {
@@ -172,11 +172,11 @@ namespace Auditreports
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator) + lcAccbinds.Replace(DLookup(ref nmSpace),DLookup(ref tcAccACToperator1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator) + lcAccbinds.Replace(DLookup(ref listseparator),DLookup(ref tcAccACToperator1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator2) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref tcAccACToperator3)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -225,18 +225,18 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = DLookup(ref auditlog2options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator4) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator5)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator4) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref tcAccACToperator5)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator6) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator7)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator6) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref tcAccACToperator7)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -339,18 +339,18 @@ namespace Auditreports
                 }
 
                 lcAccode = DLookup(ref auditupdoptions);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref updAccoperator) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref updAccoperator) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref updAccoperator1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref updAccoperator2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref updAccoperator2) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref updAccoperator3)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -397,18 +397,18 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = DLookup(ref auditaudclient1);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref AcctopAcCodecond) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctopAcCodecond1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctopAcCodecond) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref AcctopAcCodecond1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref acctopCode) + lcAccbinds.Replace(DLookup(ref nmSpace),DLookup(ref Condusercode)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref acctopCode) + lcAccbinds.Replace(DLookup(ref listseparator),DLookup(ref Condusercode)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -455,18 +455,18 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr) : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr)  : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr) : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr)  : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref AcctcodAcCodeJoin1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin2) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref AcctcodAcCodeJoin3)) + DLookup(ref endStr);
                     }
                 }
 

@@ -14,15 +14,15 @@ namespace Auditreports
             return tcField;
         }
 
-        // The elements of a list (separated by nmSpace) as binds :<tcName>0, :<tcName>1, ... separated the same way; each value goes to taParameters.
+        // The elements of a list (separated by listseparator) as binds :<tcName>0, :<tcName>1, ... separated the same way; each value goes to taParameters.
         private string BindList(string tcList, string tcName, List<OracleParameter> taParameters)
         {
             string lcBinds = string.Empty;
-            string[] laList = tcList.Split(DLookup(ref nmSpace));
+            string[] laList = tcList.Split(DLookup(ref listseparator));
             for (int i = 0; i < laList.Length; i++)
             {
                 taParameters.Add(new OracleParameter(tcName + i, laList[i]));
-                lcBinds += (i == 0 ? "" : DLookup(ref nmSpace)) + ":" + tcName + i;
+                lcBinds += (i == 0 ? "" : DLookup(ref listseparator)) + ":" + tcName + i;
             }
             return lcBinds;
         }
@@ -66,7 +66,7 @@ namespace Auditreports
         private string relationshipfilter = " AND A.U10RMG_U10 = '";
         private string branchselectstr = " AND A.U10SBR_U10 = '";
 
-        // Exchange and book-type lists (separated by nmSpace, each element a bind); each element also names the audited master (lcAccode).
+        // Exchange and book-type lists (separated by listseparator, each element a bind); each element also names the audited master (lcAccode).
         private string auditlog1options = " AND AUDITLOG1.U09SREF_U09 = 'U10' ";
         private string auditlog2options = " AND AUDITLOG2.U09SREF_U09 = 'U11' ";
         private string auditupdoptions = " AND AUDITUPD.U09SREF_U09 = 'U10' ";
@@ -74,7 +74,7 @@ namespace Auditreports
         private string tcExchange = " AND U09EXC_U09 = ";
         private string tcBooktype = " AND U09BKT_U09 = ";
         private string tcExchange1 = ") OR (1=1";
-        private string nmSpace = ",";
+        private string listseparator = ",";
         private string endStr = "))";
 
         // Account (audited account code) or operator (user who made the change) lists, each element a bind.
