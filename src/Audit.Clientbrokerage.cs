@@ -153,8 +153,8 @@ namespace Auditreports
                 string lcAccbinds = tnIgnoreacctopname == 0 ? BindList(tcAccountcode, "acct", laParameters) : "";
                 //Audit log1 options
                 lcAccode = DLookup(ref auditlog1options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 string lcAcciopname = string.Empty;
                 if (string.IsNullOrWhiteSpace(tcAccountcode) == true)
                 {
@@ -225,8 +225,8 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = DLookup(ref auditlog2options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -339,8 +339,8 @@ namespace Auditreports
                 }
 
                 lcAccode = DLookup(ref auditupdoptions);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -397,8 +397,8 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = DLookup(ref auditaudclient1);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -455,8 +455,8 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr) : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr)  : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr) : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr)  : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {

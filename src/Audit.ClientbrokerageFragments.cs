@@ -71,9 +71,9 @@ namespace Auditreports
         private string auditlog2options = " AND AUDITLOG2.U09SREF_U09 = 'U11' ";
         private string auditupdoptions = " AND AUDITUPD.U09SREF_U09 = 'U10' ";
         private string auditaudclient1 = " AND AUDCLIENT1.U09SREF_U09 = 'U05' ";
-        private string tcExchange = " AND U09EXC_U09 = ";
-        private string tcBooktype = " AND U09BKT_U09 = ";
-        private string tcExchange1 = ") OR (1=1";
+        private string exchangefilter = " AND U09EXC_U09 = ";
+        private string booktypefilter = " AND U09BKT_U09 = ";
+        private string listfilteror = ") OR (1=1";
         private string listseparator = ",";
         private string endStr = "))";
 
