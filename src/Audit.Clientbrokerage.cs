@@ -60,7 +60,7 @@ namespace Auditreports
                         if (loLdcommon.gnSubho == 1)
                         {
                             int i = 1;
-                            lcBranchselectstr += DLookup(ref filterarraycheck);
+                            lcBranchselectstr += DLookup(ref filteropen);
                             i = 0;
                             for (i = 0; i <= (loLdcommon.gaSubbranchho.Length - 1); i++)
                             {
@@ -69,20 +69,20 @@ namespace Auditreports
                                 {
                                     if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                     {
-                                        lcBranchselectstr += DLookup(ref pipeOr);
+                                        lcBranchselectstr += DLookup(ref filteror);
                                     }
                                     else
                                     {
-                                        lcBranchselectstr += DLookup(ref filterarray2);
+                                        lcBranchselectstr += DLookup(ref filterclose);
                                         break;
                                     }
                                 }
                             }
-                            if (!lcBranchselectstr.EndsWith(DLookup(ref filterarray2))) lcBranchselectstr += DLookup(ref filterarray2);
+                            if (!lcBranchselectstr.EndsWith(DLookup(ref filterclose))) lcBranchselectstr += DLookup(ref filterclose);
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1  || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 i = 0;
-                                lcBranchselectstr1 += DLookup(ref filterarraycheck);
+                                lcBranchselectstr1 += DLookup(ref filteropen);
                                 i = 0;
                                 for (i = 0; i <= (loLdcommon.gaSubbranchcode.Length - 1); i++)
                                 {
@@ -118,16 +118,16 @@ namespace Auditreports
                                     {
                                         if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                         {
-                                            lcBranchselectstr1 +=DLookup(ref pipeOr);
+                                            lcBranchselectstr1 +=DLookup(ref filteror);
                                         }
                                         else
                                         {
-                                            lcBranchselectstr1 += DLookup(ref filterarray2);
+                                            lcBranchselectstr1 += DLookup(ref filterclose);
                                             break;
                                         }
                                     }
                                 }
-                                if (!lcBranchselectstr1.EndsWith(DLookup(ref filterarray2))) lcBranchselectstr1 += DLookup(ref filterarray2);
+                                if (!lcBranchselectstr1.EndsWith(DLookup(ref filterclose))) lcBranchselectstr1 += DLookup(ref filterclose);
                             }
                         }
 
@@ -153,8 +153,8 @@ namespace Auditreports
                 string lcAccbinds = tnIgnoreacctopname == 0 ? BindList(tcAccountcode, "acct", laParameters) : "";
                 //Audit log1 options
                 lcAccode = DLookup(ref auditlog1options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 string lcAcciopname = string.Empty;
                 if (string.IsNullOrWhiteSpace(tcAccountcode) == true)
                 {
@@ -225,8 +225,8 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = DLookup(ref auditlog2options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -339,8 +339,8 @@ namespace Auditreports
                 }
 
                 lcAccode = DLookup(ref auditupdoptions);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -397,8 +397,8 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = DLookup(ref auditaudclient1);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -455,8 +455,8 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Dispose();
 
                 lcAccode = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr) : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr)  : "";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr) : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr)  : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {

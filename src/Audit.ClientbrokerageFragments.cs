@@ -52,11 +52,11 @@ namespace Auditreports
         // Head office login and the branch / family filters (on the client's branch S and the client A).
         private string hoid = "H";
         private string Authorizedid = "H00";
-        private string filterarraycheck = " AND ((1=1";
+        private string filteropen = " AND ((1=1";
         private string GaaSubbranchho = " AND S.U18SBR_U18 = '";
         private string filterarray1 = "'";
-        private string pipeOr = ") OR (1=1";
-        private string filterarray2 = "))";
+        private string filteror = ") OR (1=1";
+        private string filterclose = "))";
         private string familyfilter = " AND A.U10FAM_U10 = '";
         private string subfamilyfilter = " AND A.U10SFM_U10 = '";
         private string dealerfilter = " AND A.U10DLR_U10 = '";
