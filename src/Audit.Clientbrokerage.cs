@@ -145,16 +145,16 @@ namespace Auditreports
 
                 string lcExcgcode = string.Empty;
                 string lcBooktypecode = string.Empty;
-                string lcAccode = string.Empty;
+                string lcSourcecondition = string.Empty;
                 //The list elements go to the five queries as binds
                 List<OracleParameter> laParameters = new List<OracleParameter>();
                 string lcExcgbinds = tnEntireexchange == 0 ? BindList(tcExchangecode, "excg", laParameters) : "";
                 string lcBookbinds = tnEntireexchange == 0 && tnEntirebooktype == 0 ? BindList(tcBooktypecode, "bkt", laParameters) : "";
                 string lcAccbinds = tnIgnoreacctopname == 0 ? BindList(tcAccountcode, "acct", laParameters) : "";
                 //Audit log1 options
-                lcAccode = DLookup(ref auditlog1options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
+                lcSourcecondition = DLookup(ref auditlog1options);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 string lcAcciopname = string.Empty;
                 if (string.IsNullOrWhiteSpace(tcAccountcode) == true)
                 {
@@ -224,9 +224,9 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Fill(dtAuditClient);
                 loLdcommon.moDataadapter.Dispose();
 
-                lcAccode = DLookup(ref auditlog2options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
+                lcSourcecondition = DLookup(ref auditlog2options);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -338,9 +338,9 @@ namespace Auditreports
                     dtAuditClientDet = dtAuditClientDet.DefaultView.ToTable();
                 }
 
-                lcAccode = DLookup(ref auditupdoptions);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
+                lcSourcecondition = DLookup(ref auditupdoptions);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -396,9 +396,9 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Fill(dtUpd);
                 loLdcommon.moDataadapter.Dispose();
 
-                lcAccode = DLookup(ref auditaudclient1);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
+                lcSourcecondition = DLookup(ref auditaudclient1);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
@@ -454,9 +454,9 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Fill(dtAudclient1);
                 loLdcommon.moDataadapter.Dispose();
 
-                lcAccode = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref exchangefilter)) + DLookup(ref endStr) : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcAccode + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcAccode + DLookup(ref booktypefilter)) + DLookup(ref endStr)  : "";
+                lcSourcecondition = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr) : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr)  : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {

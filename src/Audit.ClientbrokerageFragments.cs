@@ -66,7 +66,7 @@ namespace Auditreports
         private string relationshipfilter = " AND A.U10RMG_U10 = '";
         private string branchselectstr = " AND A.U10SBR_U10 = '";
 
-        // Exchange and book-type lists (separated by listseparator, each element a bind); each element also names the audited master (lcAccode).
+        // Exchange and book-type lists (separated by listseparator, each element a bind); each element also names the audited master (lcSourcecondition).
         private string auditlog1options = " AND AUDITLOG1.U09SREF_U09 = 'U10' ";
         private string auditlog2options = " AND AUDITLOG2.U09SREF_U09 = 'U11' ";
         private string auditupdoptions = " AND AUDITUPD.U09SREF_U09 = 'U10' ";
