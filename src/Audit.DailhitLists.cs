@@ -17,10 +17,8 @@ namespace Auditreports
 
             try
             {
-                DateTime ldEnddate = tdDailendhitdate;
-
                 string lcparavar =string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + tdDailendhitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
 
                 if (tcFiredfrom.Trim() != "Z")
                 {
@@ -64,7 +62,7 @@ namespace Auditreports
                 }
                 finally
                 {
-                    if (moDataadapterhit != null) ((IDisposable)moDataadapterhit).Dispose();
+                    if (moDataadapterhit != null) moDataadapterhit.Dispose();
                 }
                 loLdcommon.gcErrormessage = "Returned Rows and Columns are " + tblOptshow.Rows.Count;
             }
@@ -76,7 +74,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loex.StackTrace, @"line").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6));
+                        lcLinenumber = loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
 
@@ -95,10 +93,8 @@ namespace Auditreports
 
             try
             {
-                DateTime ldEnddate = tdDailendhitdate;
-
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + tdDailendhitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
@@ -129,12 +125,11 @@ namespace Auditreports
                 Oracle.ManagedDataAccess.Client.OracleDataAdapter moDataadapteracc = loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn.ConnectionString + "Password=" + loLdcommon.gcPassword + "");
                 try
                 {
-                    int res = 0;
-                    res = loLdcommon.moDataadapter.Fill(tblAccsum);
+                    loLdcommon.moDataadapter.Fill(tblAccsum);
                }
                finally
                 {
-                    if (moDataadapteracc != null) ((IDisposable)moDataadapteracc).Dispose();
+                    if (moDataadapteracc != null) moDataadapteracc.Dispose();
                 }
                 loLdcommon.gcErrormessage = "Returned Rows and Columns are " + tblAccsum.Rows.Count;
                     
@@ -147,7 +142,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loex.StackTrace, @"line").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6));
+                        lcLinenumber = loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
 
@@ -166,10 +161,8 @@ namespace Auditreports
 
             try
             {
-                DateTime ldEnddate = tdDailendhitdate;
-
                 string lcparavar = string.Empty;
-                lcparavar = lcparavar + (" Ent_Date between  '" + Convert.ToDateTime(tdDailstarthitdate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + Convert.ToDateTime(ldEnddate).ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
+                lcparavar = lcparavar + (" Ent_Date between  '" + tdDailstarthitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'  And '" + tdDailendhitdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'");
                 if (tcFiredfrom.Trim() != "Z")
                 {
                     lcparavar = lcparavar + (" And SCREENNO in (select SCREENNO from screens where menu=" + tnAccessedfrom.ToString() + ")");
@@ -206,7 +199,7 @@ namespace Auditreports
                 }
                 finally
                 {
-                    if (moDataadapteropt != null) ((IDisposable)moDataadapteropt).Dispose();
+                    if (moDataadapteropt != null) moDataadapteropt.Dispose();
                 }
                 loLdcommon.gcErrormessage = "Returned Rows and Columns are " + tblOptsum.Rows.Count;
 
@@ -218,7 +211,7 @@ namespace Auditreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loex.StackTrace, @"line").Index > 0)
                     {
-                        lcLinenumber = Convert.ToString(loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6));
+                        lcLinenumber = loex.StackTrace.Substring(loex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
 

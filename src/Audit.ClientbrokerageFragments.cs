@@ -1,4 +1,4 @@
-// The SQL fragments, messages and names that getAuditclientbrokerage (Audit.cs beside this file) reads through DLookup.
+// The SQL fragments, messages and names that getAuditclientbrokerage (Audit.Clientbrokerage.cs beside this file) reads through DLookup.
 using System.Collections.Generic;
 using Oracle.ManagedDataAccess.Client;
 namespace Auditreports
@@ -14,15 +14,15 @@ namespace Auditreports
             return tcField;
         }
 
-        // The elements of a list (separated by nmSpace) as binds :<tcName>0, :<tcName>1, ... separated the same way; each value goes to taParameters.
+        // The elements of a list (separated by listseparator) as binds :<tcName>0, :<tcName>1, ... separated the same way; each value goes to taParameters.
         private string BindList(string tcList, string tcName, List<OracleParameter> taParameters)
         {
             string lcBinds = string.Empty;
-            string[] laList = tcList.Split(DLookup(ref nmSpace));
+            string[] laList = tcList.Split(DLookup(ref listseparator));
             for (int i = 0; i < laList.Length; i++)
             {
                 taParameters.Add(new OracleParameter(tcName + i, laList[i]));
-                lcBinds += (i == 0 ? "" : DLookup(ref nmSpace)) + ":" + tcName + i;
+                lcBinds += (i == 0 ? "" : DLookup(ref listseparator)) + ":" + tcName + i;
             }
             return lcBinds;
         }
@@ -40,41 +40,41 @@ namespace Auditreports
         // Messages, error-text helpers and the date format of the date literals.
         private string dbConnOpen = "Database connection is not open";
         private string x86ErrorMessage = "Please run the application as a 64-bit process";
-        private string successlyrespose = "Load successful:";
+        private string successresponse = "Load successful:";
         private string regxpattern = @"((.+:\\(.+))):line\s(\d)+";
-        private string filecsstr = "line";
+        private string linestr = "line";
         private string exceptionerror = "Load failed :";
-        private string miletor = "Method :";
-        private string linenocond3 = "Line Number:";
+        private string methodlabel = "Method :";
+        private string linenolabel = "Line Number:";
         private string filecs = "Auditreports.Audit.cs";
         private string gcDateformat = "dd-MMM-yyyy";
 
         // Head office login and the branch / family filters (on the client's branch S and the client A).
         private string hoid = "H";
         private string Authorizedid = "H00";
-        private string filterarraycheck = " AND ((1=1";
+        private string filteropen = " AND ((1=1";
         private string GaaSubbranchho = " AND S.U18SBR_U18 = '";
         private string filterarray1 = "'";
-        private string pipeOr = ") OR (1=1";
-        private string filterarray2 = "))";
-        private string Gaasubbrnacode = " AND A.U10FAM_U10 = '";
-        private string Gaasubbrnacode1 = " AND A.U10SFM_U10 = '";
-        private string Gaasubbrnacode2 = " AND A.U10DLR_U10 = '";
-        private string Gaasubbrnacode3 = " AND A.U10CDL_U10 = '";
-        private string Gaasubbrnacode4 = " AND A.U10TLD_U10 = '";
-        private string Gaasubbrnacode5 = " AND A.U10INT_U10 = '";
-        private string Gaasubbrnacode6 = " AND A.U10RMG_U10 = '";
+        private string filteror = ") OR (1=1";
+        private string filterclose = "))";
+        private string familyfilter = " AND A.U10FAM_U10 = '";
+        private string subfamilyfilter = " AND A.U10SFM_U10 = '";
+        private string dealerfilter = " AND A.U10DLR_U10 = '";
+        private string curdealerfilter = " AND A.U10CDL_U10 = '";
+        private string teamleaderfilter = " AND A.U10TLD_U10 = '";
+        private string introducerfilter = " AND A.U10INT_U10 = '";
+        private string relationshipfilter = " AND A.U10RMG_U10 = '";
         private string branchselectstr = " AND A.U10SBR_U10 = '";
 
-        // Exchange and book-type lists (separated by nmSpace, each element a bind); each element also names the audited master (lcAccode).
+        // Exchange and book-type lists (separated by listseparator, each element a bind); each element also names the audited master (lcSourcecondition).
         private string auditlog1options = " AND AUDITLOG1.U09SREF_U09 = 'U10' ";
         private string auditlog2options = " AND AUDITLOG2.U09SREF_U09 = 'U11' ";
         private string auditupdoptions = " AND AUDITUPD.U09SREF_U09 = 'U10' ";
         private string auditaudclient1 = " AND AUDCLIENT1.U09SREF_U09 = 'U05' ";
-        private string tcExchange = " AND U09EXC_U09 = ";
-        private string tcBooktype = " AND U09BKT_U09 = ";
-        private string tcExchange1 = ") OR (1=1";
-        private string nmSpace = ",";
+        private string exchangefilter = " AND U09EXC_U09 = ";
+        private string booktypefilter = " AND U09BKT_U09 = ";
+        private string listfilteror = ") OR (1=1";
+        private string listseparator = ",";
         private string endStr = "))";
 
         // Account (audited account code) or operator (user who made the change) lists, each element a bind.
@@ -117,7 +117,7 @@ namespace Auditreports
         private string tcJoin = " AND U09FIR_U09 = A.U10FIR_U10";
 
         // Client: changes of the client master (U10).
-        private string lcselect1 = " SELECT AUDITLOG1.U09DAT_U09 AUDITDATE, AUDITLOG1.U09ACD_U09 ACCOUNTCODE, A.U10NAM_U10 ACCOUNTNAME, AUDITLOG1.U09ACT_U09 AUDITACTION, AUDITLOG1.U09USR_U09 OPERATORCODE, S.U18SBR_U18 BRANCHCODE, SH.U18SBH_U18 BRANCHHEAD";
+        private string select1 = " SELECT AUDITLOG1.U09DAT_U09 AUDITDATE, AUDITLOG1.U09ACD_U09 ACCOUNTCODE, A.U10NAM_U10 ACCOUNTNAME, AUDITLOG1.U09ACT_U09 AUDITACTION, AUDITLOG1.U09USR_U09 OPERATORCODE, S.U18SBR_U18 BRANCHCODE, SH.U18SBH_U18 BRANCHHEAD";
         private string from1 = " FROM";
         private string from3 = " INNER JOIN S";
         private string from4 = " ON S.U18SBR_U18 = A.U10SBR_U10";
@@ -145,8 +145,8 @@ namespace Auditreports
         private string detselect1 = " SELECT AUDITLOG2.U09DAT_U09 AUDITDATE, AUDITLOG2.U09ACD_U09 ACCOUNTCODE, A.U10NAM_U10 ACCOUNTNAME, AUDITLOG2.U09FLD_U09 FIELDNAME, AUDITLOG2.U09OLD_U09 OLDVALUE, AUDITLOG2.U09NEW_U09 NEWVALUE, AUDITLOG2.U09USR_U09 OPERATORCODE, S.U18SBR_U18 BRANCHCODE";
         private string detfrom1 = " FROM";
         private string detfrom3 = " INNER JOIN S";
-        private string cond1 = " ON S.U18SBR_U18 = A.U10SBR_U10";
-        private string cond2 = " AND S.U18FIR_U18 = A.U10FIR_U10";
+        private string detfrom4 = " ON S.U18SBR_U18 = A.U10SBR_U10";
+        private string detfrom5 = " AND S.U18FIR_U18 = A.U10FIR_U10";
         private string detfrom6 = " INNER JOIN SH";
         private string detfrom7 = " ON SH.U18FIR_U18H = S.U18FIR_U18";
         private string detfrom8 = "";
@@ -154,7 +154,7 @@ namespace Auditreports
         private string detfrom10 = "";
         private string detfrom11 = "";
         private string detfrom13 = " U09 AUDITLOG2";
-        private string tcTblesql1 = " LDBO.U09 AUDITLOG2";
+        private string detldbofrom13 = " LDBO.U09 AUDITLOG2";
         private string detfrom15 = " AUDITLOG2.U09ACD_U09 = A.U10ACD_U10";
         private string detfrom16 = " AND AUDITLOG2.U09FIR_U09 = A.U10FIR_U10";
         private string detwhere4 = " AND AUDITLOG2.U09SREF_U09 = 'U11'";
@@ -165,10 +165,10 @@ namespace Auditreports
         private string detwhere12 = " AND AUDITLOG2.U09FIR_U09 = '";
         private string detwhere1 = " AND TRUNC(AUDITLOG2.U09DAT_U09) >= '";
         private string detwhere2 = " AND TRUNC(AUDITLOG2.U09DAT_U09) <= '";
-        private string euorderby = " ORDER BY AUDITLOG2.U09DAT_U09, AUDITLOG2.U09ACD_U09";
-        private string tcTble = " UNION";
-        private string tscTbleVal = " SELECT * FROM (";
-        private string tcTblesql2 = ")";
+        private string detsql1 = " ORDER BY AUDITLOG2.U09DAT_U09, AUDITLOG2.U09ACD_U09";
+        private string detunion = " UNION";
+        private string detldboselect = " SELECT * FROM (";
+        private string detldboend = ")";
         private string detsortorder = "AUDITDATE ASC";
 
         // Updates: changed fields of the client master (U10, action U).
@@ -207,8 +207,8 @@ namespace Auditreports
         private string cl1from7 = " ON SH.U18FIR_U18H = S.U18FIR_U18";
         private string cl1from8 = "";
         private string cl1from9 = "";
-        private string tslselectstr1 = "";
-        private string tslselectstr2 = "";
+        private string cl1from10 = "";
+        private string cl1from11 = "";
         private string cl1from13 = " U09 AUDCLIENT1";
         private string cl1from15 = " AUDCLIENT1.U09ACD_U09 = A.U10ACD_U10";
         private string cl1from16 = "";
@@ -232,8 +232,8 @@ namespace Auditreports
         private string brkfrom7 = " ON SH.U18FIR_U18H = S.U18FIR_U18";
         private string brkfrom8 = "";
         private string brkfrom9 = "";
-        private string sql2 = "";
-        private string sql21 = "";
+        private string brkfrom10 = "";
+        private string brkfrom11 = "";
         private string brkfrom13 = " U09 AUDCLIENT2";
         private string brkfrom15 = " AUDCLIENT2.U09ACD_U09 = A.U10ACD_U10";
         private string brkfrom16 = "";

@@ -12,9 +12,6 @@ using System.Runtime.Versioning;
 using System.Text.RegularExpressions;
 namespace Auditreports
 {
-    /// <summary>
-    /// Add your audit log report here
-    /// </summary>
     public partial class Audit : BLL.BllDisposable
     {
         public DataSet getAuditclientbrokerage(Ldcommon.ldclasslibrary loLdcommon, DateTime tdAuditstartdate, DateTime tdAuditenddate, int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode,int tnAcctorOperator,string tcAccountcode,int tnIgnoreacctopname)
@@ -63,7 +60,7 @@ namespace Auditreports
                         if (loLdcommon.gnSubho == 1)
                         {
                             int i = 1;
-                            lcBranchselectstr += DLookup(ref filterarraycheck);
+                            lcBranchselectstr += DLookup(ref filteropen);
                             i = 0;
                             for (i = 0; i <= (loLdcommon.gaSubbranchho.Length - 1); i++)
                             {
@@ -72,65 +69,65 @@ namespace Auditreports
                                 {
                                     if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                     {
-                                        lcBranchselectstr += DLookup(ref pipeOr);
+                                        lcBranchselectstr += DLookup(ref filteror);
                                     }
                                     else
                                     {
-                                        lcBranchselectstr += DLookup(ref filterarray2);
+                                        lcBranchselectstr += DLookup(ref filterclose);
                                         break;
                                     }
                                 }
                             }
-                            if (!lcBranchselectstr.EndsWith(DLookup(ref filterarray2))) lcBranchselectstr += DLookup(ref filterarray2);
+                            if (!lcBranchselectstr.EndsWith(DLookup(ref filterclose))) lcBranchselectstr += DLookup(ref filterclose);
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1  || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 i = 0;
-                                lcBranchselectstr1 += DLookup(ref filterarraycheck);
+                                lcBranchselectstr1 += DLookup(ref filteropen);
                                 i = 0;
                                 for (i = 0; i <= (loLdcommon.gaSubbranchcode.Length - 1); i++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 +=DLookup(ref familyfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if(loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode1)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 +=DLookup(ref subfamilyfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode2)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 +=DLookup(ref dealerfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode3) + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 += DLookup(ref curdealerfilter) + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode4)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 += DLookup(ref teamleaderfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcBranchselectstr1 +=DLookup(ref Gaasubbrnacode5)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 +=DLookup(ref introducerfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     else
                                     {
-                                        lcBranchselectstr1 += DLookup(ref Gaasubbrnacode6)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
+                                        lcBranchselectstr1 += DLookup(ref relationshipfilter)  + loLdcommon.gaSubbranchcode[i] + DLookup(ref filterarray1);
                                     }
                                     if ((i + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                         {
-                                            lcBranchselectstr1 +=DLookup(ref pipeOr);
+                                            lcBranchselectstr1 +=DLookup(ref filteror);
                                         }
                                         else
                                         {
-                                            lcBranchselectstr1 += DLookup(ref filterarray2);
+                                            lcBranchselectstr1 += DLookup(ref filterclose);
                                             break;
                                         }
                                     }
                                 }
-                                if (!lcBranchselectstr1.EndsWith(DLookup(ref filterarray2))) lcBranchselectstr1 += DLookup(ref filterarray2);
+                                if (!lcBranchselectstr1.EndsWith(DLookup(ref filterclose))) lcBranchselectstr1 += DLookup(ref filterclose);
                             }
                         }
 
@@ -148,16 +145,16 @@ namespace Auditreports
 
                 string lcExcgcode = string.Empty;
                 string lcBooktypecode = string.Empty;
-                string lcAccode = string.Empty;
+                string lcSourcecondition = string.Empty;
                 //The list elements go to the five queries as binds
                 List<OracleParameter> laParameters = new List<OracleParameter>();
                 string lcExcgbinds = tnEntireexchange == 0 ? BindList(tcExchangecode, "excg", laParameters) : "";
                 string lcBookbinds = tnEntireexchange == 0 && tnEntirebooktype == 0 ? BindList(tcBooktypecode, "bkt", laParameters) : "";
                 string lcAccbinds = tnIgnoreacctopname == 0 ? BindList(tcAccountcode, "acct", laParameters) : "";
                 //Audit log1 options
-                lcAccode = DLookup(ref auditlog1options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcSourcecondition = DLookup(ref auditlog1options);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 string lcAcciopname = string.Empty;
                 if (string.IsNullOrWhiteSpace(tcAccountcode) == true)
                 {
@@ -175,18 +172,18 @@ namespace Auditreports
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator) + lcAccbinds.Replace(DLookup(ref nmSpace),DLookup(ref tcAccACToperator1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator) + lcAccbinds.Replace(DLookup(ref listseparator),DLookup(ref tcAccACToperator1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator2) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref tcAccACToperator3)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
                 lcSelectstr += DLookup(ref sw);
                 lcSelectstr += DLookup(ref swh);
 
-                lcSelectstr += DLookup(ref lcselect1);
+                lcSelectstr += DLookup(ref select1);
 
                 lcSelectstr += DLookup(ref from1);
                 lcSelectstr += DLookup(ref from2);
@@ -227,19 +224,19 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Fill(dtAuditClient);
                 loLdcommon.moDataadapter.Dispose();
 
-                lcAccode = DLookup(ref auditlog2options);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcSourcecondition = DLookup(ref auditlog2options);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator4) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator5)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator4) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref tcAccACToperator5)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref tcAccACToperator6) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcAccACToperator7)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref tcAccACToperator6) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref tcAccACToperator7)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -249,8 +246,8 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref detfrom1);
                 lcSelectstr += DLookup(ref from2);
                 lcSelectstr += DLookup(ref detfrom3);
-                lcSelectstr += DLookup(ref cond1);
-                lcSelectstr += DLookup(ref cond2);
+                lcSelectstr += DLookup(ref detfrom4);
+                lcSelectstr += DLookup(ref detfrom5);
                 lcSelectstr += DLookup(ref detfrom6);
                 lcSelectstr += DLookup(ref detfrom7);
                 lcSelectstr += DLookup(ref detfrom8);
@@ -277,13 +274,13 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref detwhere1) + tdAuditstartdate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr += DLookup(ref detwhere2) + tdAuditenddate.ToString(DLookup(ref gcDateformat), CultureInfo.InvariantCulture) + "'";
                 lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
-                //Added for Restricting Audit Log Of Operators to LDBO only (Non-LDBO Users Shd not View LDBO's User Operations)
+                //Restricting Audit Log Of Operators to LDBO only (Non-LDBO Users Shd not View LDBO's User Operations)
                 if (loLdcommon.glRestrictAuditlogofLDBO == true && glIgnoreAccode == true)
                 {
                     lcSelectstr += " and A.U10GID_U10=1 ";
                     lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
-                    lcSelectstr += DLookup(ref tcTble);
-                    lcSelectstr += DLookup(ref tscTbleVal);
+                    lcSelectstr += DLookup(ref detunion);
+                    lcSelectstr += DLookup(ref detldboselect);
                     lcSelectstr += DLookup(ref selectreport);
                     lcSelectstr += DLookup(ref sw);
                     lcSelectstr += DLookup(ref swh);
@@ -291,8 +288,8 @@ namespace Auditreports
                     lcSelectstr += DLookup(ref detfrom1);
                     lcSelectstr += DLookup(ref from2);
                     lcSelectstr += DLookup(ref detfrom3);
-                    lcSelectstr += DLookup(ref cond1);
-                    lcSelectstr += DLookup(ref cond2);
+                    lcSelectstr += DLookup(ref detfrom4);
+                    lcSelectstr += DLookup(ref detfrom5);
                     lcSelectstr += DLookup(ref detfrom6);
                     lcSelectstr += DLookup(ref detfrom7);
                     lcSelectstr += DLookup(ref detfrom8);
@@ -300,7 +297,7 @@ namespace Auditreports
                     lcSelectstr += DLookup(ref detfrom10);
                     lcSelectstr += DLookup(ref detfrom11);
                     lcSelectstr += DLookup(ref from12);
-                    lcSelectstr += DLookup(ref tcTblesql1);
+                    lcSelectstr += DLookup(ref detldbofrom13);
                     lcSelectstr += DLookup(ref from14);
                     lcSelectstr += DLookup(ref detfrom15);
                     lcSelectstr += DLookup(ref detfrom16);
@@ -321,14 +318,14 @@ namespace Auditreports
                     lcSelectstr = lcSelectstr + lcAcciopname + lcExcgcode + lcBooktypecode + lcBranchselectstr + lcBranchselectstr1;
                     lcSelectstr += " and A.U10GID_U10=1 ";
                     lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
-                    lcSelectstr += DLookup(ref tcTblesql2);
+                    lcSelectstr += DLookup(ref detldboend);
 
                 }
                 else
                 {
                     lcSelectstr += " and A.U10GID_U10=1 ";
                     lcSelectstr += "  and CASE WHEN U18SBR_U18='H' THEN 'HEAD OFFICE'  else  U18SBH_U18 end=SH.U18SBH_U18 and S.U18SBR_U18 in (U18SBR_U18H) and U18SBH_SUB is null";
-                    lcSelectstr += DLookup(ref euorderby);
+                    lcSelectstr += DLookup(ref detsql1);
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelectstr, loLdcommon.gcConn);
@@ -341,19 +338,19 @@ namespace Auditreports
                     dtAuditClientDet = dtAuditClientDet.DefaultView.ToTable();
                 }
 
-                lcAccode = DLookup(ref auditupdoptions);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcSourcecondition = DLookup(ref auditupdoptions);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref updAccoperator) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref updAccoperator) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref updAccoperator1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref updAccoperator2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref updAccoperator3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref updAccoperator2) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref updAccoperator3)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -399,19 +396,19 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Fill(dtUpd);
                 loLdcommon.moDataadapter.Dispose();
 
-                lcAccode = DLookup(ref auditaudclient1);
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr)  : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr) : "";
+                lcSourcecondition = DLookup(ref auditaudclient1);
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr)  : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr) : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref AcctopAcCodecond) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctopAcCodecond1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctopAcCodecond) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref AcctopAcCodecond1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref acctopCode) + lcAccbinds.Replace(DLookup(ref nmSpace),DLookup(ref Condusercode)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref acctopCode) + lcAccbinds.Replace(DLookup(ref listseparator),DLookup(ref Condusercode)) + DLookup(ref endStr);
                     }
                 }
                 lcSelectstr = DLookup(ref selectreport);
@@ -427,8 +424,8 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref cl1from7);
                 lcSelectstr += DLookup(ref cl1from8);
                 lcSelectstr += DLookup(ref cl1from9);
-                lcSelectstr += DLookup(ref tslselectstr1);
-                lcSelectstr += DLookup(ref tslselectstr2);
+                lcSelectstr += DLookup(ref cl1from10);
+                lcSelectstr += DLookup(ref cl1from11);
                 lcSelectstr += DLookup(ref from12);
                 lcSelectstr += DLookup(ref cl1from13);
                 lcSelectstr += DLookup(ref from14);
@@ -457,19 +454,19 @@ namespace Auditreports
                 loLdcommon.moDataadapter.Fill(dtAudclient1);
                 loLdcommon.moDataadapter.Dispose();
 
-                lcAccode = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
-                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcExchange) + lcExcgbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcExchange)) + DLookup(ref endStr) : "";
-                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filterarraycheck) + lcAccode + DLookup(ref tcBooktype) + lcBookbinds.Replace(DLookup(ref nmSpace), DLookup(ref tcExchange1) + lcAccode + DLookup(ref tcBooktype)) + DLookup(ref endStr)  : "";
+                lcSourcecondition = " AND  AUDCLIENT2.U09SREF_U09 = 'U06' ";
+                lcExcgcode = tnEntireexchange == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref exchangefilter) + lcExcgbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref exchangefilter)) + DLookup(ref endStr) : "";
+                lcBooktypecode = tnEntireexchange == 0 && tnEntirebooktype == 0 ? DLookup(ref filteropen) + lcSourcecondition + DLookup(ref booktypefilter) + lcBookbinds.Replace(DLookup(ref listseparator), DLookup(ref listfilteror) + lcSourcecondition + DLookup(ref booktypefilter)) + DLookup(ref endStr)  : "";
                 lcAcciopname = string.Empty;
                 if (tnIgnoreacctopname == 0)
                 {
                     if (tnAcctorOperator == 1)
                     {
-                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin1)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref AcctcodAcCodeJoin1)) + DLookup(ref endStr);
                     }
                     else
                     {
-                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin2) + lcAccbinds.Replace(DLookup(ref nmSpace), DLookup(ref AcctcodAcCodeJoin3)) + DLookup(ref endStr);
+                        lcAcciopname = DLookup(ref AcctcodAcCodeJoin2) + lcAccbinds.Replace(DLookup(ref listseparator), DLookup(ref AcctcodAcCodeJoin3)) + DLookup(ref endStr);
                     }
                 }
 
@@ -492,8 +489,8 @@ namespace Auditreports
                 lcSelectstr += DLookup(ref brkfrom9);
 
 
-                lcSelectstr += DLookup(ref sql2);
-                lcSelectstr += DLookup(ref sql21);
+                lcSelectstr += DLookup(ref brkfrom10);
+                lcSelectstr += DLookup(ref brkfrom11);
 
                 lcSelectstr += DLookup(ref from12);
                 lcSelectstr += DLookup(ref brkfrom13);
@@ -532,7 +529,7 @@ namespace Auditreports
                 loDataset.Tables.Add(dtAudclient1);
                 dtAudclientbrok.TableName = DLookup(ref dtaudclientbrok);
                 loDataset.Tables.Add(dtAudclientbrok);
-                loLdcommon.gcErrormessage = DLookup(ref successlyrespose) + dtAuditClient.Rows.Count;
+                loLdcommon.gcErrormessage = DLookup(ref successresponse) + dtAuditClient.Rows.Count;
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -543,15 +540,15 @@ namespace Auditreports
             }
             catch (Exception ex)
             {
-                string lcText = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace, DLookup(ref regxpattern)))
                 {
                     if (Regex.Match(ex.StackTrace, DLookup(ref regxpattern)).Index > 0)
                     {
-                        lcText = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref filecsstr), 0) + 6));
+                        lcLinenumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf(DLookup(ref linestr), 0) + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = DLookup(ref exceptionerror) + ex.Message + Environment.NewLine + DLookup(ref miletor) + MethodBase.GetCurrentMethod().Name + DLookup(ref linenocond3) + lcText;
+                loLdcommon.gcErrormessage = DLookup(ref exceptionerror) + ex.Message + Environment.NewLine + DLookup(ref methodlabel) + MethodBase.GetCurrentMethod().Name + DLookup(ref linenolabel) + lcLinenumber;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, DLookup(ref filecs), lcSelectstr);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

@@ -115,7 +115,7 @@ namespace Auditreports
                         for (int lnParam = 0; lnParam < laOperators.Length; lnParam++)
                             loLdcommon.moDataadapter.SelectCommand.Parameters.Add("opr" + lnParam, laOperators[lnParam]);
                     }
-                    int intctrrecordcount    = loLdcommon.moDataadapter.Fill(loDatatable);                    
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                    
 
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -128,15 +128,15 @@ namespace Auditreports
             }
             catch (Exception loError)
             {
-                string lcStackTrace = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line").Index > 0)
-                        lcStackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5));
+                        lcLinenumber = loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5);
                 }
 
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +
-                    "Method Name: " + MethodBase.GetCurrentMethod().Name + "Error_Line: " + lcStackTrace;
+                    "Method Name: " + MethodBase.GetCurrentMethod().Name + "Error_Line: " + lcLinenumber;
             
 
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name,
@@ -396,7 +396,7 @@ namespace Auditreports
                         for (int lnParam = 0; lnParam < laAccounts.Length; lnParam++)
                             loLdcommon.moDataadapter.SelectCommand.Parameters.Add("acc" + lnParam, laAccounts[lnParam]);
                     }
-                    int intctrrecordcount = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     loDatatable.TableName = "Table";
                     loDataSet.Tables.Add(loDatatable);
                     lcSqlStatement = null;
@@ -411,15 +411,15 @@ namespace Auditreports
             }
             catch (Exception loError)
             {
-                string lcStackTrace = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line").Index > 0)
-                        lcStackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5));
+                        lcLinenumber = loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 5);
                 }
 
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +
-                    "Method Name: " + MethodBase.GetCurrentMethod().Name + "Error_Line: " + lcStackTrace;
+                    "Method Name: " + MethodBase.GetCurrentMethod().Name + "Error_Line: " + lcLinenumber;
 
 
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name,
