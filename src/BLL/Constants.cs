@@ -1,4 +1,4 @@
-// The project's constants used by Auditdatabase (src/Auditreports/Auditreport/Audit.cs): messages, audit table names and the date format.
+// The project's constants used by Auditdatabase (src/Audit.Database.cs): messages, audit table names and the date format.
 namespace BLL
 {
     public static class Constants

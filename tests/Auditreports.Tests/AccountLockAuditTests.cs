@@ -1,4 +1,4 @@
-// Tests of getAuditLockTable and getAuditMFNotional (src/15.0_Audit_21_sep/Auditreport/Class/Audit.cs).
+// Tests of getAuditLockTable and getAuditMFNotional (src/Audit.LockTable.cs).
 using System;
 using System.Data;
 using System.Globalization;

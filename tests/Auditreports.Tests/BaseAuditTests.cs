@@ -1,4 +1,4 @@
-// Tests of BaseAuditsave, BaseAuditInsert (src/BLL/Auditreports.cs) and ProcessTaskAsync (src/Audit/Audit.cs): the writes to genaudit and gendashes.
+// Tests of BaseAuditsave, BaseAuditInsert (src/Audit.BaseAudit.cs) and ProcessTaskAsync (src/Audit.HrtBlock.cs): the writes to genaudit and gendashes.
 using System;
 using System.Data;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Tests of AuditBranch (src/Auditreports/Audit.cs).
+// Tests of AuditBranch (src/Audit.Branch.cs).
 using System;
 using System.Data;
 using System.Linq;

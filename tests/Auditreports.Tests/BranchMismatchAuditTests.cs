@@ -1,4 +1,4 @@
-// Tests of AuditBranchmismatch (src/Auditreport/Reports_Class/Audit.cs).
+// Tests of AuditBranchmismatch (src/Audit.Branchmismatch.cs).
 using System;
 using System.Data;
 using Xunit;

@@ -1,4 +1,4 @@
-// Tests of AuditBranchmismatchsave (src/EVVEVIK_Repository_Service/Auditreports/Audit.cs): an audit-exception Xml file into the mismatch tables.
+// Tests of AuditBranchmismatchsave (src/Audit.BranchmismatchSave.cs): an audit-exception Xml file into the mismatch tables.
 using System;
 using System.Data;
 using System.IO;

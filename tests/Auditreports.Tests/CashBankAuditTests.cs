@@ -1,4 +1,4 @@
-// Tests of getAuditCashBank (src/Auditreport-2123.17/Auditreports/Auditreports/Audit.cs).
+// Tests of getAuditCashBank (src/Audit.CashBank.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of getAuditclientbrokerage (src/IxroNor.4/Auditreports/Audit.cs).
+// Tests of getAuditclientbrokerage (src/Audit.Clientbrokerage.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of getAuditClientDpAccounts (src/Auditreport/auditparam/audit.cs).
+// Tests of getAuditClientDpAccounts (src/Audit.ClientDpAccounts.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of getAuditCollateralDtls (src/Auditreport/Report/Audit.cs).
+// Tests of getAuditCollateralDtls (src/Audit.CollateralDtls.cs).
 using System;
 using System.Data;
 using System.Linq;

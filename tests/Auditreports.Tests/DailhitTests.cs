@@ -1,4 +1,4 @@
-// Tests of getDailhit (src/Auditreport/Audit.2.cs) and getDailhit_1, _2, _3 (src/RPT_Code/AUDITREPORT/AUDIT.cs).
+// Tests of getDailhit (src/Audit.Dailhit.cs) and getDailhit_1, _2, _3 (src/Audit.DailhitLists.cs).
 using System;
 using System.Data;
 using Xunit;

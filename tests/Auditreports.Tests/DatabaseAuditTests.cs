@@ -1,4 +1,4 @@
-// Tests of Auditdatabase (src/Auditreports/Auditreport/Audit.cs).
+// Tests of Auditdatabase (src/Audit.Database.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of getAuditDelivery, getAuditTerminalBrok, getAuditPhyCertificate and getAuditFirmBehaviour (src/Auditreports/Auditreports/).
+// Tests of getAuditDelivery, getAuditTerminalBrok, getAuditPhyCertificate and getAuditFirmBehaviour (src/Audit.DeliveryTerminalBrok.cs, Audit.PhyCertificate.cs, Audit.FirmBehaviour.cs).
 using System;
 using System.Data;
 using System.Linq;

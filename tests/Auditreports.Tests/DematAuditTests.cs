@@ -1,4 +1,4 @@
-// Tests of getAuditDemat (src/app/ContractNotes/Reports/Bsereports/Auditreport/Audit.cs).
+// Tests of getAuditDemat (src/Audit.Demat.cs).
 using System;
 using System.Data;
 using Xunit;

@@ -1,4 +1,4 @@
-// Tests of getAuditFatcaGuardianpoa (src/AuditsRepository/Audit/Audit.cs).
+// Tests of getAuditFatcaGuardianpoa (src/Audit.FatcaGuardianpoa.cs).
 using System;
 using System.Data;
 using System.Linq;

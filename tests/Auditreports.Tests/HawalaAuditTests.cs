@@ -1,4 +1,4 @@
-// Tests of getAuditOpeningBal and getAuditHavala (src/Auditreports/Audit.Designer.cs).
+// Tests of getAuditOpeningBal and getAuditHavala (src/Audit.OpeningBalHavala.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of getHrtBlockAudit, getAuditDelBrokDevice (src/Audit/Audit.cs), getAuditNoDelivery and getHrtEntryAudit (src/AUDITREPORT_2021/Auditreport.cs).
+// Tests of getHrtBlockAudit, getAuditDelBrokDevice (src/Audit.HrtBlock.cs), getAuditNoDelivery and getHrtEntryAudit (src/Audit.NoDeliveryHrtEntry.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of AuditJobbing and getAuditJobbingDevice (src/legacy-files/Auditreport/Auditreport/Audit.cs).
+// Tests of AuditJobbing and getAuditJobbingDevice (src/Audit.Jobbing.cs).
 using System;
 using System.Data;
 using System.Globalization;

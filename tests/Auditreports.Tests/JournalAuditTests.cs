@@ -1,4 +1,4 @@
-// Tests of getAuditJournal (src/Auditreports/Audit.3.cs).
+// Tests of getAuditJournal (src/Audit.Journal.cs).
 using System;
 using System.Data;
 using System.Linq;

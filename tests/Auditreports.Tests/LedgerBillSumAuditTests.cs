@@ -1,4 +1,4 @@
-// Tests of getAuditStateDetails, getAuditBenMaster (src/Auditreport/Audit.3.cs) and getAuditBillSum (src/Auditreport/Audit.4.cs).
+// Tests of getAuditStateDetails, getAuditBenMaster (src/Audit.StateBenMaster.cs) and getAuditBillSum (src/Audit.BillSum.cs).
 using System;
 using System.Data;
 using Xunit;

@@ -1,4 +1,4 @@
-// Tests of Auditmenu (src/Auditreport/Audit.cs).
+// Tests of Auditmenu (src/Audit.Menu.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of getAuditAccEdit (src/Audit/Acc/getAuditAccEdit.cs) and getAuditOffOrderentry (src/Auditreports.cs).
+// Tests of getAuditAccEdit (src/Audit.AccEdit.cs) and getAuditOffOrderentry (src/Audit.OffOrderentry.cs).
 using System;
 using System.Data;
 using Xunit;

@@ -1,4 +1,4 @@
-// Tests of AuditReceiptRequest (src/Auditreports/Audit.2.cs).
+// Tests of AuditReceiptRequest (src/Audit.ReceiptRequest.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of getAuditSegActive (src/Auditreport/clsAudit.cs).
+// Tests of getAuditSegActive (src/Audit.SegActive.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of getAuditTransaction (src/CSharp/auditreport/Transaction.cs).
+// Tests of getAuditTransaction (src/Audit.Transaction.cs).
 using System;
 using System.Data;
 using System.Linq;
